@@ -1,0 +1,771 @@
+using System.Linq.Expressions;
+
+using WE.Common.Extensions;
+using WE.Domain.Core.Entities;
+using WE.Domain.Core.Entities.Base;
+using WE.Domain.Core.Enums;
+using WE.Domain.Core.Keys;
+using WE.Domain.Core.QueryModels;
+using WE.Domain.Interfaces.Repositories.Manager;
+using WE.Services.Contracts;
+using WE.Services.Interfaces.Business;
+using WE.Services.Interfaces.Reports;
+using WE.Services.Mapper;
+using WE.Services.Validation.Contracts.Designer;
+
+namespace WE.Services;
+
+internal sealed partial class DesignerService : IDesignerService
+{
+    /// <summary>
+    /// Course operations for the designer. Every public method logs any failure to the system log
+    /// under the designer subsystem and then rethrows it with "throw;", so the caller still gets
+    /// the original exception and stack.
+    /// </summary>
+    private readonly IRepositoryManager _repositoryManager;
+    private readonly IReportGenerator _reportGenerator;
+
+    public async Task<EntityResponseDto<IReadOnlyList<string>>> GetProgramAutocompleteRecordsAsync(SearchTableDto search, string userName)
+    {
+        try
+        {
+            // An empty or whitespace search leaves the term as "", and Contains("") is true for
+            // any string, so the text filter then keeps every row that passed the rights filter.
+            string term = "";
+            if (!string.IsNullOrWhiteSpace(search.search_data))
+            {
+                term = search.search_data.ToLower().Trim();
+            }
+
+            Expression<Func<Program, string>> selector = x => x.Name;
+            var filialId = await _repositoryManager.UserRepository.GetFilialIdAsync(userName);
+            // The rights filter is built first, and each search case below narrows it with And, so
+            // a search never widens what the user's data area may see.
+            Expression<Func<Program, bool>> predicate = GetProgramViewRightPredicate(search.filialid, filialId);
+            Func<IQueryable<Program>, IOrderedQueryable<Program>> orderBy = x => x.OrderBy(m => m.Name);
+
+            switch (search.search_param)
+            {
+                case (int)ProgramSearchParams.Name_Num:
+                    // && binds tighter than ||, so this matches either a name containing the term
+                    // or a number that is present and whose text contains it.
+                    predicate = predicate.And(m => m.Name.ToLower().Contains(term) || m.Num.HasValue && m.Num.ToString().Contains(term));
+                    break;
+                case (int)ProgramSearchParams.Num:
+                    // In number mode the returned strings, their order and the filter all use Num,
+                    // so suggestions are numbers sorted numerically, not by name.
+                    selector = x => x.Num.ToString();
+                    orderBy = x => x.OrderBy(m => m.Num);
+                    predicate = predicate.And(m => m.Num.HasValue && m.Num.ToString().Contains(term));
+                    break;
+                case (int)ProgramSearchParams.Name:
+                    predicate = predicate.And(m => m.Name.ToLower().Contains(term));
+                    break;
+                case (int)ProgramSearchParams.Regulation:
+                    selector = x => x.TestingRegulation.Name;
+                    orderBy = x => x.OrderBy(m => m.TestingRegulation.Name);
+                    // The TestingRegulationId check comes first so courses without a regulation
+                    // drop out before the regulation name is read.
+                    predicate = predicate.And(m => m.TestingRegulationId.HasValue && m.TestingRegulation.Name.ToLower().Contains(term));
+                    break;
+                case (int)ProgramSearchParams.Username:
+                    selector = x => x.UserHasChanged;
+                    orderBy = x => x.OrderBy(m => m.UserHasChanged);
+                    // Courses with no recorded editor are excluded rather than matched by an empty
+                    // term.
+                    predicate = predicate.And(m => !string.IsNullOrEmpty(m.UserHasChanged) && m.UserHasChanged.ToLower().Contains(term));
+                    break;
+            }
+
+            // Only this autocomplete filters on the change date. The public autocomplete below has
+            // no date filter and no editor search mode.
+            predicate = predicate.WhereDateBetween(x => x.DateOfChange, search.dt_start, search.dt_end);
+
+            // At most 15 distinct values are returned, in the order chosen above. Duplicate names
+            // or numbers collapse into one suggestion.
+            var items = await _repositoryManager.CourseRepository.GetUniqueElementsAsync(predicate, orderBy, selector, 15);
+
+            return new EntityResponseDto<IReadOnlyList<string>>(items);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                "Получение записей автозавершения при поиске учебных курсов",
+                ex);
+
+            throw;
+        }
+    }
+
+    public async Task<DataTableResponseDto<CourseTableDto>> GetPublicProgramsAsync(SearchTableDto search, string userName)
+    {
+        try
+        {
+            var filialId = await _repositoryManager.UserRepository.GetFilialIdAsync(userName);
+            Expression<Func<Program, bool>> predicate = GetProgramViewRightPredicate(search.filialid, filialId);
+            predicate = predicate.And(GetProgramSearchPredicate(search));
+            // Only courses flagged as available for learning are listed, on top of the rights and
+            // search filters.
+            predicate = predicate.And(x => x.AvailableForLearning);
+
+            Func<IQueryable<Program>, IOrderedQueryable<Program>> orderBy = GetProgramOrderPredicate(search);
+
+            int totalRecords = await _repositoryManager.CourseRepository.CountAsync(predicate);
+
+            // Pages round up. For example, 23 records at 10 rows per page give ceil(2.3) = 3
+            // pages. No records gives 0 pages.
+            int totalPages = totalRecords != 0
+                ? (int)Math.Ceiling(totalRecords / (double)search.rows)
+                : 0;
+
+            // Pages are 1-based: page 3 with 10 rows skips 20 records and takes the next 10.
+            var programs = await _repositoryManager.CourseRepository.GetCoursesAsync(predicate, orderBy, (search.page - 1) * search.rows, search.rows);
+
+            return new DataTableResponseDto<CourseTableDto>(totalPages, search.page, totalRecords, ServiceMapper.Mapper.Map<IReadOnlyList<CourseTableDto>>(programs));
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                "Получение списка учебных курсов",
+                ex);
+
+            throw;
+        }
+    }
+
+    public async Task<EntityResponseDto<IReadOnlyList<string>>> GetPublicProgramAutocompleteRecordsAsync(SearchTableDto search, string userName)
+    {
+        try
+        {
+            string term = "";
+            if (!string.IsNullOrWhiteSpace(search.search_data))
+            {
+                term = search.search_data.ToLower().Trim();
+            }
+
+            Expression<Func<Program, string>> selector = x => x.Name;
+            var filialId = await _repositoryManager.UserRepository.GetFilialIdAsync(userName);
+            Expression<Func<Program, bool>> predicate = GetProgramViewRightPredicate(search.filialid, filialId);
+            // The public autocomplete keeps only courses available for learning, the same rule as
+            // the public list.
+            predicate = predicate.And(x => x.AvailableForLearning);
+            Func<IQueryable<Program>, IOrderedQueryable<Program>> orderBy = x => x.OrderBy(m => m.Name);
+
+            switch (search.search_param)
+            {
+                case (int)ProgramSearchParams.Name_Num:
+                    predicate = predicate.And(m => m.Name.ToLower().Contains(term) || m.Num.HasValue && m.Num.ToString().Contains(term));
+                    break;
+                case (int)ProgramSearchParams.Num:
+                    selector = x => x.Num.ToString();
+                    orderBy = x => x.OrderBy(m => m.Num);
+                    predicate = predicate.And(m => m.Num.HasValue && m.Num.ToString().Contains(term));
+                    break;
+                case (int)ProgramSearchParams.Name:
+                    predicate = predicate.And(m => m.Name.ToLower().Contains(term));
+                    break;
+                case (int)ProgramSearchParams.Regulation:
+                    selector = x => x.TestingRegulation.Name;
+                    orderBy = x => x.OrderBy(m => m.TestingRegulation.Name);
+                    predicate = predicate.And(m => m.TestingRegulationId.HasValue && m.TestingRegulation.Name.ToLower().Contains(term));
+                    break;
+            }
+
+            var items = await _repositoryManager.CourseRepository.GetUniqueElementsAsync(predicate, orderBy, selector, 15);
+
+            return new EntityResponseDto<IReadOnlyList<string>>(items);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                "Получение записей автозавершения при поиске общедоступных учебных курсов",
+                ex);
+
+            throw;
+        }
+    }
+
+    public async Task<EntityResponseDto<CourseTableDto>> GetProgramAsync(Guid id)
+    {
+        try
+        {
+            var program = await _repositoryManager.CourseRepository.GetCourseAsync(id);
+            // A missing course is thrown as a general exception, so it is logged as a read failure
+            // like any other error.
+            if (program == null)
+            {
+                throw new Exception("Запись не найдена");
+            }
+
+            return new EntityResponseDto<CourseTableDto>(ServiceMapper.Mapper.Map<CourseTableDto>(program));
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                $"Получение учебного курса {id}",
+                ex);
+
+            throw;
+        }
+    }
+
+    public async Task<IReadOnlyList<CourseDto>> DeleteProgramsAsync(Guid[] ids, string userName)
+    {
+        try
+        {
+            // An empty key list is rejected before any query is made.
+            if (ids.Length == 0)
+            {
+                throw new ArgumentException("Полученный список ключей пуст");
+            }
+
+            var programs = await _repositoryManager.CourseRepository.GetCoursesAsync(ids);
+            // If none of the keys match, the call fails. If only some match, the delete still goes
+            // ahead with the full key list, and only the found courses are returned.
+            if (programs.Count == 0)
+            {
+                throw new Exception("Записи не найдены");
+            }
+
+            // All found courses must share one data area, because rights are checked once below
+            // for programs[0]'s area. Courses with no area group together under null.
+            if (programs.GroupBy(m => m.FilialId).Count() != 1)
+            {
+                throw new Exception("Операция множественного удаления доступна для записей, относящихся к одной области данных");
+            }
+
+            //проверка доступа
+            var filialId = programs[0].FilialId;
+            // Courses in the root data area are never deleted here, whatever the user's rights.
+            if (filialId.HasValue && filialId.Value == ReferenceKeys.DataArea.Root)
+            {
+                throw new Exception("Удаление учебных курсов корневой области данных запрещено");
+            }
+
+            var rightToEdit = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, filialId);
+            if (rightToEdit == null || !rightToEdit.Allowed)
+            {
+                throw new Exception("У вас недостаточно прав для выполнения данной операции");
+            }
+
+            // Deletion happens only after all checks pass. The mapped result is built from the
+            // courses loaded before deletion.
+            await _repositoryManager.CourseRepository.DeleteAsync(ids);
+
+            // The deleted courses are returned as they were before removal.
+            return ServiceMapper.Mapper.Map<IReadOnlyList<CourseDto>>(programs);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Delete,
+                DebugLevel.Error,
+                "Удаление учебного курса",
+                ex,
+                userName);
+
+            throw;
+        }
+    }
+
+    public async Task AddProgramAsync(CourseDto program, string userName)
+    {
+        try
+        {
+            // A key that already exists is rejected, so Add never overwrites a course.
+            if (await _repositoryManager.CourseRepository.AnyAsync(x => x.Id == program.id))
+            {
+                throw new Exception("Учебный курс с таким ключом уже существует");
+            }
+
+            //проверка доступа
+            var rightToEdit = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, program.filialid);
+            if (rightToEdit == null || !rightToEdit.Allowed)
+            {
+                throw new Exception("У вас недостаточно прав для выполнения данной операции");
+            }
+
+            var entity = ServiceMapper.Mapper.Map<Program>(program);
+
+            //метод AddAsync запишет в контекст значение null свойства u_filial_id, что вызовет ошибку. По этому он используется только при наличии ссылочной целостности
+            if (entity.FilialId == null)
+            {
+                await _repositoryManager.CourseRepository.AddAsync(entity);
+            }
+            else
+            {
+                await _repositoryManager.CourseRepository.AddFilialReferenceAsync(entity);
+            }
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Create,
+                DebugLevel.Error,
+                "Создание учебного курса",
+                ex,
+                userName);
+
+            throw;
+        }
+    }
+
+    public async Task UpdateProgramAsync(CourseDto program, string userName)
+    {
+        try
+        {
+            if (program.id == null)
+            {
+                throw new ArgumentNullException(nameof(program.id), "Ключ не указан");
+            }
+
+            var stored = await _repositoryManager.CourseRepository.GetCourseAsync(program.id.Value);
+            if (stored == null)
+            {
+                throw new Exception("Запись не найдена");
+            }
+
+            //проверка доступа
+            var rightToEdit = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, program.filialid);
+            if (rightToEdit == null || !rightToEdit.Allowed)
+            {
+                throw new Exception("У вас недостаточно прав для выполнения данной операции");
+            }
+
+            // Moving a course to another data area needs edit rights on both the new area (checked
+            // above) and the area it is stored in now.
+            if (stored.FilialId != program.filialid)
+            {
+                var rightToEditStored = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, stored.FilialId);
+                if (rightToEditStored == null || !rightToEditStored.Allowed)
+                {
+                    throw new Exception("У вас недостаточно прав для выполнения данной операции");
+                }
+            }
+
+            var entity = ServiceMapper.Mapper.Map<Program>(program);
+
+            //существует проблема при обновлении с установкой в null поля типа "GUID"
+            if (entity.FilialId == null)
+            {
+                await _repositoryManager.CourseRepository.UpdateObjectColumns(entity,
+                [
+                    nameof(Program.Num),
+                    nameof(Program.Name),
+                    nameof(Program.Description),
+                    nameof(Program.Version), 
+                    nameof(Program.Status), 
+                    nameof(Program.AvailableForLearning), 
+                    nameof(Program.DateOfStart), 
+                    nameof(Program.Notepad), 
+                    nameof(Program.TestingRegulationId), 
+                    nameof(Program.FilialId), 
+                    nameof(Program.DateOfChange), 
+                    nameof(Program.UserHasChanged),
+                ]);
+            }
+            else
+            {
+                await _repositoryManager.CourseRepository.UpdateAsync(entity);
+            }
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Update,
+                DebugLevel.Error,
+                "Редактирование учебного курса",
+                ex,
+                userName);
+
+            throw;
+        }
+    }
+
+    public async Task<SimpleResponseDto<int>> GetNextProgramNumberAsync(Guid? filialId)
+    {
+        try
+        {
+            // Number allocation is left to the repository per data area. A null area is passed
+            // through unchanged.
+            int number = await _repositoryManager.CourseRepository.GetNextNumberAsync(filialId);
+
+            return new SimpleResponseDto<int>(number);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                "Получение следующего номера учебного курса",
+                ex);
+
+            throw;
+        }
+    }
+
+    public async Task<FileDto> GetProgramReportAsync(SearchTableDto search, string userName, string format, string template)
+    {
+        try
+        {
+            var filialId = await _repositoryManager.UserRepository.GetFilialIdAsync(userName);
+            Expression<Func<Program, bool>> predicate = GetProgramViewRightPredicate(search.filialid, filialId);
+            predicate = predicate.And(GetProgramSearchPredicate(search));
+            Func<IQueryable<Program>, IOrderedQueryable<Program>> orderBy = GetProgramOrderPredicate(search);
+            // The export uses the same page window as the table, so it contains only the current
+            // page, not every matching course.
+            var components = await _repositoryManager.CourseRepository.GetCoursesAsync(predicate, orderBy, (search.page - 1) * search.rows, search.rows);
+
+            byte[] buffer = _reportGenerator.BuildProgramReport(ServiceMapper.Mapper.Map<IReadOnlyList<CourseTableDto>>(components), format, template);
+
+            // The file name is fixed, and the format string given by the caller sets its type.
+            return new FileDto("Учебные курсы", format, buffer);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                "Экспорт справочника учебных курсов",
+                ex);
+
+            throw;
+        }
+    }
+
+    public async Task CopyProgramAsync(CourseDto program, bool standalone, string userName)
+    {
+        try
+        {
+            if (program.id == null)
+            {
+                throw new ArgumentNullException(nameof(program.id), "Ключ не указан");
+            }
+
+            //проверка прав
+            if (!standalone)
+            {
+                var rightToEdit = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, program.filialid);
+                if (rightToEdit == null || !rightToEdit.Allowed)
+                {
+                    throw new Exception("У вас недостаточно прав для выполнения данной операции");
+                }
+            }
+
+            var original = await _repositoryManager.CourseRepository.GetCourseAsync(program.id.Value);
+
+            // A missing source course fails here, before any data is copied.
+            ArgumentNullException.ThrowIfNull(original);
+
+            // The course record is copied before its modules are loaded. A source with no modules
+            // still produces the copied course, and the method then returns early.
+            await CopyProgramDataAsync(program, original, standalone);
+
+            //добавление контента дочерних модулей и учебных элементов выполняется отдельно если все выше прошло успешно, т.к. данные может и не быть
+            var modules = await _repositoryManager.ModuleRepository.GetModulesForCopyAsync(original.Id);
+            var routeMaps = new List<UpdateRouteMapDto<Module>>();
+            var currentProgramData = program;
+            var originalProgramId = original.Id;
+
+            if (modules == null || modules.Count == 0)
+                return;
+
+            foreach (var module in modules)
+            {
+                // Each module is copied before its units, and the units are given the module's
+                // reference.
+                await CopyModuleDataAsync(module, currentProgramData, standalone, original.Reference);
+
+                foreach (var unit in module.Units)
+                    await CopyUnitDataAsync(unit, currentProgramData, module.Reference);
+
+                // In standalone mode every route rewrite uses the source course's reference.
+                // Otherwise it uses each module's own reference.
+                var modulesReference = standalone ? original.Reference : module.Reference;
+
+                //обновляем маршруты в библиотечных элементах
+                await UpdateLibraryItemsRouteAsync(modulesReference, currentProgramData, originalProgramId, standalone);
+
+                //обновление маршрутов в библиотечных вставках и задачах
+                await UpdateLibraryItemsTagsRoutesAsync(modulesReference, currentProgramData, originalProgramId, standalone);
+
+                //обновление маршрутов в файлах модулей
+                await UpdateModuleFileRoutesAsync(modulesReference, module.ComponentId, originalProgramId, program, standalone, userName);
+
+                //обновление текстов учебных элементов
+                await _repositoryManager.TestItemRepository.UpdateProgramTestItemItemsTextAsync(originalProgramId, currentProgramData!.id!.Value, modulesReference, standalone);
+
+                //обновление описаний плагинов дизайнера тестов
+                await _repositoryManager.TestItemRepository.UpdateProgramTestItemItemsPluginDescriptionAsync(originalProgramId, currentProgramData.id.Value, Guid.Empty, standalone);
+
+                //обновление описаний плагинов учебных элементов
+                await _repositoryManager.TestItemRepository.UpdateProgramTestItemItemsPluginDescriptionAsync(originalProgramId, currentProgramData.id.Value, modulesReference, standalone);
+
+                // This records the route swap for this module: paths starting with the module
+                // reference and a slash are mapped to the component id and a slash. The whole list
+                // is applied once after the loop.
+                routeMaps.Add(new UpdateRouteMapDto<Module>()
+                {
+                    OldComponentVersionRoute = $"{module.Reference}/",
+                    NewComponentVersionRoute = $"{module.ComponentId}/",
+                    Entity = module
+                });
+            }
+
+            //обновление маршрутов в тегах контента заданий программируемого модуля
+            await _repositoryManager.ModuleContentTagSrcRepository.UpdateTagRoutesWithCounterAsync(routeMaps);
+
+            //обновление списка тем и разделов заданий программируемых модулей
+            await _repositoryManager.ModuleTasksTemplateRepository.UpdateThemeTagsWithCounterAsync(modules);
+
+            //обновление списка определений типов заданий
+            await UpdateTypeTagsAsync(modules);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Update,
+                DebugLevel.Error,
+                "Копирование учебного курса",
+                ex,
+                userName);
+
+            throw;
+        }
+    }
+
+    public async Task UnionProgramsAsync(CourseDto program, Guid[] ids, bool standalone, string userName)
+    {
+        try
+        {
+            if (program.id == null)
+            {
+                throw new ArgumentNullException(nameof(program.id), "Ключ не указан");
+            }
+
+            //проверка прав
+            if (!standalone)
+            {
+                var rightToEdit = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, program.filialid);
+                if (rightToEdit == null || !rightToEdit.Allowed)
+                {
+                    throw new Exception("У вас недостаточно прав для выполнения данной операции");
+                }
+            }
+
+            //метаданные родительского продукта
+            var originals = await _repositoryManager.CourseRepository.GetCoursesAsync(ids);
+
+            // Rights are checked before the sources are loaded, and an empty result is rejected
+            // before any write.
+            ArgumentNullException.ThrowIfNull(originals);
+
+            if (originals.Count == 0)
+            {
+                throw new ArgumentException("Не переданы записи");
+            }
+
+            // The first source course supplies the target course's data. Every later source is
+            // merged into it, in the order the repository returned them.
+            await CopyProgramDataAsync(program, originals[0], standalone);
+
+            // Starts at 1 because originals[0] was already used by the copy call above.
+            for (int i = 1; i < originals.Count; i++)
+            {
+                await UnionProgramDataAsync(program, originals[i], standalone);
+            }
+
+            //загружаем структуру элементов, входящих в программу назначения
+            var modulesReference = standalone ? originals[0].Reference : null;
+            var modules = await _repositoryManager.ModuleRepository.GetModulesForCopyAsync(program!.id!.Value, modulesReference);
+
+            //добавление контента дочерних модулей и учебных элементов выполняется отдельно если все выше прошло успешно, т.к. данные может и не быть
+            for (int i = 1; i < originals.Count; i++)
+            {
+                //загружаем структуру элементов, входящих в исходную программу
+                modules = await _repositoryManager.ModuleRepository.GetModulesForCopyAsync(originals[i].Id);
+
+                // A source with no modules is skipped without stopping the merge of the others.
+                if (modules == null || modules.Count == 0)
+                    continue;
+
+                var currentProgramData = program;
+                var originalProgramId = originals[i].Id;
+                var routeMaps = new List<UpdateRouteMapDto<Module>>();
+
+                foreach (var module in modules)
+                {
+                    await UnionModuleDataAsync(module, currentProgramData, standalone, originals[i].Reference);
+
+                    foreach (var unit in module.Units)
+                        await UnionUnitDataAsync(unit, currentProgramData, module.Reference);
+
+                    // Standalone mode keeps rewriting routes against the first source's reference,
+                    // so every merged module ends up under the target's base route.
+                    modulesReference = standalone ? originals[0].Reference : module.Reference;
+
+                    //обновляем маршруты в библиотечных элементах
+                    await UpdateLibraryItemsRouteAsync(modulesReference, currentProgramData, originalProgramId, standalone);
+
+                    //обновление маршрутов в библиотечных вставках и задачах
+                    await UpdateLibraryItemsTagsRoutesAsync(modulesReference, currentProgramData, originalProgramId, standalone);
+
+                    //обновление маршрутов в файлах модулей
+                    await UpdateModuleFileRoutesAsync(modulesReference, module.ComponentId, originalProgramId, program, standalone, userName);
+
+                    //обновление текстов учебных элементов
+                    await _repositoryManager.TestItemRepository.UpdateProgramTestItemItemsTextAsync(originalProgramId, currentProgramData.id!.Value, modulesReference, standalone);
+
+                    //обновление описаний плагинов дизайнера тестов
+                    await _repositoryManager.TestItemRepository.UpdateProgramTestItemItemsPluginDescriptionAsync(originalProgramId, currentProgramData.id.Value, Guid.Empty, standalone);
+
+                    //обновление описаний плагинов учебных элементов
+                    await _repositoryManager.TestItemRepository.UpdateProgramTestItemItemsPluginDescriptionAsync(originalProgramId, currentProgramData.id.Value, modulesReference, standalone);
+
+                    routeMaps.Add(new UpdateRouteMapDto<Module>()
+                    {
+                        OldComponentVersionRoute = $"{module.Reference}/",
+                        NewComponentVersionRoute = $"{module.ComponentId}/",
+                        Entity = module
+                    });
+                }
+
+                //обновление маршрутов в тегах контента заданий программируемого модуля
+                await _repositoryManager.ModuleContentTagSrcRepository.UpdateTagRoutesWithCounterAsync(routeMaps);
+
+                //обновление списка тем и разделов заданий программируемых модулей
+                await _repositoryManager.ModuleTasksTemplateRepository.UpdateThemeTagsWithCounterAsync(modules);
+
+                //обновление списка определений типов заданий
+                await UpdateTypeTagsAsync(modules);
+            }
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Update,
+                DebugLevel.Error,
+                "Слияние учебных курсов",
+                ex,
+                userName);
+
+            throw;
+        }
+    }
+
+    public async Task<IReadOnlyList<CourseDto>> GetProgramsHaveDepartmentAsync(Guid[] ids)
+    {
+        try
+        {
+            var programs = await _repositoryManager.CourseRepository.GetCoursesHaveDepartmentAsync(ids);
+
+            return ServiceMapper.Mapper.Map<IReadOnlyList<CourseDto>>(programs);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                "Получение списка учебных курсов, которым назначены ответственные за актуальность структурные подразделения",
+                ex);
+
+            throw;
+        }
+    }
+
+    public async Task<EntityResponseDto<CourseTestItemDataDto>> ProgramTestItemCountInfoAsync(Guid programid)
+    {
+        try
+        {
+            //список элементов библиотек (тесты, последовательности, программируемые задачи, ПК-тренажеры)
+            IReadOnlyList<ComponentType> types = new List<ComponentType>
+            {
+                ComponentType.Test,
+                ComponentType.Sequence,
+                ComponentType.ProgramItem,
+                ComponentType.PkImitator
+            };
+
+            var modules = await _repositoryManager.ModuleRepository.GetModulesTestingDataAsync(programid, types);
+
+            var info = new CourseTestItemDataDto();
+
+            // Modules are grouped by name and component type, so modules that share both are
+            // counted together.
+            foreach (var group in modules.GroupBy(x => new { key = x.Name, x.ComponentType }))
+            {
+                // The units of all modules in the group are flattened into one list before
+                // counting.
+                var units = group.SelectMany(x => x.Components).ToList();
+                _groupedModuleUnitBaseInfo(units);
+                switch (group.Key.ComponentType)
+                {
+                    case ComponentType.Test:
+                        foreach (var unit in units)
+                        {
+                            // Index 0 sums the total item count and index 1 sums the items
+                            // selected into the test, for each of the four kinds.
+                            info.TheoryTestItemCount[0] += unit.TotalItemCount;
+                            info.TheoryTestItemCount[1] += unit.ItemsInTest;
+                        }
+                        break;
+                    case ComponentType.PkImitator:
+                        foreach (var unit in units)
+                        {
+                            info.TrainingTestItemCount[0] += unit.TotalItemCount;
+                            info.TrainingTestItemCount[1] += unit.ItemsInTest;
+                        }
+                        break;
+                    case ComponentType.Sequence:
+                        foreach (var unit in units)
+                        {
+                            info.SequenceTaskTestItemCount[0] += unit.TotalItemCount;
+                            info.SequenceTaskTestItemCount[1] += unit.ItemsInTest;
+                        }
+                        break;
+                    case ComponentType.ProgramItem:
+                        foreach (var unit in units)
+                        {
+                            info.ProgrammableTaskTestItemCount[0] += unit.TotalItemCount;
+                            info.ProgrammableTaskTestItemCount[1] += unit.ItemsInTest;
+                        }
+                        break;
+                }
+            }
+
+            // Kinds with no modules keep their starting values in the returned counters.
+            return new EntityResponseDto<CourseTestItemDataDto>(info);
+        }
+        catch (Exception ex)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(
+                SubSystemType.ComponentDesigner,
+                OperationType.Read,
+                DebugLevel.Error,
+                "Получение общего количества и количества элементов, выбранных в тест по учебному курсу",
+                ex);
+
+            throw;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using System;
+using System.Threading.Tasks;
+using WE.Services.Interfaces.Business.Manager;
+using WE.Site.Backgrounds.Base;
+
+namespace WE.Site.Backgrounds
+{
+    /// <summary>
+    /// Сервис завершения сеансов пользователей при нарушении условий лицензии
+    /// </summary>
+    internal class PingBackgroundService : BackgroundServiceBase
+    {
+        /// <summary>
+        /// Сервис инжекции зависимостей
+        /// </summary>
+        protected readonly IServiceProvider _services;
+        /// <param name="services">Сервис инжекции зависимостей</param>
+        /// <param name="hostingEnvironment">Расположение корневого контента приложения</param>
+        public PingBackgroundService(IServiceProvider services,
+            IWebHostEnvironment hostingEnvironment,
+            IHostApplicationLifetime lifetime)
+            : base(lifetime, hostingEnvironment, 1)
+        {
+            _services = services;
+        }
+
+        protected override async Task DoWork()
+        {
+            using var scope = _services.CreateScope();
+            IServiceManager _serviceManager = scope.ServiceProvider.GetRequiredService<IServiceManager>();
+            await _serviceManager.AdminService.LogoutUsersIfLicenseViolated(contentRootPath);
+        }
+    }
+}
