@@ -73,8 +73,8 @@ internal sealed partial class AdminService : IAdminService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ApplicationServer,
-                OperationType.Edit,
-                DebugLevel.Error,
+                OperationType.Update,
+                DebugLevel.ERROR,
                 $"Обновление учётной записи пользователя {data?.Id}",
                 ex,
                 userName);

@@ -94,7 +94,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.Error, 
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.ERROR, 
                 "Получение списка подразделений", ex);
 
             throw;
@@ -175,7 +175,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.Error,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске подразделений", ex);
 
             throw;
@@ -203,7 +203,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.Error, $"Получение подразделения {id}", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.ERROR, $"Получение подразделения {id}", ex);
 
             throw;
         }
@@ -254,7 +254,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Delete, DebugLevel.Error, "Удаление подразделений", ex, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Delete, DebugLevel.ERROR, "Удаление подразделений", ex, userName);
 
             throw;
         }
@@ -300,7 +300,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Create, DebugLevel.Error, "Создание нового подразделения", ex, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Create, DebugLevel.ERROR, "Создание нового подразделения", ex, userName);
 
             throw;
         }
@@ -347,7 +347,7 @@ internal sealed partial class AdminService : IAdminService
         {
             // data may be null when the first check fails, so the id is read with ?. to avoid a
             // second exception while logging.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Update, DebugLevel.Error, $"Обновление подразделения {data?.Id}", ex, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Update, DebugLevel.ERROR, $"Обновление подразделения {data?.Id}", ex, userName);
 
             throw;
         }
@@ -366,7 +366,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.Error, "Получение следующего номера подразделения", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.ERROR, "Получение следующего номера подразделения", ex);
 
             throw;
         }
@@ -395,7 +395,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.Error, "Экспорт справочника подразделений", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.ERROR, "Экспорт справочника подразделений", ex);
 
             throw;
         }
@@ -415,7 +415,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.Error, "Формирование шаблона импорта подразделений", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Read, DebugLevel.ERROR, "Формирование шаблона импорта подразделений", ex);
 
             throw;
         }
@@ -497,7 +497,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Create, DebugLevel.Error, "Создание новых подразделений путем импорта из файла", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.NormReferences, OperationType.Create, DebugLevel.ERROR, "Создание новых подразделений путем импорта из файла", ex);
 
             throw;
         }

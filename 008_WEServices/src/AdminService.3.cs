@@ -133,7 +133,7 @@ internal sealed partial class AdminService : IAdminService
                 await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId, exp);
             // Every failure is also written to the system log, and the exception is then rethrown
             // to the caller.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Edit, DebugLevel.Warning, $"Синхронизация справочника подразделений с корпоративными данными", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Update, DebugLevel.WARN, $"Синхронизация справочника подразделений с корпоративными данными", exp);
 
             throw;
         }
@@ -155,7 +155,7 @@ internal sealed partial class AdminService : IAdminService
 		}
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.Warning, $"Получение списка должностей", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.WARN, $"Получение списка должностей", exp);
             throw;
         }
     }
@@ -307,7 +307,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.Warning, $"Получение списка должностей", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.WARN, $"Получение списка должностей", exp);
             throw;
         }
     }
@@ -364,7 +364,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.Warning, $"Получение записей автозавершения при поиске должностей", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.WARN, $"Получение записей автозавершения при поиске должностей", exp);
             throw;
         }
     }
@@ -386,7 +386,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.Warning, $"Получение должности {id}", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.WARN, $"Получение должности {id}", exp);
             throw;
         }
     }
@@ -427,7 +427,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Delete, DebugLevel.Warning, $"Удаление должностей", exp, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Delete, DebugLevel.WARN, $"Удаление должностей", exp, userName);
             throw;
         }
     }
@@ -463,7 +463,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Add, DebugLevel.Warning, $"Создание новой должности", exp, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Create, DebugLevel.WARN, $"Создание новой должности", exp, userName);
             throw;
         }
     }
@@ -502,7 +502,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             // data may be null when this block is reached, hence the conditional access on Id.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Edit, DebugLevel.Warning, $"Обновление должности {data?.Id}", exp, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Update, DebugLevel.WARN, $"Обновление должности {data?.Id}", exp, userName);
             throw;
         }
     }
@@ -519,7 +519,7 @@ internal sealed partial class AdminService : IAdminService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.Warning, $"Получение следующего номера должности", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api, OperationType.Read, DebugLevel.WARN, $"Получение следующего номера должности", exp);
             throw;
         }
     }

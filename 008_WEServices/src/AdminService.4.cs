@@ -37,7 +37,7 @@ namespace WE.Services
             {
                 // Each public method writes the failure to the system log and then rethrows, so
                 // callers still see the original exception.
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Administrating, DebugLevel.Error, "Экспорт справочника должностей", exp);
+                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Экспорт справочника должностей", exp);
                 throw;
             }
         }
@@ -52,7 +52,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Administrating, DebugLevel.Error, "Формирование шаблона импорта должностей", exp);
+                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Формирование шаблона импорта должностей", exp);
                 throw;
             }
         }
@@ -107,7 +107,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Create, DebugLevel.Error, "Создание новых должностей путем импорта из файла", exp);
+                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Create, DebugLevel.ERROR, "Создание новых должностей путем импорта из файла", exp);
                 throw;
             }
         }
@@ -206,7 +206,7 @@ namespace WE.Services
                     await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId, exp);
                 }
                 
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Modify, DebugLevel.Error, "Синхронизация справочника должностей с корпоративными данными", exp);
+                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Синхронизация справочника должностей с корпоративными данными", exp);
                 throw;
             }
         }
@@ -222,7 +222,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Administrating, DebugLevel.Error, "Получение списка пользователей", exp);
+                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Получение списка пользователей", exp);
                 throw;
             }
         }
@@ -445,7 +445,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Administrating, DebugLevel.Error, "Получение списка пользователей", exp);
+                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Получение списка пользователей", exp);
                 throw;
             }
         }

@@ -108,8 +108,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
-                    OperationType.Navigation,
-                    DebugLevel.Release,
+                    OperationType.Read,
+                    DebugLevel.INFO,
                     $"Получение записей автозавершения при поиске пользователей",
                     ex);
                 throw;
@@ -136,8 +136,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
-                    OperationType.Navigation,
-                    DebugLevel.Release,
+                    OperationType.Read,
+                    DebugLevel.INFO,
                     $"Получение учётной записи пользователя {id}",
                     ex);
                 throw;
@@ -169,8 +169,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
-                    OperationType.Navigation,
-                    DebugLevel.Release,
+                    OperationType.Read,
+                    DebugLevel.INFO,
                     $"Получение учётной записи пользователя {userName}",
                     ex);
                 throw;
@@ -229,7 +229,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
                     OperationType.Delete,
-                    DebugLevel.Release,
+                    DebugLevel.INFO,
                     $"Удаление пользователей",
                     ex,
                     userName);
@@ -282,7 +282,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
                     OperationType.Create,
-                    DebugLevel.Release,
+                    DebugLevel.INFO,
                     $"Создание новой учётной записи пользователя",
                     ex,
                     userName);
@@ -338,7 +338,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
                     OperationType.Update,
-                    DebugLevel.Release,
+                    DebugLevel.INFO,
                     $"Обновление учётной записи пользователя {data.Id}",
                     ex,
                     userName);
@@ -388,7 +388,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
                     OperationType.Update,
-                    DebugLevel.Release,
+                    DebugLevel.INFO,
                     $"Обновление учётной записи пользователя {data?.Id}",
                     ex,
                     userName);
@@ -442,7 +442,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
                     OperationType.Create,
-                    DebugLevel.Release,
+                    DebugLevel.INFO,
                     $"Создание новой учётной записи пользователя",
                     ex,
                     userName);
@@ -465,8 +465,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
-                    OperationType.Navigation,
-                    DebugLevel.Release,
+                    OperationType.Read,
+                    DebugLevel.INFO,
                     $"Получение следующего номера учётной записи пользователя",
                     ex);
                 throw;
@@ -496,8 +496,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
-                    OperationType.Navigation,
-                    DebugLevel.Release,
+                    OperationType.Read,
+                    DebugLevel.INFO,
                     $"Экспорт справочника пользователей",
                     ex);
                 throw;
@@ -518,8 +518,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
-                    OperationType.Navigation,
-                    DebugLevel.Release,
+                    OperationType.Read,
+                    DebugLevel.INFO,
                     $"Формирование шаблона импорта пользователей",
                     ex);
                 throw;
@@ -609,7 +609,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
                     OperationType.Create,
-                    DebugLevel.Release,
+                    DebugLevel.INFO,
                     $"Создание новых пользователей путем импорта из файла",
                     ex);
                 throw;

@@ -88,7 +88,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Edit, DebugLevel.Critical, "Обновление ролей пользователей", ex, userName);
+                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Update, DebugLevel.FATAL, "Обновление ролей пользователей", ex, userName);
                 throw;
             }
         }
@@ -184,7 +184,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Edit, DebugLevel.Critical, "Обновление пользовательского билета проверки подлинности", ex);
+                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Update, DebugLevel.FATAL, "Обновление пользовательского билета проверки подлинности", ex);
                 throw;
             }
         }
@@ -213,7 +213,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Edit, DebugLevel.Critical, "Обновление пользовательского билета проверки подлинности", ex);
+                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Update, DebugLevel.FATAL, "Обновление пользовательского билета проверки подлинности", ex);
                 throw;
             }
         }
@@ -243,7 +243,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Read, DebugLevel.Critical, "Получение пользовательского билета проверки подлинности", ex);
+                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Read, DebugLevel.FATAL, "Получение пользовательского билета проверки подлинности", ex);
                 throw;
             }
         }
@@ -309,7 +309,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Edit, DebugLevel.Critical, "Завершение активных сессий", ex, userName);
+                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Update, DebugLevel.FATAL, "Завершение активных сессий", ex, userName);
                 throw;
             }
         }
@@ -363,7 +363,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Read, DebugLevel.Critical, "Вход пользователя в систему " + login, ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Read, DebugLevel.FATAL, "Вход пользователя в систему " + login, ex);
                 throw;
             }
         }
@@ -503,7 +503,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Edit, DebugLevel.Critical, "Выход пользователя из системы", ex);
+                await this._repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Client, OperationType.Update, DebugLevel.FATAL, "Выход пользователя из системы", ex);
                 throw;
             }
         }

@@ -205,7 +205,7 @@ namespace WE.Services
                 {
                     await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId, exp);
                 } 
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Server, OperationType.Edit, DebugLevel.Critical, "Синхронизация справочника пользователей с корпоративными данными", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Server, OperationType.Update, DebugLevel.FATAL, "Синхронизация справочника пользователей с корпоративными данными", exp);
                 throw;
             }
         }

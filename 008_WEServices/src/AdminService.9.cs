@@ -113,8 +113,8 @@ namespace WE.Services
                 // The failure is logged and then rethrown, so the caller still receives the
                 // exception.
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api,
-                     OperationType.Fail,
-                     DebugLevel.Error,
+                     OperationType.Other,
+                     DebugLevel.ERROR,
                      "Получение записей автозавершения при поиске участников, не входящих в программу аттестации",
                      ex);
                 throw;
@@ -151,8 +151,8 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Api,
-                     OperationType.Fail,
-                     DebugLevel.Error,
+                     OperationType.Other,
+                     DebugLevel.ERROR,
                      "Получение списка участников, не входящих в программу аттестации",
                      ex);
                 throw;

@@ -72,7 +72,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                 , $"Проверка прав пользователя на редактирование структурной единицы {id}"
                 , exp, userName);
 
@@ -109,7 +109,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                  , "Получение структурной единицы со статусом «Доступ к системным данным»"
                  , exp);
 
@@ -129,7 +129,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                 , "Получение списка структурных единиц"
                 , exp);
 
@@ -150,7 +150,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                  , "Получение списка областей данных"
                  , exp);
 
@@ -174,7 +174,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                  , $"Получение структурной единицы {id}"
                  , exp);
 
@@ -236,7 +236,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Delete, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Delete, DebugLevel.ERROR
                  , "Удаление структурной единицы"
                  , exp, userName);
 
@@ -279,7 +279,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Insert, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Create, DebugLevel.ERROR
                  , "Создание структурной единицы"
                  , exp, userName);
 
@@ -338,7 +338,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Update, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Update, DebugLevel.ERROR
                  , $"Обновление структурной единицы  {data?.Id}"
                  , exp, userName);
 
@@ -356,7 +356,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                  , "Получение следующего номера структурной единицы"
                  , exp);
 
@@ -379,7 +379,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                 SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                 SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                  , "Экспорт справочника структурных единиц", exp);
 
             throw;
@@ -481,7 +481,7 @@ internal sealed partial class AdminService : IAdminService
                 await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId, exp);
 
             await _repositoryManager.SystemLogRepository.AddAsync(
-                SubSystemType.SSYS, OperationType.Update, DebugLevel.Error
+                SubSystemType.SSYS, OperationType.Update, DebugLevel.ERROR
                 , "Синхронизация справочника структурных единиц с корпоративными данными"
                 , exp);
 
@@ -501,7 +501,7 @@ internal sealed partial class AdminService : IAdminService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                SubSystemType.SSYS, OperationType.Select, DebugLevel.Error
+                SubSystemType.SSYS, OperationType.Read, DebugLevel.ERROR
                 , "Получение списка подразделений"
                 , exp);
 

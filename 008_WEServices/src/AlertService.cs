@@ -178,7 +178,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.ERROR,
                                         "Получение списка шаблонов оповещений",
                                         exc).ConfigureAwait(false);
                 throw;
@@ -238,7 +238,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.ERROR,
                                         "Получение записей автозавершения при поиске шаблонов оповещений",
                                         exc).ConfigureAwait(false);
                 throw;
@@ -258,7 +258,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.ERROR,
                                         $"Получение шаблона оповещения {id}",
                                         exc).ConfigureAwait(false);
                 throw;
@@ -296,7 +296,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Update, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Update, DebugLevel.ERROR,
                                         $"Обновление шаблона оповещения {alertTemplate?.Id}",
                                         exc, userName).ConfigureAwait(false);
                 throw;
@@ -316,7 +316,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.ERROR,
                                                 "Получение количества непрочитанных оповещений пользователя",
                                                 exc, curUserName);
                 throw;
@@ -341,7 +341,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.ERROR,
                                                     "Получение непрочитанных оповещений пользователя",
                                                     exc, curUserName).ConfigureAwait(false);
                 throw;
@@ -356,7 +356,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Update, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Update, DebugLevel.ERROR,
                                                 "Прочтение оповещений пользователем",
                                                 exc, curUserName);
                 throw;
@@ -524,7 +524,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.ERROR,
                                     "Получение списка оповещений пользователя " + curUserName,
                                     exc).ConfigureAwait(false);
                 throw;
@@ -605,7 +605,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Read, DebugLevel.ERROR,
                                         "Получение записей автозавершения при поиске оповещений пользователя",
                                         exc).ConfigureAwait(false);
                 throw;
@@ -671,7 +671,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.ERROR,
                                     "Получение списка оповещений пользователя " + curUserName,
                                     exc).ConfigureAwait(false);
                 throw;
@@ -689,7 +689,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Delete, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Delete, DebugLevel.ERROR,
                                         "Удаление оповещений пользователя",
                                         exc, userName);
                 throw;
@@ -704,7 +704,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Delete, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Reference, OperationType.Delete, DebugLevel.ERROR,
                                         "Очистка оповещений пользователя",
                                         exc).ConfigureAwait(false);
                 throw;
@@ -833,7 +833,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении учётной записи пользователя",
                                         exc, curUserName);
                 throw;
@@ -877,7 +877,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Delete, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Delete, DebugLevel.ERROR,
                                         "Создание оповещения об удалении учётной записи пользователя",
                                         exc, curUserName);
                 throw;
@@ -918,7 +918,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении раздела электронной библиотеки",
                                         exc, curUserName);
                 throw;
@@ -972,7 +972,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении документа электронной библиотеки",
                                         exc, curUserName);
                 throw;
@@ -1020,7 +1020,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении файла документа электронной библиотеки",
                                         exc, curUserName);
                 throw;
@@ -1071,7 +1071,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении документа электронной библиотеки",
                                         exc, curUserName);
                 throw;
@@ -1156,7 +1156,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения о необходимости проверки тестовых заданий документа",
                                         exc, curUserName);
                 throw;
@@ -1196,7 +1196,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении задания типа «Последовательность»",
                                         exc, curUserName);
                 throw;
@@ -1236,7 +1236,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении задания типа «Расчёт»",
                                         exc, curUserName);
                 throw;
@@ -1276,7 +1276,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении тренировки",
                                         exc, curUserName);
                 throw;
@@ -1315,7 +1315,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении учебного модуля ",
                                         exc, curUserName);
                 throw;
@@ -1356,7 +1356,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении учебного курса",
                                         exc, curUserName);
                 throw;
@@ -1430,7 +1430,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения о необходимости проверки тестовых заданий учебных курсов",
                                         exc, curUserName);
                 throw;
@@ -1462,7 +1462,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении регламента контроля",
                                         exc, curUserName);
                 throw;
@@ -1535,7 +1535,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения об обновлении участников программы аттестации",
                                         exc, curUserName);
                 throw;
@@ -1596,7 +1596,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения участников программы аттестации о начале/окончании занятий",
                                         exc, curUserName);
                 throw;
@@ -1663,7 +1663,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Create, DebugLevel.ERROR,
                                         "Создание оповещения участников программы аттестации об окончании занятий",
                                         exc).ConfigureAwait(false);
                 throw;
@@ -1692,7 +1692,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Read, DebugLevel.ERROR,
                                         "Получение подписок пользователя " + curUserName,
                                         exc).ConfigureAwait(false);
                 throw;
@@ -1731,7 +1731,7 @@ namespace WE.Services
             }
             catch (Exception exc)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Update, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Subscribers, OperationType.Update, DebugLevel.ERROR,
                                         "Обновление подписок пользователя " + curUserName,
                                         exc).ConfigureAwait(false);
                 throw;

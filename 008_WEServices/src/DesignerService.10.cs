@@ -205,7 +205,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, 
-                DebugLevel.Error, "Получение списка последовательностей заданий", ex);
+                DebugLevel.ERROR, "Получение списка последовательностей заданий", ex);
             throw;
         }
     }
@@ -272,7 +272,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex) {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, 
-                DebugLevel.Error, "Получение записей автозавершения при поиске заданий типа «Последовательность»", ex);
+                DebugLevel.ERROR, "Получение записей автозавершения при поиске заданий типа «Последовательность»", ex);
             throw;
         }
     }
@@ -297,7 +297,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, 
-                DebugLevel.Error, $"Получение задания типа «Последовательность» {id}", ex);
+                DebugLevel.ERROR, $"Получение задания типа «Последовательность» {id}", ex);
             throw;
         }
     }
@@ -353,7 +353,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Delete, 
-                DebugLevel.Error, "Удаление последовательностей заданий", ex, userName);
+                DebugLevel.ERROR, "Удаление последовательностей заданий", ex, userName);
             throw;
         }
     }
@@ -406,7 +406,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Create, 
-                DebugLevel.Error, "Создание задания типа «Последовательность»", ex, userName);
+                DebugLevel.ERROR, "Создание задания типа «Последовательность»", ex, userName);
             throw;
         }
     }
@@ -459,7 +459,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Update, 
-                DebugLevel.Error, $"Обновление задания типа «Последовательность» {sequence?.Id}", ex, userName);
+                DebugLevel.ERROR, $"Обновление задания типа «Последовательность» {sequence?.Id}", ex, userName);
             throw;
         }
     }
@@ -479,7 +479,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, 
-                DebugLevel.Error, "Получение следующего номера задания типа «Последовательность»", ex);
+                DebugLevel.ERROR, "Получение следующего номера задания типа «Последовательность»", ex);
             throw;
         }
     }
@@ -518,7 +518,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // логирование исключения в БД
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, 
-                DebugLevel.Error, "Экспорт справочника заданий типа «Последовательность»", ex);
+                DebugLevel.ERROR, "Экспорт справочника заданий типа «Последовательность»", ex);
             throw;
         }
     }

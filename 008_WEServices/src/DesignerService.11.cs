@@ -156,7 +156,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Information, DebugLevel.Error, "Получение списка вариантов задания типа «Последовательность»", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, "Получение списка вариантов задания типа «Последовательность»", ex);
                 throw;
             }
         }
@@ -207,7 +207,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Information, DebugLevel.Error, "Получение записей автозавершения при поиске вариантов задания типа «Последовательность»", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, "Получение записей автозавершения при поиске вариантов задания типа «Последовательность»", ex);
                 throw;
             }
         }
@@ -230,7 +230,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Information, DebugLevel.Error, $"Получение варианта задания типа «Последовательность» {id}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, $"Получение варианта задания типа «Последовательность» {id}", ex);
                 throw;
             }
         }
@@ -291,7 +291,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.Error, "Удаление вариантов задания типа «Последовательность»", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.ERROR, "Удаление вариантов задания типа «Последовательность»", ex, userName);
                 throw;
             }
         }
@@ -366,7 +366,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Add, DebugLevel.Error, "Создание нового варианта задания типа «Последовательность»", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Create, DebugLevel.ERROR, "Создание нового варианта задания типа «Последовательность»", ex, userName);
                 throw;
             }
         }
@@ -443,7 +443,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 // The null-conditional is needed because option may be null when validation fails.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Update, DebugLevel.Error, $"Обновление варианта задания типа «Последовательность» {option?.Id}", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Update, DebugLevel.ERROR, $"Обновление варианта задания типа «Последовательность» {option?.Id}", ex, userName);
                 throw;
             }
         }
@@ -461,7 +461,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Information, DebugLevel.Error, "Получение следующего номера варианта задания типа «Последовательность»", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, "Получение следующего номера варианта задания типа «Последовательность»", ex);
                 throw;
             }
         }
@@ -486,7 +486,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Information, DebugLevel.Error, "Экспорт справочника вариантов задания типа «Последовательность»", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, "Экспорт справочника вариантов задания типа «Последовательность»", ex);
                 throw;
             }
         }

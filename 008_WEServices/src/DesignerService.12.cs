@@ -109,7 +109,7 @@ namespace WE.Services
                 // The failure is logged with the login and then rethrown as is, so the caller
                 // still receives the original exception and stack.
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.RemoteAccess,
-                    OperationType.Add, DebugLevel.Light, "Создание копии варианта задания типа «Последовательность»", error, currentUserLogin);
+                    OperationType.Create, DebugLevel.TRACE, "Создание копии варианта задания типа «Последовательность»", error, currentUserLogin);
                 throw;                
             }
         }
@@ -154,7 +154,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.RemoteAccess,
-                    OperationType.Edit, DebugLevel.Light, "Удаление файлов вариантов задания типа «Последовательность»", error, currentUserLogin);
+                    OperationType.Update, DebugLevel.TRACE, "Удаление файлов вариантов задания типа «Последовательность»", error, currentUserLogin);
                 throw;
             }
         }
@@ -174,7 +174,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.RemoteAccess,
-                    OperationType.Read, DebugLevel.Light, "Получение файла варианта задания типа «Последовательность»", error);
+                    OperationType.Read, DebugLevel.TRACE, "Получение файла варианта задания типа «Последовательность»", error);
                 throw;                
             }
         }
@@ -196,7 +196,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.RemoteAccess,
-                    OperationType.Read, DebugLevel.Light, "Получение списка тестовых заданий последовательности", error);
+                    OperationType.Read, DebugLevel.TRACE, "Получение списка тестовых заданий последовательности", error);
                 throw;
             }
         }
@@ -333,7 +333,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.RemoteAccess,
-                    OperationType.Read, DebugLevel.Light, "Получение списка тестовых заданий последовательности", error);
+                    OperationType.Read, DebugLevel.TRACE, "Получение списка тестовых заданий последовательности", error);
                 throw;
             }
         }
@@ -395,7 +395,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.RemoteAccess,
-                    OperationType.Read, DebugLevel.Light, "Получение записей автозавершения при поиске тестовых заданий последовательности", error);
+                    OperationType.Read, DebugLevel.TRACE, "Получение записей автозавершения при поиске тестовых заданий последовательности", error);
                 throw;
             }
         }
@@ -414,7 +414,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.RemoteAccess,
-                    OperationType.Read, DebugLevel.Light, $"Получение тестового задания последовательности {id}", error);
+                    OperationType.Read, DebugLevel.TRACE, $"Получение тестового задания последовательности {id}", error);
                 throw;
             }
         }

@@ -46,7 +46,7 @@ namespace WE.Services
                 // Every failure is logged and then rethrown unchanged, so callers still see the
                 // original exception.
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Get, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Read, DebugLevel.ERROR
                     , "Получение списка ответов тестового задания последовательности", ex);
                 throw;
             }
@@ -70,7 +70,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Get, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Read, DebugLevel.ERROR
                     , $"Получение ответа тестового задания последовательности {id}", ex);
                 throw;
             }
@@ -154,7 +154,7 @@ namespace WE.Services
                 // The user name is logged with the error so that failed saves can be traced to the
                 // caller.
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Save, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Update, DebugLevel.ERROR
                     , "Создание ответа тестового задания последовательности", ex, userName);
                 throw;
             }
@@ -229,7 +229,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Edit, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Update, DebugLevel.ERROR
                     , "Обновление ответа тестового задания последовательности", ex, userName);
                 throw;
             }
@@ -298,7 +298,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Delete, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Delete, DebugLevel.ERROR
                     , "Удаление ответов тестового задания последовательности", ex, userName);
                 throw;
             }
@@ -316,7 +316,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Get, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Read, DebugLevel.ERROR
                     , "Получение следующего номера ответа тестового задания последовательности", ex);
                 throw;
             }
@@ -378,7 +378,7 @@ namespace WE.Services
             {
                 // Same log-then-rethrow rule as the other methods.
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Get, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Read, DebugLevel.ERROR
                     , "Получение списка ответов графа последовательности", ex);
                 throw;
             }
@@ -448,7 +448,7 @@ namespace WE.Services
             {
                 // The operation is logged as Other, apart from Save and Delete.
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Administration, OperationType.Other, DebugLevel.Error
+                    SubSystemType.Administration, OperationType.Other, DebugLevel.ERROR
                     , "Добавление в граф новых ответов", ex, userName);
                 throw;
             }

@@ -72,7 +72,7 @@ namespace WE.Services
             } 
             catch (System.Exception e)
             {                
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Delete, DebugLevel.Error, "Удаление ответов тестового задания последовательности", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Delete, DebugLevel.ERROR, "Удаление ответов тестового задания последовательности", e, userName);
                 throw;
             }
         }
@@ -131,7 +131,7 @@ namespace WE.Services
             } 
             catch (System.Exception e)
             {                
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Modification, DebugLevel.Error, "Обновление графа последовательности", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Update, DebugLevel.ERROR, "Обновление графа последовательности", e, userName);
                 throw;
             }            
         }
@@ -302,7 +302,7 @@ namespace WE.Services
             } 
             catch (System.Exception e)
             {                
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Select, DebugLevel.Error, "Получение списка программируемых задач", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Read, DebugLevel.ERROR, "Получение списка программируемых задач", e);
                 throw;
             }
         }
@@ -358,7 +358,7 @@ namespace WE.Services
             } 
             catch (System.Exception e)
             {                
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Select, DebugLevel.Error, "Получение записей автозавершения при поиске программируемых задач", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Read, DebugLevel.ERROR, "Получение записей автозавершения при поиске программируемых задач", e);
                 throw;
             }
         }
@@ -378,7 +378,7 @@ namespace WE.Services
             } 
             catch (System.Exception e)
             {               
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Select, DebugLevel.Error, $"Получение задания типа «Расчёт» {id}", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Read, DebugLevel.ERROR, $"Получение задания типа «Расчёт» {id}", e);
                 throw;
             }
         }
@@ -398,7 +398,7 @@ namespace WE.Services
             } 
             catch (System.Exception e)
             {               
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Select, DebugLevel.Error, $"Получение задания типа «Расчёт» {id}", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.General, OperationType.Read, DebugLevel.ERROR, $"Получение задания типа «Расчёт» {id}", e);
                 throw;
             }
         }

@@ -99,7 +99,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Delete, DebugLevel.Error,
+                OperationType.Delete, DebugLevel.ERROR,
                 "Удаление заданий типа «Расчёт»", ex, userName);
             // A bare throw keeps the original stack trace after the error has been logged.
             throw;
@@ -181,7 +181,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Add, DebugLevel.Error,
+                OperationType.Create, DebugLevel.ERROR,
                 "Создание нового задания типа «Расчёт»", ex, userName);
             throw;
         }
@@ -265,7 +265,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Update, DebugLevel.Error,
+                OperationType.Update, DebugLevel.ERROR,
                 $"Обновление задания типа «Расчёт» {data?.Id}", ex, userName);
             throw;
         }
@@ -331,7 +331,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Update, DebugLevel.Error,
+                OperationType.Update, DebugLevel.ERROR,
                 $"Обновление алгоритма задания типа «Расчёт» {id}", ex, userName);
             throw;
         }
@@ -351,7 +351,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Get, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение следующего номера задания типа «Расчёт»", ex);
             throw;
         }
@@ -404,7 +404,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Get, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Экспорт справочника заданий типа «Расчёт»", ex);
             throw;
         }
@@ -463,7 +463,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Get, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Экспорт алгоритма задания типа «Расчёт»", ex);
             throw;
         }
@@ -655,7 +655,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Get, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение списка вариантов задания типа «Расчёт»", ex);
             throw;
         }
@@ -736,7 +736,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Get, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске вариантов задания типа «Расчёт»", ex);
             throw;
         }

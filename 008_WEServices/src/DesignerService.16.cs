@@ -31,7 +31,7 @@ namespace WE.Services
             {
                 // Each failure is logged with its subsystem, operation and subject and then
                 // rethrown, so callers still get the original exception.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.Error /* Ошибка */, $"Получение варианта задания типа «Расчёт» {id}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.ERROR /* Ошибка */, $"Получение варианта задания типа «Расчёт» {id}", ex);
                 throw;
             }
         }
@@ -74,7 +74,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Delete, DebugLevel.Error /* Ошибка */, "Удаление вариантов задания типа «Расчёт»", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Delete, DebugLevel.ERROR /* Ошибка */, "Удаление вариантов задания типа «Расчёт»", ex, userName);
                 throw;
             }
         }
@@ -132,7 +132,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Create, DebugLevel.Error /* Ошибка */, "Создание нового варианта задания типа «Расчёт»", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Create, DebugLevel.ERROR /* Ошибка */, "Создание нового варианта задания типа «Расчёт»", ex, userName);
                 throw;
             }
         }
@@ -199,7 +199,7 @@ namespace WE.Services
             {
                 // The option may be null here when the null check above fails, hence the
                 // null-conditional key.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Update, DebugLevel.Error /* Ошибка */, $"Обновление варианта задания типа «Расчёт» {option?.Id}", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Update, DebugLevel.ERROR /* Ошибка */, $"Обновление варианта задания типа «Расчёт» {option?.Id}", ex, userName);
                 throw;
             }
         }
@@ -213,7 +213,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.Error /* Ошибка */, "Получение следующего номера варианта задания типа «Расчёт»", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.ERROR /* Ошибка */, "Получение следующего номера варианта задания типа «Расчёт»", ex);
                 throw;
             }
         }
@@ -236,7 +236,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.Error /* Ошибка */, "Экспорт справочника вариантов задания типа «Расчёт»", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.ERROR /* Ошибка */, "Экспорт справочника вариантов задания типа «Расчёт»", ex);
                 throw;
             }
         }
@@ -309,7 +309,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Copy, DebugLevel.Error /* Ошибка */, "Создание копии варианта задания типа «Расчёт»", ex, currentUserLogin);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Copy, DebugLevel.ERROR /* Ошибка */, "Создание копии варианта задания типа «Расчёт»", ex, currentUserLogin);
                 throw;
             }
         }
@@ -354,7 +354,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Delete, DebugLevel.Error /* Ошибка */, "Удаление файлов вариантов задания типа «Расчёт»", ex, currentUserLogin);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Delete, DebugLevel.ERROR /* Ошибка */, "Удаление файлов вариантов задания типа «Расчёт»", ex, currentUserLogin);
                 throw;
             }
         }
@@ -374,7 +374,7 @@ namespace WE.Services
                 // The returned task is neither awaited nor observed, so the log write may still be
                 // running when the exception is rethrown, and a failure of the log write itself is
                 // never seen by the caller.
-                _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.Error /* Ошибка */, "Получение файла варианта задания типа «Расчёт»", ex);
+                _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer /* Конструктор */, OperationType.Read, DebugLevel.ERROR /* Ошибка */, "Получение файла варианта задания типа «Расчёт»", ex);
                 throw;
             }
         }

@@ -86,7 +86,7 @@ namespace WE.Services
             {
                 // The log entry is written with the user login and the exception is rethrown
                 // unchanged, so callers still get the original error.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Copy, DebugLevel.Error, "Создание копии переменной варианта задания типа «Расчёт»", ex, currentUserLogin);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Copy, DebugLevel.ERROR, "Создание копии переменной варианта задания типа «Расчёт»", ex, currentUserLogin);
                 throw;
             }
         }
@@ -319,7 +319,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Select, DebugLevel.Error, "Получение списка тренировок", ex, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, "Получение списка тренировок", ex, null);
                 throw;
             }
         }
@@ -377,7 +377,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Select, DebugLevel.Error, "Получение записей автозавершения при поиске тренировок", ex, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, "Получение записей автозавершения при поиске тренировок", ex, null);
                 throw;
             }
         }
@@ -398,7 +398,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Select, DebugLevel.Error, $"Получение тренировки {id}", ex, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, $"Получение тренировки {id}", ex, null);
                 throw;
             }
         }
@@ -459,7 +459,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.Error, "Удаление заданий типа «Тренировка»", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.ERROR, "Удаление заданий типа «Тренировка»", ex, userName);
                 throw;
             }
         }
@@ -505,7 +505,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Insert, DebugLevel.Error, "Создание нового задания типа «Тренировка»", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Create, DebugLevel.ERROR, "Создание нового задания типа «Тренировка»", ex, userName);
                 throw;
             }
         }

@@ -60,7 +60,7 @@ internal sealed partial class DesignerService : IDesignerService
             // The failure is logged with the user and the key when known, then rethrown with its
             // stack trace unchanged for the caller.
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Update, DebugLevel.Error, $"Обновление задания типа «Тренировка» {training?.Id}", e,
+                OperationType.Update, DebugLevel.ERROR, $"Обновление задания типа «Тренировка» {training?.Id}", e,
                 userName);
             throw;
         }
@@ -76,7 +76,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception e)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService, OperationType.Read,
-                DebugLevel.Error, "Получение следующего номера тренировки", e);
+                DebugLevel.ERROR, "Получение следующего номера тренировки", e);
             throw;
         }
     }
@@ -106,7 +106,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception e)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService, OperationType.Read,
-                DebugLevel.Error, "Экспорт справочника заданий типа «Тренировка»", e);
+                DebugLevel.ERROR, "Экспорт справочника заданий типа «Тренировка»", e);
             throw;
         }
     }
@@ -297,7 +297,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception e)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService, OperationType.Read,
-                DebugLevel.Error, "Получение списка вариантов тренировки", e);
+                DebugLevel.ERROR, "Получение списка вариантов тренировки", e);
             throw;
         }
     }
@@ -354,7 +354,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception e)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService, OperationType.Read,
-                DebugLevel.Error, "Получение записей автозавершения при поиске вариантов тренировки", e);
+                DebugLevel.ERROR, "Получение записей автозавершения при поиске вариантов тренировки", e);
             throw;
         }
     }
@@ -375,7 +375,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception e)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService, OperationType.Read,
-                DebugLevel.Error, $"Получение варианта тренировки {id}", e);
+                DebugLevel.ERROR, $"Получение варианта тренировки {id}", e);
             throw;
         }
     }
@@ -442,7 +442,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception e)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                OperationType.Delete, DebugLevel.Error, $"Удаление вариантов задания типа «Тренировка»", e,
+                OperationType.Delete, DebugLevel.ERROR, $"Удаление вариантов задания типа «Тренировка»", e,
                 userName);
             throw;
         }
@@ -518,8 +518,8 @@ internal sealed partial class DesignerService : IDesignerService
         }
         catch (Exception e)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService, OperationType.Add,
-                DebugLevel.Error, "Создание нового варианта задания типа «Тренировка»", e,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService, OperationType.Create,
+                DebugLevel.ERROR, "Создание нового варианта задания типа «Тренировка»", e,
                 userName);
             throw;
         }

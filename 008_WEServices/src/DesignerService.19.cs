@@ -84,7 +84,7 @@ namespace WE.Services
             {
                 // The operation is logged with the option key and the user before the exception is
                 // rethrown unchanged, so the caller still sees the original error.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Edit, DebugLevel.Detailed, $"Обновление варианта задания типа «Тренировка» {option?.Id}", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Update, DebugLevel.DEBUG, $"Обновление варианта задания типа «Тренировка» {option?.Id}", e, userName);
                 throw;
             }
         }
@@ -97,7 +97,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.View, DebugLevel.Detailed, "Получение следующего номера варианта тренировки", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.DEBUG, "Получение следующего номера варианта тренировки", e);
                 throw;
             }
         }
@@ -172,7 +172,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Save, DebugLevel.Detailed, "Создание копии варианта тренировки", e, currentUserLogin);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Update, DebugLevel.DEBUG, "Создание копии варианта тренировки", e, currentUserLogin);
                 throw;
             }
         }
@@ -219,7 +219,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.Detailed, "Удаление файлов вариантов тренировки", e, currentUserLogin);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.DEBUG, "Удаление файлов вариантов тренировки", e, currentUserLogin);
                 throw;
             }
         }
@@ -239,7 +239,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.View, DebugLevel.Detailed, "Экспорт справочника вариантов тренировки", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.DEBUG, "Экспорт справочника вариантов тренировки", e);
                 throw;
             }
         }
@@ -257,7 +257,7 @@ namespace WE.Services
             {
                 // The log call is not awaited in this synchronous method, so the exception is
                 // rethrown without waiting for the log record to be written.
-                _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.View, DebugLevel.Detailed, "Получение файла варианта тренировки", e);
+                _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.DEBUG, "Получение файла варианта тренировки", e);
                 throw;
             }
         }
@@ -366,7 +366,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.View, DebugLevel.Detailed, "Получение списка обобщённых операции", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.DEBUG, "Получение списка обобщённых операции", e);
                 throw;
             }
         }
@@ -406,7 +406,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.View, DebugLevel.Detailed, "Получение записей автозавершения при поиске обобщённых операции", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.DEBUG, "Получение записей автозавершения при поиске обобщённых операции", e);
                 throw;
             }
         }
@@ -422,7 +422,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.View, DebugLevel.Detailed, $"Получение обобщённой операции {id}", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.DEBUG, $"Получение обобщённой операции {id}", e);
                 throw;
             }
         }

@@ -59,7 +59,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Read,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Получение дерева разделов электронной библиотеки",
 																	  exception: ex);
 				// The error is logged first and then rethrown with "throw;" so the caller still
@@ -95,7 +95,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Read,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Получение дерева общедоступных разделов электронной библиотеки",
 																	  exception: ex);
 				throw;
@@ -123,7 +123,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Read,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: $"Получение раздела электронной библиотеки {id}",
 																	  exception: ex);
 				throw;
@@ -180,7 +180,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Delete,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Удаление раздела электронной библиотеки",
 																	  exception: ex,
 																	  userName: userName);
@@ -241,7 +241,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Create,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Создание раздела электронной библиотеки",
 																	  exception: ex,
 																	  userName: userName);
@@ -304,7 +304,7 @@ namespace WE.Services
 				// null-conditional Id in the message.
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Update,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: $"Обновление раздела электронной библиотеки {section?.Id}",
 																	  exception: ex,
 																	  userName: userName);
@@ -328,7 +328,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Read,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Получение следующего номера раздела электронной библиотеки",
 																	  exception: ex);
 				throw;
@@ -360,7 +360,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Read,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Экспорт справочника разделов электронной библиотеки",
 																	  exception: ex);
 				throw;
@@ -391,7 +391,7 @@ namespace WE.Services
 			{
 				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
 																	  operationType: OperationType.Read,
-																	  debugLevel: DebugLevel.Error,
+																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Отчёт по структуре и составу электронной библиотеки",
 																	  exception: ex);
 				throw;

@@ -77,7 +77,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Delete, DebugLevel.Critical, "Удаление обобщённых операций задания типа «Тренировка»", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Delete, DebugLevel.FATAL, "Удаление обобщённых операций задания типа «Тренировка»", e, userName);
                 throw;
             }
         }
@@ -120,7 +120,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Add, DebugLevel.Critical, "Создание новой обобщённой операции задания типа «Тренировка»", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Create, DebugLevel.FATAL, "Создание новой обобщённой операции задания типа «Тренировка»", e, userName);
                 throw;
             }
         }
@@ -166,7 +166,7 @@ namespace WE.Services
             {
                 // The null-conditional is needed because the failure may be that elem itself is
                 // null.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Update, DebugLevel.Critical, $"Обновление обобщённой операции задания типа «Тренировка» {elem?.Id}", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Update, DebugLevel.FATAL, $"Обновление обобщённой операции задания типа «Тренировка» {elem?.Id}", e, userName);
                 throw;
             }
         }
@@ -199,7 +199,7 @@ namespace WE.Services
             catch (Exception e)
             {
                 // The report has no user, so the log entry is written without a user name.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Report, DebugLevel.Critical, "Экспорт обобщённых операции тренировки", e, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Read, DebugLevel.FATAL, "Экспорт обобщённых операции тренировки", e, null);
                 throw;
             }
         }
@@ -240,7 +240,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Copy, DebugLevel.Critical, "Создание копии обобщённой операции задания типа «Тренировка»", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Copy, DebugLevel.FATAL, "Создание копии обобщённой операции задания типа «Тренировка»", e, userName);
                 throw;
             }
         }
@@ -319,7 +319,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Report, DebugLevel.Critical, $"Получение схемы тренировки {trainingId}", e, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Read, DebugLevel.FATAL, $"Получение схемы тренировки {trainingId}", e, null);
                 throw;
             }
         }
@@ -430,7 +430,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Update, DebugLevel.Critical, $"Обновление схемы для задания типа «Тренировка» {trainingid}", e, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Main, OperationType.Update, DebugLevel.FATAL, $"Обновление схемы для задания типа «Тренировка» {trainingid}", e, userName);
                 throw;
             }
         }

@@ -114,8 +114,8 @@ namespace WE.Services
             {
                 // The error is logged and then rethrown unchanged, so callers still receive the
                 // original exception.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Reading,
-                    DebugLevel.Error, "Получение элементов графа сценария тренировки", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Read,
+                    DebugLevel.ERROR, "Получение элементов графа сценария тренировки", ex);
                 throw;
             }
         }
@@ -150,8 +150,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Deleting,
-                    DebugLevel.Error, "Удаление элементов из графа выполнения варианта", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Delete,
+                    DebugLevel.ERROR, "Удаление элементов из графа выполнения варианта", ex, userName);
                 throw;
             }
         }
@@ -211,8 +211,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Saving,
-                    DebugLevel.Error, $"Обновление параметров графа выполнения варианта задания типа «Тренировка» {id}", ex, currentUserLogin);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Update,
+                    DebugLevel.ERROR, $"Обновление параметров графа выполнения варианта задания типа «Тренировка» {id}", ex, currentUserLogin);
                 throw;
             }
         }
@@ -240,8 +240,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Reading,
-                    DebugLevel.Error, "Экспорт графа сценария варианта задания типа «Тренировка»", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Read,
+                    DebugLevel.ERROR, "Экспорт графа сценария варианта задания типа «Тренировка»", ex);
                 throw;
             }
         }
@@ -308,8 +308,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Saving,
-                    DebugLevel.Error, $"Обновление начального состояния схемы для варианта задания типа «Тренировка» {trainingid}", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Update,
+                    DebugLevel.ERROR, $"Обновление начального состояния схемы для варианта задания типа «Тренировка» {trainingid}", ex, userName);
                 throw;
             }
         }
@@ -343,8 +343,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Appointment,
-                    DebugLevel.Error, "Добавление новой операции в граф выполнения варианта задания типа «Тренировка»", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Update,
+                    DebugLevel.ERROR, "Добавление новой операции в граф выполнения варианта задания типа «Тренировка»", ex, userName);
                 throw;
             }
         }
@@ -361,8 +361,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Reading,
-                    DebugLevel.Error, $"Получение следующего номера операции в сценарии {trainingOptionId}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Read,
+                    DebugLevel.ERROR, $"Получение следующего номера операции в сценарии {trainingOptionId}", ex);
                 throw;
             }
         }
@@ -383,8 +383,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Reading,
-                    DebugLevel.Error, $"Получение списка учебных модулей", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Read,
+                    DebugLevel.ERROR, $"Получение списка учебных модулей", ex);
                 throw;
             }
         }
@@ -405,8 +405,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Reading,
-                    DebugLevel.Error, $"Получение записей для автозаполнения наименования учебного модуля", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Read,
+                    DebugLevel.ERROR, $"Получение записей для автозаполнения наименования учебного модуля", ex, userName);
                 throw;
             }
         }

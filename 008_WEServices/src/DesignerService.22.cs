@@ -252,7 +252,7 @@ internal sealed partial class DesignerService : IDesignerService
         }
         catch(Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Select, DebugLevel.Info,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.INFO,
                 "Получение списка учебных модулей", ex);
             throw;
         }
@@ -271,7 +271,7 @@ internal sealed partial class DesignerService : IDesignerService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Select, DebugLevel.Info,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.INFO,
                 $"Получение учебного модуля {id}", ex);
             throw;
         }
@@ -314,7 +314,7 @@ internal sealed partial class DesignerService : IDesignerService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.Info,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.INFO,
                 "Удаление учебных модулей", ex, userName);
             throw;
         }
@@ -377,7 +377,7 @@ internal sealed partial class DesignerService : IDesignerService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Insert, DebugLevel.Info,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Create, DebugLevel.INFO,
                 "Создание нового учебного модуля", ex, userName);
             throw;
         }
@@ -477,7 +477,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // module may be null here, because the null check above throws into this handler, so
             // the id is read with ?.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Update, DebugLevel.Info,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Update, DebugLevel.INFO,
                 $"Обновление учебного модуля {module?.Id}", ex, userName);
             throw;
         }
@@ -492,7 +492,7 @@ internal sealed partial class DesignerService : IDesignerService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Select, DebugLevel.Info,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.INFO,
                 "Получение следующего номера учебного модуля", ex);
             throw;
         }
@@ -519,7 +519,7 @@ internal sealed partial class DesignerService : IDesignerService
         }
         catch(Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Select, DebugLevel.Info,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.INFO,
                 "Экспорт справочника учебных модулей", ex);
             throw;
         }

@@ -300,7 +300,7 @@ namespace WE.Services
                 // The failure is logged with Info level before it is passed on. If the logging
                 // itself throws, that exception replaces the original one.
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Back_Office, OperationType.Select, DebugLevel.Info,
+                    SubSystemType.Back_Office, OperationType.Read, DebugLevel.INFO,
                     "Получение записей автозавершения при поиске компонентов, включенных в модуль", ex, null);
 
                 // A bare throw passes on the original exception with its stack trace intact.

@@ -96,7 +96,7 @@ namespace WE.Services
 			{
 				// Every failure, including validation and rights failures, is written to the
 				// system log with the user name and then rethrown unchanged to the caller.
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Delete, DebugLevel.Error, "Исключение компонентов из модуля", ex, userName);
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Delete, DebugLevel.ERROR, "Исключение компонентов из модуля", ex, userName);
 				throw;
 			}
 		}
@@ -170,7 +170,7 @@ namespace WE.Services
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Export, DebugLevel.Error, "Экспорт компонентов модуля", ex, null);
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Read, DebugLevel.ERROR, "Экспорт компонентов модуля", ex, null);
 				throw;
 			}
 		}
@@ -203,7 +203,7 @@ namespace WE.Services
 			catch (Exception ex)
 			{
 				// Logged without a user name, unlike the delete path.
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Export, DebugLevel.Error, "Получение списка компонентов не включенных в модуль", ex, null);
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Read, DebugLevel.ERROR, "Получение списка компонентов не включенных в модуль", ex, null);
 				throw;
 			}
 		}
@@ -317,7 +317,7 @@ namespace WE.Services
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Export, DebugLevel.Error, "Получение записей автозавершения при поиске компонентов, не включенных в модуль", ex, null);
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Desser, OperationType.Read, DebugLevel.ERROR, "Получение записей автозавершения при поиске компонентов, не включенных в модуль", ex, null);
 				throw;
 			}
 		}

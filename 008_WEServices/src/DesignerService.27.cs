@@ -193,7 +193,7 @@ namespace WE.Services
                 // Logs the failure to the system log, then rethrows with the original stack so
                 // callers still see the error.
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesignerService,
-                    OperationType.SelectData, DebugLevel.Error, "Получение списка сгруппированных компонентов модуля",
+                    OperationType.Read, DebugLevel.ERROR, "Получение списка сгруппированных компонентов модуля",
                     exception, null);
                 throw;
             }

@@ -298,7 +298,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.WESERVICE_PRODUCTWEB,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение списка компонентов группы",
                 ex
             );
@@ -418,7 +418,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.WESERVICE_PRODUCTWEB,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 $"Обновление количества элементов в тесте {id}",
                 ex,
                 userName

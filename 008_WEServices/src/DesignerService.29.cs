@@ -93,7 +93,7 @@ namespace WE.Services
             {
                 // Every failure, validation errors included, is logged with the module id and then
                 // rethrown unchanged to the caller.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.Internal, $"Разгруппировка компонентов модуля {moduleid}", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.DEBUG, $"Разгруппировка компонентов модуля {moduleid}", ex, userName);
                 throw;
             }
         }
@@ -176,7 +176,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.Internal, $"Группировка компонентов модуля {moduleid}", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.DEBUG, $"Группировка компонентов модуля {moduleid}", ex, userName);
                 throw;
             }
         }
@@ -193,7 +193,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.List, DebugLevel.Internal, "Получение общего количества и количества элементов, выбранных в тест, по модулю", ex, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Read, DebugLevel.DEBUG, "Получение общего количества и количества элементов, выбранных в тест, по модулю", ex, null);
                 throw;
             }
         }
@@ -243,7 +243,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.List, DebugLevel.Internal, "Получение общего количества и количества элементов, выбранных в тест, по модулю", ex, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Read, DebugLevel.DEBUG, "Получение общего количества и количества элементов, выбранных в тест, по модулю", ex, null);
                 throw;
             }
         }
@@ -308,7 +308,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 // Read failures are logged without a user name, since this method takes none.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.List, DebugLevel.Internal, "Получение учебной единицы модуля", ex, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Read, DebugLevel.DEBUG, "Получение учебной единицы модуля", ex, null);
                 throw;
             }
         }
@@ -356,7 +356,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.Internal, "Обновление свойства «Разрешать пробные задания» учебной единицы модуля", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.DEBUG, "Обновление свойства «Разрешать пробные задания» учебной единицы модуля", ex, userName);
                 throw;
             }
         }
@@ -400,7 +400,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.Internal, "Обновление свойства «Изучать документ частями» учебной единицы модуля", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Update, DebugLevel.DEBUG, "Обновление свойства «Изучать документ частями» учебной единицы модуля", ex, userName);
                 throw;
             }
         }
@@ -485,7 +485,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Delete, DebugLevel.Internal, "Исключение учебной единицы из модуля", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Center, OperationType.Delete, DebugLevel.DEBUG, "Исключение учебной единицы из модуля", ex, userName);
                 throw;
             }
         }

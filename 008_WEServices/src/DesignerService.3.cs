@@ -166,7 +166,7 @@ namespace WE.Services
             {
                 // Errors are written to the system log under the Designer subsystem and then
                 // rethrown, so callers still receive the original exception.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR,
                                                                       "Получение списка документов электронной библиотеки",
                                                                       ex);
                 throw;
@@ -200,7 +200,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR,
                                                                       "Получение списка документов электронной библиотеки",
                                                                       ex);
                 throw;
@@ -271,7 +271,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR,
                                                                       "Получение записей автозавершения при поиске документов библиотеки",
                                                                       ex);
                 throw;
@@ -299,7 +299,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 // Public list errors also record the user name with the log entry.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR,
                                                                       "Получение списка общедоступных документов электронной библиотеки",
                                                                       ex, userName);
                 throw;
@@ -353,7 +353,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR,
                                                                       "Получение записей автозавершения при поиске общедоступных документов электронной библиотеки",
                                                                       ex, userName);
                 throw;
@@ -377,7 +377,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR,
                                                                       $"Получение документа электронной библиотеки {id}",
                                                                       ex);
                 throw;
@@ -441,7 +441,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete, DebugLevel.ERROR,
                                                                       "Удаление документов электронной библиотеки",
                                                                        ex, userName);
                 throw;

@@ -42,7 +42,7 @@ internal sealed partial class DesignerService : IDesignerService
             // Every failure, the empty-bookmark case included, is logged and then rethrown
             // unchanged so the caller still sees it.
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read,
-                DebugLevel.Error, "Получение случайного тестового задания", ex);
+                DebugLevel.ERROR, "Получение случайного тестового задания", ex);
             throw;
         }
     }
@@ -179,7 +179,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read,
-                DebugLevel.Error, "Получение списка тестовых заданий документа, включенных в модуль", ex);
+                DebugLevel.ERROR, "Получение списка тестовых заданий документа, включенных в модуль", ex);
             throw;
         }
     }
@@ -256,7 +256,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read,
-                DebugLevel.Error, "Получение записей автозавершения при поиске тестовых заданий документа, включенных в модуль", ex);
+                DebugLevel.ERROR, "Получение записей автозавершения при поиске тестовых заданий документа, включенных в модуль", ex);
             throw;
         }
     }
@@ -302,7 +302,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read,
-                DebugLevel.Error, "Экспорт справочника тестовых заданий в составе учебной единицы", ex);
+                DebugLevel.ERROR, "Экспорт справочника тестовых заданий в составе учебной единицы", ex);
             throw;
         }
     }
@@ -358,7 +358,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Delete,
-                DebugLevel.Error, "Исключение тестовых заданий из модуля", ex, userName);
+                DebugLevel.ERROR, "Исключение тестовых заданий из модуля", ex, userName);
             throw;
         }
     }
@@ -385,7 +385,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read,
-                DebugLevel.Error, "Получение списка тестовых заданий документа, не включенных в модуль", ex);
+                DebugLevel.ERROR, "Получение списка тестовых заданий документа, не включенных в модуль", ex);
             throw;
         }
     }
@@ -456,7 +456,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read,
-                DebugLevel.Error, "Получение записей автозавершения при поиске тестовых заданий документа, не включенных в модуль", ex);
+                DebugLevel.ERROR, "Получение записей автозавершения при поиске тестовых заданий документа, не включенных в модуль", ex);
             throw;
         }
     }
@@ -525,12 +525,12 @@ internal sealed partial class DesignerService : IDesignerService
             // Logged as Information only after commit; a failure here is caught below and logged
             // again as an error, although the questions are already saved.
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Create,
-                DebugLevel.Information, "Включение тестовых заданий в модуль", null, userName);
+                DebugLevel.INFO, "Включение тестовых заданий в модуль", null, userName);
         }
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Create,
-                DebugLevel.Error, "Включение тестовых заданий в модуль", ex, userName);
+                DebugLevel.ERROR, "Включение тестовых заданий в модуль", ex, userName);
             throw;
         }
     }

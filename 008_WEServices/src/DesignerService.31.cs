@@ -55,7 +55,7 @@ namespace WE.Services
             {
                 //Регистрации системного сообщения
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Delete,
-                    DebugLevel.Error, "Исключение тестовых заданий из модуля", ex);
+                    DebugLevel.ERROR, "Исключение тестовых заданий из модуля", ex);
                 // Every failure, validation errors included, is logged and then rethrown with its
                 // original stack.
                 throw;
@@ -102,8 +102,8 @@ namespace WE.Services
             catch (Exception ex)
             {
                 //Регистрации системного сообщения
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Select,
-                    DebugLevel.Error, "Возвращает список тестовых заданий, с дополнительной информацией о включении в модуль", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Read,
+                    DebugLevel.ERROR, "Возвращает список тестовых заданий, с дополнительной информацией о включении в модуль", ex);
                 throw;
             }
         }
@@ -138,8 +138,8 @@ namespace WE.Services
             catch (Exception ex)
             {
                 //Регистрации системного сообщения
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.TestKernelSE, OperationType.Select,
-                    DebugLevel.Error, $"Получение дерева интегрированных подразделов СУО {programId}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.TestKernelSE, OperationType.Read,
+                    DebugLevel.ERROR, $"Получение дерева интегрированных подразделов СУО {programId}", ex);
                 throw;
             }
         }
@@ -181,8 +181,8 @@ namespace WE.Services
             catch (Exception ex)
             {
                 //Регистрации системного сообщения
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.TestKernelSE, OperationType.Select,
-                    DebugLevel.Error, $"Получение дерева интегрированных подразделов СУО {programId}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.TestKernelSE, OperationType.Read,
+                    DebugLevel.ERROR, $"Получение дерева интегрированных подразделов СУО {programId}", ex);
                 throw;
             }
         }
@@ -256,8 +256,8 @@ namespace WE.Services
             catch (Exception ex)
             {
                 //Регистрации системного сообщения
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Select,
-                    DebugLevel.Error, $"Получение данных учебного курса {id}", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Read,
+                    DebugLevel.ERROR, $"Получение данных учебного курса {id}", ex, userName);
                 throw;
             }
 
@@ -526,8 +526,8 @@ namespace WE.Services
             catch (Exception ex)
             {
                 //Регистрации системного сообщения
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Select,
-                    DebugLevel.Error, "Получение списка учебных курсов", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Read,
+                    DebugLevel.ERROR, "Получение списка учебных курсов", ex);
                 throw;
             }
         }
@@ -569,8 +569,8 @@ namespace WE.Services
             catch (Exception ex)
             {
                 //Регистрации системного сообщения
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Select,
-                    DebugLevel.Error, "Получение списка учебных курсов", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DataExchange, OperationType.Read,
+                    DebugLevel.ERROR, "Получение списка учебных курсов", ex);
                 throw;
             }
         }

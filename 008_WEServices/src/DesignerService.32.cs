@@ -92,7 +92,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске учебных курсов",
                 ex);
 
@@ -131,7 +131,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение списка учебных курсов",
                 ex);
 
@@ -186,7 +186,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске общедоступных учебных курсов",
                 ex);
 
@@ -213,7 +213,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 $"Получение учебного курса {id}",
                 ex);
 
@@ -272,7 +272,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Delete,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Удаление учебного курса",
                 ex,
                 userName);
@@ -315,7 +315,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Create,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Создание учебного курса",
                 ex,
                 userName);
@@ -388,7 +388,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Редактирование учебного курса",
                 ex,
                 userName);
@@ -412,7 +412,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение следующего номера учебного курса",
                 ex);
 
@@ -442,7 +442,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Экспорт справочника учебных курсов",
                 ex);
 
@@ -543,7 +543,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Копирование учебного курса",
                 ex,
                 userName);
@@ -663,7 +663,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Слияние учебных курсов",
                 ex,
                 userName);
@@ -685,7 +685,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение списка учебных курсов, которым назначены ответственные за актуальность структурные подразделения",
                 ex);
 
@@ -761,7 +761,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение общего количества и количества элементов, выбранных в тест по учебному курсу",
                 ex);
 

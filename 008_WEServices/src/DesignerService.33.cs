@@ -235,7 +235,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.ReadingData, DebugLevel.Error, "Получение записей автозавершения при поиске учебных модулей учебного курса", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.Read, DebugLevel.ERROR, "Получение записей автозавершения при поиске учебных модулей учебного курса", ex);
                 throw;
             }
         }
@@ -269,7 +269,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.ReadingData, DebugLevel.Error, $"Получение учебного модуля {moduleid} учебного курса {programid}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.Read, DebugLevel.ERROR, $"Получение учебного модуля {moduleid} учебного курса {programid}", ex);
                 throw;
             }
         }
@@ -294,7 +294,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.ReadingData, DebugLevel.Error, $"Получение следующего номера модуля в учебном курсе {programid}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.Read, DebugLevel.ERROR, $"Получение следующего номера модуля в учебном курсе {programid}", ex);
                 throw;
             }
         }
@@ -372,7 +372,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 // The null-conditional keeps logging from failing when the model itself was null.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.Update, DebugLevel.Error, $"Обновление учебного модуля {programModule?.Id} учебного курса", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdminPart, OperationType.Update, DebugLevel.ERROR, $"Обновление учебного модуля {programModule?.Id} учебного курса", ex, userName);
                 throw;
             }
         }

@@ -96,7 +96,7 @@ namespace WE.Services
             {
                 // The error is logged with the user name, and then the original exception is
                 // rethrown unchanged so the caller still receives it.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Write, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Update, DebugLevel.ERROR,
                                                                       $"Создание и включение учебного модуля в учебный курс {programid}", ex, userName);
                 throw;
             }
@@ -144,7 +144,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 // Read errors are logged without a user name.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Read, DebugLevel.ERROR,
                                                                       $"Получение списка учебных модулей не включенных в учебный курс", ex, null);
                 throw;
             }
@@ -176,7 +176,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Read, DebugLevel.ERROR,
                                                                       $"Автодополнение учебных модулей не включенных в учебный курс", ex, null);
                 throw;
             }
@@ -235,7 +235,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Delete, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Delete, DebugLevel.ERROR,
                                              $"Исключение модулей из учебного курса", ex, userName);
                 throw;
             }
@@ -285,7 +285,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Delete, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Delete, DebugLevel.ERROR,
                                              $"Исключение модуля из учебного курса", ex, userName);
                 throw;
             }
@@ -323,7 +323,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Read, DebugLevel.ERROR,
                                                                       "Экспорт учебных модулей учебного курса", ex, null);
                 throw;
             }
@@ -468,7 +468,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Write, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Update, DebugLevel.ERROR,
                                                                       "Включение модулей в учебный курс", ex, null);
                 throw;
             }
@@ -534,7 +534,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Write, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.LMS_CourseDesigner, OperationType.Update, DebugLevel.ERROR,
                                                                       "Включение модуля в учебные курсы", ex, null);
                 throw;
             }

@@ -41,7 +41,7 @@ internal sealed partial class DesignerService: IDesignerService
         {
             // Failures are logged and then rethrown unchanged, so the caller still receives the
             // original exception.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Unknown, DebugLevel.Error, "Экспорт справочника учебных курсов модуля", exc);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Other, DebugLevel.ERROR, "Экспорт справочника учебных курсов модуля", exc);
             throw;
         }
     }
@@ -169,7 +169,7 @@ internal sealed partial class DesignerService: IDesignerService
         }
         catch (Exception exc)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Unknown, DebugLevel.Error, "Получение списка билетов", exc);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Other, DebugLevel.ERROR, "Получение списка билетов", exc);
             throw;
         }
     }
@@ -215,7 +215,7 @@ internal sealed partial class DesignerService: IDesignerService
         }
         catch (Exception exc)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Unknown, DebugLevel.Error, "Получение записей автозавершения при поиске билетов", exc);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Other, DebugLevel.ERROR, "Получение записей автозавершения при поиске билетов", exc);
             throw;
         }
     }
@@ -230,7 +230,7 @@ internal sealed partial class DesignerService: IDesignerService
         }
         catch (Exception exc)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Unknown, DebugLevel.Error, $"Получение билета {id}", exc);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Other, DebugLevel.ERROR, $"Получение билета {id}", exc);
             throw;
         }
     }
@@ -275,7 +275,7 @@ internal sealed partial class DesignerService: IDesignerService
         catch (Exception exc)
         {
 
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Delete, DebugLevel.Error, $"Удаление билетов", exc, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Delete, DebugLevel.ERROR, $"Удаление билетов", exc, userName);
             throw;
         }
     }
@@ -314,7 +314,7 @@ internal sealed partial class DesignerService: IDesignerService
         }
         catch (Exception exc)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Create, DebugLevel.Error, $"Создание билета", exc, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Create, DebugLevel.ERROR, $"Создание билета", exc, userName);
             throw;
         }
     }
@@ -358,7 +358,7 @@ internal sealed partial class DesignerService: IDesignerService
         {
             // The null-conditional keeps the log call working when the incoming model itself was
             // null.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Edit, DebugLevel.Error, $"Обновление билета {ticket?.Id}", exc, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Update, DebugLevel.ERROR, $"Обновление билета {ticket?.Id}", exc, userName);
             throw;
         }
     }
@@ -370,7 +370,7 @@ internal sealed partial class DesignerService: IDesignerService
         }
         catch (Exception exc)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Unknown, DebugLevel.Error, $"Получение следующего номера билета", exc);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Other, DebugLevel.ERROR, $"Получение следующего номера билета", exc);
             throw;
         }
     }
@@ -390,7 +390,7 @@ internal sealed partial class DesignerService: IDesignerService
         }
         catch (Exception exc)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Unknown, DebugLevel.Error, "Экспорт справочника билетов", exc);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Other, DebugLevel.ERROR, "Экспорт справочника билетов", exc);
             throw;
         }
     }

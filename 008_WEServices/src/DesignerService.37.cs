@@ -88,7 +88,7 @@ namespace WE.Services
             catch (Exception e)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ApplicationLayer,
-                    OperationType.CreateOrUpdate, DebugLevel.Error,
+                    OperationType.Update, DebugLevel.ERROR,
                     "Создание копии билета", e, userName);
 
                 throw;
@@ -284,7 +284,7 @@ namespace WE.Services
             catch (Exception e)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ApplicationLayer,
-                    OperationType.Read, DebugLevel.Error,
+                    OperationType.Read, DebugLevel.ERROR,
                     "Получение списка тестовых заданий билета", e);
 
                 throw;
@@ -356,7 +356,7 @@ namespace WE.Services
             catch (Exception e)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ApplicationLayer,
-                    OperationType.Read, DebugLevel.Error,
+                    OperationType.Read, DebugLevel.ERROR,
                     "Получение записей автозавершения при поиске тестовых заданий билета", e);
 
                 throw;
@@ -392,7 +392,7 @@ namespace WE.Services
             catch (Exception e)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ApplicationLayer,
-                    OperationType.Read, DebugLevel.Error,
+                    OperationType.Read, DebugLevel.ERROR,
                     "Получение списка тестовых заданий для включения в билет", e);
 
                 throw;
@@ -479,7 +479,7 @@ namespace WE.Services
             catch (Exception e)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ApplicationLayer,
-                    OperationType.Read, DebugLevel.Error,
+                    OperationType.Read, DebugLevel.ERROR,
                     "Получение записей автозавершения при поиске тестовых заданий для включения в билет", e);
 
                 throw;
@@ -535,7 +535,7 @@ namespace WE.Services
             catch (Exception e)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ApplicationLayer,
-                    OperationType.Delete, DebugLevel.Error,
+                    OperationType.Delete, DebugLevel.ERROR,
                     "Исключение тестовых заданий из билета", e, userName);
 
                 throw;

@@ -38,7 +38,7 @@ namespace WE.Services
       }
       catch (Exception ex)
       {
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.Error, "Экспорт тестовых заданий билета", ex);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.ERROR, "Экспорт тестовых заданий билета", ex);
         throw;
       }
     }
@@ -174,7 +174,7 @@ namespace WE.Services
       }
       catch (Exception ex)
       {
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Create, Domain.Core.Enums.DebugLevel.Error, "Включение тестового задания в тестовый комплект программы обучения", ex);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Create, Domain.Core.Enums.DebugLevel.ERROR, "Включение тестового задания в тестовый комплект программы обучения", ex);
         throw;
       }
     }
@@ -231,7 +231,7 @@ namespace WE.Services
       }
       catch (Exception ex)
       {
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.Error, "Получение списка регламентов контроля", ex);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.ERROR, "Получение списка регламентов контроля", ex);
         throw;
       }
     }
@@ -395,7 +395,7 @@ namespace WE.Services
       }
       catch (Exception ex)
       {
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.Error, "Получение списка регламентов контроля", ex);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.ERROR, "Получение списка регламентов контроля", ex);
         throw;
       }
     }
@@ -453,7 +453,7 @@ namespace WE.Services
       }
       catch (Exception ex)
       {
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.Error, "Получение записей автозавершения при поиске регламентов контроля", ex);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.ERROR, "Получение записей автозавершения при поиске регламентов контроля", ex);
         throw;
       }
     }
@@ -470,7 +470,7 @@ namespace WE.Services
       }
       catch (Exception ex)
       {
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.Error, $"Получение регламента контроля {id}", ex);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Read, Domain.Core.Enums.DebugLevel.ERROR, $"Получение регламента контроля {id}", ex);
         throw;
       }
     }
@@ -509,7 +509,7 @@ namespace WE.Services
       catch (Exception ex)
       {
         // Unlike the other logging calls, this one also records the user name.
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Delete, Domain.Core.Enums.DebugLevel.Error, "Удаление регламентов контроля", ex, userName);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Delete, Domain.Core.Enums.DebugLevel.ERROR, "Удаление регламентов контроля", ex, userName);
         throw;
       }
     }

@@ -166,7 +166,7 @@ internal sealed partial class DesignerService : IDesignerService
             // still receive the original exception.
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.CommonData,
                                                                   OperationType.Create,
-                                                                  DebugLevel.Error,
+                                                                  DebugLevel.ERROR,
                                                                   "Создание документа электронной библиотеки",
                                                                   exception,
                                                                   userName);
@@ -353,7 +353,7 @@ internal sealed partial class DesignerService : IDesignerService
             // in the message.
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.CommonData,
                                                                   OperationType.Update,
-                                                                  DebugLevel.Error,
+                                                                  DebugLevel.ERROR,
                                                                   $"Обновление документа электронной библиотеки {document?.Id}",
                                                                   exception,
                                                                   userName);
@@ -579,7 +579,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.CommonData,
                                                                   OperationType.Copy,
-                                                                  DebugLevel.Error,
+                                                                  DebugLevel.ERROR,
                                                                   "Создание копии документа электронной библиотеки",
                                                                   exception,
                                                                   userName);
@@ -602,7 +602,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.CommonData,
                                                                   OperationType.Read,
-                                                                  DebugLevel.Error,
+                                                                  DebugLevel.ERROR,
                                                                   "Получение следующего номера документа электронной библиотеки",
                                                                   exception);
             throw;
@@ -635,7 +635,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.CommonData,
                                                                   OperationType.Read,
-                                                                  DebugLevel.Error,
+                                                                  DebugLevel.ERROR,
                                                                   $"Экспорт справочника документов электронной библиотеки",
                                                                   exception);
             throw;
@@ -667,7 +667,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.CommonData,
                                                                   OperationType.Read,
-                                                                  DebugLevel.Error,
+                                                                  DebugLevel.ERROR,
                                                                   $"Экспорт документов c тестовыми заданиями, находящимися на проверке",
                                                                   exception);
             throw;

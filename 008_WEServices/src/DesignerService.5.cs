@@ -131,8 +131,8 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient,
-                OperationType.Inserting,
-                DebugLevel.Error,
+                OperationType.Create,
+                DebugLevel.ERROR,
                 "Включение документов в учебные курсы",
                 ex);
             throw;
@@ -171,8 +171,8 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient,
-                OperationType.Updating,
-                DebugLevel.Error,
+                OperationType.Update,
+                DebugLevel.ERROR,
                 "Ознакомление с изменениями документов в ИУС «ДЭБ»",
                 ex);
             throw;
@@ -213,8 +213,8 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient,
-                OperationType.Updating,
-                DebugLevel.Error,
+                OperationType.Update,
+                DebugLevel.ERROR,
                 "Изменение признака «Тестовые задания на проверке»",
                 ex);
             throw;
@@ -247,8 +247,8 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient,
-                OperationType.Updating,
-                DebugLevel.Error,
+                OperationType.Update,
+                DebugLevel.ERROR,
                 "Изменение признака «Тестовые задания на проверке»",
                 ex);
             throw;
@@ -299,8 +299,8 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient,
-                OperationType.Getting,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение списка файлов документа электронной библиотеки",
                 ex);
             throw;
@@ -321,8 +321,8 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient,
-                OperationType.Getting,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение файла документа электронной библиотеки",
                 ex);
             throw;

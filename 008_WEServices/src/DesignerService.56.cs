@@ -106,8 +106,8 @@ namespace WE.Services
                 // exception.
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Addition,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     "Создание нового учебного курса",
                     exc, 
                     userName);
@@ -145,8 +145,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Addition,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     "Создание вопроса программируемого контроля",
                     exc,
                     userName);
@@ -203,8 +203,8 @@ namespace WE.Services
                 // itself was null.
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Addition,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     $"Добавление час дисциплины для раздела программы (Идентификатор:{module?.ProgramId})",
                     exc,
                     userName);
@@ -241,8 +241,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Addition,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     "Создание задачи программируемого контроля",
                     exc, 
                     currentUserLogin);
@@ -278,8 +278,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Addition,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     "Создание варианта задания проверяемой последовательности",
                     exc,
                     currentUserLogin);
@@ -324,8 +324,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Addition,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     "Создание учебного спецкурса",
                     exc, 
                     userName);
@@ -438,8 +438,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Addition,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     "Создание ответа тестового задания последовательности",
                     exc, 
                     userName);

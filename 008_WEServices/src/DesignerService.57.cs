@@ -106,8 +106,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.WtRawData,
-                OperationType.View,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске учебных модулей",
                 ex);
             // Rethrow keeps the original stack trace after the failure is logged.

@@ -56,7 +56,7 @@ internal sealed partial class DesignerService : IDesignerService
         {
             // The failure is logged and then rethrown unchanged, so callers still see the original
             // exception.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Service, OperationType.Created, DebugLevel.Error, "Экспорт списка учебных модулей, в которых используются документы электронной библиотеки", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Service, OperationType.Create, DebugLevel.ERROR, "Экспорт списка учебных модулей, в которых используются документы электронной библиотеки", ex);
             throw;
         }
     }

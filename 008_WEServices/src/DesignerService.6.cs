@@ -126,7 +126,7 @@ namespace WE.Services
         // exception is rethrown without waiting for it.
         _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.EquipmentManager,
                                                         OperationType.Read,
-                                                        DebugLevel.Error,
+                                                        DebugLevel.ERROR,
                                                         "Получение файла документа библиотеки c включенными тестовыми заданиями",
                                                         error);
         throw;
@@ -151,7 +151,7 @@ namespace WE.Services
       {
         await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.EquipmentManager,
                                                               OperationType.Read,
-                                                              DebugLevel.Error,
+                                                              DebugLevel.ERROR,
                                                               $"Получение файла документа электронной библиотеки {id}",
                                                               error);
         throw;
@@ -267,7 +267,7 @@ namespace WE.Services
       {
         await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.EquipmentManager,
                                                               OperationType.Create,
-                                                              DebugLevel.Error,
+                                                              DebugLevel.ERROR,
                                                               "Создание файла документа электронной библиотеки",
                                                               error,
                                                               userName);
@@ -377,7 +377,7 @@ namespace WE.Services
       {
         await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.EquipmentManager,
                                                               OperationType.Update,
-                                                              DebugLevel.Error,
+                                                              DebugLevel.ERROR,
                                                               "Обновление файла документа электронной библиотеки",
                                                               error,
                                                               userName);
@@ -429,7 +429,7 @@ namespace WE.Services
       {
         await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.EquipmentManager,
                                                               OperationType.Delete,
-                                                              DebugLevel.Error,
+                                                              DebugLevel.ERROR,
                                                               "Удаление файлов документов электронной библиотеки",
                                                               error,
                                                               currentUserLogin);
@@ -508,7 +508,7 @@ namespace WE.Services
       {
         await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.EquipmentManager,
                                                               OperationType.Update,
-                                                              DebugLevel.Error,
+                                                              DebugLevel.ERROR,
                                                               "Авторазметка файла документа электронной библиотеки",
                                                               error);
         throw;
@@ -527,7 +527,7 @@ namespace WE.Services
       {
         await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.EquipmentManager,
                                                               OperationType.Read,
-                                                              DebugLevel.Error,
+                                                              DebugLevel.ERROR,
                                                               "Получение следующего номера файла",
                                                               error);
         throw;

@@ -96,8 +96,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.GetData,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение данных о профессиональных образовательных программах (конструктор тестов)",
                 exception);
             // The plain throw keeps the original stack trace after logging.
@@ -179,8 +179,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.GetData,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение данных о профессиональных образовательных программах (конструктор тестов)",
                 exception);
             throw;
@@ -231,8 +231,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.UserControl,
-                OperationType.GetData,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение данных о тестовых заданиях, включённых в состав учебного модуля",
                 exception);
             throw;
@@ -301,8 +301,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.GetData,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение данных о профессиональных образовательных курсах",
                 exception);
             throw;
@@ -357,8 +357,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.GetData,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Получение данных о профессиональных образовательных курсах",
                 exception);
             throw;
@@ -390,8 +390,8 @@ internal sealed partial class DesignerService : IDesignerService
             // caused it.
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.UserControl,
-                OperationType.GetData,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 $"Получение данных о заданиях (тесте) идентификатор: {sequenceTaskId}",
                 exception);
             throw;
@@ -459,7 +459,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Добавление тестовых заданий в учебный модуль",
                 exception);
             throw;
@@ -509,7 +509,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Удаление тестовых заданий из состава учебного модуля",
                 exception);
             throw;
@@ -563,7 +563,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Добавление тестовых заданий в билет",
                 exception);
             throw;
@@ -606,7 +606,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
                 OperationType.Update,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Удаление тестовых заданий из состава учебного модуля",
                 exception);
             throw;

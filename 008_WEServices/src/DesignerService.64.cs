@@ -118,8 +118,8 @@ namespace WE.Services
             {
                 // Every failure, including the validation errors above, is written to the system
                 // log before being rethrown unchanged to the caller.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.BackEnd, OperationType.Add,
-                    DebugLevel.Error, "Добавление учебных единиц в учебный модуль", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.BackEnd, OperationType.Create,
+                    DebugLevel.ERROR, "Добавление учебных единиц в учебный модуль", ex);
                 
                 throw;
             }
@@ -173,7 +173,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.BackEnd, OperationType.Update,
-                    DebugLevel.Error, $"Обновление учебного курса  {program?.Id}", ex, userName);
+                    DebugLevel.ERROR, $"Обновление учебного курса  {program?.Id}", ex, userName);
 
                 throw;
             }

@@ -147,7 +147,7 @@ internal sealed partial class DesignerService : IDesignerService
             // Read errors are logged without a user name, unlike the add, update, delete and copy
             // paths, and then rethrown unchanged.
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Reading, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение списка тестовых заданий", ex);
             throw;
         }
@@ -183,7 +183,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Reading, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение списка тестовых заданий", ex);
             throw;
         }
@@ -256,7 +256,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Reading, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске тестовых заданий библиотеки", ex);
             throw;
         }
@@ -274,7 +274,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Reading, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 $"Получение тестового задания {id}", ex);
             throw;
         }
@@ -329,7 +329,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Deleting, DebugLevel.Error,
+                OperationType.Delete, DebugLevel.ERROR,
                 $"Удаление тестовых заданий", ex, userName);
             throw;
         }
@@ -394,7 +394,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Adding, DebugLevel.Error,
+                OperationType.Create, DebugLevel.ERROR,
                 $"Создание нового тестового задания", ex, userName);
             throw;
         }
@@ -454,7 +454,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Updating, DebugLevel.Error,
+                OperationType.Update, DebugLevel.ERROR,
                 $"Обновление тестового задания {question?.Id}", ex, userName);
             throw;
         }
@@ -475,7 +475,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Reading, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение следующего номера тестового задания", ex);
             throw;
         }
@@ -502,7 +502,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Reading, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Экспорт справочника тестовых заданий", ex);
             throw;
         }
@@ -542,7 +542,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception ex)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.DesktopUser,
-                OperationType.Updating, DebugLevel.Error,
+                OperationType.Update, DebugLevel.ERROR,
                 $"Копирование тестового задания {question?.Id}", ex, userName);
             throw;
         }

@@ -60,7 +60,7 @@ sealed partial class DesignerService : IDesignerService
         }
         catch (Exception e)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Delete, DebugLevel.Error, "Удаление файлов тестовых заданий", e, currentUserLogin);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Delete, DebugLevel.ERROR, "Удаление файлов тестовых заданий", e, currentUserLogin);
             throw;
         }
     }
@@ -79,7 +79,7 @@ sealed partial class DesignerService : IDesignerService
         {
             // The method is synchronous, so the log write is started but not awaited, and the
             // exception is rethrown at once.
-            _ = _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.Error, "Получение файла тестового задания", e);
+            _ = _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.ERROR, "Получение файла тестового задания", e);
             throw;
         }
     }
@@ -105,7 +105,7 @@ sealed partial class DesignerService : IDesignerService
         }
         catch (Exception e)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.Error, $"Экспорт тестовых заданий для редактирования", e);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.ERROR, $"Экспорт тестовых заданий для редактирования", e);
             throw;
         }
     }
@@ -127,7 +127,7 @@ sealed partial class DesignerService : IDesignerService
         }
         catch (Exception e)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Add, DebugLevel.Error, "Импорт справочника тестовых заданий", e);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Create, DebugLevel.ERROR, "Импорт справочника тестовых заданий", e);
             throw;
         }
     }
@@ -290,7 +290,7 @@ sealed partial class DesignerService : IDesignerService
         }
         catch (Exception e)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.Error, $"Формирование шаблона импорта тестовых заданий", e);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.ERROR, $"Формирование шаблона импорта тестовых заданий", e);
             throw;
         }
     }
@@ -318,7 +318,7 @@ sealed partial class DesignerService : IDesignerService
         }
         catch (Exception e)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.Error, "Кэширование файла тестового задания", e, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.ERROR, "Кэширование файла тестового задания", e, userName);
             throw;
         }
     }
@@ -331,7 +331,7 @@ sealed partial class DesignerService : IDesignerService
         }
         catch (Exception e)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.Error, "Получение списка закладок, к которым привязаны тестовые задания", e, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.ERROR, "Получение списка закладок, к которым привязаны тестовые задания", e, userName);
             throw;
         }
     }

@@ -153,7 +153,7 @@ namespace WE.Services
             {
                 // Failures are written to the system log and rethrown, so callers still receive
                 // the original exception.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Read, DebugLevel.Error, "Получение списка ответов тестового задания", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Read, DebugLevel.ERROR, "Получение списка ответов тестового задания", ex);
                 throw;
             }
         }
@@ -173,7 +173,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Read, DebugLevel.Error, $"Получение ответа {id}", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Read, DebugLevel.ERROR, $"Получение ответа {id}", ex);
                 throw;
             }
         }
@@ -191,7 +191,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Read, DebugLevel.Error, $"Получение следующего номера ответа", ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Read, DebugLevel.ERROR, $"Получение следующего номера ответа", ex);
                 throw;
             }
         }
@@ -272,7 +272,7 @@ namespace WE.Services
             {
                 // The user name is logged together with the exception so that a failed change can
                 // be traced to the person who attempted it.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Create, DebugLevel.Error, "Создание ответа тестового задания", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Create, DebugLevel.ERROR, "Создание ответа тестового задания", ex, userName);
                 throw;
             }
         }
@@ -337,7 +337,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Copy, DebugLevel.Error, "Создание копии ответа тестового задания", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Copy, DebugLevel.ERROR, "Создание копии ответа тестового задания", ex, userName);
                 throw;
             }
         }
@@ -407,7 +407,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Update, DebugLevel.Error, "Обновление ответа тестового задания", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Update, DebugLevel.ERROR, "Обновление ответа тестового задания", ex, userName);
                 throw;
             }
         }
@@ -472,7 +472,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Delete, DebugLevel.Error, "Удаление ответов тестового задания", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Employee, OperationType.Delete, DebugLevel.ERROR, "Удаление ответов тестового задания", ex, userName);
                 throw;
             }
         }

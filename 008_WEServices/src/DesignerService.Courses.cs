@@ -165,7 +165,7 @@ internal sealed partial class DesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Services,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске учебных курсов модуля",
                 exception);
             throw;
@@ -197,7 +197,7 @@ internal sealed partial class DesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Services,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение списка учебных курсов модуля",
                 exception);
             throw;
@@ -233,7 +233,7 @@ internal sealed partial class DesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Services,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение списка учебных курсов модуля",
                 exception);
             throw;
@@ -303,7 +303,7 @@ internal sealed partial class DesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Services,
                 OperationType.Read,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске учебных курсов, не включенных в модуль",
                 exception);
             throw;

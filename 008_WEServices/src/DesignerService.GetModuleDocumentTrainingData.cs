@@ -29,7 +29,7 @@ internal sealed partial class DesignerService
         catch (Exception ex)
         {
             // This logs every failure, including "not found", at error level and rethrows it.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Unknown, DebugLevel.Error,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Other, DebugLevel.ERROR,
                 $"Получение данных по документу при обучении", ex);
             throw;
         }

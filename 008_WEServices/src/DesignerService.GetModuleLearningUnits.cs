@@ -44,7 +44,7 @@ internal sealed partial class DesignerService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Unknown, DebugLevel.Error,
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Other, DebugLevel.ERROR,
                 $"Получение списка компонентов модуля", ex);
             throw;
         }

@@ -67,7 +67,7 @@ internal sealed partial class DesignerService
             // Every failure, validation included, is logged with the user name and then rethrown
             // unchanged for the caller.
             await _repositoryManager.SystemLogRepository.AddAsync(
-                SubSystemType.Designer, OperationType.Create, DebugLevel.Error,
+                SubSystemType.Designer, OperationType.Create, DebugLevel.ERROR,
                 "Создание регламента контроля", exception, userName);
             throw;
         }
@@ -127,7 +127,7 @@ internal sealed partial class DesignerService
         catch (Exception exception)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                SubSystemType.Designer, OperationType.Update, DebugLevel.Error,
+                SubSystemType.Designer, OperationType.Update, DebugLevel.ERROR,
                 $"Обновление регламента контроля {regulation?.Id}", exception, userName);
             throw;
         }
@@ -144,7 +144,7 @@ internal sealed partial class DesignerService
         catch (Exception exception)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
-                SubSystemType.Designer, OperationType.Read, DebugLevel.Error,
+                SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR,
                 "Получение следующего номера регламента контроля", exception, null);
             throw;
         }
@@ -169,7 +169,7 @@ internal sealed partial class DesignerService
         }
         catch (Exception exception)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.Error, 
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Designer, OperationType.Read, DebugLevel.ERROR, 
                 "Экспорт справочника регламентов контроля", exception, null);
             throw;
         }

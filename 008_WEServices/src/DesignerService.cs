@@ -120,7 +120,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception exc)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Server,
-                OperationType.Select, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение списка разделов электронной библиотеки", exc);
             throw;
         }
@@ -196,7 +196,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception exc)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Server,
-                OperationType.Select, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске разделов библиотеки", exc);
             throw;
         }
@@ -324,7 +324,7 @@ internal sealed partial class DesignerService : IDesignerService
         catch (Exception exc)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Server,
-                OperationType.Select, DebugLevel.Error,
+                OperationType.Read, DebugLevel.ERROR,
                 "Получение списка разделов электронной библиотеки в виде табличного дерева", exc);
             throw;
         }

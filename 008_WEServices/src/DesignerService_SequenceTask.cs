@@ -71,7 +71,7 @@ namespace WE.Services
             {
                 // Every failure is written to the system log under the user's name and then
                 // rethrown unchanged, so callers still receive the original exception and message.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Delete, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Delete, DebugLevel.ERROR,
                     "Удаление тестового задания последовательности", ex, userName);
                 throw;
             }
@@ -113,7 +113,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Create, DebugLevel.ERROR,
                     "Создание тестового задания последовательности", ex, userName);
                 throw;
             }
@@ -162,7 +162,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Update, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Update, DebugLevel.ERROR,
                     $"Обновление тестового задания последовательности {testItem?.Id}", ex, userName);
                 throw;
             }
@@ -185,7 +185,7 @@ namespace WE.Services
             {
                 // No user name is available for this read, so the log entry is written without
                 // one.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Read, DebugLevel.ERROR,
                     "Получение следующего номера тестового задания последовательности", ex, null);
                 throw;
             }
@@ -216,7 +216,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Read, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Read, DebugLevel.ERROR,
                     "Экспорт справочника вопросов к заданию типа «Последовательность»", ex, null);
                 throw;
             }
@@ -275,7 +275,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Create, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Portal, OperationType.Create, DebugLevel.ERROR,
                     "Создание копии тестового задания последовательности", ex, userName);
                 throw;
             }

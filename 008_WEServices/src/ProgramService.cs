@@ -72,7 +72,7 @@ namespace WE.Services
                     }
                 }
                 else
-                    await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient, OperationType.Authorization, DebugLevel.Warning, "Авторизация пользователя", new Exception("Попытка входа в систему незарегистрированного пользователя: " + curUserName + "; Ip: " + hostAddress), curUserName);
+                    await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebClient, OperationType.Read, DebugLevel.WARN, "Авторизация пользователя", new Exception("Попытка входа в систему незарегистрированного пользователя: " + curUserName + "; Ip: " + hostAddress), curUserName);
 
                 return progInfo;
             }
@@ -80,7 +80,7 @@ namespace WE.Services
             {
                 // Every failure, including the checks above, is logged under the web API subsystem
                 // and then rethrown unchanged to the caller.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Authorization, DebugLevel.Exception, "Получение данных о программе", ex, curUserName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read, DebugLevel.ERROR, "Получение данных о программе", ex, curUserName);
                 throw;
             }
         }
@@ -134,8 +134,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Authorization,
-                    DebugLevel.Exception, "Получение информации о доступе по IP", ex, curUserName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
+                    DebugLevel.ERROR, "Получение информации о доступе по IP", ex, curUserName);
                 throw;
             }
         }
@@ -169,8 +169,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Authorization,
-                    DebugLevel.Exception, "Получение перечисления", ex, null);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read,
+                    DebugLevel.ERROR, "Получение перечисления", ex, null);
                 throw;
             }
         }

@@ -119,7 +119,7 @@ internal sealed partial class TestingService : ITestingService
         {
             // The failure is logged before being re-thrown with its original stack.
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolService, OperationType.Read,
-                DebugLevel.Error, "Получение списка список тестовых заданий протокола контроля", e);
+                DebugLevel.ERROR, "Получение списка список тестовых заданий протокола контроля", e);
             throw;
         }
     }

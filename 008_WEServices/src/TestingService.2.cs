@@ -251,7 +251,7 @@ namespace WE.Services
 			{
 				await _repositoryManager 
 					.SystemLogRepository
-					.AddAsync(SubSystemType.Server, OperationType.Load, DebugLevel.Critical, "Загрузка информации о задании типа теория", ex);
+					.AddAsync(SubSystemType.Server, OperationType.Read, DebugLevel.FATAL, "Загрузка информации о задании типа теория", ex);
 				throw;
 			}
 		}
@@ -314,7 +314,7 @@ namespace WE.Services
 			{
 				await _repositoryManager
 					.SystemLogRepository
-					.AddAsync(SubSystemType.Server, OperationType.Load, DebugLevel.Critical, "Сохранение ответов", ex);
+					.AddAsync(SubSystemType.Server, OperationType.Read, DebugLevel.FATAL, "Сохранение ответов", ex);
 				throw;
 			}
 		}
@@ -422,7 +422,7 @@ namespace WE.Services
 			{
 				await _repositoryManager
 					.SystemLogRepository
-					.AddAsync(SubSystemType.Server, OperationType.Load, DebugLevel.Critical, "Загрузка информации о задании типа «Расчёт»", ex);
+					.AddAsync(SubSystemType.Server, OperationType.Read, DebugLevel.FATAL, "Загрузка информации о задании типа «Расчёт»", ex);
 				throw;
 			}
 		}
@@ -449,7 +449,7 @@ namespace WE.Services
 			{
 				await _repositoryManager
 					.SystemLogRepository
-					.AddAsync(SubSystemType.Server, OperationType.Load, DebugLevel.Critical, "Сохранение отверов при решении задания типа «Расчёт»", ex);
+					.AddAsync(SubSystemType.Server, OperationType.Read, DebugLevel.FATAL, "Сохранение отверов при решении задания типа «Расчёт»", ex);
 				throw;
 			}
 		}

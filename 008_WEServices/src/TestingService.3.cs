@@ -87,7 +87,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.Critical, "Загрузка информации о задании типа «Тренировка»", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.FATAL, "Загрузка информации о задании типа «Тренировка»", e);
                 throw;
             }
         }
@@ -103,7 +103,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.Critical, "Сохранение операции при выполнении задания типа «Тренировка»", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.FATAL, "Сохранение операции при выполнении задания типа «Тренировка»", e);
                 throw;
             }
         }
@@ -159,7 +159,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.Critical, "Загрузка информации о задании типа «Последовательность»", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.FATAL, "Загрузка информации о задании типа «Последовательность»", e);
                 throw;
             }
         }
@@ -201,7 +201,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.Critical, "Сохранение ответов задания типа «Последовательность»", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.FATAL, "Сохранение ответов задания типа «Последовательность»", e);
                 throw;
             }
         }
@@ -254,7 +254,7 @@ namespace WE.Services
             }
             catch (Exception e)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.Critical, "Завершение контроля", e);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ProtocolTesting, OperationType.Read, DebugLevel.FATAL, "Завершение контроля", e);
                 throw;
             }
         }

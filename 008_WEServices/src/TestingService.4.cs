@@ -138,7 +138,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Get, DebugLevel.Error, "Получение информации по протоколу контроля", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Read, DebugLevel.ERROR, "Получение информации по протоколу контроля", exp);
                 // Only failures in the storage-sending branch touch the interaction log. Other
                 // errors are written only to the system log.
                 if (taskId != Guid.Empty)
@@ -224,7 +224,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Get, DebugLevel.Error, $"Ошибка расчета оценки по протоколу {protocolId}", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Read, DebugLevel.ERROR, $"Ошибка расчета оценки по протоколу {protocolId}", exp);
                 throw;
             }
         }
@@ -263,7 +263,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Get, DebugLevel.Error, $"Ошибка обновления статистики обучения пользователя", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Read, DebugLevel.ERROR, $"Ошибка обновления статистики обучения пользователя", exp);
                 throw;
             }
         }
@@ -294,7 +294,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Get, DebugLevel.Error, $"Кэширование файла тестового задания во время контроля", exp, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Read, DebugLevel.ERROR, $"Кэширование файла тестового задания во время контроля", exp, userName);
                 throw;
             }
         }
@@ -548,7 +548,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Get, DebugLevel.Error, "Получение списка протоколов контроля", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Room, OperationType.Read, DebugLevel.ERROR, "Получение списка протоколов контроля", exp);
                 throw;
             }
         }

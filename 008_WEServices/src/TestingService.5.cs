@@ -95,8 +95,8 @@ namespace WE.Services
 			{
                 // The failure is logged and then rethrown unchanged, so the caller still receives
                 // the original exception.
-                await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.GetData,
-                    Domain.Core.Enums.DebugLevel.Error, model: "Получение записей автозавершения при поиске протоколов контроля", exception: ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.Read,
+                    Domain.Core.Enums.DebugLevel.ERROR, model: "Получение записей автозавершения при поиске протоколов контроля", exception: ex);
                 throw;
 			}
         }
@@ -127,7 +127,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.Delete,
-                    Domain.Core.Enums.DebugLevel.Error, model: "Удаление протоколов контроля", exception: ex, userName: userName);
+                    Domain.Core.Enums.DebugLevel.ERROR, model: "Удаление протоколов контроля", exception: ex, userName: userName);
                 throw;
             }
         }
@@ -149,8 +149,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.GetData, 
-                    Domain.Core.Enums.DebugLevel.Error, model: "Экспорт протоколов контроля", exception: ex);
+                await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.Read, 
+                    Domain.Core.Enums.DebugLevel.ERROR, model: "Экспорт протоколов контроля", exception: ex);
                 throw;
             }
         }

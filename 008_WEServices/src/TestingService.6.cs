@@ -368,8 +368,8 @@ internal sealed partial class TestingService : ITestingService
         {
             // Every failure, including the "not found" and "not allowed" cases, is logged as
             // critical before being rethrown unchanged to the caller.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebService, OperationType.Get,
-                DebugLevel.Critical, "Экспорт протокола контроля", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebService, OperationType.Read,
+                DebugLevel.FATAL, "Экспорт протокола контроля", ex);
             throw;
         }
     }

@@ -63,8 +63,8 @@ internal sealed partial class TestingService : ITestingService
         {
             // The failure is logged and then rethrown unchanged, so the caller still sees the
             // original exception.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Select,
-                DebugLevel.Error, "Получение списка список тем протокола контроля", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Read,
+                DebugLevel.ERROR, "Получение списка список тем протокола контроля", exp);
 
             throw;
         }
@@ -94,8 +94,8 @@ internal sealed partial class TestingService : ITestingService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Select,
-                DebugLevel.Error, "Получение списка ответов на тестовое задание протокола контроля", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Read,
+                DebugLevel.ERROR, "Получение списка ответов на тестовое задание протокола контроля", exp);
 
             throw;
         }
@@ -191,8 +191,8 @@ internal sealed partial class TestingService : ITestingService
         }
         catch (Exception exp)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Select,
-                DebugLevel.Error, "Получение списка ответов на тестовое задание протокола контроля", exp);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Read,
+                DebugLevel.ERROR, "Получение списка ответов на тестовое задание протокола контроля", exp);
 
             throw;
         }
@@ -210,7 +210,7 @@ internal sealed partial class TestingService : ITestingService
         catch (Exception exp)
         {
             await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Delete,
-                DebugLevel.Error, "Очистка протоколов контроля", exp);
+                DebugLevel.ERROR, "Очистка протоколов контроля", exp);
 
             throw;
         }
@@ -284,8 +284,8 @@ internal sealed partial class TestingService : ITestingService
         {
             // Every failure, the blocking rule included, goes to the system log under the acting
             // user and is then rethrown.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Select,
-                DebugLevel.Error, "Отправка протокола контроля в хранилище протоколов", exp, userName);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Private, OperationType.Read,
+                DebugLevel.ERROR, "Отправка протокола контроля в хранилище протоколов", exp, userName);
 
             if (taskId != Guid.Empty) 
                 await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId, exp);

@@ -92,7 +92,7 @@ internal sealed partial class TestingService : ITestingService
         catch (Exception ex)
         {
             // The error is logged as critical and then rethrown unchanged.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, DebugLevel.Critical, "Получение информации о контроле", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, DebugLevel.FATAL, "Получение информации о контроле", ex);
             throw;
         }
 
@@ -119,7 +119,7 @@ internal sealed partial class TestingService : ITestingService
         }
         catch (Exception ex)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, DebugLevel.Critical, "Получение информации об учебном курсе", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, DebugLevel.FATAL, "Получение информации об учебном курсе", ex);
             throw;
         }
 
@@ -290,7 +290,7 @@ internal sealed partial class TestingService : ITestingService
         {
             // The failure is logged with the user's login and then rethrown, so callers still
             // receive the original exception.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, DebugLevel.Critical, "Ошибка формирования теста по учебному модулю", ex, currentUserLogin);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Services, OperationType.Read, DebugLevel.FATAL, "Ошибка формирования теста по учебному модулю", ex, currentUserLogin);
             throw;
         }
     }

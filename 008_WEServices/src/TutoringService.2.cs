@@ -71,8 +71,8 @@ namespace WE.Services
                 // have.
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.CategoryReferences,
-                    OperationType.AddData,
-                    DebugLevel.Error,
+                    OperationType.Create,
+                    DebugLevel.ERROR,
                     "Создание новой программы аттестации",
                     ex,
                     userName);
@@ -139,8 +139,8 @@ namespace WE.Services
                 // putting the Id into the log message.
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.CategoryReferences,
-                    OperationType.UpdateData,
-                    DebugLevel.Error,
+                    OperationType.Update,
+                    DebugLevel.ERROR,
                     $"Обновление программы аттестации {group?.Id}",
                     ex,
                     userName);
@@ -163,8 +163,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.CategoryReferences,
-                    OperationType.View,
-                    DebugLevel.Error,
+                    OperationType.Read,
+                    DebugLevel.ERROR,
                     "Получение следующего номера программы аттестации",
                     ex);
                 throw;
@@ -203,8 +203,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.CategoryReferences,
-                    OperationType.View,
-                    DebugLevel.Error,
+                    OperationType.Read,
+                    DebugLevel.ERROR,
                     "Экспорт справочника программ аттестации",
                     ex);
                 throw;
@@ -473,8 +473,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.CategoryReferences,
-                    OperationType.View,
-                    DebugLevel.Error,
+                    OperationType.Read,
+                    DebugLevel.ERROR,
                     "Получение списка учебных курсов программы аттестации",
                     ex);
                 throw;
@@ -575,8 +575,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.CategoryReferences,
-                    OperationType.View,
-                    DebugLevel.Error,
+                    OperationType.Read,
+                    DebugLevel.ERROR,
                     "Получение записей автозавершения при поиске учебных курсов программы аттестации",
                     ex);
                 throw;

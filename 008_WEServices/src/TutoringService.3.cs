@@ -45,7 +45,7 @@ namespace WE.Services
                 // The error is logged and then rethrown, so the caller still receives the original
                 // exception after logging.
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ServerSide, OperationType.Read, 
-                    DebugLevel.Error, $"Получение учебного курса программы аттестации {id}", error);
+                    DebugLevel.ERROR, $"Получение учебного курса программы аттестации {id}", error);
                 throw;
             }
         }
@@ -111,7 +111,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ServerSide, OperationType.Create,
-                    DebugLevel.Error, $"Добавление учебного курса в программу аттестации", error, userName);
+                    DebugLevel.ERROR, $"Добавление учебного курса в программу аттестации", error, userName);
                 throw;
             }
         }
@@ -178,7 +178,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ServerSide, OperationType.Update,
-                    DebugLevel.Error, $"Обновление учебного курса программы аттестации {progGroup?.Id}", error, userName);
+                    DebugLevel.ERROR, $"Обновление учебного курса программы аттестации {progGroup?.Id}", error, userName);
                 throw;
             }
         }
@@ -227,7 +227,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ServerSide, OperationType.Delete,
-                    DebugLevel.Error, $"Удаление учебных курсов из программы аттестации", error, userName);
+                    DebugLevel.ERROR, $"Удаление учебных курсов из программы аттестации", error, userName);
                 throw;
             }
         }
@@ -269,7 +269,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ServerSide, OperationType.Read,
-                    DebugLevel.Error, $"Экспорт учебных курсов программы аттестации", error);
+                    DebugLevel.ERROR, $"Экспорт учебных курсов программы аттестации", error);
                 throw;
             }
         }
@@ -498,7 +498,7 @@ namespace WE.Services
             catch (Exception error)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.ServerSide, OperationType.Read,
-                    DebugLevel.Error, $"Получение списка участников программы аттестации", error);
+                    DebugLevel.ERROR, $"Получение списка участников программы аттестации", error);
                 throw;
             }
         }

@@ -127,7 +127,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Получение записей автозавершения при поиске участников программы аттестации",
                     ex: ex);
 
@@ -175,7 +175,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Экспорт списка участников программы аттестации",
                     ex: ex);
 
@@ -260,7 +260,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Delete,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Удаление участников программы аттестации",
                     ex: ex,
                     userName: userName);
@@ -337,8 +337,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Add,
-                    DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Create,
+                    DebugLevel.ERROR,
                     "Включение участников в учебную группу",
                     ex: ex);
 
@@ -424,8 +424,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Edit,
-                    DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Update,
+                    DebugLevel.ERROR,
                     "Назначить представителей\\Отозвать назначение",
                     ex: ex,
                     userName: userName);
@@ -472,7 +472,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Delete,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Удаление результатов самоконтроля",
                     ex: ex,
                     userName: userName);
@@ -499,7 +499,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Статистика контроля по учебному курсу",
                     ex: ex);
 
@@ -528,7 +528,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Статистика контроля по учебному курсу",
                     ex: ex);
 
@@ -562,7 +562,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Статистика контроля по программе аттестации",
                     ex: ex);
 
@@ -593,7 +593,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
-                    DebugLevel.Error,
+                    DebugLevel.ERROR,
                     "Статистика контроля по программе аттестации",
                     ex: ex);
 

@@ -65,7 +65,7 @@ internal sealed partial class TutoringService : ITutoringService
         }
         catch (Exception exception)
         {
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.СortexCore, OperationType.DataRead, DebugLevel.Error, "Экспорт статистики контроля по учебным курсам", exception);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.СortexCore, OperationType.Read, DebugLevel.ERROR, "Экспорт статистики контроля по учебным курсам", exception);
             throw;
         }
     }

@@ -319,7 +319,7 @@ namespace WE.Services
             {
                 // Записываем информацию в лог
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Business, OperationType.Extract, DebugLevel.Warning, "Получение списка программ аттестации", exception);
+                    SubSystemType.Business, OperationType.Read, DebugLevel.WARN, "Получение списка программ аттестации", exception);
 
                 // Пробрасываем исключение
                 throw;
@@ -371,7 +371,7 @@ namespace WE.Services
             {
                 // Записываем информацию в лог
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Business, OperationType.Extract, DebugLevel.Warning, "Получение списка программ аттестации", exception);
+                    SubSystemType.Business, OperationType.Read, DebugLevel.WARN, "Получение списка программ аттестации", exception);
 
                 // Пробрасываем исключение
                 throw;
@@ -479,7 +479,7 @@ namespace WE.Services
             {
                 // Записываем информацию в лог
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Business, OperationType.Extract, DebugLevel.Warning,
+                    SubSystemType.Business, OperationType.Read, DebugLevel.WARN,
                     "Получение записей автозавершения при поиске программ аттестации", exception);
 
                 // Пробрасываем исключение
@@ -544,7 +544,7 @@ namespace WE.Services
             {
                 // Записываем информацию в лог
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Business, OperationType.Extract, DebugLevel.Warning, "Получение списка программ аттестации", exception);
+                    SubSystemType.Business, OperationType.Read, DebugLevel.WARN, "Получение списка программ аттестации", exception);
 
                 // Пробрасываем исключение
                 throw;
@@ -647,7 +647,7 @@ namespace WE.Services
             {
                 // Записываем информацию в лог
                 await _repositoryManager.SystemLogRepository.AddAsync(
-                    SubSystemType.Business, OperationType.Extract, DebugLevel.Warning,
+                    SubSystemType.Business, OperationType.Read, DebugLevel.WARN,
                     "Получение записей автозавершения при поиске программ аттестации пользователя", exception);
 
                 // Пробрасываем исключение
@@ -685,8 +685,8 @@ namespace WE.Services
             catch (Exception exception)
             {
                 // Записываем информацию в лог
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Business, OperationType.Extract,
-                    DebugLevel.Warning, $"Получение программы аттестации {id}", exception);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Business, OperationType.Read,
+                    DebugLevel.WARN, $"Получение программы аттестации {id}", exception);
 
                 // Пробрасываем исключение
                 throw;
@@ -761,7 +761,7 @@ namespace WE.Services
             {
                 // Записываем информацию в лог
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Business, OperationType.Delete,
-                    DebugLevel.Warning, "Удаление программ аттестации", exception, userName);
+                    DebugLevel.WARN, "Удаление программ аттестации", exception, userName);
 
                 // Пробрасываем исключение
                 throw;

@@ -53,12 +53,12 @@ namespace WE.Services.Contracts
             if (mark == null)
                 return "Идет контроль";
 
-            if (evaluationSystem == EvaluationSystem.FourPoint)
+            if (evaluationSystem == EvaluationSystem.FourPointSystem)
             {
                 return CalcFourPointSystemMark(mark.Value,satisfactorily, good, excellent) + "";
             }
 
-            if (evaluationSystem == EvaluationSystem.CreditWithoutRecognition)
+            if (evaluationSystem == EvaluationSystem.CreditNonRecognition)
             {
                 var m = CalcCreditNonRecognitionMark(mark.Value, satisfactorily);
                 // The description must contain a '-' or res[1] throws. The part before it is the

@@ -85,12 +85,12 @@ namespace WE.Services.Contracts
         /// </summary>
         public bool IsAllowExportToRsp(string mark, ControlType controlType, RspControlType rspType)
         {
-            if (mark == "0" || mark.ToUpper() == "НЕ СДАНО" || rspType == RspControlType.NoSend)
+            if (mark == "0" || mark.ToUpper() == "НЕ СДАНО" || rspType == RspControlType.NotSet)
                 return false;
 
-            return controlType == ControlType.Primary
-                   || controlType == ControlType.Recheck
-                   || controlType == ControlType.Course;
+            return controlType == ControlType.Introductory
+                   || controlType == ControlType.Examination
+                   || controlType == ControlType.Graduation;
         }
     }
 }

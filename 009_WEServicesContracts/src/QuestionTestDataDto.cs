@@ -66,13 +66,13 @@ public class QuestionTestDataDto : BaseDto
     {
         switch (questType)
         {
-            case QuestionType.Compatibility: // соответствие
+            case QuestionType.EstablishmentConformity: // соответствие
                return "(Установите соответствие между ответами)";
 
-            case QuestionType.Sequence: // последовательность
+            case QuestionType.SequenceDefinition: // последовательность
                return "(Установите правильную последовательность ответов)";
 
-            case QuestionType.Select: // однозначный выбор
+            case QuestionType.MultipleChoice: // однозначный выбор
 
                var count = answers.Where(x => x.Correct == true).Count();
                if (showHint)
@@ -91,7 +91,7 @@ public class QuestionTestDataDto : BaseDto
                  return "(Укажите правильный ответ(ответы))";
                }
 
-            case QuestionType.Numeric: // числовой ответ
+            case QuestionType.NumericalAnswer: // числовой ответ
 
                var hintText = "(Введите числовой ответ)";
                var answer = answers.FirstOrDefault();

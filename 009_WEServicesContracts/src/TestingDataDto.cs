@@ -26,11 +26,11 @@ public sealed class TestingDataDto : CourseTestingDataDto
         DepartmentName = departmentName;
         PostId = postId;
         PostName = postName;
-        ControlMethod = ControlComponents.Time;
+        ControlMethod = ControlComponents.TestTask;
         // ControlMethodValues must be rebuilt whenever ControlMethod changes; SetProgramData does
         // this too.
-        ControlMethodValues = ControlComponents.Time.GetArrayValues();
-        ControlType = ControlType.Test;
+        ControlMethodValues = ControlComponents.TestTask.GetArrayValues();
+        ControlType = ControlType.Introductory;
         // Both dates use local server time, not UTC.
         DateTesting = DateNextTesting = DateTime.Now;
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using WE.Domain.Core.Entities.Base;
 using WE.Domain.Core.Enums;
-using WE.Domain.Core.Extensions;
 using WE.Domain.Core.Interfaces;
 
 namespace WE.Domain.Core.Entities

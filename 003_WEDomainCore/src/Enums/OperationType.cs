@@ -35,6 +35,8 @@ namespace WE.Domain.Core.Enums
         /// Копирование объекта
         /// </summary>
         [Description("Копирование")]
-        Copy
+        Copy,
+        [Description("Прочее")]
+        Other
     }
 }

@@ -100,6 +100,8 @@ namespace WE.Domain.Core.Enums
         Separator,
 
         [Description("Трансформатор тока")]
-        Currenttransformer
+        Currenttransformer,
+        [Description("Обобщённая операция")]
+        scriptpls
     }
 }

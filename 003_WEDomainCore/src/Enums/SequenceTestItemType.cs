@@ -11,6 +11,8 @@ namespace WE.Domain.Core.Enums
         SingleChoice,
 
         [Description("Ввод числового ответа")]
-        NumericalAnswer
+        NumericalAnswer,
+        [Description("Выходная «фиктивная» вершина")]
+        None
     }
 }

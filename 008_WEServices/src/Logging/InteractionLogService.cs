@@ -55,8 +55,8 @@ public class InteractionLogService : IInteractionLogService
             //Системное журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
          SubSystemType.InformationCenter,
-         OperationType.View,
-         DebugLevel.Error,
+         OperationType.Read,
+         DebugLevel.ERROR,
                 "Получение списка записей журнала взаимодействий с внешними системами",
                 ex);
             //Выбрасываем исключение дальше
@@ -78,8 +78,8 @@ public class InteractionLogService : IInteractionLogService
             //Системное журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
          SubSystemType.InformationCenter,
-         OperationType.View,
-         DebugLevel.Error,
+         OperationType.Read,
+         DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске записей журнала взаимодействий с внешними системами",
                 ex);
             //Выбрасываем исключение дальше
@@ -111,7 +111,7 @@ public class InteractionLogService : IInteractionLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
         SubSystemType.InformationCenter,
         OperationType.Delete,
-        DebugLevel.Error,
+        DebugLevel.ERROR,
                 "Удаление записей журнала взаимодействий с внешними системами",
                 ex,
                 login);
@@ -142,8 +142,8 @@ public class InteractionLogService : IInteractionLogService
             //Журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Reports,
-                OperationType.View,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Экспорт журнала взаимодействий с внешними системами",
                 ex);
             //Выбрасываем исключение
@@ -171,7 +171,7 @@ public class InteractionLogService : IInteractionLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.InformationCenter,
                 OperationType.Delete,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Очистка журнала взаимодействий с внешними системами",
                 ex,
                 login);
@@ -195,7 +195,7 @@ public class InteractionLogService : IInteractionLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.InformationCenter,
                 OperationType.Delete,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Очистка журнала взаимодействий с внешними системами",
                 ex);
             //Выбрасываем исключение

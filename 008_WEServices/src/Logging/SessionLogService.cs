@@ -53,8 +53,8 @@ public class SessionLogService : ISessionLogService
             //Системное журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
         SubSystemType.InformationCenter,
-        OperationType.View,
-        DebugLevel.Error,
+        OperationType.Read,
+        DebugLevel.ERROR,
                 "Получение списка записей журнала сессий пользователей",
                 ex);
             //Выбрасываем исключение дальше
@@ -75,8 +75,8 @@ public class SessionLogService : ISessionLogService
             //Системное журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
          SubSystemType.InformationCenter,
-         OperationType.View,
-         DebugLevel.Error,
+         OperationType.Read,
+         DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске записей журнала сессий пользователей",
                 ex);
             //Выбрасываем исключение дальше
@@ -106,7 +106,7 @@ public class SessionLogService : ISessionLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
         SubSystemType.InformationCenter,
         OperationType.Delete,
-        DebugLevel.Error,
+        DebugLevel.ERROR,
                 "Удаление записей журнала сессий пользователей",
                 ex,
                 login);
@@ -136,8 +136,8 @@ public class SessionLogService : ISessionLogService
             //Журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Reports,
-                OperationType.View,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Экспорт журнала сессий пользователей",
                 ex);
             //Выбрасываем исключение
@@ -165,7 +165,7 @@ public class SessionLogService : ISessionLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.InformationCenter,
                 OperationType.Delete,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Очистка журнала сессий пользователей",
                 ex,
                 login);
@@ -189,7 +189,7 @@ public class SessionLogService : ISessionLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.InformationCenter,
                 OperationType.Delete,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Очистка журнала сессий пользователей",
                 ex);
             //Выбрасываем исключение

@@ -52,8 +52,8 @@ public class SystemLogService : ISystemLogService
             //Системное журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
          SubSystemType.InformationCenter,
-         OperationType.View,
-         DebugLevel.Error,
+         OperationType.Read,
+         DebugLevel.ERROR,
                 "Получение списка записей журнала системных событий",
                 ex);
             //Выбрасываем исключение дальше
@@ -74,8 +74,8 @@ public class SystemLogService : ISystemLogService
             //Системное журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
          SubSystemType.InformationCenter,
-         OperationType.View,
-         DebugLevel.Error,
+         OperationType.Read,
+         DebugLevel.ERROR,
                 "Получение записей автозавершения при поиске записей журнала событий",
                 ex);
             //Выбрасываем исключение дальше
@@ -104,7 +104,7 @@ public class SystemLogService : ISystemLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
         SubSystemType.InformationCenter,
         OperationType.Delete,
-        DebugLevel.Error,
+        DebugLevel.ERROR,
                 "Удаление записей журнала системных событий",
                 ex,
                 login);
@@ -134,8 +134,8 @@ public class SystemLogService : ISystemLogService
             //Журналирование
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Reports,
-                OperationType.View,
-                DebugLevel.Error,
+                OperationType.Read,
+                DebugLevel.ERROR,
                 "Экспорт журнала системных событий",
                 ex);
             //Выбрасываем исключение
@@ -163,7 +163,7 @@ public class SystemLogService : ISystemLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.InformationCenter,
                 OperationType.Delete,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Очистка журнала системных событий",
                 ex,
                 login);
@@ -186,7 +186,7 @@ public class SystemLogService : ISystemLogService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.InformationCenter,
                 OperationType.Delete,
-                DebugLevel.Error,
+                DebugLevel.ERROR,
                 "Очистка журнала системных событий",
                 ex);
             //Выбрасываем исключение

@@ -120,12 +120,12 @@ namespace WE.Services.Settings
 				// the catch block and is logged as an error instead.
 				List<string> changes = GetListOfChanges(entity);
 
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Create, DebugLevel.Info,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Create, DebugLevel.INFO,
 					"Настройка API Системы: " + string.Join("; ", changes), null, user.ProfileName);
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Create, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Create, DebugLevel.ERROR,
 					"Создание нового параметра доступа к API Системы", ex, login);
 				// Every failure is logged as an error and then rethrown with its original stack,
 				// so callers still see the exception.
@@ -169,12 +169,12 @@ namespace WE.Services.Settings
 				// change that was not stored.
 				await _repositoryManager.ApiSettingRepository.UpdateAsync(entity);
 
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Update, DebugLevel.Info,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Update, DebugLevel.INFO,
 					"Настройка API Системы: " + string.Join("; ", changes), null, user.ProfileName);
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.ERROR,
 					"Редактирование параметров доступа к API Системы", ex, null);
 				throw;
 			}
@@ -210,7 +210,7 @@ namespace WE.Services.Settings
 				IEnumerable<SystemLog> logs = entities.Select(x => new SystemLog(
 					Enums.Description(SubSystemType.Settings),
 					Enums.Description(OperationType.Delete),
-					Enums.Description(DebugLevel.Info),
+					Enums.Description(DebugLevel.INFO),
 					"Настройка API Системы: " + string.Join("; ", GetListOfChanges(x)),
 					"",
 					user.ProfileName));
@@ -223,7 +223,7 @@ namespace WE.Services.Settings
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Delete, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Delete, DebugLevel.ERROR,
 					"Удаление параметров доступа к API Системы", ex, login);
 				throw;
 			}
@@ -244,7 +244,7 @@ namespace WE.Services.Settings
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.ERROR,
 					"Получение списка параметров доступа к API Системы", ex, null);
 				throw;
 			}
@@ -272,7 +272,7 @@ namespace WE.Services.Settings
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.ERROR,
 					"Получение параметров доступа к API Системы", ex, null);
 				throw;
 			}
@@ -304,7 +304,7 @@ namespace WE.Services.Settings
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.ERROR,
 					"Получение списка параметров доступа к API Системы", ex, null);
 				throw;
 			}
@@ -324,7 +324,7 @@ namespace WE.Services.Settings
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.ERROR,
 					"Получение записей автозавершения при поиске параметров доступа к API Системы", ex, null);
 				throw;
 			}
@@ -350,7 +350,7 @@ namespace WE.Services.Settings
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.Error,
+				await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Settings, OperationType.Read, DebugLevel.ERROR,
 					"Экспорт параметров доступа к API Системы", ex, null);
 				throw;
 			}

@@ -87,7 +87,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение информации о лицензии", exp);
                 throw;
             }
@@ -109,7 +109,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение основных настроек системы", exp);
                 throw;
             }
@@ -181,7 +181,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     "Обновление основных настроек программы", exp, userName);
                 throw;
             }
@@ -207,7 +207,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение настроек времени хранения данных", exp);
                 throw;
             }
@@ -316,7 +316,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     "Обновление настроек времени хранения данных", exp, userName);
                 throw;
             }
@@ -342,7 +342,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение настроек оповещений о проверке тестовых заданий", exp);
                 throw;
             }
@@ -409,7 +409,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     "Обновление настроек оповещений о проверке тестовых заданий", exp, userName);
                 throw;
             }
@@ -435,7 +435,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение конфигурации Smtp сервера", exp);
                 throw;
             }
@@ -457,7 +457,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение API ИУС «РСП»", exp);
                 throw;
             }
@@ -479,7 +479,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение API ЦС «ЗУП»", exp);
                 throw;
             }
@@ -501,7 +501,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение API ЦС «ЗУП»", exp);
                 throw;
             }
@@ -527,7 +527,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Remove, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Delete, DebugLevel.ERROR,
                     "Удаление конфигураций WebSphere MQ", exp, userName);
                 throw;
             }
@@ -644,7 +644,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение списка конфигураций ИУС «ДЭБ»", exp);
                 throw;
             }
@@ -707,7 +707,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Получение записей автозавершения при поиске конфигураций ИУС «ДЭБ»", exp);
                 throw;
             }
@@ -730,7 +730,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     $"Получение конфигурации ИУС «ДЭБ» {id}", exp);
                 throw;
             }
@@ -768,7 +768,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Add, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Create, DebugLevel.ERROR,
                     "Создание конфигурации ИУС «ДЭБ»", exp, userName);
                 throw;
             }
@@ -814,7 +814,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     $"Обновление конфигурации ИУС «ДЭБ» {debConfig?.Id}", exp, userName);
                 throw;
             }
@@ -849,7 +849,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     $"Обновление настроек API ИУС «РСП» {rspConfig?.Id}", exp, userName);
                 throw;
             }
@@ -884,7 +884,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     $"Обновление настроек API ЦС «ЗУП» {csZupConfig?.Id}", exp, userName);
                 throw;
             }
@@ -919,7 +919,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     $"Обновление настроек синхронизации учетных данных со Службой каталогов {config?.Id}", exp, userName);
                 throw;
             }
@@ -947,7 +947,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Edit, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Update, DebugLevel.ERROR,
                     $"Обновление настроек SMTP сервера  {smtpConfig?.Id}", exp, userName);
                 throw;
             }
@@ -975,7 +975,7 @@ namespace WE.Services.Settings
             }
             catch (Exception exp)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Common, OperationType.Read, DebugLevel.ERROR,
                     "Экспорт настроек API ИУС «ДЭБ»", exp);
                 throw;
             }
@@ -1017,7 +1017,7 @@ namespace WE.Services.Settings
                 {
                     await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId.Value, exp);
                 }
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Rsp, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Rsp, OperationType.Read, DebugLevel.ERROR,
                     "Тестовое подключение к API ИУС «РСП»", exp, currentUserLogin);
                 throw;
             }
@@ -1059,7 +1059,7 @@ namespace WE.Services.Settings
                 {
                     await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId.Value, exp);
                 }
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Rsp, OperationType.GetItemInfo, DebugLevel.Error,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Rsp, OperationType.Read, DebugLevel.ERROR,
                     "Тестовое подключение к API ЦС «ЗУП»", exp, userName);
                 throw;
             }

@@ -1,8 +1,8 @@
 using System;
 using ICSharpCode.SharpZipLib.Tar;
-using CALDELIO.Common.Models;
+using WE.Common.Models;
 
-namespace CALDELIO.Common.Extensions
+namespace WE.Common.Extensions
 {
     public static class Bytes
     {

@@ -3,7 +3,7 @@ using System.Net;
 using System.Runtime.ConstrainedExecution;
 using System.Text;
 
-namespace CALDELIO.Common.Helpers
+namespace WE.Common.Helpers
 {
     public static class HttpClientHelper
     {

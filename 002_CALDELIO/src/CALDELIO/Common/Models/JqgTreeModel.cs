@@ -1,4 +1,4 @@
-namespace CALDELIO.Common.Models
+namespace WE.Common.Models
 {
     public class JqgTreeModel
     {

@@ -1,8 +1,8 @@
 using System;
-using CALDELIO.Common.Enums;
-using CALDELIO.Common.Extensions;
+using WE.Common.Enums;
+using WE.Common.Extensions;
 
-namespace CALDELIO.Common.Models
+namespace WE.Common.Models
 {
     public class ResponseFileInfo
     {

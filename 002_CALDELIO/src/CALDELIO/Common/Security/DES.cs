@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 
-namespace CALDELIO.Common.Security
+namespace WE.Common.Security
 {
     public class DES
     {

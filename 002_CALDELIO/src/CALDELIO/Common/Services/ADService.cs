@@ -1,7 +1,7 @@
 using System.DirectoryServices;
 using System.Text;
 
-namespace CALDELIO.Common.Services
+namespace WE.Common.Services
 {
     public class ADService
     {

@@ -1,4 +1,4 @@
-namespace CALDELIO.Common.Services
+namespace WE.Common.Services
 {
     public class ADUser
     {

@@ -2,7 +2,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Text.RegularExpressions;
 
-namespace CALDELIO.Common.Services
+namespace WE.Common.Services
 {
     public class MailService
     {

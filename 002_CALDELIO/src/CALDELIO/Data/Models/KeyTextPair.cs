@@ -1,4 +1,4 @@
-namespace CALDELIO.Data.Models
+namespace WE.Data.Models
 {
     public class KeyTextPair<T>
     {

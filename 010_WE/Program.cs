@@ -1,0 +1,18 @@
+using WE.Services.Contracts;
+
+var builder = WebApplication.CreateBuilder(args);
+
+builder.Services.AddControllersWithViews();
+builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(nameof(AssemblyConfigDto)));
+
+var app = builder.Build();
+
+app.UseStaticFiles();
+app.UseRouting();
+app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+
+app.Run();
+
+public partial class Program
+{
+}
