@@ -1,0 +1,17 @@
+using WE.Services.Contracts;
+
+namespace WE.Services.Interfaces.Business
+{
+    public interface IDesignerService
+    {
+        Task<EntityResponseDto<string>> CacheQuestImageFileBeforeOpenAsync(Guid questionId, string path, string userName);
+        Task<EntityResponseDto<DocumentTrainingDto>> GetModuleDocumentTrainingDataAsync(Guid moduleId, Guid documentId);
+        Task<EntityResponseDto<IReadOnlyList<string>>> GetProgramAutocompleteRecordsAsync(SearchTableDto search, string userName);
+        Task<EntityResponseDto<CourseTrainingDataDto>> GetProgramTrainingAsync(Guid id, Guid? groupId, double? rating, string userName);
+        Task<EntityResponseDto<IReadOnlyList<TextDto>>> GetProgramsAsync(Guid? filialId, bool? availableForLearning, string userName, string term = "");
+        Task<DataTableResponseDto<CourseTableDto>> GetProgramsAsync(SearchTableDto search, string userName);
+        Task<DataTableResponseDto<SectionTreeDto>> GetPublicSectionTreeAsync(Guid? filialId);
+        Task<EntityResponseDto<QuestionTestDataDto?>> GetRandomQuestionAsync(Guid moduleId, Guid documentId, string bookMark);
+        Task<DataTableResponseDto<UserCourseTreeDto>> GetUserProgramTreeAsync(Guid programId, string userName);
+    }
+}
