@@ -1,14 +1,20 @@
+using Microsoft.AspNetCore.Authentication;
 using WE.Services.Contracts;
+using WindowsAuthentication;
 
 var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddControllersWithViews();
+builder.Services.AddAuthentication(WindowsLoginHandler.Scheme)
+    .AddScheme<AuthenticationSchemeOptions, WindowsLoginHandler>(WindowsLoginHandler.Scheme, null);
 builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(nameof(AssemblyConfigDto)));
 
 var app = builder.Build();
 
 app.UseStaticFiles();
 app.UseRouting();
+app.UseAuthentication();
+app.UseAuthorization();
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
 
 app.Run();

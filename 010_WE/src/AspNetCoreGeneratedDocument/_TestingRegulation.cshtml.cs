@@ -17,21 +17,18 @@ using WE.Site;
 #nullable disable
     #nullable restore
 #line 2 "D:\src\WE\source\WE.Site\Views\_ViewImports.cshtml"
-using WE.Site.Extensions;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line 3 "D:\src\WE\source\WE.Site\Views\_ViewImports.cshtml"
-using WE.Site.Models;
 
 #line default
 #line hidden
 #nullable disable
     #nullable restore
 #line 4 "D:\src\WE\source\WE.Site\Views\_ViewImports.cshtml"
-using WE.Site.Abstract;
 
 #line default
 #line hidden
@@ -52,7 +49,6 @@ using Microsoft.AspNetCore.Html;
 #nullable disable
     #nullable restore
 #line 7 "D:\src\WE\source\WE.Site\Views\_ViewImports.cshtml"
-using WE.Site.Attributes;
 
 #line default
 #line hidden
