@@ -32,7 +32,7 @@ public class EntitysResponseDto<T> : EntityResponseDto<IEnumerable<T>>
 /// <summary>
 /// Ответ с одним простым значением
 /// </summary>
-public class SimpleResponseDto<T> : EntityResponseDto<T>
+public class SimpleResponseDto<T> : EntityResponseDto<T?> where T : struct
 {
     public SimpleResponseDto(T data) : base(data)
     {
@@ -81,19 +81,29 @@ public class DataTableResponseDto<T> : IResponse
 }
 
 /// <summary>
+/// Ответ без данных: только результат выполнения запроса
+/// </summary>
+public abstract class BaseResponseDto : IResponse
+{
+    public ResponseResultType Result { get; set; }
+}
+
+/// <summary>
 /// Ответ об успешном выполнении запроса
 /// </summary>
-public class SuccessResponseDto : IResponse
+public class SuccessResponseDto : BaseResponseDto
 {
-    public ResponseResultType Result { get; set; } = ResponseResultType.Ok;
+    public SuccessResponseDto()
+    {
+        Result = ResponseResultType.Ok;
+    }
 }
 
 /// <summary>
 /// Ответ об ошибке: заголовок и текст ошибки
 /// </summary>
-public class ErrorResponseDto : IResponse
+public class ErrorResponseDto : BaseResponseDto
 {
-    public ResponseResultType Result { get; set; } = ResponseResultType.Error;
 
     public string Title { get; set; }
 
@@ -101,6 +111,7 @@ public class ErrorResponseDto : IResponse
 
     public ErrorResponseDto(string title, string message)
     {
+        Result = ResponseResultType.Error;
         Title = title;
         Message = message;
     }

@@ -13,5 +13,10 @@ namespace WE.Services.Interfaces.Business
         Task<DataTableResponseDto<SectionTreeDto>> GetPublicSectionTreeAsync(Guid? filialId);
         Task<EntityResponseDto<QuestionTestDataDto?>> GetRandomQuestionAsync(Guid moduleId, Guid documentId, string bookMark);
         Task<DataTableResponseDto<UserCourseTreeDto>> GetUserProgramTreeAsync(Guid programId, string userName);
+        Task<DataTableResponseDto<CourseTableDto>> GetPublicProgramsAsync(SearchTableDto search, string userName);
+        Task<EntityResponseDto<IReadOnlyList<string>>> GetPublicProgramAutocompleteRecordsAsync(SearchTableDto search, string userName);
+        Task<DataTableResponseDto<DocumentTableDto>> GetPublicDocumentsAsync(SearchTableDto search, Guid? sectionId, string userName);
+        Task<EntityResponseDto<IReadOnlyList<string>>> GetPublicDocumentAutocompleteRecordsAsync(SearchTableDto search, Guid? sectionId, string userName);
+        Task<EntityResponseDto<FileDto>> CacheDocumentBeforeOpenAsync(Guid? documentFileId, Guid documentId, string path, string userName);
     }
 }

@@ -9,6 +9,7 @@ namespace WE.Services.Interfaces.Business
 {
     public interface ITestingService
     {
+        Task<DataTableResponseDto<ProtocolQuestionTableDto>> GetProtocolQuestionTables(Guid themeId, SearchTableDto search);
         Task ClearProtocolsAsync(int days);
         Task<DataTableResponseDto<ProtocolTableDto>> GetProtocolsAsync(SearchTableDto search, string userName);
         Task<DataTableResponseDto<ProtocolThemeTableDto>> GetProtocolThemesAsync(SearchTableDto search, Guid protocolId);

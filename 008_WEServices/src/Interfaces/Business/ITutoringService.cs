@@ -9,6 +9,11 @@ namespace WE.Services.Interfaces.Business
 {
     public interface ITutoringService
     {
+        Task<DataTableResponseDto<UserGroupTableDto>> GetUserGroupsAsync(SearchTableDto search, string userName);
+        Task<EntityResponseDto<IReadOnlyList<string>>> GetUserGroupAutocompleteRecordsAsync(SearchTableDto search, string userName);
+        Task<FileDto> GetProgramUserTrainingStatisticsReportAsync(Guid programid, string userName, string format, string template);
+        Task<FileDto> GetGroupUserTrainingStatisticsReportAsync(Guid groupid, string userName, string format, string template);
+        Task CopyGroupAsync(GroupDto group, string userName);
         Task<EntityResponseDto<IReadOnlyList<TextDto>>> GetGroupsAsync(Guid? filialId, string term = "");
         Task<DataTableResponseDto<GroupTableDto>> GetGroupsAsync(SearchTableDto search);
         Task<DataTableResponseDto<GroupCourseTableDto>> GetGroupProgramsAsync(SearchTableDto search, Guid groupid);

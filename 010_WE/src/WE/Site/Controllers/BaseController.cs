@@ -33,7 +33,7 @@ namespace WE.Site.Controllers
         
         #region props
 
-        protected virtual Roles AccessRules => Roles.None;
+        protected virtual Roles AccessRules => Roles.User;
 
         public string currentUserLogin => HttpContext?.User.Identity.Name.ToLower();
         public string hostAddress => HttpContext?.Connection.RemoteIpAddress?.ToString();
@@ -56,13 +56,13 @@ namespace WE.Site.Controllers
                     return View("~/Views/Registration.cshtml", progInfo);
                 }
 
-                if ((progInfo.CurUserProfile.Roles & Roles.Admin) == 0 && progInfo.CurUserProfile.FilialId.HasValue && await _serviceManager.ProgramService.AccessToTestingByIPAllowed(progInfo.CurUserProfile.FilialId.Value, hostAddress, currentUserLogin))
+                if ((progInfo.CurUserProfile.Roles & Roles.Administrator) == 0 && progInfo.CurUserProfile.FilialId.HasValue && await _serviceManager.ProgramService.AccessToTestingByIPAllowed(progInfo.CurUserProfile.FilialId.Value, hostAddress, currentUserLogin))
                 {
-                    progInfo.CurUserProfile.Roles |= Roles.Admin;
+                    progInfo.CurUserProfile.Roles |= Roles.Administrator;
                 }
 
                 var ct = HttpContext.Request.Query["controltype"].ToString();
-                if (AccessRules != Roles.None)
+                if (AccessRules != Roles.User)
                 {
                     if (string.IsNullOrEmpty(ct) || ct == "3" || ct == "4" || ct == "5")
                     {

@@ -602,7 +602,7 @@ public class AdminController : BaseController
             await _serviceManager.AdminService.AddUserAsync(user, currentUserLogin);
             // The notification runs after the user is saved. If it fails, the user still exists,
             // yet the response is an error.
-            await _serviceManager.AlertService.AddNotifyUpdateProfile(NotificationEvent.AddProfile, user, currentUserLogin);
+            await _serviceManager.AlertService.AddNotifyUpdateProfile(NotificationEvent.ProfileAdd, user, currentUserLogin);
             return Json(new SuccessResponseDto());
         }
         catch (Exception exc)
@@ -619,7 +619,7 @@ public class AdminController : BaseController
             await _serviceManager.AdminService.UpdateUserAsync(user, currentUserLogin);
             // As in CreateUser, the update is already stored when the notification runs, so a
             // notification failure reports an error for a saved change.
-            await _serviceManager.AlertService.AddNotifyUpdateProfile(NotificationEvent.UpdateProfile, user, currentUserLogin);
+            await _serviceManager.AlertService.AddNotifyUpdateProfile(NotificationEvent.ProfileUpdate, user, currentUserLogin);
             return Json(new SuccessResponseDto());
         }
         catch (Exception exc)
@@ -666,7 +666,7 @@ public class AdminController : BaseController
             if (!filialId.HasValue || filialId == Guid.Empty)
             {
                 var resultFilial = await _serviceManager.AdminService.GetFilialHavingAccessSystemDataAsync();
-                if (resultFilial.Result == ResponseResultType.Success && resultFilial.Data != null)
+                if (resultFilial.Result == ResponseResultType.Ok && resultFilial.Data != null)
                 {
                     filialName = resultFilial.Data.Name;
                     filialId = resultFilial.Data.Id;
@@ -675,7 +675,7 @@ public class AdminController : BaseController
             // The next number is requested even when filialId is still null. A failed or empty
             // result leaves nextUserNumber null rather than failing the request.
             var resultNextUserNumber = await _serviceManager.AdminService.GetNextUserNumberAsync(filialId);
-            if (resultNextUserNumber.Result == ResponseResultType.Success)
+            if (resultNextUserNumber.Result == ResponseResultType.Ok)
             {
                 if (resultNextUserNumber.Data.HasValue)
                 {

@@ -25,7 +25,7 @@ namespace WE.Site.Administration.Controllers
         {
             get
             {
-                return Roles.Operational;
+                return Roles.Attestable;
             }
         }
 

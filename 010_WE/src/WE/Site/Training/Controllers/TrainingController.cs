@@ -21,14 +21,14 @@ namespace WE.Site.Training.Controllers
     public class TrainingController: WE.Site.Controllers.BaseController
     {
         /// <summary>
-        /// This controller declares Roles.Designer as its access rule to the base controller; the
+        /// This controller declares Roles.Methodist as its access rule to the base controller; the
         /// Library and Home controllers declare none.
         /// </summary>
         protected override Roles AccessRules
         {
             get
             {
-                return Roles.Designer;
+                return Roles.Methodist;
             }
         }
 

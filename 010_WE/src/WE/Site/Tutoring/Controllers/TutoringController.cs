@@ -4,17 +4,12 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
-using WE.Common.Reports;
-using WE.Core.ExtensionMethods;
 using WE.Domain.Core.Enums;
 using WE.Services.Contracts;
 using WE.Services.Interfaces.Business.Manager;
 using WE.Site.Controllers;
-using WE.Domain.Core.Models.Reports;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
-using WE.Site.ContainerViewModels;
-using WE.Services.CorporateReferenceInteraction.Contracts;
 
 namespace WE.Site.Tutoring.Controllers
 {
@@ -27,14 +22,14 @@ namespace WE.Site.Tutoring.Controllers
     {
         #region Реализация абстрактных методов
         /// <summary>
-        /// Access to this controller is limited to the Instructor role through the base class's
+        /// Access to this controller is limited to the Tutor role through the base class's
         /// AccessRules hook.
         /// </summary>
         protected override Roles AccessRules
         {
             get
             {
-                return Roles.Instructor;
+                return Roles.Tutor;
             }
         }
         #endregion Реализация абстрактных методов
@@ -122,7 +117,7 @@ namespace WE.Site.Tutoring.Controllers
                     case "protocolquestion":
                         Guid? themeId = GetPropertyFromBody<Guid>(el, @"themeid");
                         if (!themeId.HasValue) throw new Exception(@"Не задан код темы протокола");
-                        DataTableResponseDto<ProtocolQuestionTableDto> response8 = await _serviceManager.TestingService.GetProtocolQuestionsAsync(model, themeId.Value);
+                        DataTableResponseDto<ProtocolQuestionTableDto> response8 = await _serviceManager.TestingService.GetProtocolQuestionTables(themeId.Value, model);
                         return Json(response8);
 
                     // Варианты ответов на тестовые задания
@@ -325,7 +320,7 @@ namespace WE.Site.Tutoring.Controllers
                         // notification throws after that, the deletion stays, yet the client gets
                         // an error response.
                         var deletedUsers1 = await _serviceManager.TutoringService.DeleteGroupMembersAsync(ids, currentUserLogin);
-                        await _serviceManager.AlertService.AddNotifyUpdateUserInGroup(NotificationEvent.UserDeletedFromGroup, deletedUsers1, currentUserLogin);
+                        await _serviceManager.AlertService.AddNotifyUpdateUserInGroup(NotificationEvent.ExclusionTrainingProgram, deletedUsers1, currentUserLogin);
                         break;
 
                     // Ручные тестирования
@@ -657,7 +652,7 @@ namespace WE.Site.Tutoring.Controllers
                 //включаем участников в программу аттестации
                 var addedUsers = await _serviceManager.TutoringService.IncludeMembersToGroupAsync(ids, (Guid)groupid, currentUserLogin);
                 //отправляем оповещение
-                await _serviceManager.AlertService.AddNotifyUpdateUserInGroup(NotificationEvent.UserIncludedInGroup, addedUsers, currentUserLogin);
+                await _serviceManager.AlertService.AddNotifyUpdateUserInGroup(NotificationEvent.InclusionTrainingProgram, addedUsers, currentUserLogin);
 
                 return Json(new SuccessResponseDto());
             }
