@@ -4,6 +4,7 @@ var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddControllersWithViews();
 builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(nameof(AssemblyConfigDto)));
+builder.Services.AddSingleton<WE.Services.Interfaces.Reports.IReportGenerator, WE.Infrastructure.Reports.ReportGenerator>();
 
 var app = builder.Build();
 

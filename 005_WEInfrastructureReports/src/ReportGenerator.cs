@@ -726,7 +726,7 @@ public sealed partial class ReportGenerator : IReportGenerator
                 if (item.ColumnA == "Вопрос типа 1 (выбор из списка)")
                 {
                     parseAnswer = false;
-                    nextQuestionType = QuestionType.Selection;
+                    nextQuestionType = QuestionType.MultipleChoice;
                     markForDeletion = _markForDeletion(item.ColumnC);
                     continue;
                 }
@@ -734,7 +734,7 @@ public sealed partial class ReportGenerator : IReportGenerator
                 if (item.ColumnA == "Вопрос типа 2 (последовательность)")
                 {
                     parseAnswer = false;
-                    nextQuestionType = QuestionType.Sequence;
+                    nextQuestionType = QuestionType.SequenceDefinition;
                     markForDeletion = _markForDeletion(item.ColumnC);
                     continue;
                 }
@@ -742,7 +742,7 @@ public sealed partial class ReportGenerator : IReportGenerator
                 if (item.ColumnA == "Вопрос типа 3 (соответствие)")
                 {
                     parseAnswer = false;
-                    nextQuestionType = QuestionType.Conformity;
+                    nextQuestionType = QuestionType.EstablishmentConformity;
                     markForDeletion = _markForDeletion(item.ColumnC);
                     continue;
                 }
@@ -750,7 +750,7 @@ public sealed partial class ReportGenerator : IReportGenerator
                 if (item.ColumnA == "Вопрос типа 4 (числовой ответ)")
                 {
                     parseAnswer = false;
-                    nextQuestionType = QuestionType.ManualEnter;
+                    nextQuestionType = QuestionType.NumericalAnswer;
                     markForDeletion = _markForDeletion(item.ColumnC);
                     continue;
                 }
@@ -808,19 +808,19 @@ public sealed partial class ReportGenerator : IReportGenerator
 
                 switch (question.QuestType)
                 {
-                    case QuestionType.Selection:
+                    case QuestionType.MultipleChoice:
                         // A selection answer is correct when the second column is "ДА" in any
                         // case, or exactly "1". For example, " да " counts, but "1 " does not.
                         if (!string.IsNullOrEmpty(item.ColumnB))
                             if (item.ColumnB.Trim().ToUpper() == "ДА" || item.ColumnB == "1")
                                 correct = true;
                         break;
-                    case QuestionType.Conformity:
+                    case QuestionType.EstablishmentConformity:
                         // For conformity questions, the second column holds the matched text as
                         // written, without trimming.
                         conformity = item.ColumnB;
                         break;
-                    case QuestionType.ManualEnter:
+                    case QuestionType.NumericalAnswer:
                         // Numbers are parsed in the current culture. Text that doesn't parse
                         // leaves 0. For example, a row ("5", "0") gives Numeric 5, Prec 0 and no
                         // answer name.
@@ -859,77 +859,77 @@ public sealed partial class ReportGenerator : IReportGenerator
             var exampledata = new List<QmQuestionReport>()
                 {
                     new QmQuestionReport(
-                        Id: Guid.Empty,
-                        order: 1,
+                        id: Guid.Empty,
+                        num: 1,
                         name: "Какие инструкции должны быть разработаны на каждой АГЗС?",
-                        questType: QuestionType.Selection,
-                        bookmark: "Document.htm#b1_4",
+                        questType: QuestionType.MultipleChoice,
+                        bookMark: "Document.htm#b1_4",
                         showHint: true,
                         documentId: documentId,
                         documentName: documentName,
-                        areaId: ReferenceKeys.DataArea.Ia,
+                        publisherId: ReferenceKeys.DataArea.Ia,
                         answers: new List<QmAnswerReport>()
                                      {
-                                         new QmAnswerReport(Guid.Empty, 1, "Инструкции по охране труда для каждой профессии и вида работ", conformity: ""
+                                         new QmAnswerReport(Guid.Empty, 1, "Инструкции по охране труда для каждой профессии и вида работ", conformity: "", numeric: null, prec: null, correct: false
                                                             ),
-                                         new QmAnswerReport(Guid.Empty, 2, "Должностные инструкции", conformity: "",
+                                         new QmAnswerReport(Guid.Empty, 2, "Должностные инструкции", conformity: "", numeric: null, prec: null,
                                                             correct: true
                                                             ),
-                                         new QmAnswerReport(Guid.Empty, 3, "Производственные инструкции", conformity: "",
+                                         new QmAnswerReport(Guid.Empty, 3, "Производственные инструкции", conformity: "", numeric: null, prec: null,
                                                             correct: true
                                                             ),
                                      }
                     ),
                     new QmQuestionReport(
-                        Id: Guid.Empty,
-                        order: 2,
+                        id: Guid.Empty,
+                        num: 2,
                         name: "Остановка компрессора должна выполняться в следующем порядке:",
-                        questType: QuestionType.Sequence,
-                        bookmark: "Document.htm#b12_6",
+                        questType: QuestionType.SequenceDefinition,
+                        bookMark: "Document.htm#b12_6",
                         showHint: true,
                         documentId: documentId,
                         documentName: documentName,
-                        areaId: ReferenceKeys.DataArea.Ia,
+                        publisherId: ReferenceKeys.DataArea.Ia,
                         answers: new List<QmAnswerReport>()
                                      {
-                                         new QmAnswerReport(Guid.Empty, 1, "Закрыть запорный вентиль на всасывающем патрубке компрессора"),
-                                         new QmAnswerReport(Guid.Empty, 2, "Остановить электродвигатель компрессора"),
-                                         new QmAnswerReport(Guid.Empty, 3, "После прекращения вращения вала закрыть запорный вентиль на нагнетательном патрубке компрессора"),
-                                         new QmAnswerReport(Guid.Empty, 4, "Прекратить подачу воды"),
-                                         new QmAnswerReport(Guid.Empty, 5, "Закрыть линейные запорные вентили на магистральном всасывающем коллекторе"),
-                                         new QmAnswerReport(Guid.Empty, 6, "При длительной остановке компрессоров обязательно выпустить воду из охлаждающих рубашек"),
+                                         new QmAnswerReport(Guid.Empty, 1, "Закрыть запорный вентиль на всасывающем патрубке компрессора", null, null, null, false),
+                                         new QmAnswerReport(Guid.Empty, 2, "Остановить электродвигатель компрессора", null, null, null, false),
+                                         new QmAnswerReport(Guid.Empty, 3, "После прекращения вращения вала закрыть запорный вентиль на нагнетательном патрубке компрессора", null, null, null, false),
+                                         new QmAnswerReport(Guid.Empty, 4, "Прекратить подачу воды", null, null, null, false),
+                                         new QmAnswerReport(Guid.Empty, 5, "Закрыть линейные запорные вентили на магистральном всасывающем коллекторе", null, null, null, false),
+                                         new QmAnswerReport(Guid.Empty, 6, "При длительной остановке компрессоров обязательно выпустить воду из охлаждающих рубашек", null, null, null, false),
                                      }
                     ),
                     new QmQuestionReport(
-                        Id: Guid.Empty,
-                        order: 3,
+                        id: Guid.Empty,
+                        num: 3,
                         name: "Укажите, какие из приведенных работ для газопроводов входят в:",
-                        questType: QuestionType.Conformity,
-                        bookmark: "Document.htm#b4",
+                        questType: QuestionType.EstablishmentConformity,
+                        bookMark: "Document.htm#b4",
                         showHint: true,
                         documentId: documentId,
                         documentName: documentName,
-                        areaId: ReferenceKeys.DataArea.Ia,
+                        publisherId: ReferenceKeys.DataArea.Ia,
                         answers: new List<QmAnswerReport>()
                                      {
-                                         new QmAnswerReport(Guid.Empty, 1, "Техническое обслуживание", conformity: string.Concat("Осмотр и мелкий ремонт арматуры, очистка арматуры и приводного устройства от загрязнения, наледи и определение их технической безопасности")),
-                                         new QmAnswerReport(Guid.Empty, 2, "Текущий ремонт", "Ремонт запорной арматуры"),
-                                         new QmAnswerReport(Guid.Empty, 3, "Капитальный ремонт", conformity: "Замена неисправных задвижек, вентилей, кранов"),
+                                         new QmAnswerReport(Guid.Empty, 1, "Техническое обслуживание", conformity: string.Concat("Осмотр и мелкий ремонт арматуры, очистка арматуры и приводного устройства от загрязнения, наледи и определение их технической безопасности"), numeric: null, prec: null, correct: false),
+                                         new QmAnswerReport(Guid.Empty, 2, "Текущий ремонт", "Ремонт запорной арматуры", null, null, false),
+                                         new QmAnswerReport(Guid.Empty, 3, "Капитальный ремонт", conformity: "Замена неисправных задвижек, вентилей, кранов", numeric: null, prec: null, correct: false),
                                      }
                     ),
                     new QmQuestionReport(
-                        Id: Guid.Empty,
-                        order: 4,
+                        id: Guid.Empty,
+                        num: 4,
                         name: "За сколько дней заказчик (владелец) обязан сообщить в территориальный орган Госгортехнадзора России о дате и месте работы приемочной комиссии?",
-                        questType: QuestionType.ManualEnter,
-                        bookmark: "Document.htm#b3_2",
+                        questType: QuestionType.NumericalAnswer,
+                        bookMark: "Document.htm#b3_2",
                         showHint: true,
                         documentId: documentId,
                         documentName: documentName,
-                        areaId: ReferenceKeys.DataArea.Ia,
+                        publisherId: ReferenceKeys.DataArea.Ia,
                         answers: new List<QmAnswerReport>()
                                      {
-                                         new QmAnswerReport(Guid.Empty, 1, numeric: 5, prec: 0),
+                                         new QmAnswerReport(Guid.Empty, 1, name: null, conformity: null, numeric: 5, prec: 0, correct: false),
                                      }
                     ),
                 };
@@ -940,6 +940,38 @@ public sealed partial class ReportGenerator : IReportGenerator
         {
             throw;
         }
+    }
+
+    /// <inheritdoc />
+    public byte[] BuildQuestionSpecializedReport(IReadOnlyList<QmQuestionReport> rows)
+    {
+        // Writes the layout ParseQuestionImportTemplate reads back: a document row, then for each
+        // question its type header, the question row (name, bookmark, id), an "Ответ" row and the
+        // answer rows, then the end marker. Empty identifiers (the template's examples) stay empty.
+        string? Key(Guid id) => id == Guid.Empty ? null : id.ToString();
+        var csv = new List<QuestionCsv> { new("Документ", rows.FirstOrDefault()?.DocumentName) };
+        foreach (var question in rows)
+        {
+            csv.Add(new QuestionCsv(question.QuestType switch
+            {
+                QuestionType.MultipleChoice => "Вопрос типа 1 (выбор из списка)",
+                QuestionType.SequenceDefinition => "Вопрос типа 2 (последовательность)",
+                QuestionType.EstablishmentConformity => "Вопрос типа 3 (соответствие)",
+                _ => "Вопрос типа 4 (числовой ответ)",
+            }));
+            csv.Add(new QuestionCsv(question.Name, question.BookMark, Key(question.Id)));
+            csv.Add(new QuestionCsv("Ответ"));
+            foreach (var answer in question.Answers)
+                csv.Add(question.QuestType switch
+                {
+                    QuestionType.MultipleChoice => new QuestionCsv(answer.Name, answer.Correct ? "ДА" : "НЕТ", Key(answer.Id)),
+                    QuestionType.EstablishmentConformity => new QuestionCsv(answer.Name, answer.Conformity, Key(answer.Id)),
+                    QuestionType.NumericalAnswer => new QuestionCsv(answer.Numeric?.ToString(), answer.Prec?.ToString(), Key(answer.Id)),
+                    _ => new QuestionCsv(answer.Name, null, Key(answer.Id)),
+                });
+        }
+        csv.Add(new QuestionCsv("Конец документа"));
+        return ObjectToCsvMemoryWriter(csv, true, false);
     }
 
     /// <inheritdoc />
@@ -996,7 +1028,7 @@ public sealed partial class ReportGenerator : IReportGenerator
         SectionListToTree(rows, null, "", collection);
 
         return CreateReport(
-            rows,
+            collection,
             typeof(SectionWithDocumentsDto).Name,
             Path.Combine(templateFolder, "_sectionswithdocuments.frx"),
             format).ToArray();
