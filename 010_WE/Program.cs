@@ -8,6 +8,7 @@ builder.Services.AddControllersWithViews();
 builder.Services.AddAuthentication(WindowsLoginHandler.Scheme)
     .AddScheme<AuthenticationSchemeOptions, WindowsLoginHandler>(WindowsLoginHandler.Scheme, null);
 builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(nameof(AssemblyConfigDto)));
+builder.Services.AddSingleton<WE.Services.Interfaces.Reports.IReportGenerator, WE.Infrastructure.Reports.ReportGenerator>();
 
 var app = builder.Build();
 
