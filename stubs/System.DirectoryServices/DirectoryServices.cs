@@ -6,6 +6,7 @@
 using System.Collections;
 using System.DirectoryServices.Protocols;
 using System.Net;
+using System.Text.RegularExpressions;
 
 namespace System.DirectoryServices
 {
@@ -132,7 +133,8 @@ namespace System.DirectoryServices
         internal static ResultPropertyCollection ToProperties(SearchResultEntry entry)
         {
             var properties = new ResultPropertyCollection();
-            properties.Add("distinguishedName", entry.DistinguishedName);
+            // Active Directory spells the attribute types of a DN in capitals (CN=..,OU=..,DC=..).
+            properties.Add("distinguishedName", Regex.Replace(entry.DistinguishedName, @"(^|,)\s*([A-Za-z]+)=", m => m.Groups[1].Value + m.Groups[2].Value.ToUpperInvariant() + "="));
             foreach (DirectoryAttribute attribute in entry.Attributes.Values)
                 foreach (var value in attribute.GetValues(typeof(string)))
                     properties.Add(attribute.Name, value);
