@@ -4,6 +4,8 @@ var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddControllersWithViews();
 builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(nameof(AssemblyConfigDto)));
+builder.Services.AddScoped<WE.Services.ICorporateReferenceInteraction.ICorporateReferenceInteractionService, WE.Interaction.CorporateReference.CorporateReferenceInteractionService>();
+builder.Services.AddScoped<WE.Services.IProtocolStorageInteraction.IProtocolStorageInteractionService, CALDELIO.Interaction.ProtocolStorage.ProtocolStorageInteractionService>();
 
 var app = builder.Build();
 

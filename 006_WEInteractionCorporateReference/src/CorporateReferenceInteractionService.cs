@@ -42,7 +42,7 @@ namespace WE.Interaction.CorporateReference
             var responseModelCSZUP = await _CSZUPService.LoadCSZUPFile(config.Endpoint);
             // On ERROR the exception held by the response is rethrown as is, so callers see the
             // underlying load failure rather than a wrapper.
-            if (responseModelCSZUP.Result == CSZUPEnums.Result.ERROR)
+            if (responseModelCSZUP.Result == CSZUPEnums.Result.error)
                 throw responseModelCSZUP.Error;
         }
 
@@ -57,7 +57,7 @@ namespace WE.Interaction.CorporateReference
             // Every public getter calls this, so each call reads the source again; results are not
             // cached between calls.
             var responseModelCSZUP = await _CSZUPService.LoadCSZUPFile(endpoint);
-            if (responseModelCSZUP.Result == CSZUPEnums.Result.ERROR)
+            if (responseModelCSZUP.Result == CSZUPEnums.Result.error)
                 throw responseModelCSZUP.Error;
             // Reached only when the result is not ERROR; the returned entity is used without a
             // null check, so callers rely on the load result carrying a body.

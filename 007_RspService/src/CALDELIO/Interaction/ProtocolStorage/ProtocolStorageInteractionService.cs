@@ -4,7 +4,7 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading.Tasks;
-using CALDELIO.Services.IProtocolStorageInteraction;
+using WE.Services.IProtocolStorageInteraction;
 using RspService;
 using System.Security.Principal;
 

@@ -1,0 +1,11 @@
+namespace WE.Services.ICorporateReferenceInteraction.Models;
+
+/// <summary>
+/// Филиал из корпоративных справочных данных
+/// </summary>
+public interface IFilial
+{
+    string Id { get; }
+    string Name { get; }
+    string ParentId { get; }
+}

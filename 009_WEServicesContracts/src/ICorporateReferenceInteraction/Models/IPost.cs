@@ -1,0 +1,11 @@
+namespace WE.Services.ICorporateReferenceInteraction.Models;
+
+/// <summary>
+/// Должность из корпоративных справочных данных
+/// </summary>
+public interface IPost
+{
+    string Id { get; }
+    string Name { get; }
+    string FilialId { get; }
+}

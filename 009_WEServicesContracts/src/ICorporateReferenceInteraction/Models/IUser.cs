@@ -1,0 +1,17 @@
+namespace WE.Services.ICorporateReferenceInteraction.Models;
+
+/// <summary>
+/// Работник из корпоративных справочных данных
+/// </summary>
+public interface IUser
+{
+    string Id { get; }
+    string Login { get; }
+    string Surname { get; }
+    string Firstname { get; }
+    string Middlename { get; }
+    string TableNumber { get; }
+    string PostId { get; }
+    string DepartmentId { get; }
+    string FilialId { get; }
+}
