@@ -1,11 +1,22 @@
+using Microsoft.EntityFrameworkCore;
+using WE.Domain.Interfaces.Repositories.Manager;
+using WE.Infrastructure.Data.EF.Contexts;
+using WE.Infrastructure.Data.EF.Repositories.Manager;
 using WE.Services.Contracts;
 
 var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddControllersWithViews();
 builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(nameof(AssemblyConfigDto)));
+// The code writes DateTime.UtcNow and plain dates alike; they are stored as timestamp without time zone.
+AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+builder.Services.AddDbContext<WeContext>(o => o.UseNpgsql(builder.Configuration.GetConnectionString("WeContext")));
+builder.Services.AddScoped<IRepositoryManager, RepositoryManager>();
 
 var app = builder.Build();
+
+using (var scope = app.Services.CreateScope())
+    scope.ServiceProvider.GetRequiredService<WeContext>().Database.EnsureCreated();
 
 app.UseStaticFiles();
 app.UseRouting();

@@ -102,6 +102,10 @@ namespace WE.Domain.Core.Enums
         [Description("Трансформатор тока")]
         Currenttransformer,
         [Description("Обобщённая операция")]
-        scriptpls
+        scriptpls,
+        [Description("Схема")]
+        Scheme,
+        [Description("Не определён")]
+        Undefined
     }
 }

@@ -220,9 +220,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Users,
-                Event = NotificationEvent.UserCreate,
-                Roles = Roles.None,
+                Category = NotificationCategory.ProfileUpdate,
+                Event = NotificationEvent.ProfileAdd,
+                Roles = Roles.User,
                 DefaultTemplate = "Уважаемый, #fio! Вы зарегистрированы на портале «#software» структурной единицы «#filial»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -230,9 +230,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Users,
-                Event = NotificationEvent.UserUpdate,
-                Roles = Roles.None,
+                Category = NotificationCategory.ProfileUpdate,
+                Event = NotificationEvent.ProfileUpdate,
+                Roles = Roles.User,
                 DefaultTemplate = "Выполнено обновление учетной записи пользователя #fio структурной единицы «#filial» на портале «#software»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -240,9 +240,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Users,
-                Event = NotificationEvent.UserDelete,
-                Roles = Roles.None,
+                Category = NotificationCategory.ProfileUpdate,
+                Event = NotificationEvent.ProfileDelete,
+                Roles = Roles.User,
                 DefaultTemplate = "Выполнено удаление учетной записи пользователя #fio структурной единицы «#filial» на портале «#software»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -250,8 +250,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.ElectronLibrary,
-                Event = NotificationEvent.SectionCreate,
+                Category = NotificationCategory.SectionUpdate,
+                Event = NotificationEvent.SectionAdd,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление раздела электронной библиотеки «#section» в структурной единице «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -260,7 +260,7 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.ElectronLibrary,
+                Category = NotificationCategory.SectionUpdate,
                 Event = NotificationEvent.SectionUpdate,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление раздела электронной библиотеки «#section» в структурной единице «#filial» методистом «#fio»",
@@ -270,7 +270,7 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.ElectronLibrary,
+                Category = NotificationCategory.SectionUpdate,
                 Event = NotificationEvent.SectionDelete,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление раздела электронной библиотеки «#section» в структурной единице «#filial» методистом «#fio»",
@@ -280,8 +280,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Documents,
-                Event = NotificationEvent.DocumentCreate,
+                Category = NotificationCategory.DocumentUpdate,
+                Event = NotificationEvent.DocumentAdd,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление документа «#document» в раздел электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -290,7 +290,7 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Documents,
+                Category = NotificationCategory.DocumentUpdate,
                 Event = NotificationEvent.DocumentUpdate,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление документа «#document» в разделе электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
@@ -300,7 +300,7 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Documents,
+                Category = NotificationCategory.DocumentUpdate,
                 Event = NotificationEvent.DocumentDelete,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление документа «#document» раздела электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
@@ -310,8 +310,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Files,
-                Event = NotificationEvent.FileCreate,
+                Category = NotificationCategory.DocumentFileUpdate,
+                Event = NotificationEvent.DocumentFileAdd,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление файла «#file» к документу «#document» раздела электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -320,8 +320,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Files,
-                Event = NotificationEvent.FileUpdate,
+                Category = NotificationCategory.DocumentFileUpdate,
+                Event = NotificationEvent.DocumentFileUpdate,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление файла «#file» документа «#document» в разделе электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -330,8 +330,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Files,
-                Event = NotificationEvent.FileDelete,
+                Category = NotificationCategory.DocumentFileUpdate,
+                Event = NotificationEvent.DocumentFileDelete,
                 Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление файла «#file» документа «#document» раздела электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -340,9 +340,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.TestItems,
-                Event = NotificationEvent.TestItemCreate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.QuestionUpdate,
+                Event = NotificationEvent.QuestionAdd,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление тестового задания «#testitem» к документу «#document» раздела электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -350,9 +350,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.TestItems,
-                Event = NotificationEvent.TestItemUpdate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.QuestionUpdate,
+                Event = NotificationEvent.QuestionUpdate,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление тестового задания «#testitem» документа «#document» раздела электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -360,9 +360,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.TestItems,
-                Event = NotificationEvent.TestItemDelete,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.QuestionUpdate,
+                Event = NotificationEvent.QuestionDelete,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление тестового задания «#testitem» документа «#document» раздела электронной библиотеки «#section» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -370,9 +370,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.TestItems,
-                Event = NotificationEvent.TestItemsActualization,
-                Roles = Roles.None,
+                Category = NotificationCategory.QuestionUpdate,
+                Event = NotificationEvent.QuestionVerification,
+                Roles = Roles.User,
                 DefaultTemplate = "В связи с обновлением документа «#document» раздела электронной библиотеки «#section» структурной единицы «#filial» просьба выполнить актуализацию тестовых заданий",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -380,9 +380,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksSequenceCreate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.SequenceTaskUpdate,
+                Event = NotificationEvent.SequenceTaskAdd,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление задания типа «Последовательность» «#sequencetask» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -390,9 +390,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksSequenceUpdate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.SequenceTaskUpdate,
+                Event = NotificationEvent.SequenceTaskUpdate,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление задания типа «Последовательность» «#sequencetask» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -400,9 +400,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksSequenceDelete,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.SequenceTaskUpdate,
+                Event = NotificationEvent.SequenceTaskDelete,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление задания типа «Последовательность» «#sequencetask» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -410,9 +410,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksTrainingCreate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.TrainingTaskUpdate,
+                Event = NotificationEvent.TrainingTaskAdd,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление задания типа «Тренировка» «#training» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -420,9 +420,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksTrainingUpdate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.TrainingTaskUpdate,
+                Event = NotificationEvent.TrainingTaskUpdate,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление задания типа «Тренировка» «#training» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -430,9 +430,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksTrainingDelete,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.TrainingTaskUpdate,
+                Event = NotificationEvent.TrainingTaskDelete,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление задания типа «Тренировка» «#training» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -440,9 +440,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksCalculationCreate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.CalculationTaskUpdate,
+                Event = NotificationEvent.CalculationTaskAdd,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление задания типа «Расчёт» «#calculationtask» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -450,9 +450,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksCalculationUpdate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.CalculationTaskUpdate,
+                Event = NotificationEvent.CalculationTaskUpdate,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление задания типа «Расчёт» «#calculationtask» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -460,9 +460,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Tasks,
-                Event = NotificationEvent.TasksCalculationDelete,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.CalculationTaskUpdate,
+                Event = NotificationEvent.CalculationTaskDelete,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление задания типа «Расчёт» «#calculationtask» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -470,9 +470,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Modules,
-                Event = NotificationEvent.ModuleCreate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.TrainingModuleUpdate,
+                Event = NotificationEvent.TrainingModuleAdd,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление учебного модуля «#module» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -480,9 +480,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Modules,
-                Event = NotificationEvent.ModuleUpdate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.TrainingModuleUpdate,
+                Event = NotificationEvent.TrainingModuleUpdate,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление учебного модуля «#module» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -490,9 +490,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Modules,
-                Event = NotificationEvent.ModuleDelete,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.TrainingModuleUpdate,
+                Event = NotificationEvent.TrainingModuleDelete,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление учебного модуля «#module» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -500,8 +500,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Courses,
-                Event = NotificationEvent.CourseCreate,
+                Category = NotificationCategory.TrainingCourseUpdate,
+                Event = NotificationEvent.TrainingCourseAdd,
                 Roles = Roles.Tutor,
                 DefaultTemplate = "Выполнено добавление учебного курса «#course» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -510,8 +510,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Courses,
-                Event = NotificationEvent.CourseUpdate,
+                Category = NotificationCategory.TrainingCourseUpdate,
+                Event = NotificationEvent.TrainingCourseUpdate,
                 Roles = Roles.Tutor,
                 DefaultTemplate = "Выполнено обновление учебного курса «#course» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -520,8 +520,8 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Courses,
-                Event = NotificationEvent.CourseDelete,
+                Category = NotificationCategory.TrainingCourseUpdate,
+                Event = NotificationEvent.TrainingCourseDelete,
                 Roles = Roles.Tutor,
                 DefaultTemplate = "Выполнено удаление учебного курса «#course» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
@@ -530,9 +530,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Courses,
-                Event = NotificationEvent.CourseTestItemsActualization,
-                Roles = Roles.None,
+                Category = NotificationCategory.TrainingCourseUpdate,
+                Event = NotificationEvent.CourseQuestionVerification,
+                Roles = Roles.User,
                 DefaultTemplate = "В связи с обновлением учебного курса «#course» структурной единицы «#filial» просьба выполнить актуализацию тестовых заданий",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -540,9 +540,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.ControlRegulations,
-                Event = NotificationEvent.ControlRegulationCreate,
-                Roles = Roles.Expert,
+                Category = NotificationCategory.ControlRegulationUpdate,
+                Event = NotificationEvent.ControlRegulationAdd,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено добавление регламента контроля «#controlregulation» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -550,9 +550,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.ControlRegulations,
+                Category = NotificationCategory.ControlRegulationUpdate,
                 Event = NotificationEvent.ControlRegulationUpdate,
-                Roles = Roles.Expert,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено обновление регламента контроля «#controlregulation» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -560,9 +560,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.ControlRegulations,
+                Category = NotificationCategory.ControlRegulationUpdate,
                 Event = NotificationEvent.ControlRegulationDelete,
-                Roles = Roles.Expert,
+                Roles = Roles.Methodist,
                 DefaultTemplate = "Выполнено удаление регламента контроля «#controlregulation» структурной единицы «#filial» методистом «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -570,9 +570,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Certification,
-                Event = NotificationEvent.Certification,
-                Roles = Roles.None,
+                Category = NotificationCategory.TrainingProgramUpdate,
+                Event = NotificationEvent.ClassStartNotifications,
+                Roles = Roles.User,
                 DefaultTemplate = "Вы являетесь участником программы аттестации «#program» на портале «#software» структурной единицы «#filial». Сроки обучения: «#startdate» - «#enddate». Представители группы: «#represents»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -580,9 +580,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Certification,
-                Event = NotificationEvent.CertificationComplete,
-                Roles = Roles.None,
+                Category = NotificationCategory.TrainingProgramUpdate,
+                Event = NotificationEvent.CompletionTrainingTime,
+                Roles = Roles.User,
                 DefaultTemplate = "Внимание! Сроки обучения по программе аттестации «#program» на портале «#software» структурной единицы «#filial» подходят к завершению: «#startdate» - «#enddate». Представители группы: «#represents»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -590,9 +590,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Certification,
-                Event = NotificationEvent.CertificationInclude,
-                Roles = Roles.None,
+                Category = NotificationCategory.TrainingProgramUpdate,
+                Event = NotificationEvent.InclusionTrainingProgram,
+                Roles = Roles.User,
                 DefaultTemplate = "Вы включены в программу аттестации «#program» на портале «#software» структурной единицы «#filial» тьютором «#fio». Сроки обучения: «#startdate» - «#enddate». Представители группы: «#represents»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",
@@ -600,9 +600,9 @@ internal static class DbDataInitialization
             new AlertTemplate
             {
                 Id = Guid.NewGuid(),
-                Category = NotificationCategory.Certification,
-                Event = NotificationEvent.CertificationExclude,
-                Roles = Roles.None,
+                Category = NotificationCategory.TrainingProgramUpdate,
+                Event = NotificationEvent.ExclusionTrainingProgram,
+                Roles = Roles.User,
                 DefaultTemplate = "Вы исключены из программы аттестации «#program» на портале «#software» структурной единицы «#filial» тьютором «#fio»",
                 DateOfChange = DateTime.UtcNow,
                 UserHasChanged = "Инициализация базы данных",

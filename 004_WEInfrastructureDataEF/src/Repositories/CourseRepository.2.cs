@@ -11,7 +11,7 @@ namespace WE.Infrastructure.Data.EF.Repositories;
 /// QmModuleComponent query models, whose constructor argument order this projection must follow
 /// exactly.
 /// </summary>
-internal sealed class CourseRepository : ReferenceFilialRepository<Domain.Core.Entities.Program>, ICourseRepository
+internal sealed partial class CourseRepository : ReferenceFilialRepository<Domain.Core.Entities.Program>, ICourseRepository
 {
     /// <summary>
     /// Loads one course together with its ordered modules and every module's documents, trainings,

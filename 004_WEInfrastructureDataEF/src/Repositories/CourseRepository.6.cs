@@ -16,7 +16,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
 		/// Returns course summaries for the given IDs; IDs with no matching course are simply
 		/// absent, and an empty ID set yields an empty list.
 		/// </summary>
-		public async Task<IReadOnlyList<QmCourse>> GetList(IEnumerable<Guid> ids)
+		public async Task<IReadOnlyList<QmCourse>> GetCoursesAsync(IEnumerable<Guid> ids)
 		{
 			// The projection runs in the database, so the regulation, department and branch names
 			// come back without loading the related entities.
@@ -41,19 +41,6 @@ namespace WE.Infrastructure.Data.EF.Repositories
 					m.UserHasChanged,
 					m.DateOfChange))
 				.ToListAsync();
-		}
-
-		public async Task<IReadOnlyList<QmCourseTheoryReport>> GetListCourseForTheoryReport(IEnumerable<Guid> courseIds)
-		{
-			// Only ID, name and number are selected for theory reports.
-			var query = BuildQuery(m => courseIds.Contains(m.Id))
-				.Select(m => new QmCourseTheoryReport(
-					m.Id,
-					m.Name,
-					m.Num
-				));
-
-			return await query.ToListAsync();
 		}
 	}
 }

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
-using WE.Infrastructure.Data.EF.Repositories.Base;
+using WE.Domain.Core.Enums;
 
 namespace WE.Infrastructure.Data.EF.Repositories
 {
@@ -17,7 +17,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
         /// modules, each with its documents and their sections. An empty id set yields an empty
         /// list.
         /// </summary>
-        public async Task<IReadOnlyList<QmCourseTheoryReport>> GetReportsAsync(IEnumerable<Guid> courseIds)
+        public async Task<IReadOnlyList<QmCourseTheoryReport>> GetCoursesDocumentsAsync(IEnumerable<Guid> courseIds)
         {
             // The whole projection runs as one database query; courses that BuildQuery filters out
             // are simply absent.
@@ -26,7 +26,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
                     p.Id,
                     p.FilialId,
                     p.Modules
-                        .Where(m => m.Module.ComponentType == ModuleComponentType.Theory)
+                        .Where(m => m.Module.ComponentType == ComponentType.Theory)
                         .Select(m => new QmCourseTheoryReport.QmModule(
                             m.ModuleId,
                             m.Module.Name,

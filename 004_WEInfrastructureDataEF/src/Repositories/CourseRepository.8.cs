@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using WE.Common;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.QueryModels;
@@ -15,7 +14,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
         /// left out. Department and regulation names are read in the same query through the
         /// projection.
         /// </summary>
-        public async Task<IReadOnlyList<QmCourse>> GetAllSendingToControlAsync(IEnumerable<Guid> ids)
+        public async Task<IReadOnlyList<QmCourse>> GetCoursesHaveDepartmentAsync(IEnumerable<Guid> ids)
         {
             try
             {
@@ -54,7 +53,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
         /// Returns one entry per found programme. Each entry holds that programme's module ids and
         /// its FilialId; a programme with no modules gets an empty list.
         /// </summary>
-        public async Task<IReadOnlyList<QmGuids>> GetAllProgramGuidsFilteredByIdsAsync(IEnumerable<Guid> ids)
+        public async Task<IReadOnlyList<QmGuids>> GetCoursesModuleIdsAsync(IEnumerable<Guid> ids)
         {
             try
             {

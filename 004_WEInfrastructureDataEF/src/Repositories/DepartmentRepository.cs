@@ -4,7 +4,6 @@ using WE.Domain.Core.Entities;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Infrastructure.Data.EF.Contexts;
-using WE.Infrastructure.Data.EF.Repositories.Base;
 
 namespace WE.Infrastructure.Data.EF.Repositories
 {

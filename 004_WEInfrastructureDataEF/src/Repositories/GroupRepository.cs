@@ -142,7 +142,7 @@ internal sealed class GroupRepository : ReferenceFilialRepository<Group>, IGroup
 
             // The query is built with readOnly set, so callers should treat the result as data for
             // reading.
-            return await BuildQuery(m => m.Id == id, include: includes, readOnly:true)
+            return await BuildQuery(m => m.Id == id, includes: includes, asNoTracking: true)
                 .FirstOrDefaultAsync();
         }
         catch

@@ -122,7 +122,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
                 // The two counts differ. The first counts only questions linked to this module,
                 // and the second counts all questions of the document. For example, a document
                 // with 12 questions, 5 of them chosen for this module, gives 5 and 12.
-                return await BuildQuery(predicate: predicate, orderBy: orderBy, include: null, disableTracking: true, skip: skip, take: take)
+                return await BuildQuery(predicate: predicate, orderBy: orderBy, includes: null, asNoTracking: true, skip: skip, take: take)
                                 .Select(m => new QmModuleTheoryComponent(
                                         m.Id,
                                         m.DocumentId,

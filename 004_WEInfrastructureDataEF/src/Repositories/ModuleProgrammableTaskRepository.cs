@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using WE.Common.Extensions;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Entities.Base;
+using WE.Domain.Core.Enums;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Infrastructure.Data.EF.Contexts;
@@ -242,7 +243,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
                 // Count != 0 keeps a link when its module is attached to the program at least
                 // once. Only modules of the Test component type count.
                 predicate = predicate.And(x => x.Module.Programs.Count(x => x.ProgramId == programId) != 0 &&
-                                               x.Module.ComponentType == ModuleComponentType.Test);
+                                               x.Module.ComponentType == ComponentType.CalculationTask);
 
                 if (!string.IsNullOrEmpty(moduleName))
                 {

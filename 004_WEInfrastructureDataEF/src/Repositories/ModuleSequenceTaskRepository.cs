@@ -2,6 +2,7 @@ using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using WE.Common.Extensions;
 using WE.Domain.Core.Entities;
+using WE.Domain.Core.Enums;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Infrastructure.Data.EF.Contexts;
@@ -251,7 +252,7 @@ internal sealed class ModuleSequenceTaskRepository : BaseRepository<ModuleSequen
         // attached to several programs still passes once, since only a non-zero count of matching
         // links is required.
         predicate = predicate.And(x => x.Module.Programs.Where(x => x.ProgramId == programId).Count() != 0
-                                    && x.Module.ComponentType == ComponentType.Test);
+                                    && x.Module.ComponentType == ComponentType.SequenceTask);
 
         if (!string.IsNullOrEmpty(moduleName))
         {

@@ -153,7 +153,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
                 };
                 // Only Variables is included, so ProgrammableTask stays unloaded on the returned
                 // entities. An empty ids list gives an empty result.
-                return BuildQuery(m => ids.Contains(m.Id), include: includes).ToList();
+                return BuildQuery(m => ids.Contains(m.Id), includes: includes).ToList();
             }
             catch
             {

@@ -5,13 +5,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using WE.Domain.Core.Entities;
-using WE.Domain.Core.Models;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
-using WE.Domain.Interfaces.Models;
-using WE.Domain.Interfaces.QueryModels;
 using WE.Infrastructure.Data.EF.Contexts;
-using WE.Domain.Core.Extensions;
 
 namespace WE.Infrastructure.Data.EF.Repositories
 {

@@ -28,8 +28,8 @@ namespace WE.Infrastructure.Data.EF.Repositories
             {
                 // Sorting by Num keeps the ids in question order within the theme. A theme with no
                 // questions gives an empty list.
-                return await BuildQuery(whereExpression: x => x.ProtocolThemeId == themeId,
-                        orderBy: x => x.OrderBy(o => o.Num), tracking: true)
+                return await BuildQuery(predicate: x => x.ProtocolThemeId == themeId,
+                        orderBy: x => x.OrderBy(o => o.Num), asNoTracking: false)
                     .Select(x => x.Id).ToListAsync();
             }
             catch
@@ -45,7 +45,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
             {
                 // Only the id, file data and extension are projected, so the rest of the question
                 // is not loaded with the file bytes. The result is null when no question matches.
-                return BuildQuery(whereExpression: x => x.Id == id, tracking: true).Select(
+                return BuildQuery(predicate: x => x.Id == id, asNoTracking: false).Select(
                     m => new QmFile(m.Id, m.FileData, m.FileExtension)).FirstOrDefault();
             }
             catch
@@ -63,8 +63,8 @@ namespace WE.Infrastructure.Data.EF.Repositories
                 // Answers are included so callers can read each question's answers from the
                 // returned entities.
                 return BuildQuery(x => x.ProtocolThemeId == themeId,
-                    include: new List<Expression<Func<ProtocolQuestion, object>>> { m => m.Answers },
-                    tracking: true).ToList();
+                    includes: new List<Expression<Func<ProtocolQuestion, object>>> { m => m.Answers },
+                    asNoTracking: false).ToList();
             }
             catch
             {
@@ -79,7 +79,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
             {
                 // Answer options are sorted by Num inside the projection so they come back in
                 // display order. The result is null when no question has this id.
-                return await BuildQuery(x => x.Id == id, tracking: true).Select(x => new QmProtocolQuestionExtended(x.Id,
+                return await BuildQuery(x => x.Id == id, asNoTracking: false).Select(x => new QmProtocolQuestionExtended(x.Id,
                     x.Num,
                     x.Name,
                     x.QuestType,

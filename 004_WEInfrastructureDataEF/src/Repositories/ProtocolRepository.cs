@@ -284,7 +284,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
                 // The && binds tighter than ||, so the hung-test condition is grouped as (no mark
                 // AND old change) and ORed with the other three tests. The cutoffs are compared
                 // against DateNextTesting and DateOfChange as UTC values.
-                await _dbContext.Protocols.Where(x => x.ControlType == ControlType.MarkTesting || x.ControlType == ControlType.TrainingMarkTesting 
+                await _dbContext.Protocols.Where(x => x.ControlType == ControlType.DebugTesting || x.ControlType == ControlType.DebugTesting 
                     || x.DateNextTesting < cutoffDate || !x.Mark.HasValue && x.DateOfChange < cutoffHungDate).DeleteAsync().ConfigureAwait(false);
             }
             catch

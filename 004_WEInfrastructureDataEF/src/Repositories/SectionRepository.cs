@@ -31,7 +31,7 @@ internal sealed class SectionRepository: ReferenceFilialRepository<Section>, ISe
     {
         try
         {
-            var query = BuildQuery(predicate: predicate, orderedBy: orderBy);
+            var query = BuildQuery(predicate: predicate, orderBy: orderBy);
             
             // GroupJoin followed by SelectMany over DefaultIfEmpty forms a left join, so root
             // sections with no parent still appear, with a null parent name; the null-forgiving
@@ -67,8 +67,8 @@ internal sealed class SectionRepository: ReferenceFilialRepository<Section>, ISe
                             filialName: s.FilialName,
                             userHasChanged: s.UserHasChanged,
                             dateOfChange: s.DateOfChange,
-                            documentCount: s.DocCount,
-                            questionCount: s.QuestCount))
+                            docCount: s.DocCount,
+                            questCount: s.QuestCount))
                 .ToListAsync();
 
             return result;
@@ -89,7 +89,7 @@ internal sealed class SectionRepository: ReferenceFilialRepository<Section>, ISe
         try
         {
             var query = BuildQuery(predicate: predicate,
-                orderedBy: o => o.OrderBy(m => m.Num)
+                orderBy: o => o.OrderBy(m => m.Num)
                     .ThenBy(x => x.Name));
             
             // Documents are ordered by name inside each section, and each carries its own question
@@ -134,7 +134,7 @@ internal sealed class SectionRepository: ReferenceFilialRepository<Section>, ISe
                 filter = filter.And(m => m.FilialId == filialId.Value);                
             }
 
-            var query = BuildQuery(predicate: filter, orderedBy: orderBy);
+            var query = BuildQuery(predicate: filter, orderBy: orderBy);
             
             var result = await query.Select(s => new QmSectionTable(
                     id: s.Id,
@@ -147,8 +147,8 @@ internal sealed class SectionRepository: ReferenceFilialRepository<Section>, ISe
                     filialName: s.Filial!.Name,
                     userHasChanged: s.UserHasChanged,
                     dateOfChange: s.DateOfChange,
-                    documentCount: s.Documents!.Where(x => !x.Internal).Count(),
-                    questionCount: _dbContext.Questions.Where(x => x.Document!.SectionId == s.Id && !x.Document.Internal).Count()))
+                    docCount: s.Documents!.Where(x => !x.Internal).Count(),
+                    questCount: _dbContext.Questions.Where(x => x.Document!.SectionId == s.Id && !x.Document.Internal).Count()))
                 .ToListAsync();
 
             return result;

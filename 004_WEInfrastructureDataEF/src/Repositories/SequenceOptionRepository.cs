@@ -255,7 +255,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
                 // This runs synchronously. An empty id collection yields an empty list.
                 return BuildQuery(
                         m => ids.Contains(m.Id),
-                        include: include)
+                        includes: include)
                     .ToList();
             }
             catch

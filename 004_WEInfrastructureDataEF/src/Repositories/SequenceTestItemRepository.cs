@@ -271,7 +271,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
 
                 // The id list is translated into an IN clause; an empty list gives an empty
                 // result, and ids that match no question are simply missing from it.
-                return await BuildQuery(m => ids.Contains(m.Id), include: includes)
+                return await BuildQuery(m => ids.Contains(m.Id), includes: includes)
                     .ToListAsync();
             }
             catch

@@ -5,7 +5,6 @@ using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using System;
 using WE.Domain.Core.Entities;
-using WE.Domain.Core.Params;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Infrastructure.Data.EF.Contexts;
@@ -127,8 +126,8 @@ namespace WE.Infrastructure.Data.EF.Repositories
             {
                 // Schemas is included twice because each ThenInclude branches from its own
                 // Include; a single chain would load either SchemaStates or Graphs, not both.
-                var query = BuildQuery(m => m.Id == id,
-                    includes: source => source
+                var query = BuildQuery2(m => m.Id == id,
+                    incl: source => source
                         .Include(q => q.Options)
                         .Include(q => q.Schemas).ThenInclude(q => q.SchemaStates)
                         .Include(q => q.Schemas).ThenInclude(q => q.Graphs)

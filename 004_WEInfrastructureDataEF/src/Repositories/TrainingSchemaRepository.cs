@@ -1,7 +1,14 @@
 namespace WE.Infrastructure.Data.EF.Repositories;
 
+using System.Linq.Expressions;
+using Microsoft.EntityFrameworkCore;
 using WE.Common.Extensions;
-using WE.Infrastructure.Data.EF.Repositories.Base;
+using WE.Domain.Core.Entities;
+using WE.Domain.Core.Enums;
+using WE.Domain.Core.QueryModels;
+using WE.Domain.Interfaces.Repositories;
+using WE.Infrastructure.Data.EF.Contexts;
+using Z.EntityFramework.Plus;
 
 internal sealed class TrainingSchemaRepository : BaseRepository<TrainingSchema>, ITrainingSchemaRepository
 {	
@@ -30,7 +37,7 @@ internal sealed class TrainingSchemaRepository : BaseRepository<TrainingSchema>,
 		{
 			// Deletes every element of the training except Message elements, in one database
 			// statement that bypasses the change tracker.
-			await _dbContext.TrainingSchemas.Where(x => x.TrainingId == trainingId && x.ElementType != ElementType.Message)
+			await _dbContext.TrainingSchemas.Where(x => x.TrainingId == trainingId && x.ElementType != SchemaElementType.AdditionalMenu)
 							.DeleteAsync();
 		}
 		catch

@@ -1,7 +1,14 @@
 namespace WE.Infrastructure.Data.EF.Repositories;
 
+using System.Linq.Expressions;
+using Microsoft.EntityFrameworkCore;
 using WE.Common.Extensions;
-using WE.Infrastructure.Data.EF.Repositories.Base;
+using WE.Domain.Core.Entities;
+using WE.Domain.Core.Enums;
+using WE.Domain.Core.QueryModels;
+using WE.Domain.Interfaces.Repositories;
+using WE.Infrastructure.Data.EF.Contexts;
+using Z.EntityFramework.Plus;
 
 internal sealed class TrainingSchemaStateRepository : BaseRepository<TrainingSchemaState>, ITrainingSchemaStateRepository
 {

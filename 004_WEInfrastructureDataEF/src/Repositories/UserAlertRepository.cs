@@ -72,7 +72,7 @@ internal sealed class UserAlertRepository : LogRepository<UserAlert>, IUserAlert
         try
         {
             // Newest changes first, capped at сount rows; the default is 25.
-            return await BuildQuery(m => m.UserId.HasValue && m.User.Login.ToLower() == userName && m.Viewed == false, m => m.OrderByDescending(m => m.DateOfChange), take: сount).Select(m => new QmUserAlert(m.Id, m.Event, m.Message, m.Filial.Name, m.UserHasChanged, m.DateOfChange)).ToListAsync();
+            return await BuildQuery(m => m.UserId.HasValue && m.User.Login.ToLower() == userName && m.Viewed == false, m => m.OrderByDescending(m => m.DateOfChange), take: сount).Select(m => new QmUserAlert(m.Id, m.Event, m.Message, m.UserHasChanged, m.DateOfChange)).ToListAsync();
         }
         catch
         {

@@ -217,7 +217,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Logging
                                         .UpdateAsync(x =>
                                             new InteractionLog()
                                             {
-                                                InteractionResult = InteractionResultType.Exception.Description(),
+                                                InteractionResult = InteractionResultType.Error.Description(),
                                                 Description = _msg
                                             });
                 return;

@@ -130,7 +130,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Logging
             {
                 DateTime? lastActiveData = null;
                 //Получили сессию для заданного пользователя
-                SessionLog? sessionLog = await BuildQuery(m => m.Login == login, sortFunction: m => m.OrderByDescending(x => x.LoginDate)).FirstOrDefaultAsync();
+                SessionLog? sessionLog = await BuildQuery(m => m.Login == login, orderBy: m => m.OrderByDescending(x => x.LoginDate)).FirstOrDefaultAsync();
 
                 //Если сессии нет, или ip отличаются, или время активности больше заданного, то добавляем запись
                 if (sessionLog == null || sessionLog.Ip != ip || DateTime.UtcNow.AddMinutes(-20) > sessionLog.DateOfChange)

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.EntityFrameworkCore.Storage;
 using WE.Domain.Interfaces.Repositories;
 using WE.Domain.Interfaces.Repositories.Logging;
 using WE.Domain.Interfaces.Repositories.Manager;
@@ -82,6 +83,10 @@ namespace WE.Infrastructure.Data.EF.Repositories.Manager
         /// interface of the same name.
         /// </summary>
         private readonly Lazy<IApiSettingRepository> _lazyApiSettingRepository;
+
+        private readonly WeContext _dbContext;
+
+        public Task<IDbContextTransaction> BeginTransactionAsync() => _dbContext.Database.BeginTransactionAsync();
 
         /// <summary>
         /// Each property reads Lazy.Value, which runs the factory once and returns the cached store
@@ -217,6 +222,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Manager
         /// </summary>
         public RepositoryManager(WeContext dbContext)
         {
+            _dbContext = dbContext;
             // If a repository constructor throws, Lazy<T> caches that exception and rethrows it on
             // every later read of the same property for the life of this manager, so a failed
             // store cannot be retried without a new manager.

@@ -36,7 +36,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Settings
                 // Grouping on FilialId gives each branch once, with null for settings tied to no
                 // branch. Keys that match nothing add nothing, and an empty key list gives an
                 // empty list.
-                return await BuildQuery(m => keys.Contains(m.Id), readOnly: true)
+                return await BuildQuery(m => keys.Contains(m.Id), asNoTracking: true)
                     .GroupBy(x => x.FilialId)
                     .Select(x => x.Key)
                     .ToListAsync();
@@ -62,7 +62,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Settings
                     predicate = predicate.And(m => m.FilialId == filiaiId.Value);
                 }
 
-                var id = await BuildQuery(predicate, readOnly: true)
+                var id = await BuildQuery(predicate, asNoTracking: true)
                     .Select(m => m.Id)
                     .FirstOrDefaultAsync();
 
@@ -101,7 +101,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Settings
                 // The projection runs in the database, so Filial.Name is read through a join
                 // without Include. For a setting with no branch it comes back null rather than
                 // throwing.
-                var items = await BuildQuery(predicate, orderBy, readOnly: true, skip: skip, take: take)
+                var items = await BuildQuery(predicate, orderBy, asNoTracking: true, skip: skip, take: take)
                     .Select(m => new QmInteractionSetting(
                         m.Id,
                         m.ExternalSystem,
@@ -135,7 +135,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Settings
             {
                 // Several rows can share one system type, one per branch. No ordering is applied,
                 // so which one comes back is not fixed.
-                var item = await BuildQuery(m => m.ExternalSystem == externalSystemType, readOnly: true)
+                var item = await BuildQuery(m => m.ExternalSystem == externalSystemType, asNoTracking: true)
                     .Select(m => new QmInteractionSetting(
                         m.Id,
                         m.ExternalSystem,
@@ -170,7 +170,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Settings
         {
             try
             {
-                var item = await BuildQuery(m => m.Id == id, readOnly: true)
+                var item = await BuildQuery(m => m.Id == id, asNoTracking: true)
                     .Select(m => new QmInteractionSetting(
                         m.Id,
                         m.ExternalSystem,
@@ -204,7 +204,7 @@ namespace WE.Infrastructure.Data.EF.Repositories.Settings
             {
                 // Matches only the ExternalSystemType member whose underlying value is 0. Returns
                 // null when that branch has no such setting.
-                var item = await BuildQuery(m => m.FilialId == filialId && m.ExternalSystem == 0, readOnly: true)
+                var item = await BuildQuery(m => m.FilialId == filialId && m.ExternalSystem == 0, asNoTracking: true)
                     .Select(m => new QmInteractionSetting(
                         m.Id,
                         m.ExternalSystem,

@@ -1,12 +1,12 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using CALDELIO.Domain.Core.Entities;
-using CALDELIO.Domain.Core.Enums;
-using CALDELIO.Domain.Core.QueryModels;
-using CALDELIO.Domain.Interfaces.Repositories;
-using CALDELIO.Infrastructure.Data.EF.Contexts;
+using WE.Domain.Core.Entities;
+using WE.Domain.Core.Enums;
+using WE.Domain.Core.QueryModels;
+using WE.Domain.Interfaces.Repositories;
+using WE.Infrastructure.Data.EF.Contexts;
 
-namespace CALDELIO.Infrastructure.Data.EF.Repositories
+namespace WE.Infrastructure.Data.EF.Repositories
 {
     internal sealed class AlertTemplateRepository : BaseRepository<AlertTemplate>, IAlertTemplateRepository
     {

@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using CALDELIO.Common.Extensions;
-using CALDELIO.Domain.Core.Interfaces;
-using CALDELIO.Domain.Core.QueryModels;
-using CALDELIO.Domain.Interfaces.Repositories.Base;
-using CALDELIO.Infrastructure.Data.EF.Contexts;
+using WE.Common.Extensions;
+using WE.Domain.Core.Interfaces;
+using WE.Domain.Core.QueryModels;
+using WE.Domain.Interfaces.Repositories.Base;
+using WE.Infrastructure.Data.EF.Contexts;
 
-namespace CALDELIO.Infrastructure.Data.EF.Repositories
+namespace WE.Infrastructure.Data.EF.Repositories
 {
     internal abstract class NameRepository<TEntity>
         : BaseRepository<TEntity>, INameRepository<TEntity>
