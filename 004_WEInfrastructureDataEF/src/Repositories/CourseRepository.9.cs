@@ -1,7 +1,9 @@
-// Left out of the build: members repeated elsewhere in CourseRepository in the form this system
-// declares (GetCoursesAsync, GetCoursesHaveDepartmentAsync, GetCoursesModuleIdsAsync, GetCourseTrainingDataAsync,
-// GetCourseTestingDataAsync, GetCoursesDocumentsAsync), or naming entity members and query-model
-// constructors nothing declares (another system's course model).
+// Left out of the build (moved unchanged from CourseRepository.cs, .5 and .6). Repeats of members
+// built in .2-.8 (GetCoursesAsync, GetCoursesHaveDepartmentAsync, GetCoursesModuleIdsAsync,
+// GetCourseTrainingDataAsync, GetCourseTestingDataAsync, GetCoursesDocumentsAsync, GetListAsync,
+// GetCourseExtendedDataAsync, GetCourseTheoryReportDataAsync) written against query-model
+// constructors and entity members nothing declares, and another system's course model
+// (Program.DateOfStart, ReportConfiguration, module questions/attached documents).
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
