@@ -1,4 +1,8 @@
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.EntityFrameworkCore;
+using WE.Domain.Interfaces.Repositories.Manager;
+using WE.Infrastructure.Data.EF.Contexts;
+using WE.Infrastructure.Data.EF.Repositories.Manager;
 using WE.Services.Contracts;
 using WindowsAuthentication;
 
@@ -11,8 +15,15 @@ builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(n
 builder.Services.AddSingleton<WE.Services.Interfaces.Reports.IReportGenerator, WE.Infrastructure.Reports.ReportGenerator>();
 builder.Services.AddScoped<WE.Services.ICorporateReferenceInteraction.ICorporateReferenceInteractionService, WE.Interaction.CorporateReference.CorporateReferenceInteractionService>();
 builder.Services.AddScoped<WE.Services.IProtocolStorageInteraction.IProtocolStorageInteractionService, CALDELIO.Interaction.ProtocolStorage.ProtocolStorageInteractionService>();
+// The code writes DateTime.UtcNow and plain dates alike; they are stored as timestamp without time zone.
+AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+builder.Services.AddDbContext<WeContext>(o => o.UseNpgsql(builder.Configuration.GetConnectionString("WeContext")));
+builder.Services.AddScoped<IRepositoryManager, RepositoryManager>();
 
 var app = builder.Build();
+
+using (var scope = app.Services.CreateScope())
+    scope.ServiceProvider.GetRequiredService<WeContext>().Database.EnsureCreated();
 
 app.UseStaticFiles();
 app.UseRouting();
