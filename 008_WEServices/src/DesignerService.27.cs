@@ -12,9 +12,8 @@ using WE.Services.Mapper;
 
 namespace WE.Services
 {
-    internal sealed class DesignerService : IDesignerService
+    internal sealed partial class DesignerService : IDesignerService
     {
-        private readonly IRepositoryManager _repositoryManager;
 
         public async Task<DataTableResponseDto<ModuleComponentDto>> GetModuleGroupedUnitsAsync(SearchTableDto search, Guid moduleId)
         {

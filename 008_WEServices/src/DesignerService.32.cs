@@ -22,8 +22,6 @@ internal sealed partial class DesignerService : IDesignerService
     /// under the designer subsystem and then rethrows it with "throw;", so the caller still gets
     /// the original exception and stack.
     /// </summary>
-    private readonly IRepositoryManager _repositoryManager;
-    private readonly IReportGenerator _reportGenerator;
 
     public async Task<EntityResponseDto<IReadOnlyList<string>>> GetProgramAutocompleteRecordsAsync(SearchTableDto search, string userName)
     {

@@ -8,5 +8,4 @@ internal sealed partial class DesignerService : IDesignerService
     /// <summary>
     /// All data access and error logging go through this repository manager.
     /// </summary>
-    private readonly IRepositoryManager _repositoryManager;
 }

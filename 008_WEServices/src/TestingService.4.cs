@@ -16,8 +16,6 @@ namespace WE.Services
 {
     internal sealed partial class TestingService : ITestingService
     {
-        private readonly IRepositoryManager _repositoryManager;
-        private readonly IProtocolStorageInteractionService _protocolStorageInteractionService;
 
         /// <summary>
         /// Расчет оценки по блоку последовательностей

@@ -5,7 +5,6 @@ using WE.Domain.Core.Enums;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Contracts;
-using WE.Services.Contracts.External;
 using WE.Services.ICorporateReferenceInteraction;
 using WE.Services.Interfaces.Business;
 using WE.Services.Interfaces.Reports;

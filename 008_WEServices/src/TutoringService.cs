@@ -22,7 +22,7 @@ namespace WE.Services
     /// <exception cref="ArgumentNullException"/>
     /// <param name="repositoryManager">Менеджер репозиториев</param>
     /// <param name="reportGenerator">Генератор отчетов</param>
-    internal sealed class TutoringService(
+    internal sealed partial class TutoringService(
         IRepositoryManager repositoryManager,
         IReportGenerator reportGenerator) : ITutoringService
     {
