@@ -9,6 +9,7 @@ using WindowsAuthentication;
 var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddControllersWithViews();
+builder.Services.AddApiVersioning();
 builder.Services.AddAuthentication(WindowsLoginHandler.Scheme)
     .AddScheme<AuthenticationSchemeOptions, WindowsLoginHandler>(WindowsLoginHandler.Scheme, null);
 builder.Services.Configure<AssemblyConfigDto>(builder.Configuration.GetSection(nameof(AssemblyConfigDto)));
