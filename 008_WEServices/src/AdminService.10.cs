@@ -2,18 +2,13 @@ using AutoMapper;
 using WE.Common.Security;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;
-using WE.Domain.Core.Exceptions;
 using WE.Domain.Core.Keys;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Core.ValueObjects;
 using WE.Domain.Interfaces.Repositories.Base;
 using WE.Services.Contracts;
 using WE.Services.Contracts.Base;
-using WE.Services.Contracts.CommonReference;
-using WE.Services.Contracts.CorporateReference;
-using WE.Services.Contracts.FilialReference;
 using WE.Services.Interfaces.Business;
-using ValueType = WE.Domain.Core.Enums.ValueType;
 
 namespace WE.Services;
 
@@ -49,7 +44,7 @@ internal sealed partial class AdminService : IAdminService
                 if (await _repositoryManager.UserRepository.UserExist(data.Login)) throw new Exception("Пользователь с таким логином уже существует");
             }
 
-            data.Roles = Roles.None;
+            data.Roles = Roles.User;
             if (data.RoleValues != null) foreach (var code in data.RoleValues) data.Roles |= (Roles) code;
 
             user.Update(

@@ -38,8 +38,8 @@ internal sealed partial class AdminService : IAdminService
                             "name" => x => x.OrderBy(m => m.Name),
                             "filialName" => x => x.OrderBy(m => m.Filial.Name),
                             "userHasChanged" => x => x.OrderBy(m => m.UserHasChanged),
-                            "userCount" => x => x.OrderBy(m => m.UserCount),
-                            "curatorCount" => x => x.OrderBy(m => m.USCount),
+                            "userCount" => x => x.OrderBy(m => m.Users.Count()),
+                            "curatorCount" => x => x.OrderBy(m => m.Users.Count(u => u.DepartmentCurator)),
                             _ => x => x.OrderBy(m => m.DateOfChange),
                         };
                         break;
@@ -53,8 +53,8 @@ internal sealed partial class AdminService : IAdminService
                             "name" => x => x.OrderByDescending(m => m.Name),
                             "filialName" => x => x.OrderByDescending(m => m.Filial.Name),
                             "userHasChanged" => x => x.OrderByDescending(m => m.UserHasChanged),
-                            "userCount" => x => x.OrderByDescending(m => m.UserCount),
-                            "curatorCount" => x => x.OrderByDescending(m => m.USCount),
+                            "userCount" => x => x.OrderByDescending(m => m.Users.Count()),
+                            "curatorCount" => x => x.OrderByDescending(m => m.Users.Count(u => u.DepartmentCurator)),
                             _ => x => x.OrderByDescending(m => m.DateOfChange),
                         };
                         break;

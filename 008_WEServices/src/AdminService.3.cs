@@ -5,21 +5,17 @@ using WE.Domain.Core;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Entities.Base;
 using WE.Domain.Core.Entities.Logging;
-using WE.Domain.Core.Entities.Relations;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories.Base;
 using WE.Domain.Interfaces.Repositories.Manager;
-using WE.Domain.Interfaces.Repositories.Query;
-using WE.Domain.Interfaces.Services;
 using WE.Services.Contracts;
 using WE.Services.Contracts.Base;
 using WE.Services.ICorporateReferenceInteraction;
 using WE.Services.ICorporateReferenceInteraction.Models;
 using WE.Services.Interfaces.Business;
 using WE.Services.IProtocolStorageInteraction;
-using WE.Services.IProtocolStorageInteraction.Models;
 using WE.Services.Mapper;
 
 namespace WE.Services;
@@ -48,7 +44,7 @@ internal sealed partial class AdminService : IAdminService
 
             // Interaction settings are required before any external call. Their absence aborts the
             // sync without writing an interaction log entry.
-            QmInteractionSetting? interactionSetting = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CorporateReferenceSystem);
+            QmInteractionSetting? interactionSetting = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CS_ZUP);
 
             if (interactionSetting is null)
                 throw new Exception("Не заданы параметры подключения к API ЦС «ЗУП»");
@@ -66,8 +62,8 @@ internal sealed partial class AdminService : IAdminService
             CsZupConfigDto? connection = ServiceMapper.Mapper.Map<CsZupConfigDto>(interactionSetting);
             await _repositoryManager.InteractionLogRepository.AddAsync(new InteractionLog(
                     taskId,
-                    ExternalSystemType.CorporateReferenceSystem.Description(),
-                    InteractionResultType.Information.Description(),
+                    ExternalSystemType.CS_ZUP.Description(),
+                    InteractionResultType.Run.Description(),
                     connection.Endpoint ?? "",
                     $"Синхронизация справочника подразделений с корпоративными данными",
                     user.ProfileName));
@@ -122,7 +118,7 @@ internal sealed partial class AdminService : IAdminService
                 await _repositoryManager.DepartmentRepository.UpdateAsync(syncedDepartments);
             }
 
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Success);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed);
         }
         catch (Exception exp)
         {
@@ -242,7 +238,7 @@ internal sealed partial class AdminService : IAdminService
                             orderBy = x => x.OrderBy(m => m.UserHasChanged);
                             break;
                         case "userCount":
-                            orderBy = x => x.OrderBy(m => m.UserCount);
+                            orderBy = x => x.OrderBy(m => m.Users.Count());
                             break;
                         default:
                             orderBy = x => x.OrderBy(m => m.DateOfChange);
@@ -265,7 +261,7 @@ internal sealed partial class AdminService : IAdminService
                             orderBy = x => x.OrderByDescending(m => m.UserHasChanged);
                             break;
                         case "userCount":
-                            orderBy = x => x.OrderByDescending(m => m.UserCount);
+                            orderBy = x => x.OrderByDescending(m => m.Users.Count());
                             break;
                         default:
                             orderBy = x => x.OrderByDescending(m => m.DateOfChange);

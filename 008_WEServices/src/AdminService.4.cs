@@ -37,7 +37,7 @@ namespace WE.Services
             {
                 // Each public method writes the failure to the system log and then rethrows, so
                 // callers still see the original exception.
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Экспорт справочника должностей", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Экспорт справочника должностей", exp);
                 throw;
             }
         }
@@ -52,7 +52,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Формирование шаблона импорта должностей", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Формирование шаблона импорта должностей", exp);
                 throw;
             }
         }
@@ -107,7 +107,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Create, DebugLevel.ERROR, "Создание новых должностей путем импорта из файла", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Create, DebugLevel.ERROR, "Создание новых должностей путем импорта из файла", exp);
                 throw;
             }
         }
@@ -123,7 +123,7 @@ namespace WE.Services
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
                 }
                 
-                var interactionSetting = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CsZup);
+                var interactionSetting = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CS_ZUP);
                 if (interactionSetting == null)
                 {
                     throw new Exception("Не заданы параметры подключения к API ЦС «ЗУП»");
@@ -145,7 +145,7 @@ namespace WE.Services
                 // exception state later. The endpoint falls back to an empty string when the
                 // configuration has none.
                 _ = await _repositoryManager.InteractionLogRepository.AddAsync(new InteractionLog
-                    (taskId, ExternalSystemType.CsZup.Description(), InteractionResultType.Processing.Description(), connection.Endpoint ?? "", "Синхронизация справочника должностей с корпоративными данными", user.ProfileName));
+                    (taskId, ExternalSystemType.CS_ZUP.Description(), InteractionResultType.Run.Description(), connection.Endpoint ?? "", "Синхронизация справочника должностей с корпоративными данными", user.ProfileName));
                 
                 var corporateData = await _corporateReferenceInteractionService.GetPostsAsync(connection);
                 // When the corporate system returns no posts, local posts are left untouched and
@@ -166,13 +166,13 @@ namespace WE.Services
                         {
                             if (corpPost.Id != localPost.GlobalId)
                             {
-                                _ = localPost.UpdateGlobalId(corpPost.Id, user.ProfileName);
+                                localPost.UpdateGlobalId(corpPost.Id, user.ProfileName);
                                 isChanged = true;
                             }
                             
                             if (corpPost.Name != localPost.Name)
                             {
-                                _ = localPost.Update(corpPost.Name, user.ProfileName);
+                                localPost.Update(corpPost.Name, user.ProfileName);
                                 isChanged = true;
                             }
                         }
@@ -181,7 +181,7 @@ namespace WE.Services
                             // A local post that still holds a global identifier but has no
                             // corporate counterpart is unlinked by clearing the identifier; the
                             // post itself is kept.
-                            _ = localPost.UpdateGlobalId(null, user.ProfileName);
+                            localPost.UpdateGlobalId(null, user.ProfileName);
                             isChanged = true;
                         }
 
@@ -195,7 +195,7 @@ namespace WE.Services
                     await _repositoryManager.PostRepository.UpdateAsync(syncedPosts);
                 }
 
-                await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Success);
+                await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed);
             }
             catch (Exception exp)
             {
@@ -206,7 +206,7 @@ namespace WE.Services
                     await _repositoryManager.InteractionLogRepository.ExceptionStateAsync(taskId, exp);
                 }
                 
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Синхронизация справочника должностей с корпоративными данными", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Синхронизация справочника должностей с корпоративными данными", exp);
                 throw;
             }
         }
@@ -222,7 +222,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Получение списка пользователей", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Получение списка пользователей", exp);
                 throw;
             }
         }
@@ -283,18 +283,18 @@ namespace WE.Services
                                 // set. When no description matches, the set stays None and only
                                 // users with no roles are returned.
                                 var roleIds = Enums.GetEnumMembersByPartialDescription<Roles>(search.search_data);
-                                var roles = Roles.None;
+                                var roles = Roles.User;
                                 foreach (var role in roleIds)
                                 {
                                     roles |= role;
                                 }
-                                if (roles == Roles.None)
+                                if (roles == Roles.User)
                                 {
-                                    predicate = predicate.And(m => m.Roles == Roles.None);
+                                    predicate = predicate.And(m => m.Roles == Roles.User);
                                 }
                                 else
                                 {
-                                    predicate = predicate.And(m => (roles & m.Roles) != Roles.None);
+                                    predicate = predicate.And(m => (roles & m.Roles) != Roles.User);
                                 }
                                 break;
                             }
@@ -365,7 +365,7 @@ namespace WE.Services
                             orderBy = query => query.OrderBy(m => m.Department.Name);
                             break;
                         case "departmentCurator":
-                            orderBy = query => query.OrderBy(m => m.DepartmentCurator.Name);
+                            orderBy = query => query.OrderBy(m => m.DepartmentCurator);
                             break;
                         case "postName":
                             orderBy = query => query.OrderBy(m => m.Post.Name);
@@ -402,7 +402,7 @@ namespace WE.Services
                             orderBy = query => query.OrderByDescending(m => m.Department.Name);
                             break;
                         case "departmentCurator":
-                            orderBy = query => query.OrderByDescending(m => m.DepartmentCurator.Name);
+                            orderBy = query => query.OrderByDescending(m => m.DepartmentCurator);
                             break;
                         case "postName":
                             orderBy = query => query.OrderByDescending(m => m.Post.Name);
@@ -445,7 +445,7 @@ namespace WE.Services
             }
             catch (Exception exp)
             {
-                _ = await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Получение списка пользователей", exp);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.AdministratingConsole, OperationType.Update, DebugLevel.ERROR, "Получение списка пользователей", exp);
                 throw;
             }
         }

@@ -52,7 +52,7 @@ namespace WE.Services
                     new InteractionLog(
                         taskId,
                         ExternalSystemType.CS_ZUP.Description(),
-                        InteractionResultType.States.Description(),
+                        InteractionResultType.Run.Description(),
                         connection.Endpoint ?? "",
                         "Синхронизация справочника пользователей с корпоративными данными",
                         currUser.ProfileName
@@ -195,7 +195,7 @@ namespace WE.Services
                     await _repositoryManager.UserRepository.UpdateAsync(syncedUsers);
                 }
 
-                await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Success);
+                await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed);
             }
             catch (Exception exp)
             {

@@ -229,7 +229,7 @@ internal sealed partial class AdminService : IAdminService
             await _repositoryManager.PostRepository.DeleteByFilialIdAsync(id);
             await _repositoryManager.DepartmentRepository.DeleteByFilialIdAsync(id);
             await _repositoryManager.ProtocolRepository.DeleteByFilialIdAsync(id);
-            await _repositoryManager.FilialRepository.DeleteAsync(id);
+            await _repositoryManager.FilialRepository.DeleteAsync(rec);
         }
         catch (Exception exp)
         {
@@ -469,7 +469,7 @@ internal sealed partial class AdminService : IAdminService
                 await _repositoryManager.FilialRepository.UpdateAsync(syncedFilials);
             }
 
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Success);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed);
         }
         catch (Exception exp)
         {

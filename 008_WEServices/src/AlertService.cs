@@ -9,13 +9,10 @@ namespace WE.Services
     using Common.Security;
     using Common.Services;
     using Contracts;
-    using Contracts.Rss;
     using Domain;
     using Domain.Core.Entities;
-    using Domain.Core.Entities.Testing;
     using Domain.Core.Enums;
     using Domain.Core.QueryModels;
-    using Domain.Core.QueryModels.Testing;
     using Domain.Interfaces.Repositories.Manager;
     using Mapper;
     using Services.Interfaces.Business;
@@ -70,18 +67,18 @@ namespace WE.Services
                             {
                                 var roles = Enums.GetEnumMembersByPartialDescription<Roles>(search.search_data);
 
-                                Roles rols = Roles.None;
+                                Roles rols = Roles.User;
 
                                 foreach (var role in roles)
                                     rols |= role;
 
-                                if (rols == Roles.None)
+                                if (rols == Roles.User)
                                 {
-                                    expression = expression.And(m => m.Roles == Roles.None);
+                                    expression = expression.And(m => m.Roles == Roles.User);
                                 }
                                 else
                                 {
-                                    expression = expression.And(m => (rols & m.Roles) != Roles.None);
+                                    expression = expression.And(m => (rols & m.Roles) != Roles.User);
                                 }
 
                                 break;
@@ -783,7 +780,7 @@ namespace WE.Services
                 if (emails.Count() == 0)
                     return;
 
-                var mailInteraction = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.MailServer);
+                var mailInteraction = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.E_MAIL);
 
                 if (mailInteraction == null || string.IsNullOrWhiteSpace(mailInteraction.Endpoint) ||
                     mailInteraction.Port <= 0 ||
@@ -824,7 +821,7 @@ namespace WE.Services
                 body = body.Replace("#filial", filialName);
                 
                 //отправляем оповещния
-                await _repositoryManager.UserAlertRepository.AddAsync(new UserAlert(NotificationCategory.UserProfile,
+                await _repositoryManager.UserAlertRepository.AddAsync(new UserAlert(NotificationCategory.ProfileUpdate,
                                                                      alertEvent, body, userDetail.Id,
                                                                      userDetail.FilialId, curUser.ProfileName));
 
@@ -849,7 +846,7 @@ namespace WE.Services
                     return;
                 }
 
-                var alertEvent = NotificationEvent.DeleteUserProfile;
+                var alertEvent = NotificationEvent.ProfileDelete;
                 var body = await GetAlertTemplate(alertEvent);
                 var software = await _repositoryManager.SystemSettingRepository.GetSoftwareNameAsync();
 
@@ -903,7 +900,7 @@ namespace WE.Services
                 body = body.Replace("#section", $"{section.Num}. {section.Name}");
                 body = body.Replace("#filial", filialName);
                 
-                var alertUsersRoles = Roles.Operator;
+                var alertUsersRoles = Roles.Attestable;
                 Guid? alertUsersFilialId = null;
 
                 if (section.Internal)
@@ -912,7 +909,7 @@ namespace WE.Services
                     alertUsersRoles = Roles.Tutor;
                 }
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Section,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.SectionUpdate,
                                         alertUsersFilialId, alertUsersRoles,
                                         body, section.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -957,7 +954,7 @@ namespace WE.Services
                 body = body.Replace("#section", sectionName);
                 body = body.Replace("#filial", filialName);
 
-                var alertUsersRoles = Roles.Operator;
+                var alertUsersRoles = Roles.Attestable;
                 Guid? alertUsersFilialId = null;
 
                 if (document.Internal)
@@ -966,7 +963,7 @@ namespace WE.Services
                     alertUsersRoles = Roles.Tutor;
                 }
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Document,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.DocumentUpdate,
                                         alertUsersFilialId, alertUsersRoles,
                                         body, document.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -989,7 +986,7 @@ namespace WE.Services
                 var filialName = "";
                 var sectionName = "";
                 var documentName = "";
-                var alertUsersRoles = Roles.Operator;
+                var alertUsersRoles = Roles.Attestable;
                 Guid? alertUsersFilialId = null;
 
                 var document = await _repositoryManager.DocumentRepository.GetDocumentAsync(documentFile.DocumentId);
@@ -1014,7 +1011,7 @@ namespace WE.Services
                 body = body.Replace("#section", sectionName);
                 body = body.Replace("#filial", filialName);
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Document,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.DocumentUpdate,
                                       alertUsersFilialId, alertUsersRoles,
                                       body, alertUsersFilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -1058,7 +1055,7 @@ namespace WE.Services
                             alertUsersFilialId = document.FilialId;
                         }
 
-                        await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Test,
+                        await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.QuestionUpdate,
                                               alertUsersFilialId, Roles.Tutor,
                                               body.Replace("#fio", curUser.ProfileName)
                                                             .Replace("#testitem", $"{question.Num}. {question.Name}")
@@ -1082,8 +1079,8 @@ namespace WE.Services
         {
             try
             {
-                var alertEvent = NotificationEvent.DocumentQuestionIsActual;
-                var category = NotificationCategory.Test;
+                var alertEvent = NotificationEvent.QuestionVerification;
+                var category = NotificationCategory.QuestionUpdate;
                 var body = await GetAlertTemplate(alertEvent);
                 //получаем информацию о текущем пользователе
                 var curUser = await _repositoryManager.UserRepository.GetUserProfileBaseAsync(curUserName);
@@ -1190,7 +1187,7 @@ namespace WE.Services
                     alertUsersFilialId = task.FilialId;
                 }
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.SequenceTask,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.SequenceTaskUpdate,
                                         alertUsersFilialId, Roles.Tutor,
                                         body, task.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -1230,7 +1227,7 @@ namespace WE.Services
                     alertUsersFilialId = task.FilialId;
                 }
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.ProgrammableTask,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.CalculationTaskUpdate,
                                         alertUsersFilialId, Roles.Tutor,
                                         body, task.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -1270,7 +1267,7 @@ namespace WE.Services
                     alertUsersFilialId = task.FilialId;
                 }
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Training,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.TrainingTaskUpdate,
                                         alertUsersFilialId, Roles.Tutor,
                                         body, task.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -1309,7 +1306,7 @@ namespace WE.Services
                     alertUsersFilialId = module.FilialId;
                 }
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Module,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.TrainingModuleUpdate,
                                         alertUsersFilialId, Roles.Tutor,
                                         body, module.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -1341,7 +1338,7 @@ namespace WE.Services
                 body = body.Replace("#course", $"{program.Num}. {program.Name}");
                 body = body.Replace("#filial", filialName);
 
-                var alertUsersRoles = Roles.Curator;
+                var alertUsersRoles = Roles.Tutor;
                 Guid? alertUsersFilialId = null;
 
                 if (program.Internal)
@@ -1350,7 +1347,7 @@ namespace WE.Services
                     alertUsersRoles = Roles.Tutor;
                 }
 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Course,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.TrainingCourseUpdate,
                                         alertUsersFilialId, alertUsersRoles,
                                         body, program.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -1367,7 +1364,7 @@ namespace WE.Services
         {
             try
             {
-                var alertEvent = NotificationEvent.CourseQuestionIsActual;
+                var alertEvent = NotificationEvent.CourseQuestionVerification;
                 var body1 = await GetAlertTemplate(alertEvent);
                 //получаем информацию о текущем пользователе
                 var curUser = await _repositoryManager.UserRepository.GetUserProfileBaseAsync(curUserName);
@@ -1389,7 +1386,7 @@ namespace WE.Services
 
                     foreach (var user in users)
                     {
-                        alerts.Add(new UserAlert(NotificationCategory.Course, alertEvent, body, user.Id, prog.Key.FilialId, curUser.ProfileName));
+                        alerts.Add(new UserAlert(NotificationCategory.TrainingCourseUpdate, alertEvent, body, user.Id, prog.Key.FilialId, curUser.ProfileName));
 
                         if (!string.IsNullOrWhiteSpace(user.Email))
                         {
@@ -1420,7 +1417,7 @@ namespace WE.Services
                                 attname = attname.Substring(0, 64);
                             }
 
-                            attachments.Add(new Attachment(ms, attname + ExtensionType.Zip.Description()));
+                            attachments.Add(new Attachment(ms, attname + ExtensionType.zip.Description()));
                         }
                     }
 
@@ -1456,7 +1453,7 @@ namespace WE.Services
                 body = body.Replace("#controlregulation", $"{regulation.Num}. {regulation.Name}");
                 body = body.Replace("#filial", filialName);
                 
-                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.Course,
+                await AlertUsersAboutUpdateContent(alertEvent, NotificationCategory.TrainingCourseUpdate,
                                         null, Roles.Tutor,
                                         body, regulation.FilialId, curUser.ProfileName).ConfigureAwait(false);
             }
@@ -1515,7 +1512,7 @@ namespace WE.Services
 
                     foreach (var user in users)
                     {
-                        alerts.Add(new UserAlert(NotificationCategory.GroupUser, alertEvent, msgBody, user.Id, group.FilialId, curUser.ProfileName));
+                        alerts.Add(new UserAlert(NotificationCategory.TrainingProgramUpdate, alertEvent, msgBody, user.Id, group.FilialId, curUser.ProfileName));
 
                         if (!string.IsNullOrEmpty(user.Email))
                         {
@@ -1546,7 +1543,7 @@ namespace WE.Services
         {
             try
             {
-                var alertEvent = NotificationEvent.GroupTrainingStart;
+                var alertEvent = NotificationEvent.ClassStartNotifications;
                 var body = await GetAlertTemplate(alertEvent);
                 //получаем информацию о текущем пользователе
                 var curUser = await _repositoryManager.UserRepository.GetUserProfileBaseAsync(curUserName);
@@ -1576,7 +1573,7 @@ namespace WE.Services
 
                     foreach (var user in users)
                     {
-                        alerts.Add(new UserAlert(NotificationCategory.GroupUser, alertEvent, msgBody, user.Id, group.FilialId, curUser.ProfileName));
+                        alerts.Add(new UserAlert(NotificationCategory.TrainingProgramUpdate, alertEvent, msgBody, user.Id, group.FilialId, curUser.ProfileName));
 
                         if (!string.IsNullOrWhiteSpace(user.Email))
                         {
@@ -1608,7 +1605,7 @@ namespace WE.Services
             try
             {
                 DateTime dateNow = DateTime.UtcNow.Date;
-                var alertEvent = NotificationEvent.GroupTrainingEnd;
+                var alertEvent = NotificationEvent.CompletionTrainingTime;
                 var body = await GetAlertTemplate(alertEvent);
                 var software = await _repositoryManager.SystemSettingRepository.GetSoftwareNameAsync();
 
@@ -1643,7 +1640,7 @@ namespace WE.Services
 
                     foreach (var user in users)
                     {
-                        alerts.Add(new UserAlert(NotificationCategory.GroupUser, alertEvent, msgBody, user.Id, group.FilialId, "Сервис рассылки оповещений"));
+                        alerts.Add(new UserAlert(NotificationCategory.TrainingProgramUpdate, alertEvent, msgBody, user.Id, group.FilialId, "Сервис рассылки оповещений"));
 
                         if(!string.IsNullOrWhiteSpace(user.Email))
                         {
@@ -1679,7 +1676,7 @@ namespace WE.Services
                 if (user == null)
                     throw new Exception("Пользователь " + curUserName + " не найден");
 
-                if (user.Roles == Roles.None)
+                if (user.Roles == Roles.User)
                 {
                     return new EntitysResponseDto<UserSubscriptionCategoryDto>(new List<UserSubscriptionCategoryDto>());
                 }

@@ -37,7 +37,7 @@ public sealed class ApiService : IApiService
             await _repositoryManager.InteractionLogRepository.AddAsync(
                 new InteractionLog(
                     taskId,
-                    InteractionResultType.Beginning.Description(),
+                    InteractionResultType.Run.Description(),
                     $"Ключ безопасности: {MaskSecret(clientSecret)}",
                     "Тестирование API Системы",
                     "Внешняя система"));
@@ -50,7 +50,7 @@ public sealed class ApiService : IApiService
                 throw new Exception("Предоставленный ключ безопасности недействителен, укажите новый ключ или обратитесь в службу поддержки");
 
             // Изменение по взаимодействию
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Ending, externalSystem.Name);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed, externalSystem.Name);
         }
         catch (Exception e)
         {
@@ -70,7 +70,7 @@ public sealed class ApiService : IApiService
             await _repositoryManager.InteractionLogRepository.AddAsync(
                 new InteractionLog(
                     taskId,
-                    InteractionResultType.Beginning.Description(),
+                    InteractionResultType.Run.Description(),
                     $"Ключ безопасности: {MaskSecret(clientSecret)}; Код: {id}",
                     "Получение протокола контроля по коду",
                     "Внешняя система"));
@@ -85,7 +85,7 @@ public sealed class ApiService : IApiService
             var protocol = await _repositoryManager.ProtocolRepository.GetProtocolHeaderAsync(id);
             
             // Изменение по взаимодействию
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Ending, externalSystem.Name);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed, externalSystem.Name);
 
             // The Ending state is written before mapping. If mapping throws, the catch records the
             // exception on the same log entry afterwards.
@@ -111,7 +111,7 @@ public sealed class ApiService : IApiService
             await _repositoryManager.InteractionLogRepository.AddAsync(
                 new InteractionLog(
                     taskId,
-                    InteractionResultType.Beginning.Description(),
+                    InteractionResultType.Run.Description(),
                     $"Ключ безопасности: {MaskSecret(clientSecret)}; Структурная единица: {organizationalId}; " +
                     $"ФИО: {fio}; Курс: {course}; Период (UTC): {periodStart}-{periodEnd}",
                     "Получение протоколов контроля",
@@ -126,7 +126,7 @@ public sealed class ApiService : IApiService
             var predicate = PredicateBuilder.True<Domain.Core.Entities.Protocol>();
             // Talon and Educational protocols are always excluded, whatever filters the caller
             // supplies.
-            predicate = predicate.And(m => m.ControlType != Domain.Core.Enums.ControlType.Talon && m.ControlType != Domain.Core.Enums.ControlType.Educational);
+            predicate = predicate.And(m => m.ControlType != Domain.Core.Enums.ControlType.DebugTesting && m.ControlType != Domain.Core.Enums.ControlType.SelfTesting);
             
             if (organizationalId.HasValue)
                 predicate = predicate.And(m => m.FilialId == organizationalId.Value);
@@ -161,7 +161,7 @@ public sealed class ApiService : IApiService
             var rows = await _repositoryManager.ProtocolRepository.GetProtocolsAsync(predicate, o => o.OrderByDescending(x => x.DateTesting));
             
             // Изменение по взаимодействию
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Ending, externalSystem.Name);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed, externalSystem.Name);
 
             // Rows are already ordered by the repository call, and the mapped list keeps that
             // order.
@@ -186,7 +186,7 @@ public sealed class ApiService : IApiService
             await _repositoryManager.InteractionLogRepository.AddAsync(
                 new InteractionLog(
                     taskId,
-                    InteractionResultType.Beginning.Description(),
+                    InteractionResultType.Run.Description(),
                     $"Ключ безопасности: {MaskSecret(clientSecret)}",
                     "Получение структурных единиц",
                     "Внешняя система"));
@@ -200,7 +200,7 @@ public sealed class ApiService : IApiService
             var rows = await _repositoryManager.FilialRepository.GetFilialsAsync(o => o.OrderBy(x => x.ParentId).ThenBy(x => x.Num).ThenBy(x => x.Name));
             
             // Изменение по взаимодействию
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Ending, externalSystem.Name);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed, externalSystem.Name);
             
             return ServiceMapper.Mapper.Map<IReadOnlyList<FilialDto>>(rows);
         }
@@ -224,7 +224,7 @@ public sealed class ApiService : IApiService
             await _repositoryManager.InteractionLogRepository.AddAsync(
                 new InteractionLog(
                     taskId,
-                    InteractionResultType.Beginning.Description(),
+                    InteractionResultType.Run.Description(),
                     $"Ключ безопасности: {MaskSecret(clientSecret)}; Структурная единица: {organizationalId}; " +
                     $"Курс: {name}",
                     "Получение учебных курсов",
@@ -255,7 +255,7 @@ public sealed class ApiService : IApiService
             var rows = await _repositoryManager.CourseRepository.GetCoursesAsync(predicate, o=> o.OrderBy(x => x.Num).ThenBy(x => x.Name));
             
             // Изменение по взаимодействию
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Ending, externalSystem.Name);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed, externalSystem.Name);
 
             return ServiceMapper.Mapper.Map<IReadOnlyList<CourseTableDto>>(rows);
         }
@@ -278,7 +278,7 @@ public sealed class ApiService : IApiService
             await _repositoryManager.InteractionLogRepository.AddAsync(
                 new InteractionLog(
                     taskId,
-                    InteractionResultType.Beginning.Description(),
+                    InteractionResultType.Run.Description(),
                     $"Ключ безопасности: {MaskSecret(clientSecret)}; Структурная единица: {organizationalId}; " +
                     $"Документ: {name}",
                     "Получение документов",
@@ -310,7 +310,7 @@ public sealed class ApiService : IApiService
             var rows = await _repositoryManager.DocumentRepository.GetDocumentsAsync(predicate, o=> o.OrderBy(x => x.Num).ThenBy(x => x.Name));
             
             // Изменение по взаимодействию
-            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Ending, externalSystem.Name);
+            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed, externalSystem.Name);
 
             return ServiceMapper.Mapper.Map<IReadOnlyList<DocumentTableDto>>(rows);
         }

@@ -89,7 +89,7 @@ namespace WE.Services
         {
             try
             {
-                var ipRestrictions = await _repositoryManager.FilialRepository.GetIpRestrictionsAsync(filialId);
+                var ipRestrictions = await _repositoryManager.FilialRepository.GetIPAccessToTestingAsync(filialId);
                 // No restrictions set for the branch, or no client address, means access is denied
                 // rather than open.
                 if (string.IsNullOrEmpty(ipRestrictions)) return false;

@@ -1,7 +1,6 @@
 using WE.Services.Contracts.Logging;
 using WE.Services.Interfaces.Business.Logging;
 using WE.Common.Extensions;
-using WE.Common.Utilities;
 using WE.Domain.Core.Enums;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Mapper;

@@ -427,7 +427,7 @@ namespace WE.Services.Settings
         {
             try
             {
-                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.Smtp);
+                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.E_MAIL);
                 if (domainModel == null)
                     throw new Exception("Запись не найдена");
 
@@ -449,7 +449,7 @@ namespace WE.Services.Settings
         {
             try
             {
-                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.Rsp);
+                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.RSP);
                 if (domainModel == null)
                     throw new Exception("Запись не найдена");
 
@@ -471,7 +471,7 @@ namespace WE.Services.Settings
         {
             try
             {
-                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CsZup);
+                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CS_ZUP);
                 if (domainModel == null)
                     throw new Exception("Запись не найдена");
 
@@ -493,7 +493,7 @@ namespace WE.Services.Settings
         {
             try
             {
-                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.DirectoryService);
+                var domainModel = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.DIRECTORY_SERVICE);
                 if (domainModel == null)
                     throw new Exception("Запись не найдена");
 
@@ -543,7 +543,7 @@ namespace WE.Services.Settings
             try
             {
                 Expression<Func<InteractionSetting, bool>> predicate = PredicateBuilder.True<InteractionSetting>();
-                predicate = predicate.And(m => (int)m.ExternalSystem == (int)ExternalSystemType.Deb);
+                predicate = predicate.And(m => (int)m.ExternalSystem == (int)ExternalSystemType.DEB);
                 if (!string.IsNullOrEmpty(search.search_data))
                 {
                     search.search_data = search.search_data.ToLower().Trim();
@@ -661,7 +661,7 @@ namespace WE.Services.Settings
             {
                 Expression<Func<InteractionSetting, string>> selector = x => x.Endpoint;
                 Expression<Func<InteractionSetting, bool>> predicate = PredicateBuilder.True<InteractionSetting>();
-                predicate = predicate.And(m => (int)m.ExternalSystem == (int)ExternalSystemType.Deb);
+                predicate = predicate.And(m => (int)m.ExternalSystem == (int)ExternalSystemType.DEB);
                 Func<IQueryable<InteractionSetting>, IOrderedQueryable<InteractionSetting>> orderBy = m => m.OrderBy(m => m.Endpoint);
 
                 var term = "";
@@ -748,7 +748,7 @@ namespace WE.Services.Settings
                 if (debConfig == null || string.IsNullOrEmpty(debConfig.Endpoint) || debConfig.FilialId == null || debConfig.FilialId == ReferenceKeys.DataArea.Root)
                     throw new Exception("Полученная модель пуста или некорректно заданы обязательные поля");
 
-                var configIsExist = await _repositoryManager.InteractionSettingRepository.ConfigExist(ExternalSystemType.Deb, debConfig.FilialId.Value);
+                var configIsExist = await _repositoryManager.InteractionSettingRepository.ConfigExist(ExternalSystemType.DEB, debConfig.FilialId.Value);
                 if (configIsExist)
                     throw new Exception("Конфигурация для указанной структурной единицы уже существует");
 
@@ -763,7 +763,7 @@ namespace WE.Services.Settings
                         debConfig.StartLoadingDays |= (Days)day;
                     }
 
-                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.Deb, debConfig.UserName, DES.Encrypt(debConfig.Password),
+                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.DEB, debConfig.UserName, DES.Encrypt(debConfig.Password),
                     debConfig.Endpoint, debConfig.Parameters, debConfig.SynchroTime, debConfig.StartLoadingDays, debConfig.FilialId, user.ProfileName));
             }
             catch (Exception exp)
@@ -792,7 +792,7 @@ namespace WE.Services.Settings
 
                 if (changedConfig.FilialId != debConfig.FilialId)
                 {
-                    var configIsExist = await _repositoryManager.InteractionSettingRepository.ConfigExist(ExternalSystemType.Deb, debConfig.FilialId.Value);
+                    var configIsExist = await _repositoryManager.InteractionSettingRepository.ConfigExist(ExternalSystemType.DEB, debConfig.FilialId.Value);
                     if (configIsExist)
                         throw new Exception("Конфигурация для указанной структурной единицы уже существует");
                 }
@@ -843,8 +843,8 @@ namespace WE.Services.Settings
                         rspConfig.StartLoadingDays |= (Days)day;
                     }
 
-                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.Rsp);
-                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.Rsp, rspConfig.UserName, DES.Encrypt(rspConfig.Password),
+                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.RSP);
+                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.RSP, rspConfig.UserName, DES.Encrypt(rspConfig.Password),
                     rspConfig.Endpoint, rspConfig.SynchroTime, rspConfig.StartLoadingDays, user.ProfileName));
             }
             catch (Exception exp)
@@ -878,8 +878,8 @@ namespace WE.Services.Settings
                         csZupConfig.StartLoadingDays |= (Days)day;
                     }
 
-                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.CsZup);
-                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.CsZup, csZupConfig.UserName, DES.Encrypt(csZupConfig.Password), csZupConfig.Endpoint,
+                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.CS_ZUP);
+                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.CS_ZUP, csZupConfig.UserName, DES.Encrypt(csZupConfig.Password), csZupConfig.Endpoint,
                     csZupConfig.SynchroTime, csZupConfig.StartLoadingDays, user.ProfileName));
             }
             catch (Exception exp)
@@ -913,8 +913,8 @@ namespace WE.Services.Settings
                         config.StartLoadingDays |= (Days)day;
                     }
 
-                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.DirectoryService);
-                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.DirectoryService, config.UserName, DES.Encrypt(config.Password), config.SynchroTime,
+                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.DIRECTORY_SERVICE);
+                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.DIRECTORY_SERVICE, config.UserName, DES.Encrypt(config.Password), config.SynchroTime,
                     config.StartLoadingDays, user.ProfileName));
             }
             catch (Exception exp)
@@ -941,8 +941,8 @@ namespace WE.Services.Settings
                 if (user == null || !user.Allowed)
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
 
-                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.Smtp);
-                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.Smtp, smtpConfig.UserName, DES.Encrypt(smtpConfig.Password), smtpConfig.Host, smtpConfig.Port,
+                await _repositoryManager.InteractionSettingRepository.DeleteAsync(ExternalSystemType.E_MAIL);
+                await _repositoryManager.InteractionSettingRepository.AddAsync(new InteractionSetting(ExternalSystemType.E_MAIL, smtpConfig.UserName, DES.Encrypt(smtpConfig.Password), smtpConfig.Host, smtpConfig.Port,
                     smtpConfig.From, smtpConfig.EnableSsl, user.ProfileName));
             }
             catch (Exception exp)
@@ -993,14 +993,14 @@ namespace WE.Services.Settings
                 if (user == null || !user.Allowed)
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
 
-                var confg = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.Rsp);
+                var confg = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.RSP);
                 if (confg == null)
                     throw new Exception("Не заданы параметры подключения к API ИУС «РСП»");
 
                 var connection = ServiceMapper.Mapper.Map<RspConfigDto>(confg);
 
                 taskId = Guid.NewGuid();
-                await _repositoryManager.InteractionLogRepository.AddAsync(new InteractionLog(taskId.Value, ExternalSystemType.Rsp.Description(), InteractionResultType.Processing.Description(),
+                await _repositoryManager.InteractionLogRepository.AddAsync(new InteractionLog(taskId.Value, ExternalSystemType.RSP.Description(), InteractionResultType.Run.Description(),
                     connection.Endpoint ?? "", "Тестовое подключение к API ИУС «РСП»", user.ProfileName));
 
                 //---------------------------------------------BUSINESS LOGIC BEGIN---------------------------------------------
@@ -1035,14 +1035,14 @@ namespace WE.Services.Settings
                 if (user == null || !user.Allowed)
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
 
-                var confg = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CsZup);
+                var confg = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.CS_ZUP);
                 if (confg == null)
                     throw new Exception("Не заданы параметры подключения к API ЦС «ЗУП»");
 
                 var connection = ServiceMapper.Mapper.Map<CsZupConfigDto>(confg);
 
                 taskId = Guid.NewGuid();
-                await _repositoryManager.InteractionLogRepository.AddAsync(new InteractionLog(taskId.Value, ExternalSystemType.CsZup.Description(), InteractionResultType.Processing.Description(),
+                await _repositoryManager.InteractionLogRepository.AddAsync(new InteractionLog(taskId.Value, ExternalSystemType.CS_ZUP.Description(), InteractionResultType.Run.Description(),
                     connection.Endpoint ?? "", "Тестовое подключение к API ЦС «ЗУП»", user.ProfileName));
 
                 //---------------------------------------------BUSINESS LOGIC BEGIN---------------------------------------------

@@ -15,4 +15,5 @@ public interface IFilialRepository : IReferenceRepository<Filial>
     Task<QmFilial?> GetFilialAsync(Guid id);
     Task<IReadOnlyList<QmFilial>> GetFilialsAsync(Func<IQueryable<Filial>, IOrderedQueryable<Filial>>? orderBy);
     Task<IReadOnlyList<QmName>> GetFilialKeyNamesAsync(string term = "");
+    Task<string?> GetIPAccessToTestingAsync(Guid id);
 }

@@ -13,8 +13,8 @@ namespace WE.Services.Interfaces.Business
         Task SyncUsersWithCorporateDataAsync(Guid filialId, string userName);
 
         Task LogoutUsersIfLicenseViolated(string currentDirectory);
-        Task<DataTableResponseDto<UserProfileDto>> GetNotInGroupMembersAsync(SearchTableDto search, Guid groupid);
-        Task<EntityResponseDto<IReadOnlyList<string>>> GetNotInGroupMemberAutocompleteRecordsAsync(SearchTableDto search, Guid groupId);
+        Task<DataTableResponseDto<UserProfileDto>> GetNotSelectedUsers(Guid groupid, SearchTableDto search);
+        Task<EntityResponseDto<IReadOnlyList<string>>> GetNotSelectedNames(Guid groupId, SearchTableDto search);
         Task<bool> IsUserHasEditRightsOnFilialAsync(Guid id, string userName);
         Task<EntityResponseDto<IReadOnlyList<TextDto>>> GetUsersAsync(string term = "");
         Task<DataTableResponseDto<UserProfileDto>> GetUsersAsync(SearchTableDto search);
@@ -54,7 +54,7 @@ namespace WE.Services.Interfaces.Business
         Task UsersLogoutAsync(Guid[] ids, string userName);
         Task UpdateUsersRolesAsync(Guid[] ids, IEnumerable<int> roles, string userName);
         Task AddUserAsync(UserProfileSecurityDto data, string userName);
-        Task UpdateUserAsync(UserProfileSecurityDto data, string userName);
+        Task UserUpdateAsync(UserProfileSecurityDto data, string userName);
         Task<Guid> GetFilialId(string name);
         Task<EntityResponseDto<NameDto?>> GetFilialHavingAccessSystemDataAsync();
         Task<DataTableResponseDto<FilialTreeDto>> GetFilialTreeAsync();

@@ -30,5 +30,23 @@ namespace WE.Common.Extensions
             var number = Convert.ToInt32(value);
             return Enum.GetValues<T>().Select(m => Convert.ToInt32(m)).Where(m => m != 0 && (number & m) == m).ToArray();
         }
+
+        /// <summary>
+        /// The members whose description holds the text, ignoring case.
+        /// </summary>
+        public static List<T> GetEnumMembersByPartialDescription<T>(string text) where T : struct, Enum
+            => Enum.GetValues<T>().Where(m => m.Description().Contains(text ?? "", StringComparison.OrdinalIgnoreCase)).ToList();
+
+        /// <summary>
+        /// At most <paramref name="count"/> member descriptions holding the term, ignoring case.
+        /// </summary>
+        public static IReadOnlyList<string> GetDescriptions<T>(string term, int count) where T : struct, Enum
+            => GetEnumMembersByPartialDescription<T>(term).Select(m => m.Description()).Take(count).ToList();
+
+        /// <summary>
+        /// Every member as its number and description.
+        /// </summary>
+        public static IReadOnlyList<KeyTextPair<int>> ToKeyTextPair<T>() where T : struct, Enum
+            => Enum.GetValues<T>().Select(m => new KeyTextPair<int>(Convert.ToInt32(m), m.Description())).ToList();
     }
 }

@@ -616,7 +616,7 @@ public class AdminController : BaseController
     {
         try
         {
-            await _serviceManager.AdminService.UpdateUserAsync(user, currentUserLogin);
+            await _serviceManager.AdminService.UserUpdateAsync(user, currentUserLogin);
             // As in CreateUser, the update is already stored when the notification runs, so a
             // notification failure reports an error for a saved change.
             await _serviceManager.AlertService.AddNotifyUpdateProfile(NotificationEvent.ProfileUpdate, user, currentUserLogin);

@@ -88,7 +88,7 @@ namespace WE.Site.Tutoring.Controllers
                         // This list comes from AdminService, not TutoringService. It returns users
                         // who are not yet members of the group, which are the candidates offered
                         // by the include dialog.
-                        DataTableResponseDto<UserProfileDto> response4 = await _serviceManager.AdminService.GetNotInGroupMembersAsync(model, groupId3.Value);
+                        DataTableResponseDto<UserProfileDto> response4 = await _serviceManager.AdminService.GetNotSelectedUsers(groupId3.Value, model);
                         return Json(response4);
 
                     // Ручное тестирование
@@ -192,7 +192,7 @@ namespace WE.Site.Tutoring.Controllers
                     case "includemember":
                         Guid? groupId3 = GetPropertyFromBody<Guid>(el, @"groupid");
                         if (!groupId3.HasValue) throw new Exception(@"Не задан код программы аттестации");
-                        EntityResponseDto<IReadOnlyList<string>> response4 = await _serviceManager.AdminService.GetNotInGroupMemberAutocompleteRecordsAsync(model, groupId3.Value);
+                        EntityResponseDto<IReadOnlyList<string>> response4 = await _serviceManager.AdminService.GetNotSelectedNames(groupId3.Value, model);
                         return Json(response4);
 
                     // Ручное тестирование
