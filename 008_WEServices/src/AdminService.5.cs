@@ -264,7 +264,7 @@ namespace WE.Services
                 {
                     throw new Exception("Пользователь с таким логином уже существует");
                 }
-                await _repositoryManager.UserRepository.AddAsync(new User(
+                await _repositoryManager.UserRepository.AddAsync(new User(data.Id,
                     data.Num,
                     data.Name,
                     data.Login,

@@ -15,7 +15,7 @@ namespace WE.Common.Extensions
             {
                 text.AppendLine(current.Message);
             }
-            if (withStackTrace && exception.StackTrace != null)
+            if (withStackTrace && exception?.StackTrace != null)
             {
                 text.AppendLine(exception.StackTrace);
             }
