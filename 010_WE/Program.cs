@@ -21,6 +21,7 @@ builder.Services.AddScoped<WE.Services.IProtocolStorageInteraction.IProtocolStor
 AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 builder.Services.AddDbContext<WeContext>(o => o.UseNpgsql(builder.Configuration.GetConnectionString("WeContext")));
 builder.Services.AddScoped<IRepositoryManager, RepositoryManager>();
+builder.Services.AddScoped<WE.Services.Interfaces.Api.IApiService, WE.Services.ApiService>();
 
 var app = builder.Build();
 
