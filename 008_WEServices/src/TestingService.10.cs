@@ -67,10 +67,10 @@ internal sealed partial class TestingService : ITestingService
                     orderByFunc = search.sidx switch
                     {
                         "name" => x => x.OrderBy(s => s.Name),
-                        "questTypeName" => x => x.OrderBy(s => s.QuestionTypeId),
+                        "questTypeName" => x => x.OrderBy(s => s.QuestType),
                         "bookMark" => x => x.OrderBy(s => s.BookMark),
                         "documentName" => x => x.OrderBy(s => s.DocumentName),
-                        "answerCount" => x => x.OrderBy(s => s.ControlAnswersCount),
+                        "answerCount" => x => x.OrderBy(s => s.Answers.Count),
                         _ => x => x.OrderBy(s => s.Name)
                     };
                     break;
@@ -78,10 +78,10 @@ internal sealed partial class TestingService : ITestingService
                     orderByFunc = search.sidx switch
                     {
                         "name" => x => x.OrderByDescending(s => s.Name),
-                        "questTypeName" => x => x.OrderByDescending(s => s.QuestionTypeId),
+                        "questTypeName" => x => x.OrderByDescending(s => s.QuestType),
                         "bookMark" => x => x.OrderByDescending(s => s.BookMark),
                         "documentName" => x => x.OrderByDescending(s => s.DocumentName),
-                        "answerCount" => x => x.OrderByDescending(s => s.ControlAnswersCount),
+                        "answerCount" => x => x.OrderByDescending(s => s.Answers.Count),
                         _ => x => x.OrderByDescending(s => s.Name)
                     };
                     break;

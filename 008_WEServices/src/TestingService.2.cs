@@ -2,7 +2,6 @@ using AutoMapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WE.Common.Linq;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;
 using WE.Domain.Interfaces.Repositories.Manager;
@@ -190,10 +189,10 @@ namespace WE.Services
 				var types = new List<ComponentType>();
 				// Each flag set in controlMethods adds its component type; no flags gives an empty
 				// list.
-				if ((controlMethods & ControlComponents.TheoryControl) > 0) types.Add(ComponentType.Theory);
-				if ((controlMethods & ControlComponents.ChecboxControl) > 0) types.Add(ComponentType.Checkbox);
-				if ((controlMethods & ControlComponents.ProgrammableControl) > 0) types.Add(ComponentType.ProgrammableTask);
-				if ((controlMethods & ControlComponents.InteractiveControl) > 0) types.Add(ComponentType.Interactive);
+				if ((controlMethods & ControlComponents.TestTask) > 0) types.Add(ComponentType.Theory);
+				if ((controlMethods & ControlComponents.SequenceTask) > 0) types.Add(ComponentType.SequenceTask);
+				if ((controlMethods & ControlComponents.CalculationTask) > 0) types.Add(ComponentType.CalculationTask);
+				if ((controlMethods & ControlComponents.Training) > 0) types.Add(ComponentType.Training);
 				return types;
 			}
 			catch

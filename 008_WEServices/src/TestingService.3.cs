@@ -55,7 +55,7 @@ namespace WE.Services
                     var testingSchElem = testingInfo.Elems.FirstOrDefault(mm => mm.Id == m.Id);
                     if (testingSchElem != null)
                     {
-                        if (testingSchElem.ElementType == SchemaElementType.Directory || testingSchElem.ElementType == SchemaElementType.Device || testingSchElem.ElementType == SchemaElementType.File)
+                        if (testingSchElem.ElementType is SchemaElementType.Cabinet or SchemaElementType.Group or SchemaElementType.Tools)
                         {
                             testingInfo.Elems.RemoveAll(x => (x.ParentId == m.Id));
                             testingSchElem.Moveground = "off";
@@ -216,16 +216,16 @@ namespace WE.Services
                 {
                     switch (currentTask.ComponentType)
                     {
-                        case ComponentType.PlainText:
+                        case ComponentType.Theory:
                             R = await CalcTestingByTheoryTaskMark(themeId, protTestingRegulationInfo.BoostFactor, protTestingRegulationInfo.NotFullAnswer, protTestingRegulationInfo.EvaluationType, protTestingRegulationInfo.Excellent ?? 100);
                             break;
-                        case ComponentType.Sequence:
+                        case ComponentType.SequenceTask:
                             R = await CalcSequenceTaskMark(themeId, currentTask.AllowablePenalty ?? 0, currentTask.MaximumScore ?? 0, protTestingRegulationInfo.EvaluationType, protTestingRegulationInfo.SetMaxPoint);
                             break;
                         case ComponentType.Training:
                             R = await CalcTrainingTaskMark(themeId, currentTask.AllowablePenalty ?? 0, protTestingRegulationInfo.EvaluationType, protTestingRegulationInfo.SetMaxPoint);
                             break;
-                        case ComponentType.Programmed:
+                        case ComponentType.CalculationTask:
                             R = await CalcProgrammableTaskMark(themeId, currentTask.AllowablePenalty ?? 0, protTestingRegulationInfo.EvaluationType, protTestingRegulationInfo.SetMaxPoint);
                             break;
                     }
@@ -237,7 +237,7 @@ namespace WE.Services
                 }
 
                 var moduleTestingResponse = new ProtocolThemeDto(protocolId);
-                if ((protTestingRegulationInfo.EvaluationType == EvaluationSystem.TwoBall ||
+                if ((protTestingRegulationInfo.EvaluationType == EvaluationSystem.CreditNonRecognition ||
                     !protTestingRegulationInfo.FinishIfUnsatisfactory || R >= protTestingRegulationInfo.Satisfactorily) &&
                     !isTimeOff && !isEnd)
                 {
@@ -274,7 +274,7 @@ namespace WE.Services
                     {
                         switch (m.QuestType)
                         {
-                            case QuestionType.WithSelectionOfSeveralAnswers:
+                            case QuestionType.MultipleChoice:
                                 foreach (var i in m.Answers)
                                 {
                                     var B1 = (int)(i.Answer ?? 0);
@@ -288,8 +288,8 @@ namespace WE.Services
                                     }
                                 }
                                 break;
-                            case QuestionType.WithSingleChoiceOfAnswer:
-                            case QuestionType.WithComparison:
+                            case QuestionType.SequenceDefinition:
+                            case QuestionType.EstablishmentConformity:
                                 foreach (var i in m.Answers)
                                 {
                                     t++;
@@ -299,7 +299,7 @@ namespace WE.Services
                                         st++;
                                 }
                                 break;
-                            case QuestionType.WithIndicationOfNumericalValue:
+                            case QuestionType.NumericalAnswer:
                                 var answer = m.Answers.ElementAt(0);
                                 if (answer.Answer != null && answer.Numeric != null && answer.Prec != null)
                                 {
@@ -333,7 +333,7 @@ namespace WE.Services
                     }
                 }
                 await _repositoryManager.ProtocolQuestionRepository.UpdateAsync(Q);
-                return evaluationSystem == EvaluationSystem.TwoBall ? R * excellent : (100 * R / QQ);
+                return evaluationSystem == EvaluationSystem.CreditNonRecognition ? R * excellent : (100 * R / QQ);
             }
             catch (Exception e)
             {
@@ -352,7 +352,7 @@ namespace WE.Services
                     return 0;
 
                 double M = allowablePenalty, R = allowablePenalty - complectionInfo.Value;
-                if (evalSystem != EvaluationSystem.TwoBall)
+                if (evalSystem != EvaluationSystem.CreditNonRecognition)
                 {
                     R = 100.0 * R / M;
                     M = 100.0;
@@ -380,7 +380,7 @@ namespace WE.Services
                     return 0;
 
                 double M = allowablePenalty, R = allowablePenalty - complectionInfo.Value;
-                if (evalSystem != EvaluationSystem.TwoBall)
+                if (evalSystem != EvaluationSystem.CreditNonRecognition)
                 {
                     R = 100.0 * R / M;
                     M = 100.0;

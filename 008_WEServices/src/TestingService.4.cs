@@ -62,7 +62,7 @@ namespace WE.Services
 
                 var result = totalBall - totalFine;
                 var ballMax = maxBall;
-                if (evalSystem != EvaluationSystem.FiveBallSystem)
+                if (evalSystem != EvaluationSystem.FourPointSystem)
                 {
                     // Процентная система (перевод максимального балла в 100 процентов)
                     result *= 100 / ballMax;
@@ -101,22 +101,22 @@ namespace WE.Services
                     protocolHeader.Mark = await CalculateProtocolMark(protocolId, protocol.EvaluationType, protocol.Satisfactorily.GetValueOrDefault(), protocol.FinishIfUnsatisfactory);
 
                     // отправка на RSP
-                    if (protocol.RspControlType != RspControlType.None)
+                    if (protocol.RspControlType != RspControlType.NotSet)
                     {
-                        if (protocol.ControlType == ControlType.RspAutoClosing || protocol.ControlType == ControlType.ProtocolApproval || protocol.ControlType == ControlType.RspAllowPreview)
+                        if (protocol.ControlType == ControlType.Examination)
                         {
                             // A non-empty taskId tells the catch block that an interaction-log
                             // entry exists and must be moved to the exception state.
                             taskId = Guid.NewGuid();
                             // The log entry is written as successful before the transfer is
-                            // attempted. It is moved to DataTransmitted after sending, or to the
+                            // attempted. It is moved to Completed after sending, or to the
                             // exception state if anything later fails.
-                            await _repositoryManager.InteractionLogRepository.AddAsync(new (taskId, ExternalSystemType.Rsp.Description(), InteractionResultType.Successfully.Description(), 
+                            await _repositoryManager.InteractionLogRepository.AddAsync(new Domain.Core.Entities.Logging.InteractionLog(taskId, ExternalSystemType.RSP.Description(), InteractionResultType.Completed.Description(), 
                                 $"Протокол: {protocol.Id}; {protocol.Name}; {protocol.ProgramName}; {protocol.DateTesting} (UTC); {protocolHeader.Mark}; {protocol.FilialName}; {protocolHeader.TestTime}; {protocol.SpecStudyDate}", 
                                 "Отправка протокола контроля в хранилище протоколов", currentUserLogin));
 
                             // параметры подключения к хранилищу протоколов
-                            var connectionSettings = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.Rsp);
+                            var connectionSettings = await _repositoryManager.InteractionSettingRepository.GetBySystemTypeAsync(ExternalSystemType.RSP);
                             if (connectionSettings is null)
                                 throw new Exception("Не заданы параметры подключения к внешнему хранилищу протоколов");
                             var connection = ServiceMapper.Mapper.Map<RspConfigDto>(connectionSettings);
@@ -127,7 +127,7 @@ namespace WE.Services
                             await _protocolStorageInteractionService.SendProtocolAsync(new ProtocolInteractionDto(protocol.Id, protocol.Name, protocol.Login, protocol.ProgramName, protocol.DateTesting, 
                                 protocol.SpecStudyDate, protocolHeader.TestTime, (int)protocol.RspControlType, protocol.Mark, (int)protocol.EvaluationType, protocol.FilialName, file.Data, file.Extension), connection);
 
-                            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.DataTransmitted);
+                            await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed);
                         }
                     }
                 }
@@ -182,14 +182,14 @@ namespace WE.Services
                     // The five-ball system and protocols that do not stop on an unsatisfactory
                     // theme skip the per-theme threshold check. Otherwise every theme must be
                     // strictly above it.
-                    if ((evaluationType == EvaluationSystem.FiveBallSystem) ||
+                    if ((evaluationType == EvaluationSystem.FourPointSystem) ||
                         (!finishIfUnsatisfactory) ||
                         (totalThemeWithSatisfactorilyMark == totalTheme))       // У каждой темы > unsatisfactory
                     {
                         mark = markSum;
                         // Five-ball marks are summed, while other systems take the average. For
                         // example, themes scoring 80 and 60 give 70.
-                        if (evaluationType != EvaluationSystem.FiveBallSystem)
+                        if (evaluationType != EvaluationSystem.FourPointSystem)
                             mark /= totalTheme;
                     }
                 }
@@ -201,14 +201,14 @@ namespace WE.Services
                 dbProtocol.Mark = mark;
 
                 // запись статистики обучения
-                if (dbProtocol.ControlType == ControlType.ProtocolPreview)
+                if (dbProtocol.ControlType == ControlType.SpecialTraining)
                 {
                     // A preview protocol is stored on the five-ball scale with a single
                     // "excellent" threshold of 1, and the other thresholds are cleared. MarkCast
                     // below then reads these overwritten values.
                     dbProtocol.Excellent = 1;
                     dbProtocol.Good = dbProtocol.Satisfactorily = null;
-                    dbProtocol.EvaluationType = EvaluationSystem.FiveBallSystem;
+                    dbProtocol.EvaluationType = EvaluationSystem.FourPointSystem;
 
                     // Learning statistics are updated only for preview protocols, and before the
                     // protocol itself is saved.
@@ -348,7 +348,7 @@ namespace WE.Services
                 var predicate = GetProtocolViewRightPredicate(search.filialid, user);
 
                 // исключение протоколов, не отображаемых в списке
-                predicate = predicate.And(m => m.ControlType != ControlType.ProtocolPreview && m.ControlType != ControlType.ExtendedSearchQuestion);
+                predicate = predicate.And(m => m.ControlType != ControlType.SpecialTraining && m.ControlType != ControlType.DebugTesting);
 
                 if (!string.IsNullOrEmpty(search.search_data))
                 {
@@ -439,7 +439,7 @@ namespace WE.Services
                             break;
 
                         case "controlMethodsName":
-                            orderBy = x => x.OrderBy(s => s.ControlMethodTypes);
+                            orderBy = x => x.OrderBy(s => s.ControlMethod);
                             break;
 
                         case "mark":
@@ -496,7 +496,7 @@ namespace WE.Services
                             break;
 
                         case "controlMethodsName":
-                            orderBy = x => x.OrderByDescending(s => s.ControlMethodTypes);
+                            orderBy = x => x.OrderByDescending(s => s.ControlMethod);
                             break;
 
                         case "mark":

@@ -96,7 +96,7 @@ namespace WE.Services
                 // The failure is logged and then rethrown unchanged, so the caller still receives
                 // the original exception.
                 await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.Read,
-                    Domain.Core.Enums.DebugLevel.ERROR, model: "Получение записей автозавершения при поиске протоколов контроля", exception: ex);
+                    Domain.Core.Enums.DebugLevel.ERROR, "Получение записей автозавершения при поиске протоколов контроля", ex);
                 throw;
 			}
         }
@@ -127,7 +127,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.Delete,
-                    Domain.Core.Enums.DebugLevel.ERROR, model: "Удаление протоколов контроля", exception: ex, userName: userName);
+                    Domain.Core.Enums.DebugLevel.ERROR, "Удаление протоколов контроля", ex, userName);
                 throw;
             }
         }
@@ -150,7 +150,7 @@ namespace WE.Services
             catch (Exception ex)
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Business, Domain.Core.Enums.OperationType.Read, 
-                    Domain.Core.Enums.DebugLevel.ERROR, model: "Экспорт протоколов контроля", exception: ex);
+                    Domain.Core.Enums.DebugLevel.ERROR, "Экспорт протоколов контроля", ex);
                 throw;
             }
         }

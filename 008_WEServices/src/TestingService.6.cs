@@ -3,12 +3,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using WE.Common.Extensions;
 using WE.Domain.Core.Entities;
-using WE.Domain.Core.Entities.Contracts;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.QueryModels;
-using WE.Domain.Core.QueryModels.Tabular;
 using WE.Services.Contracts;
-using WE.Services.Contracts.Tabular;
 using WE.Services.Interfaces.Business;
 
 namespace WE.Services;
@@ -60,7 +57,7 @@ internal sealed partial class TestingService : ITestingService
                 switch (groupTheme.Key.ComponentType)
                 {
                     //Простые тестовые задания
-                    case ComponentType.H:
+                    case ComponentType.Theory:
                         var totalQuestions = groupTheme.Sum(m => m.Questions.Count);
                         var correctQuestions =
                             groupTheme.Sum(m => m.Questions.Count(x => x.Correct == 1));
@@ -80,10 +77,10 @@ internal sealed partial class TestingService : ITestingService
                         var totalBall = groupTheme.Sum(m => m.Questions.Sum(x => x.Ball));
                         // In percent mode the summed points are multiplied by the Excellent
                         // threshold. A null threshold leaves the sum unchanged.
-                        if (protocol.EvaluationType == EvaluationSystem.Percent)
+                        if (protocol.EvaluationType == EvaluationSystem.PointSystem)
                             totalBall = totalBall * (protocol.Excellent ?? 1);
 
-                        themeDetailedDto.Name = ControlComponents.H.Description();
+                        themeDetailedDto.Name = ControlComponents.TestTask.Description();
                         themeDetailedDto.Modules.Add(new ModuleDetailedDto(groupTheme.Key.Name, totalQuestions,
                             correctQuestions,
                             incorrectQuestions, notFullQuestions, totalBall));
@@ -97,7 +94,7 @@ internal sealed partial class TestingService : ITestingService
                                      printOnlyIncorrectAnswers ? x.Correct != 1 : true))
                         {
                             //Если тип контроля - текущий, распечатать только вопросы с введенным ответом
-                            if (protocol.ControlType == ControlType.Current)
+                            if (protocol.ControlType == ControlType.SelfTesting)
                                 if (question.Answers.Where(x => x.Answer.HasValue && x.Answer.Value > 0).Count() == 0)
                                     continue;
                             var questionDetailedDto = new QuestionDetailedDto(questNum++, question.Name,
@@ -108,7 +105,7 @@ internal sealed partial class TestingService : ITestingService
 
                             switch (question.QuestType)
                             {
-                                case QuestionType.OneOf:
+                                case QuestionType.MultipleChoice:
                                     ushort totalAnswers = 0;
                                     ushort totalselectedAnswers = 0;
                                     ushort totalCorrectSelectedAnswers = 0;
@@ -154,7 +151,7 @@ internal sealed partial class TestingService : ITestingService
                                     }
 
                                     break;
-                                case QuestionType.TestCorrectStrOrder:
+                                case QuestionType.SequenceDefinition:
                                     questionDetailedDto.Label = question.Correct == 1
                                         ? "Последовательность установлена верно"
                                         : "Последовательность установлена неверно";
@@ -173,7 +170,7 @@ internal sealed partial class TestingService : ITestingService
                                     }
 
                                     break;
-                                case QuestionType.TestConformity:
+                                case QuestionType.EstablishmentConformity:
                                     questionDetailedDto.Label = question.Correct == 1
                                         ? "Соответствие установлено верно"
                                         : "Соответствие установлено неверно";
@@ -195,7 +192,7 @@ internal sealed partial class TestingService : ITestingService
                                     }
 
                                     break;
-                                case QuestionType.TestInputString:
+                                case QuestionType.NumericalAnswer:
                                     questionDetailedDto.Label = question.Correct == 1
                                         ? "Введенный ответ верен"
                                         : "Введенный ответ неверен";
@@ -214,8 +211,8 @@ internal sealed partial class TestingService : ITestingService
 
                         break;
                     //Работа в программной среде
-                    case ComponentType.T:
-                        themeDetailedDto.Name = ControlComponents.T.Description();
+                    case ComponentType.Training:
+                        themeDetailedDto.Name = ControlComponents.Training.Description();
                         foreach (var theme in groupTheme)
                         {
                             // Uses the training with the highest ActionType as the overall state.
@@ -253,8 +250,8 @@ internal sealed partial class TestingService : ITestingService
 
                         break;
                     //Последовательности
-                    case ComponentType.P:
-                        themeDetailedDto.Name = ControlComponents.P.Description();
+                    case ComponentType.SequenceTask:
+                        themeDetailedDto.Name = ControlComponents.SequenceTask.Description();
                         foreach (var seqTheme in groupTheme)
                         {
                             var sequenceDetailedDto = new SequenceDetailedDto(seqTheme.Name, seqTheme.AllowablePenalty,
@@ -268,7 +265,7 @@ internal sealed partial class TestingService : ITestingService
 
                                 switch (question.TestItemType)
                                 {
-                                    case SequenceTestItemType.Text:
+                                    case SequenceTestItemType.SingleChoice:
                                         var seqAnsNum = 1;
                                         foreach (var answer in question.Answers)
                                         {
@@ -295,7 +292,7 @@ internal sealed partial class TestingService : ITestingService
                                         }
 
                                         break;
-                                    case SequenceTestItemType.Double:
+                                    case SequenceTestItemType.NumericalAnswer:
                                         var seqLineAnsNum = 1;
                                         foreach (var answer in question.Answers)
                                         {
@@ -323,8 +320,8 @@ internal sealed partial class TestingService : ITestingService
 
                         break;
                     //Работа с документацией
-                    case ComponentType.D:
-                        themeDetailedDto.Name = ControlComponents.D.Description();
+                    case ComponentType.CalculationTask:
+                        themeDetailedDto.Name = ControlComponents.CalculationTask.Description();
                         foreach (var theme in groupTheme)
                         {
                             // Same state rule as the scripts above, applied to programmable tasks.

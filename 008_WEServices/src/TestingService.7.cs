@@ -31,18 +31,18 @@ internal sealed partial class TestingService : ITestingService
                 "asc" => search.sidx switch
                 {
                     "name" => (x => x.OrderBy(m => m.Num)),
-                    "componentName" => (x => x.OrderBy(m => m.ComponentName)),
+                    "componentName" => (x => x.OrderBy(m => m.ComponentType)),
                     "mark" => (x => x.OrderBy(m => m.Mark)),
-                    "questionCount" => (x => x.OrderBy(m => m.QuestionCount)),
-                    _ => (x => x.OrderBy(m => m.ComponentName))
+                    "questionCount" => (x => x.OrderBy(m => m.Questions.Count)),
+                    _ => (x => x.OrderBy(m => m.ComponentType))
                 },
                 _ => search.sidx switch
                 {
                     "name" => (x => x.OrderByDescending(m => m.Num)),
-                    "componentName" => (x => x.OrderByDescending(m => m.ComponentName)),
+                    "componentName" => (x => x.OrderByDescending(m => m.ComponentType)),
                     "mark" => (x => x.OrderByDescending(m => m.Mark)),
-                    "questionCount" => (x => x.OrderByDescending(m => m.QuestionCount)),
-                    _ => (x => x.OrderByDescending(m => m.ComponentName))
+                    "questionCount" => (x => x.OrderByDescending(m => m.Questions.Count)),
+                    _ => (x => x.OrderByDescending(m => m.ComponentType))
                 }
             };
 
@@ -128,7 +128,7 @@ internal sealed partial class TestingService : ITestingService
             // A question type not listed here returns the counts with an empty list.
             switch (questType)
             {
-                case QuestionType.OpenSingle:
+                case QuestionType.MultipleChoice:
                     foreach (var item in protocolAnswers)
                     {
                         protocolAnswerDto.Add(new ProtocolAnswerDto(item.Id, item.Num, item.Name,
@@ -138,7 +138,7 @@ internal sealed partial class TestingService : ITestingService
                 // For a single choice the row shows the chosen number in place of its own number,
                 // with -1 when nothing was chosen, and it is correct only when that number matches
                 // the option's own number.
-                case QuestionType.CloseSingle:
+                case QuestionType.SequenceDefinition:
                     foreach (var item in protocolAnswers)
                     {
                         protocolAnswerDto.Add(new ProtocolAnswerDto(item.Id, (int?)(item.Answer ?? -1), item.Name,
@@ -149,7 +149,7 @@ internal sealed partial class TestingService : ITestingService
                 // For matching questions each row takes the conformity text of the option whose
                 // number equals this row's answer. The lookup searches only the current page, so a
                 // match on another page leaves the conformity null.
-                case QuestionType.CloseMulti:
+                case QuestionType.EstablishmentConformity:
                     foreach (var item in protocolAnswers)
                     {
                         var conformity = protocolAnswers
@@ -162,7 +162,7 @@ internal sealed partial class TestingService : ITestingService
                             item.Num == (item.Answer ?? -1), item.Answer));
                     }
                     break;
-                case QuestionType.Numeric:
+                case QuestionType.NumericalAnswer:
                     // A numeric question uses only the first chosen row; any other rows are
                     // dropped.
                     var protocolAnswer = protocolAnswers.FirstOrDefault();
@@ -238,14 +238,13 @@ internal sealed partial class TestingService : ITestingService
             // Only graded records with a store type set, and only knowledge, attestation or
             // training tests, are sent. Anything else falls through to the blocking exception
             // below.
-            if (protocol.Mark.HasValue && protocol.RspType != RspControlType.None)
+            if (protocol.Mark.HasValue && protocol.RspType != RspControlType.NotSet)
             {
-                if (protocol.ControlType == ControlType.Knowledge ||
-                    protocol.ControlType == ControlType.Attestation ||
-                    protocol.ControlType == ControlType.Training)
+                if (protocol.ControlType == ControlType.Examination ||
+                    protocol.ControlType == ControlType.SpecialTraining)
                 {
                     var option = await _repositoryManager.InteractionSettingRepository
-                        .GetBySystemTypeAsync(ExternalSystemType.SpecControlSystem);
+                        .GetBySystemTypeAsync(ExternalSystemType.RSP);
                     if (option is null) throw new Exception("Не заданы параметры подключения к внешнему хранилищу протоколов");
                     var connection = ServiceMapper.Mapper.Map<RspConfigDto>(option);
 
@@ -253,8 +252,8 @@ internal sealed partial class TestingService : ITestingService
                     // building or sending still leaves a record to be marked with the error.
                     taskId = Guid.NewGuid();
                     await _repositoryManager.InteractionLogRepository.AddAsync(
-                        new InteractionLog(taskId, ExternalSystemType.SpecControlSystem.Description(),
-                            InteractionResultType.Execute.Description(),
+                        new InteractionLog(taskId, ExternalSystemType.RSP.Description(),
+                            InteractionResultType.Run.Description(),
                             $"Протокол: {protocol.Id}; {protocol.Name}; {protocol.ProgramName}; " +
                             $"{protocol.DateTesting} (UTC); {protocol.Mark}; {protocol.FilialName}; " +
                             $"{protocol.TestTime}; {protocol.SpecStudyDate}", "Отправка протокола контроля в хранилище протоколов",
@@ -272,7 +271,7 @@ internal sealed partial class TestingService : ITestingService
                             file.Data, file.Extension), connection);
 
                     await _repositoryManager.InteractionLogRepository.UpdateStateAsync(
-                        taskId, InteractionResultType.Done);
+                        taskId, InteractionResultType.Completed);
 
                     return;
                 }

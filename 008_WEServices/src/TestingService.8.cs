@@ -1,20 +1,15 @@
 using System;
 using System.Linq;
 using WE.Services.Interfaces.Business;
-using WE.Domain.Interfaces.Repository;
 using AutoMapper;
 using System.Net.Mail;
 using WE.Common;
 using WE.Services.ICorporateReferenceInteraction;
-using WE.Services.Contracts.Admin;
-using WE.Services.Contracts.Testing;
 using WE.Common.Helpers;
 using WE.Domain.Core.Entities;
 using System.Text.Json;
-using Group = WE.Domain.Core.Entities.Enumerations.Group;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Entities.Base;
-using WE.Services.Contracts.Dashboard;
 
 namespace WE.Services
 {
@@ -90,10 +85,10 @@ namespace WE.Services
                             orderBy = questions => questions.OrderBy(m => m.Name);
                             break;
                         case "comp_t":
-                            orderBy = questions => questions.OrderBy(m => m.ComponentType);
+                            orderBy = questions => questions.OrderBy(m => m.QuestType);
                             break;
                         case "mark_t":
-                            orderBy = questions => questions.OrderByDescending(m => m.Mark);
+                            orderBy = questions => questions.OrderByDescending(m => m.Ball);
                             break;
                         default:
                             orderBy = questions => questions.OrderByDescending(m => m.Name);

@@ -71,11 +71,11 @@ internal sealed partial class TestingService : ITestingService
                 // Test and ticketing read the required testing settings, while attestation and
                 // examination read the intermediate attestation settings. Every other type derives
                 // its flags from the course content.
-                if (testInfo.ControlType == ControlType.Test || testInfo.ControlType == ControlType.Ticketing)
+                if (testInfo.ControlType == ControlType.Introductory || testInfo.ControlType == ControlType.BeforeFullTimeTraining)
                 {
                     controlComponent = course.RequiredTesting;
                 }
-                else if (testInfo.ControlType == ControlType.Attestation || testInfo.ControlType == ControlType.Examination)
+                else if (testInfo.ControlType == ControlType.Examination)
                 {
                     controlComponent = course.IntermediateAttestation;
                 }
@@ -134,19 +134,19 @@ internal sealed partial class TestingService : ITestingService
         {
             // With no tickets and no matching types, the result is 0, meaning no flags.
             ControlComponents result = 0;
-            // Any non-zero ticket count sets the Examination flag regardless of the component
-            // types. For example, ticket count 3 with an empty type list yields Examination alone.
+            // Any non-zero ticket count sets the Ticket flag regardless of the component
+            // types. For example, ticket count 3 with an empty type list yields Ticket alone.
             if (ticketCount != 0)
             {
-                result |= ControlComponents.Examination;
+                result |= ControlComponents.Ticket;
             }
 
             foreach (ComponentType componentType in componentTypes)
             {
                 switch (componentType)
                 {
-                    case ComponentType.Document:
-                        result |= ControlComponents.Test;
+                    case ComponentType.Theory:
+                        result |= ControlComponents.TestTask;
                         break;
                     case ComponentType.Training:
                         result |= ControlComponents.Training;
@@ -154,8 +154,8 @@ internal sealed partial class TestingService : ITestingService
                     case ComponentType.SequenceTask:
                         result |= ControlComponents.SequenceTask;
                         break;
-                    case ComponentType.ProgrammableTask:
-                        result |= ControlComponents.ProgrammableTask;
+                    case ComponentType.CalculationTask:
+                        result |= ControlComponents.CalculationTask;
                         break;
                 }
             }
@@ -192,12 +192,12 @@ internal sealed partial class TestingService : ITestingService
             List<ProtocolTheme> protocolThemes = new List<ProtocolTheme>();
 
             // Protocols for a single module use fixed settings: 120 as the duration argument and
-            // thresholds of 100, 80 and 70. The ticket count of 0 means the Examination flag is
+            // thresholds of 100, 80 and 70. The ticket count of 0 means the Ticket flag is
             // never set here.
-            Protocol protocol = new(DateTime.UtcNow, DateTime.UtcNow, ControlType.Training, ContentTypesToControlMethods(new List<ComponentType>() { module.ComponentType }, 0), 0, user.Name, user.Login, user.FilialName, user.DepartmentName, user.PostName, module.Id, prog.Name, ControlType.Training.Description(), EvaluationSystem.Percent, AssessmentType.Control, 120, null, 100, 80, 70, false, false, false, false, module.ShowProtocol, module.SaveMaximumRating, RspControlType.AttestationTicketing, prog.FilialId, user.ProfileName);
+            Protocol protocol = new(DateTime.UtcNow, DateTime.UtcNow, ControlType.SpecialTraining, ContentTypesToControlMethods(new List<ComponentType>() { module.ComponentType }, 0), 0, user.Name, user.Login, user.FilialName, user.DepartmentName, user.PostName, module.Id, prog.Name, ControlType.SpecialTraining.Description(), EvaluationSystem.PointSystem, AssessmentType.CreditFail, 120, null, 100, 80, 70, false, false, false, false, module.ShowProtocol, module.SaveMaximumRating, RspControlType.AttestStudy, prog.FilialId, user.ProfileName);
             switch (module.ComponentType)
             {
-                case ComponentType.Document:
+                case ComponentType.Theory:
                     IReadOnlyList<QmModuleComponentExtended> dcomps = await _repositoryManager.ModuleDocumentRepository.GetModuleDocumentTestDataAsync(module.Id);
                     List<Guid> dquestionIds = GenerateTest(module.IncludeInControlAll, dcomps);
                     if (dquestionIds.Count > 0)
@@ -250,7 +250,7 @@ internal sealed partial class TestingService : ITestingService
                         }
                     }
                     break;
-                case ComponentType.ProgrammableTask:
+                case ComponentType.CalculationTask:
                     IReadOnlyList<QmModuleComponentExtended> pcomps = await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTaskTestDataAsync(module.Id);
                     List<Guid> poptionIds = GenerateTest(module.IncludeInControlAll, pcomps);
                     if (poptionIds.Count > 0)
@@ -304,13 +304,19 @@ internal sealed partial class TestingService : ITestingService
             throw new Exception("Учебный курс не найден");
         }
 
-        QmUserProfile? user = await _repositoryManager.UserRepository.GetUserProfileAsync(testSelectionDetail.UserName);
+        QmUserProfile? user = await _repositoryManager.UserRepository.GetUserProfileAsync(testSelectionDetail.Login);
         if (user == null)
         {
             throw new Exception("Пользователь не найден");
         }
 
-        // The duration is truncated to whole minutes. For example, 90.5 minutes is stored as 90.
+        // Time, thresholds and marking rules are taken from the program's testing regulation.
+        QmTestingRegulation? regulation = course.TestingRegulationId.HasValue ? await _repositoryManager.TestingRegulationRepository.GetTestingRegulationAsync(course.TestingRegulationId.Value) : null;
+        if (regulation == null)
+        {
+            throw new Exception("Регламент контроля учебного курса не найден");
+        }
+
         Protocol protocol = new(DateTime.UtcNow,
                                 DateTime.UtcNow,
                                 testSelectionDetail.ControlType,
@@ -324,16 +330,16 @@ internal sealed partial class TestingService : ITestingService
                                 course.Id,
                                 course.Name,
                                 testSelectionDetail.ControlType.Description(),
-                                EvaluationSystem.Percent,
-                                AssessmentType.InterimAssessment,
-                                (int)course.TestingDuration.TotalMinutes,
-        null,
-                                course.CountOfCorrectAnswers,
-                                course.PointsForReport,
-                                course.PointsForThreeSatisfactory,
-                                course.HideRemainingTime,
-                                false, false, false, false, 0, false,
-                            RspControlType.AttestationTicketing, course.FilialId, user.ProfileName);
+                                regulation.EvaluationType,
+                                regulation.AssessmentType,
+                                regulation.TestTime,
+                                regulation.Commission,
+                                regulation.Excellent,
+                                regulation.Good,
+                                regulation.Satisfactorily,
+                                regulation.BoostFactor,
+                                regulation.NotFullAnswer, regulation.FinishIfUnsatisfactory, regulation.SetMaxPoint, false, false,
+                            regulation.RspType, course.FilialId, user.ProfileName);
         // A non-zero ticket count takes the attestation path, and ControlMethod is ignored.
         if (course.TicketCount != 0)
         {
@@ -346,30 +352,29 @@ internal sealed partial class TestingService : ITestingService
             // below.
             switch (testSelectionDetail.ControlMethod)
             {
-                case (int)ControlComponents.Test:
-                    GenerateDocumentTest(protocol, course);
+                case ControlComponents.TestTask:
+                    await GenerateDocumentTest(protocol, course);
                     break;
-                case (int)ControlComponents.Training:
-                    GenerateTrainingTest(protocol, course);
+                case ControlComponents.Training:
+                    await GenerateTrainingTest(protocol, course);
                     break;
-                case (int)ControlComponents.ProgrammableTask:
-                    GenerateProgrammableTaskTest(protocol, course);
+                case ControlComponents.CalculationTask:
+                    await GenerateProgrammableTaskTest(protocol, course);
                     break;
-                case (int)ControlComponents.SequenceTask:
-                    GenerateSequenceTaskTest(protocol, course);
+                case ControlComponents.SequenceTask:
+                    await GenerateSequenceTaskTest(protocol, course);
                     break;
             }
         }
 
         // Nothing is saved when no theme was produced; the check runs before any repository write.
-        if (protocol.ProtocolThemes.Count == 0)
+        if (protocol.Themes.Count == 0)
         {
             throw new Exception("Для программы не настроен шаблон теста. Обратитесь к методисту направления");
         }
 
-        // The protocol is stored before its themes, because the themes reference protocol.Id.
+        // The protocol is stored together with its themes, their questions and answers.
         await _repositoryManager.ProtocolRepository.AddAsync(protocol);
-        await _repositoryManager.ProtocolThemeRepository.AddAsync(protocol.ProtocolThemes);
 
         ProtocolThemeDto themeTestingResponse = new(protocol.Id);
 
@@ -385,244 +390,51 @@ internal sealed partial class TestingService : ITestingService
         return new EntityResponseDto<ProtocolThemeDto>(themeTestingResponse);
     }
 
-    private void GenerateDocumentTest(Protocol protocol, QmCourseTestingData course)
+    private async Task GenerateDocumentTest(Protocol protocol, QmCourseTestingData course)
     {
-        IReadOnlyList<QmCourseDocumentTest> docs = _repositoryManager.CourseDocumentRepository.GetCourseDocumentTestData(course.Id);
-        int dlimit;
-        switch (course.IncludeInControlType)
-        {
-            case IncludeInControlType.Count:
-                // In Count mode the limit is the configured value itself, truncated to int.
-                dlimit = (int)course.IncludeInControlValue;
-                break;
-            case IncludeInControlType.Percent:
-                // In Percent mode the limit is a share of all question counts across documents.
-                // For example, 40 questions at 25 give 40 × 0.25 = 10; 39 would give 9.75,
-                // truncated to 9.
-                double dcount = docs.Select(x => x.Questions.Count).Sum();
-                dlimit = (int)(dcount * (course.IncludeInControlValue / 100));
-                break;
-            default:
-                dlimit = 0;
-                break;
-        }
+        // The program's theory components (documents with their question ids, groups and the
+        // number of questions each puts into a test) are drawn by GenerateTest.
+        IReadOnlyList<QmModuleComponentExtended> docs = await _repositoryManager.ModuleDocumentRepository.GetModuleDocumentTestDataAsync(course.Id, null);
+        List<Guid> dquestionIds = GenerateTest(false, docs);
 
-        List<QmQuestion> dquestions = new();
-        int groupId = 1;
-        foreach (QmCourseDocumentTest comp in docs)
-        {
-            int count = 0;
-            switch (course.IncludeInControlType)
-            {
-                case IncludeInControlType.Count:
-                    // Each document gets the full configured count only while the questions
-                    // gathered so far do not exceed the limit. Otherwise it gets 0.
-                    if (dquestions.Count <= dlimit)
-                        count = (int)course.IncludeInControlValue;
-
-                    break;
-                case IncludeInControlType.Percent:
-                    count = ResCounter(course.IncludeInControlValue, comp.Questions.Count);
-                    break;
-                default:
-                    count = comp.Questions.Count;
-                    break;
-            }
-
-            // groupId is shared by ref across documents, so groups stay distinct within one
-            // protocol.
-            dquestions.AddRange(GetRandomQuestions(comp.Questions, count, ref groupId));
-        }
-
-        if (dquestions.Count > 0)
+        if (dquestionIds.Count > 0)
         {
             int num = 1;
             // All documents feed a single theme numbered 1, and questions are numbered from 1
             // across all of them.
-            protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, 1, "Информация по учебному курсу", ComponentType.Document));
-            foreach (QmQuestion question in dquestions)
+            ProtocolTheme theme = new(protocol.Id, 1, "Информация по учебному курсу", ComponentType.Theory);
+            protocol.Themes.Add(theme);
+            foreach (QmQuestionExtended question in _repositoryManager.QuestionRepository.GetQuestionsExtended(dquestionIds))
             {
-                ProtocolQuestion prewQuestion = new(protocol.ProtocolThemes[0].Id, num++, question.Name, question.QuestType, question.DocumentId, question.DocumentName, question.BookMark, question.FileData, question.Extension, question.ShowHint, question.Weight);
+                ProtocolQuestion prewQuestion = new(theme.Id, num++, question.Name, question.QuestType, question.DocumentId, question.DocumentName, question.BookMark, question.FileData, question.Extension, question.ShowHint, question.Weight);
                 foreach (QmAnswer answer in question.Answers)
                 {
                     prewQuestion.Answers.Add(new ProtocolAnswer(prewQuestion.Id, answer.Num, answer.Name, answer.Conformity, answer.Correct, answer.Numeric, answer.Prec));
                 }
 
-                protocol.ProtocolThemes[0].Questions.Add(prewQuestion);
+                theme.Questions.Add(prewQuestion);
             }
         }
     }
 
-    private void GenerateTrainingTest(Protocol protocol, QmCourseTestingData course)
+    private async Task GenerateTrainingTest(Protocol protocol, QmCourseTestingData course)
     {
-        IReadOnlyList<QmCourseTrainingTest> trainings = _repositoryManager.CourseTrainingRepository.GetCourseTrainingTestData(course.Id);
-        List<Tuple<string, int, int, double, Guid, bool?, int, double>> testsInfo = new List<Tuple<string, int, int, double, Guid, bool?, int, double>>();
-
-        var count = 0;
-        int groupId = 1;
-        switch (course.IncludeInControlType)
-        {
-            case IncludeInControlType.Count:
-                foreach (var training in trainings)
-                {
-                    // Each training's options are fetched with their own group id, which advances
-                    // once per training.
-                    LinkedList<QmTraining> links = _repositoryManager.TrainingRepository.GetTrainingOptions(new Guid[] { training.Id }, groupId++);
-                    for (int i = 0; i < course.IncludeInControlValue; i++)
-                    {
-                        QmTraining? rand = GetRandomElement(links);
-                        if (rand != null)
-                        {
-                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
-
-                            if (theme != null)
-                            {
-                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
-                                // A picked option is removed from the candidate list so the same
-                                // variant is not drawn twice for one training.
-                                links.Remove(theme);
-                                // count holds the number of picks for the current training only
-                                // and is overwritten by the next one.
-                                count = i + 1;
-                            }
-                        }
-                    }
-                }
-                while (count < course.IncludeInControlValue)
-                {
-                    QmTraining? link = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
-                    if (link != null)
-                    {
-                        testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(link.TrainingName, link.Num, link.MinScore, link.AllowablePenalty, link.Id, link.IncludeInControlAll, link.AttemptCount, link.CompletionRating));
-                        count++;
-                    }
-                }
-                break;
-            case IncludeInControlType.Percent:
-                var tcount = trainings.Sum(x => x.Options.Select(y => y.Weight).Sum());
-                var tlimit = (int)(tcount * (course.IncludeInControlValue / 100));
-                foreach (QmCourseTrainingTest training in trainings)
-                {
-                    LinkedList<QmTraining> links = _repositoryManager.TrainingRepository.GetTrainingOptions(new Guid[] { training.Id }, groupId++);
-                    var trainingCount = links.Sum(x => x.Weight);
-                    var trainingLimit = (int)(trainingCount * (course.IncludeInControlValue / 100));
-                    while (testsInfo.Sum(x => x.Item1.Length) < trainingLimit)
-                    {
-                        QmTraining? rand = GetRandomElement(links);
-                        if (rand != null)
-                        {
-                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
-
-                            if (theme != null)
-                            {
-                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
-                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(training.Name, rand.Num, theme.MinScore, theme.AllowablePenalty, rand.Id, training.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
-                                links.Remove(theme);
-                                count = count + 1;
-                            }
-                        }
-                    }
-                }
-                while (testsInfo.Sum(x => x.Item1.Length) < tlimit)
-                {
-                    QmTraining? theme = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
-                    if (theme != null)
-                    {
-                        testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
-                    }
-                }
-                break;
-            default:
-                break;
-        }
+        IReadOnlyList<QmModuleComponentExtended> trainings = await _repositoryManager.ModuleTrainingRepository.GetModuleTrainingTestDataAsync(course.Id, null);
+        IReadOnlyList<QmTrainingOption> testsInfo = await _repositoryManager.TrainingOptionRepository.GetTrainingOptionsAsync(GenerateTest(false, trainings));
         if (testsInfo.Count > 0)
         {
             int num = 1;
             foreach (var info in testsInfo)
             {
-                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.Item1}. Вариант №{info.Item2}", ComponentType.Training, info.Item4, info.Rest, info.Item5));
+                protocol.Themes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.TrainingName}. Вариант №{info.Num}", ComponentType.Training, info.AllowablePenalty, info.Id));
             }
         }
     }
 
-    private void GenerateProgrammableTaskTest(Protocol protocol, QmCourseTestingData course)
+    private async Task GenerateProgrammableTaskTest(Protocol protocol, QmCourseTestingData course)
     {
-        IReadOnlyList<QmCourseProgrammableTaskTest> tasks = _repositoryManager.CourseProgrammableTaskRepository.GetCourseProgrammableTaskTestData(course.Id);
-        List<QmProgrammableTask> optionsInfo = new();
-
-        var count = 0;
-        int groupId = 1;
-        switch (course.IncludeInControlType)
-        {
-            case IncludeInControlType.Count:
-                foreach (var task in tasks)
-                {
-                    LinkedList<QmProgrammableTask> links = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOptions(new Guid[] { task.Id }, groupId++);
-                    for (int i = 0; i < course.IncludeInControlValue; i++)
-                    {
-                        QmProgrammableTask? rand = GetRandomElement(links);
-                        if (rand != null)
-                        {
-                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
-
-                            if (theme != null)
-                            {
-                                optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
-                                // Removing the picked option prevents a repeated variant within
-                                // one task.
-                                links.Remove(theme);
-                                count = i + 1;
-                            }
-                        }
-                    }
-                }
-                while (count < course.IncludeInControlValue)
-                {
-                    QmProgrammableTask? link = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault();
-                    if (link != null)
-                    {
-                        optionsInfo.Add(new QmProgrammableTask(link.ProgrammableTaskName, link.Num, link.AllowablePenalty, link.Id, link.IncludeInControlAll));
-                        count++;
-                    }
-                }
-                break;
-            case IncludeInControlType.Percent:
-                var ocount = tasks.Sum(x => x.Options.Select(y => y.Weight).Sum());
-                var olimit = (int)(ocount * (course.IncludeInControlValue / 100));
-                foreach (QmCourseProgrammableTaskTest task in tasks)
-                {
-                    LinkedList<QmProgrammableTask> links = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOptions(new Guid[] { task.Id }, groupId++);
-                    var taskCount = links.Sum(x => x.Weight);
-                    var taskLimit = (int)(taskCount * (course.IncludeInControlValue / 100));
-                    while (optionsInfo.Sum(x => x.ProgrammableTaskName.Length) < taskLimit)
-                    {
-                        QmProgrammableTask? rand = GetRandomElement(links);
-                        if (rand != null)
-                        {
-                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
-
-                            if (theme != null)
-                            {
-                                optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
-                                optionsInfo.Add(new QmProgrammableTask(task.Name, rand.Num, theme.AllowablePenalty, rand.Id, task.IncludeInControlAll));
-                                links.Remove(theme);
-                                count = count + 1;
-                            }
-                        }
-                    }
-                }
-                while (optionsInfo.Sum(x => x.ProgrammableTaskName.Length) < olimit)
-                {
-                    QmProgrammableTask? theme = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault();
-                    if (theme != null)
-                    {
-                        optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
-                    }
-                }
-                break;
-            default:
-                break;
-        }
+        IReadOnlyList<QmModuleComponentExtended> tasks = await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTaskTestDataAsync(course.Id, null);
+        List<QmProgrammableOption> optionsInfo = (await _repositoryManager.ProgrammableOptionRepository.GetProgrammableOptionsAsync(GenerateTest(false, tasks))).ToList();
         if (optionsInfo.Count > 0)
         {
             // Themes are ordered by variant number before numbering. OrderBy is stable, so
@@ -631,89 +443,14 @@ internal sealed partial class TestingService : ITestingService
             int num = 1;
             foreach (var info in optionsInfo)
             {
-                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.ProgrammableTaskName}. Вариант №{info.Num}", ComponentType.ProgrammableTask, info.AllowablePenalty, null, info.Id));
+                protocol.Themes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.ProgrammableTaskName}. Вариант №{info.Num}", ComponentType.CalculationTask, info.AllowablePenalty, info.Id));
             }
         }
     }
-    private void GenerateSequenceTaskTest(Protocol protocol, QmCourseTestingData course)
+    private async Task GenerateSequenceTaskTest(Protocol protocol, QmCourseTestingData course)
     {
-        IReadOnlyList<QmCourseSequenceTaskTest> tasks = _repositoryManager.CourseSequenceTaskRepository.GetCourseSequenceTaskTestData(course.Id);
-        List<QmSequenceTask> optionsInfo = new();
-
-
-        var count = 0;
-        int groupId = 1;
-        switch (course.IncludeInControlType)
-        {
-            case IncludeInControlType.Count:
-                foreach (var task in tasks)
-                {
-                    // Each sequence task's options are loaded under a group id that advances once
-                    // per task.
-                    LinkedList<QmSequenceTask> links = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOptions(new Guid[] { task.Id }, groupId++);
-                    for (int i = 0; i < course.IncludeInControlValue; i++)
-                    {
-                        QmSequenceTask? rand = GetRandomElement(links);
-                        if (rand != null)
-                        {
-                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
-
-                            if (theme != null)
-                            {
-                                optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
-                                links.Remove(theme);
-                                count = i + 1;
-                            }
-                        }
-                    }
-                }
-                while (count < course.IncludeInControlValue)
-                {
-                    QmSequenceTask? link = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault();
-                    if (link != null)
-                    {
-                        optionsInfo.Add(new QmSequenceTask(link.SequenceTaskName, link.Num, link.AllowablePenalty, link.MaximumScore, link.Id, link.IncludeInControlAll));
-                        count++;
-                    }
-                }
-                break;
-            case IncludeInControlType.Percent:
-                var tcount = tasks.Sum(x => x.Options.Select(y => y.Weight).Sum());
-                var tlimit = (int)(tcount * (course.IncludeInControlValue / 100));
-                foreach (QmCourseSequenceTaskTest task in tasks)
-                {
-                    LinkedList<QmSequenceTask> links = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOptions(new Guid[] { task.Id }, groupId++);
-                    var taskCount = links.Sum(x => x.Weight);
-                    var taskLimit = (int)(taskCount * (course.IncludeInControlValue / 100));
-                    while (optionsInfo.Sum(x => x.SequenceTaskName.Length) < taskLimit)
-                    {
-                        QmSequenceTask? rand = GetRandomElement(links);
-                        if (rand != null)
-                        {
-                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
-
-                            if (theme != null)
-                            {
-                                optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
-                                optionsInfo.Add(new QmSequenceTask(task.Name, rand.Num, theme.AllowablePenalty, rand.MaximumScore, rand.Id, task.IncludeInControlAll));
-                                links.Remove(theme);
-                                count = count + 1;
-                            }
-                        }
-                    }
-                }
-                while (optionsInfo.Sum(x => x.SequenceTaskName.Length) < tlimit)
-                {
-                    QmSequenceTask? theme = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault();
-                    if (theme != null)
-                    {
-                        optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
-                    }
-                }
-                break;
-            default:
-                break;
-        }
+        IReadOnlyList<QmModuleComponentExtended> tasks = await _repositoryManager.ModuleSequenceTaskRepository.GetModuleSequenceTaskTestDataAsync(course.Id, null);
+        List<QmSequenceOption> optionsInfo = (await _repositoryManager.SequenceOptionRepository.GetSequenceOptionsAsync(GenerateTest(false, tasks))).ToList();
         if (optionsInfo.Count > 0)
         {
             // Sorting by variant number groups equal variants from different tasks together; the
@@ -723,222 +460,35 @@ internal sealed partial class TestingService : ITestingService
             foreach (var info in optionsInfo)
             {
                 // Sequence themes also carry the maximum score, which programmable task themes
-                // pass as null.
-                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.SequenceTaskName}. Вариант №{info.Num}", ComponentType.SequenceTask, info.AllowablePenalty, info.MaximumScore, info.Id));
+                // do not have.
+                protocol.Themes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.SequenceTaskName}. Вариант №{info.Num}", ComponentType.SequenceTask, info.AllowablePenalty, info.MaximumScore, info.Id));
             }
         }
     }
 
     private void GenerateAttestationProtocol(Protocol protocol, QmCourseTestingData course)
     {
-        // The cast requires the repository to return a concrete List; any other IReadOnlyList
-        // implementation throws InvalidCastException here.
-        List<QmCourseAttestationTest> themesInfo = (List<QmCourseAttestationTest>)_repositoryManager.AttestationTestRepository.GetAttestationTestData(course.Id);
-        int count = 1;
-        // count is passed by ref, so theme numbering continues after the themes loaded from the
-        // repository.
-        protocol.ProtocolThemes.AddRange(_repositoryManager.AttestationTestRepository.GetAttestationThemes(new Guid[] { course.Id }, ref count));
-        Random rand = new();
-
-        for (int i = 0; i < course.TicketCount; i++)
+        // One of the program's tickets that has questions is drawn at random; its questions
+        // become one theory theme.
+        QmTicketTestingData ticket = _repositoryManager.TicketRepository.GetRandomTicket(course.Id);
+        if (ticket == null)
         {
-            // The theme order is reshuffled for every ticket, so each ticket presents the themes
-            // in its own random order.
-            themesInfo = themesInfo.OrderBy(x => rand.Next()).ToList();
-            foreach (QmCourseAttestationTest themeInfo in themesInfo)
+            return;
+        }
+
+        ProtocolTheme theme = new(protocol.Id, 1, $"Билет №{ticket.Num}", ComponentType.Theory);
+        int num = 1;
+        foreach (QmQuestionExtended question in ticket.Questions)
+        {
+            ProtocolQuestion prewQuestion = new ProtocolQuestion(theme.Id, num++, question.Name, question.QuestType, question.DocumentId, question.DocumentName, question.BookMark, question.FileData, question.Extension, question.ShowHint, question.Weight);
+            foreach (QmAnswer answer in question.Answers)
             {
-                // A header theme is added only once per theme id, the first time that id is met in
-                // any ticket.
-                if (protocol.ProtocolThemes.Where(x => x.Id == themeInfo.Id).Count() == 0)
-                {
-                    protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, count++, themeInfo.Name));
-                }
-
-                switch (themeInfo.ComponentType)
-                {
-                    case ComponentType.Document:
-                        QmQuestion? question = GetRandomElement(_repositoryManager.QuestionRepository.GetQuestions(new Guid[] { themeInfo.Id }, 0));
-                        if (question != null)
-                        {
-                            // The question is attached to the theme id and numbered by ticket, so
-                            // ticket 1 questions have Num 1, ticket 2 questions have Num 2, and so
-                            // on.
-                            ProtocolQuestion prewQuestion = new ProtocolQuestion(themeInfo.Id, i + 1, question.Name, question.QuestType, question.DocumentId, question.DocumentName, question.BookMark, question.FileData, question.Extension, question.ShowHint, question.Weight);
-                            foreach (QmAnswer answer in question.Answers)
-                            {
-                                prewQuestion.Answers.Add(new ProtocolAnswer(question.Id, answer.Num, answer.Name, answer.Conformity, answer.Correct, answer.Numeric, answer.Prec));
-                            }
-
-                            themeInfo.Component = prewQuestion;
-                        }
-                        break;
-                    case ComponentType.Training:
-                        QmTraining? theme = _repositoryManager.TrainingRepository.GetTrainingOption(new Guid[] { themeInfo.Id }).FirstOrDefault();
-                        if (theme != null)
-                        {
-                            themeInfo.Component = new QmTraining(theme.TrainingName, theme.Num, theme.AllowablePenalty, theme.Id);
-                        }
-                        break;
-                    case ComponentType.ProgrammableTask:
-                        QmProgrammableTask? programmableTask = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption(new Guid[] { themeInfo.Id }).FirstOrDefault();
-                        if (programmableTask != null)
-                        {
-                            themeInfo.Component = new QmProgrammableTask(programmableTask.ProgrammableTaskName, programmableTask.Num, programmableTask.AllowablePenalty, programmableTask.Id);
-                        }
-                        break;
-                    case ComponentType.SequenceTask:
-                        QmSequenceTask? sequenceTask = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption(new Guid[] { themeInfo.Id }).FirstOrDefault();
-                        if (sequenceTask != null)
-                        {
-                            themeInfo.Component = new QmSequenceTask(sequenceTask.SequenceTaskName, sequenceTask.Num, sequenceTask.AllowablePenalty, sequenceTask.MaximumScore, sequenceTask.Id);
-                        }
-                        break;
-                }
-                // Num is set to the ticket number before the theme is copied into the protocol.
-                // Each pass therefore yields themes numbered by ticket, and themeInfo objects are
-                // reused across passes.
-                themeInfo.Num = i + 1;
-                protocol.ProtocolThemes.Add(ProtocolTheme.Create(protocol.Id, themeInfo));
+                prewQuestion.Answers.Add(new ProtocolAnswer(prewQuestion.Id, answer.Num, answer.Name, answer.Conformity, answer.Correct, answer.Numeric, answer.Prec));
             }
-        }
-        // Each document theme's weight becomes the mean weight of its questions in ticket 1 only.
-        // For example, weights 2 and 4 give 3. A theme with no ticket 1 question keeps its weight.
-        foreach (var theme in protocol.ProtocolThemes.Where(x => x.ComponentType == ComponentType.Document))
-        {
-            int qcount = theme.Questions.Where(x => x.Num == 1).Count();
-            if (qcount > 0)
-            {
-                theme.Weight = theme.Questions.Where(x => x.Num == 1).Sum(x => x.Weight) / qcount;
-            }
-        }
-    }
-    #region Auxilary methods
-    private List<Guid> GenerateTest<T>(bool? includeInControlAll, IEnumerable<T> components) where T : QmModuleComponent
-    {
-        List<Guid> result = new List<Guid>();
-        // The seed is the current millisecond, so it takes only 1000 values, and two calls within
-        // the same millisecond produce the same shuffle order.
-        Random rand = new Random(DateTime.Now.Millisecond);
-        int count = 0;
-        // The branch is chosen by the runtime type of the first element only. An empty sequence,
-        // or a first element of any other type, matches no case, so an empty list is returned.
-        switch (components.FirstOrDefault())
-        {
-            case QmModuleComponentExtended:
-                var lcomps = components.Select(x => (QmModuleComponentExtended)(x as QmModuleComponentExtended)!).OrderBy(x => rand.Next()).ToList();
-                var qcount = lcomps.Select(x => x.Weight).Sum();
-                // The selection stops once the accumulated weight reaches 30% of the total,
-                // truncated. For example, weights 3, 4, 5 and 8 sum to 20, giving a limit of 6.
-                var qlimit = (int)(qcount * 0.30);
-                // The loop repeats until at least one id has been chosen.
-                while (result.Count == 0)
-                {
-                    foreach (var comp in lcomps)
-                    {
-                        // An id already in the result is skipped, so an id appears at most once
-                        // per pass.
-                        if (result.Count(x => x == comp.Id) > 0)
-                        {
-                            continue;
-                        }
 
-                        // Components flagged IncludeInControlAll are always taken, whatever the
-                        // accumulated weight. Others are taken only while the running weight is
-                        // still below the limit.
-                        if (count < qlimit || comp.IncludeInControlAll == true)
-                        {
-                            result.Add(comp.Id);
-                            // The running weight is recomputed from every id picked so far, so it
-                            // always equals the total weight of the current result.
-                            count = result.Select(x => lcomps.Where(y => y.Id == x).Select(y => y.Weight).FirstOrDefault()).Sum();
-                        }
-                    }
-                    // When the module demands all components, a partial pick is discarded and the
-                    // loop reshuffles nothing but retries with the same order.
-                    if (includeInControlAll == true && result.Count != components.Count())
-                    {
-                        result = new List<Guid>();
-                    }
-                }
-                break;
-            case QmCourseTestInfo:
-                var ccomps = components.Select(x => (QmCourseTestInfo)(x as QmCourseTestInfo)!).OrderBy(x => rand.Next()).ToList();
-                count = 0;
-                var ccount = ccomps.Select(x => x.Weight).Sum();
-                var limit = (int)(ccount * 0.30);
-                while (result.Count == 0)
-                {
-                    foreach (var comp in ccomps)
-                    {
-                        if (result.Count(x => x == comp.Id) > 0)
-                        {
-                            continue;
-                        }
-                        if (count < limit || comp.IncludeInControlAll == true)
-                        {
-                            result.Add(comp.Id);
-                            count = result.Select(x => ccomps.Where(y => y.Id == x).Select(y => y.Weight).FirstOrDefault()).Sum();
-                        }
-                    }
-                    if (includeInControlAll == true && result.Count != components.Count())
-                    {
-                        result = new List<Guid>();
-                    }
-                }
-                break;
+            theme.Questions.Add(prewQuestion);
         }
-        return result;
+        protocol.Themes.Add(theme);
     }
-
-    private List<QmQuestion> GetRandomQuestions(IEnumerable<QmQuestion> themes, int limit, ref int groupId)
-    {
-        // The total is summed from weights truncated to int. For example, weights 2.5 and 3.9
-        // count as 2 + 3 = 5.
-        int count = themes.Sum(x => (int)x.Weight);
-        // Small pools with a total weight of 10 or less are returned whole. They are returned as
-        // the original objects, not regrouped copies, and groupId is left unchanged.
-        if (count <= 10)
-        {
-            return themes.ToList();
-        }
-        else
-        {
-            List<QmQuestion> randomThemes = new();
-            int currCount = 0;
-            while (randomThemes.Count == 0)
-            {
-                foreach (QmQuestion theme in themes)
-                {
-                    // A question flagged IncludeInControlAll is copied into the result, and the
-                    // break ends the scan of the remaining themes for this pass.
-                    if (theme.IncludeInControlAll == true)
-                    {
-                        // The copies carry the current groupId, so every question drawn in one
-                        // call shares a group.
-                        randomThemes.Add(new QmQuestion(theme.Name, theme.QuestType, theme.SingularText, theme.DocumentId, theme.DocumentName, theme.BookMark, groupId, theme.Weight, theme.FileData, theme.Extension, theme.IncludeInControlAll, theme.ShowHint, theme.Answers, theme.Id));
-                        currCount += (int)theme.Weight;
-                        break;
-                    }
-                    else
-                    {
-                        foreach (QmQuestion tt in theme.Descendants)
-                        {
-                            if (currCount < limit)
-                            {
-                                randomThemes.Add(new QmQuestion(tt.Name, tt.QuestType, tt.SingularText, tt.DocumentId, tt.DocumentName, tt.BookMark, groupId, tt.Weight, tt.FileData, tt.Extension, tt.IncludeInControlAll, tt.ShowHint, tt.Answers, tt.Id));
-                                currCount += (int)theme.Weight;
-                            }
-
-                        }
-                    }
-                }
-            }
-            // groupId advances only when sampling happened, so the next document gets a fresh
-            // group.
-            groupId++;
-            return randomThemes;
-        }
-    }
-    #endregion
     #endregion
 }

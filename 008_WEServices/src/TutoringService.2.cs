@@ -150,6 +150,55 @@ namespace WE.Services
         }
 
         /// <summary>
+        /// Копирование программы аттестации с её учебными курсами и участниками
+        /// </summary>
+        /// <param name="group">Модель данных копии; Id - код копируемой программы</param>
+        public async Task CopyGroupAsync(GroupDto group, string userName)
+        {
+            try
+            {
+                if (group == null || string.IsNullOrEmpty(group.Name))
+                {
+                    throw new Exception("Полученная модель пуста или некорректно заданы обязательные поля");
+                }
+
+                var source = await _repositoryManager.GroupRepository.GetGroupFullDataSetAsync(group.Id);
+                if (source == null)
+                {
+                    throw new Exception("Запись не найдена");
+                }
+
+                if (group.FilialId == ReferenceKeys.DataArea.Root)
+                {
+                    throw new Exception("Создание новой программы аттестации в корневой области данных запрещено");
+                }
+
+                var profile = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, group.FilialId);
+                if (profile == null || !profile.Allowed)
+                {
+                    throw new Exception("У вас недостаточно прав для выполнения данной операции");
+                }
+
+                var dbGroup = new Domain.Core.Entities.Group(group.Num, group.Name, group.AlertAboutEnd, group.FilialId ?? profile.FilialId, profile.ProfileName);
+                foreach (var program in source.Programs)
+                {
+                    dbGroup.Programs.Add(new GroupProgram(program.ProgramId, dbGroup.Id, program.StartDate, program.EndDate, program.TrainingForm, profile.ProfileName));
+                }
+                foreach (var member in source.Members)
+                {
+                    dbGroup.Members.Add(new GroupMember(member.UserId, dbGroup.Id, member.Represent, profile.ProfileName));
+                }
+
+                await _repositoryManager.GroupRepository.AddAsync(dbGroup);
+            }
+            catch (Exception ex)
+            {
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.CategoryReferences, OperationType.Create, DebugLevel.ERROR, $"Копирование программы аттестации {group?.Id}", ex, userName);
+                throw;
+            }
+        }
+
+        /// <summary>
         /// Получение следующего номера программы аттестации
         /// </summary>
         public async Task<SimpleResponseDto<int>> GetNextGroupNumberAsync(Guid? filialId)
@@ -310,7 +359,7 @@ namespace WE.Services
                     switch (search.sidx)
                     {
                         case "num":
-                            orderBy = (x => x.OrderBy(n => n.Num));
+                            orderBy = (x => x.OrderBy(n => n.Program.Num));
                             break;
 
                         case "programName":
@@ -326,7 +375,7 @@ namespace WE.Services
                             break;
 
                         case "trainingFormName":
-                            orderBy = (x => x.OrderBy(n => n.Program.TrainingForm.Name));
+                            orderBy = (x => x.OrderBy(n => n.TrainingForm));
                             break;
 
                         case "testingRegulationName":
@@ -334,27 +383,27 @@ namespace WE.Services
                             break;
 
                         case "filialName":
-                            orderBy = (x => x.OrderBy(n => n.Filial.Name));
+                            orderBy = (x => x.OrderBy(n => n.Program.Filial.Name));
                             break;
 
                         case "internal":
-                            orderBy = (x => x.OrderBy(n => n.Internal));
+                            orderBy = (x => x.OrderBy(n => n.Program.Internal));
                             break;
 
                         case "showProtocol":
-                            orderBy = (x => x.OrderBy(n => n.ShowProtocol));
+                            orderBy = (x => x.OrderBy(n => n.Program.ShowProtocol));
                             break;
 
                         case "includeInControlAll":
-                            orderBy = (x => x.OrderBy(n => n.IncludeInControlAll));
+                            orderBy = (x => x.OrderBy(n => n.Program.IncludeInControlAll));
                             break;
 
                         case "moduleCount":
-                            orderBy = (x => x.OrderBy(n => n.ModuleCount));
+                            orderBy = (x => x.OrderBy(n => n.Program.Modules.Count));
                             break;
 
                         case "ticketCount":
-                            orderBy = (x => x.OrderBy(n => n.TicketCount));
+                            orderBy = (x => x.OrderBy(n => n.Program.Tickets.Count));
                             break;
 
                         case "userHasChanged":
@@ -372,7 +421,7 @@ namespace WE.Services
                     switch (search.sidx)
                     {
                         case "num":
-                            orderBy = (x => x.OrderByDescending(n => n.Num));
+                            orderBy = (x => x.OrderByDescending(n => n.Program.Num));
                             break;
 
                         case "programName":
@@ -388,7 +437,7 @@ namespace WE.Services
                             break;
 
                         case "trainingFormName":
-                            orderBy = (x => x.OrderByDescending(n => n.Program.TrainingForm.Name));
+                            orderBy = (x => x.OrderByDescending(n => n.TrainingForm));
                             break;
 
                         case "testingRegulationName":
@@ -396,27 +445,27 @@ namespace WE.Services
                             break;
 
                         case "filialName":
-                            orderBy = (x => x.OrderByDescending(n => n.Filial.Name));
+                            orderBy = (x => x.OrderByDescending(n => n.Program.Filial.Name));
                             break;
 
                         case "internal":
-                            orderBy = (x => x.OrderByDescending(n => n.Internal));
+                            orderBy = (x => x.OrderByDescending(n => n.Program.Internal));
                             break;
 
                         case "showProtocol":
-                            orderBy = (x => x.OrderByDescending(n => n.ShowProtocol));
+                            orderBy = (x => x.OrderByDescending(n => n.Program.ShowProtocol));
                             break;
 
                         case "includeInControlAll":
-                            orderBy = (x => x.OrderByDescending(n => n.IncludeInControlAll));
+                            orderBy = (x => x.OrderByDescending(n => n.Program.IncludeInControlAll));
                             break;
 
                         case "moduleCount":
-                            orderBy = (x => x.OrderByDescending(n => n.ModuleCount));
+                            orderBy = (x => x.OrderByDescending(n => n.Program.Modules.Count));
                             break;
 
                         case "ticketCount":
-                            orderBy = (x => x.OrderByDescending(n => n.TicketCount));
+                            orderBy = (x => x.OrderByDescending(n => n.Program.Tickets.Count));
                             break;
 
                         case "userHasChanged":

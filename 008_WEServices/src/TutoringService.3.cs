@@ -400,7 +400,7 @@ namespace WE.Services
                             orderby = x => x.OrderBy(m => m.User.Post.Name);
                             break;
                         case "represent":
-                            orderby = x => x.OrderBy(m => m.User.Represent);
+                            orderby = x => x.OrderBy(m => m.Represent);
                             break;
                         case "userHasChanged":
                             orderby = x => x.OrderBy(m => m.UserHasChanged);
@@ -438,7 +438,7 @@ namespace WE.Services
                             orderby = x => x.OrderByDescending(m => m.User.Post.Name);
                             break;
                         case "represent":
-                            orderby = x => x.OrderByDescending(m => m.User.Represent);
+                            orderby = x => x.OrderByDescending(m => m.Represent);
                             break;
                         case "userHasChanged":
                             orderby = x => x.OrderByDescending(m => m.UserHasChanged);

@@ -129,7 +129,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
                     DebugLevel.ERROR,
                     "Получение записей автозавершения при поиске участников программы аттестации",
-                    ex: ex);
+                    ex);
 
                 // Each method logs the failure and rethrows the same exception, so callers still
                 // receive the original error and stack.
@@ -177,7 +177,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
                     DebugLevel.ERROR,
                     "Экспорт списка участников программы аттестации",
-                    ex: ex);
+                    ex);
 
                 throw;
             }
@@ -262,8 +262,8 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Delete,
                     DebugLevel.ERROR,
                     "Удаление участников программы аттестации",
-                    ex: ex,
-                    userName: userName);
+                    ex,
+                    userName);
 
                 throw;
             }
@@ -340,7 +340,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Create,
                     DebugLevel.ERROR,
                     "Включение участников в учебную группу",
-                    ex: ex);
+                    ex);
 
                 throw;
             }
@@ -427,8 +427,8 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Update,
                     DebugLevel.ERROR,
                     "Назначить представителей\\Отозвать назначение",
-                    ex: ex,
-                    userName: userName);
+                    ex,
+                    userName);
 
                 throw;
             }
@@ -474,8 +474,8 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Delete,
                     DebugLevel.ERROR,
                     "Удаление результатов самоконтроля",
-                    ex: ex,
-                    userName: userName);
+                    ex,
+                    userName);
 
                 throw;
             }
@@ -501,7 +501,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
                     DebugLevel.ERROR,
                     "Статистика контроля по учебному курсу",
-                    ex: ex);
+                    ex);
 
                 throw;
             }
@@ -530,7 +530,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
                     DebugLevel.ERROR,
                     "Статистика контроля по учебному курсу",
-                    ex: ex);
+                    ex);
 
                 throw;
             }
@@ -564,7 +564,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
                     DebugLevel.ERROR,
                     "Статистика контроля по программе аттестации",
-                    ex: ex);
+                    ex);
 
                 throw;
             }
@@ -595,7 +595,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WebApi, OperationType.Read,
                     DebugLevel.ERROR,
                     "Статистика контроля по программе аттестации",
-                    ex: ex);
+                    ex);
 
                 throw;
             }

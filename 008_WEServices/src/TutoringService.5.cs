@@ -1,14 +1,9 @@
-using WE.Common.Collections.Generic;
-using WE.Common.Extensions.Entities;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Core.QueryModels.Base;
-using WE.Domain.Core.QueryModels.Predicates;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Contracts;
-using WE.Services.Contracts.Cloud;
-using WE.Services.Contracts.General;
 using WE.Services.Interfaces.Business;
 using WE.Services.Interfaces.Reports;
 

@@ -177,7 +177,7 @@ namespace WE.Services
                         // Выбрана сортировка по столбцу "Предупредить об окончании"
                         case "alertAboutEnd":
                             // Описываем предикат сортировки по полю "Предупредить об окончании"
-                            orderByPredicate = x => x.OrderBy(m => m.TimeAlertEndSession);
+                            orderByPredicate = x => x.OrderBy(m => m.AlertAboutEnd);
                             break;
 
                         // Выбрана сортировка по столбцу "Структурная единица"
@@ -189,7 +189,7 @@ namespace WE.Services
                         // Выбрана сортировка по столбцу "Кол-во курсов"
                         case "courseCount":
                             // Описываем предикат сортировки по полю "Кол-во курсов"
-                            orderByPredicate = x => x.OrderBy(m => !m.Items.Any() ? 0 : m.Items.Count);
+                            orderByPredicate = x => x.OrderBy(m => !m.Programs.Any() ? 0 : m.Programs.Count);
                             break;
 
                         // Выбрана сортировка по столбцу "Кол-во экзаменующихся"
@@ -201,9 +201,7 @@ namespace WE.Services
                         // Выбрана сортировка по столбцу "Кол-во представителей"
                         case "representCount":
                             // Описываем предикат сортировки по полю "Кол-во представителей"
-                            orderByPredicate = x => x.OrderBy(m => !m.Members.Any() ? 0 : m.Members.Count(u => u.User!.RoleId == KeyRole.RightUser));
-                            // Counts only members whose user has the role KeyRole.RightUser, not
-                            // all members.
+                            orderByPredicate = x => x.OrderBy(m => !m.Members.Any() ? 0 : m.Members.Count(u => u.Represent));
                             break;
 
                         // Выбрана сортировка по столбцу "Пользователь, в последний раз изменивший запись"
@@ -241,7 +239,7 @@ namespace WE.Services
                         // Выбрана сортировка по столбцу "Предупредить об окончании"
                         case "alertAboutEnd":
                             // Описываем предикат сортировки по полю "Предупредить об окончании"
-                            orderByPredicate = x => x.OrderByDescending(m => m.TimeAlertEndSession);
+                            orderByPredicate = x => x.OrderByDescending(m => m.AlertAboutEnd);
                             break;
 
                         // Выбрана сортировка по столбцу "Структурная единица"
@@ -253,7 +251,7 @@ namespace WE.Services
                         // Выбрана сортировка по столбцу "Кол-во курсов"
                         case "courseCount":
                             // Описываем предикат сортировки по полю "Кол-во курсов"
-                            orderByPredicate = x => x.OrderByDescending(m => m.Items.Count);
+                            orderByPredicate = x => x.OrderByDescending(m => m.Programs.Count);
                             break;
 
                         // Выбрана сортировка по столбцу "Кол-во экзаменующихся"
@@ -265,7 +263,7 @@ namespace WE.Services
                         // Выбрана сортировка по столбцу "Кол-во представителей"
                         case "representCount":
                             // Описываем предикат сортировки по полю "Кол-во представителей"
-                            orderByPredicate = x => x.OrderByDescending(m => m.Members.Count(u => u.User!.RoleId == KeyRole.RightUser));
+                            orderByPredicate = x => x.OrderByDescending(m => m.Members.Count(u => u.Represent));
                             break;
 
                         // Выбрана сортировка по столбцу "Пользователь, в последний раз изменивший запись"

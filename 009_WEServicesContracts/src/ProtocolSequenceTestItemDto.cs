@@ -12,6 +12,10 @@ public sealed class ProtocolSequenceTestItemDto : BaseDto
 
     public SequenceTestItemType TestItemType { get; set; }
 
+    public List<ProtocolSequenceAnswerDto> Answers { get; set; } = new();
+
+    public string TestTime { get; set; }
+
     public ProtocolSequenceTestItemDto(Guid id) : base(id)
     {
     }

@@ -106,6 +106,12 @@ namespace WE.Domain.Core.Enums
         [Description("Схема")]
         Scheme,
         [Description("Не определён")]
-        Undefined
+        Undefined,
+        [Description("Шкаф")]
+        Cabinet,
+        [Description("Группа")]
+        Group,
+        [Description("Инструменты")]
+        Tools
     }
 }
