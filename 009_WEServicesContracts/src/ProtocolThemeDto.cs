@@ -24,7 +24,8 @@ public sealed class ProtocolThemeDto : BaseDto
     {
     }
 
-    public ProtocolThemeDto(Guid id) : base(id)
+    public ProtocolThemeDto(Guid protocolId)
     {
+        ProtocolId = protocolId;
     }
 }
