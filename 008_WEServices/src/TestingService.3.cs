@@ -237,7 +237,7 @@ namespace WE.Services
                 }
 
                 var moduleTestingResponse = new ProtocolThemeDto(protocolId);
-                if ((protTestingRegulationInfo.EvaluationType == EvaluationSystem.CreditNonRecognition ||
+                if ((protTestingRegulationInfo.EvaluationType == EvaluationSystem.PointSystem ||
                     !protTestingRegulationInfo.FinishIfUnsatisfactory || R >= protTestingRegulationInfo.Satisfactorily) &&
                     !isTimeOff && !isEnd)
                 {
@@ -333,7 +333,7 @@ namespace WE.Services
                     }
                 }
                 await _repositoryManager.ProtocolQuestionRepository.UpdateAsync(Q);
-                return evaluationSystem == EvaluationSystem.CreditNonRecognition ? R * excellent : (100 * R / QQ);
+                return evaluationSystem == EvaluationSystem.PointSystem ? R * excellent : (100 * R / QQ);
             }
             catch (Exception e)
             {
@@ -352,7 +352,7 @@ namespace WE.Services
                     return 0;
 
                 double M = allowablePenalty, R = allowablePenalty - complectionInfo.Value;
-                if (evalSystem != EvaluationSystem.CreditNonRecognition)
+                if (evalSystem != EvaluationSystem.PointSystem)
                 {
                     R = 100.0 * R / M;
                     M = 100.0;
@@ -380,7 +380,7 @@ namespace WE.Services
                     return 0;
 
                 double M = allowablePenalty, R = allowablePenalty - complectionInfo.Value;
-                if (evalSystem != EvaluationSystem.CreditNonRecognition)
+                if (evalSystem != EvaluationSystem.PointSystem)
                 {
                     R = 100.0 * R / M;
                     M = 100.0;

@@ -62,7 +62,7 @@ namespace WE.Services
 
                 var result = totalBall - totalFine;
                 var ballMax = maxBall;
-                if (evalSystem != EvaluationSystem.FourPointSystem)
+                if (evalSystem != EvaluationSystem.PointSystem)
                 {
                     // Процентная система (перевод максимального балла в 100 процентов)
                     result *= 100 / ballMax;
@@ -182,14 +182,14 @@ namespace WE.Services
                     // The five-ball system and protocols that do not stop on an unsatisfactory
                     // theme skip the per-theme threshold check. Otherwise every theme must be
                     // strictly above it.
-                    if ((evaluationType == EvaluationSystem.FourPointSystem) ||
+                    if ((evaluationType == EvaluationSystem.PointSystem) ||
                         (!finishIfUnsatisfactory) ||
                         (totalThemeWithSatisfactorilyMark == totalTheme))       // У каждой темы > unsatisfactory
                     {
                         mark = markSum;
                         // Five-ball marks are summed, while other systems take the average. For
                         // example, themes scoring 80 and 60 give 70.
-                        if (evaluationType != EvaluationSystem.FourPointSystem)
+                        if (evaluationType != EvaluationSystem.PointSystem)
                             mark /= totalTheme;
                     }
                 }
@@ -208,7 +208,7 @@ namespace WE.Services
                     // below then reads these overwritten values.
                     dbProtocol.Excellent = 1;
                     dbProtocol.Good = dbProtocol.Satisfactorily = null;
-                    dbProtocol.EvaluationType = EvaluationSystem.FourPointSystem;
+                    dbProtocol.EvaluationType = EvaluationSystem.PointSystem;
 
                     // Learning statistics are updated only for preview protocols, and before the
                     // protocol itself is saved.

@@ -194,7 +194,7 @@ internal sealed partial class TestingService : ITestingService
             // Protocols for a single module use fixed settings: 120 as the duration argument and
             // thresholds of 100, 80 and 70. The ticket count of 0 means the Ticket flag is
             // never set here.
-            Protocol protocol = new(DateTime.UtcNow, DateTime.UtcNow, ControlType.SpecialTraining, ContentTypesToControlMethods(new List<ComponentType>() { module.ComponentType }, 0), 0, user.Name, user.Login, user.FilialName, user.DepartmentName, user.PostName, module.Id, prog.Name, ControlType.SpecialTraining.Description(), EvaluationSystem.PointSystem, AssessmentType.CreditFail, 120, null, 100, 80, 70, false, false, false, false, module.ShowProtocol, module.SaveMaximumRating, RspControlType.AttestStudy, prog.FilialId, user.ProfileName);
+            Protocol protocol = new(DateTime.UtcNow, DateTime.UtcNow, ControlType.SpecialTraining, ContentTypesToControlMethods(new List<ComponentType>() { module.ComponentType }, 0), 0, user.Name, user.Login, user.FilialName, user.DepartmentName, user.PostName, module.Id, prog.Name, ControlType.SpecialTraining.Description(), EvaluationSystem.FourPointSystem, AssessmentType.CreditFail, 120, null, 100, 80, 70, false, false, false, false, module.ShowProtocol, module.SaveMaximumRating, RspControlType.AttestStudy, prog.FilialId, user.ProfileName);
             switch (module.ComponentType)
             {
                 case ComponentType.Theory:

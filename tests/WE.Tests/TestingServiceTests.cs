@@ -106,7 +106,7 @@ public class TestingServiceTests : IClassFixture<WeDatabase>
     [Theory]
     [InlineData(EvaluationSystem.FourPointSystem, 4.0, false, true)]  // 60 % at the threshold of 60: the next task follows
     [InlineData(EvaluationSystem.FourPointSystem, 5.0, false, false)] // 50 % below it: the session ends
-    [InlineData(EvaluationSystem.CreditNonRecognition, 9.0, false, true)] // two levels: no threshold stops the session
+    [InlineData(EvaluationSystem.PointSystem, 9.0, false, true)] // points: no threshold stops the session
     [InlineData(EvaluationSystem.FourPointSystem, 0.0, true, false)]  // time is off: the session ends
     public async Task TaskMarkAgainstThePassThresholdDecidesWhetherTheSessionGoesOn(EvaluationSystem evaluation, double fine, bool timeOff, bool goesOn)
     {
@@ -121,7 +121,7 @@ public class TestingServiceTests : IClassFixture<WeDatabase>
         var next = (await testing.CalculateProtocolByThemeAsync(first.ProtocolId, first.Id, timeOff, false)).Data;
 
         var themes = ctx.Set<ProtocolTheme>().AsEnumerable().Where(t => t.ProtocolId == first.ProtocolId).OrderBy(t => t.Num).ToList();
-        Assert.Equal(evaluation == EvaluationSystem.CreditNonRecognition ? 10 - fine : 10 * (10 - fine), themes[0].Mark);
+        Assert.Equal(evaluation == EvaluationSystem.PointSystem ? 10 - fine : 10 * (10 - fine), themes[0].Mark);
         Assert.Equal(goesOn ? themes[1].Id : Guid.Empty, next.Id);
         Assert.Equal(goesOn, themes[1].StartTestingDate == null);
     }
