@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using AutoMapper;
-using WE.Common.Exceptions;
 using WE.Common.Extensions;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;

@@ -6,7 +6,6 @@ using System.Net.Mail;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
 using WE.Common.Extensions;
-using WE.Services.Extensions;
 using WE.Services.Contracts;
 using WE.Domain.Core.Enums;
 using WE.Services.Mapper;
@@ -19,8 +18,6 @@ using WE.Domain.Core.Keys;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Domain.Interfaces.Repositories.Manager;
-using WE.Domain.Interfaces.Repositories.Payments;
-using WE.Domain.Interfaces.Repositories.Queries;
 
 namespace WE.Services
 {

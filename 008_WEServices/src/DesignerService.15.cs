@@ -5,7 +5,6 @@ using AutoMapper;
 using WE.Common.Extensions;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Entities.Base;
-using WE.Domain.Core.Entities.Enumeration;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;
 using WE.Domain.Core.QueryModels;

@@ -50,15 +50,15 @@ namespace WE.Services
 
 				// The whole tree goes back as one page, so the paging fields are zero and are not
 				// counts.
-				return new DataTableResponseDto<SectionTreeDto>(pageIndex: 0,
-																totalPages: 0,
-																totalCount: 0,
-																records: records);
+				return new DataTableResponseDto<SectionTreeDto>(page: 0,
+																total: 0,
+																records: 0,
+																rows: records);
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Read,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Read,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Получение дерева разделов электронной библиотеки",
 																	  exception: ex);
@@ -86,15 +86,15 @@ namespace WE.Services
 				var records = new List<SectionTreeDto>();
 				ListSectionToTree(domainResult, null, "", 0, ref records, ref isRecOpen, ref i, ref elementOrder);
 
-				return new DataTableResponseDto<SectionTreeDto>(pageIndex: 0,
-																totalPages: 0,
-																totalCount: 0,
-																records: records);
+				return new DataTableResponseDto<SectionTreeDto>(page: 0,
+																total: 0,
+																records: 0,
+																rows: records);
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Read,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Read,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Получение дерева общедоступных разделов электронной библиотеки",
 																	  exception: ex);
@@ -117,12 +117,12 @@ namespace WE.Services
 				if (domainResult == null)
 					throw new Exception("Запись не найдена");
 
-				return new EntityResponseDto<SectionDto>(entity: ServiceMapper.Mapper.Map<SectionDto>(domainResult));
+				return new EntityResponseDto<SectionDto>(data: ServiceMapper.Mapper.Map<SectionDto>(domainResult));
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Read,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Read,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: $"Получение раздела электронной библиотеки {id}",
 																	  exception: ex);
@@ -178,12 +178,12 @@ namespace WE.Services
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Delete,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Delete,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Удаление раздела электронной библиотеки",
 																	  exception: ex,
-																	  userName: userName);
+																	  userHasChanged: userName);
 				throw;
 			}
 		}
@@ -239,12 +239,12 @@ namespace WE.Services
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Create,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Create,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Создание раздела электронной библиотеки",
 																	  exception: ex,
-																	  userName: userName);
+																	  userHasChanged: userName);
 				throw;
 			}
 		}
@@ -293,8 +293,8 @@ namespace WE.Services
 				// the DTO do not change the stored section.
 				dbSection.Update(num: section.Num,
 								 name: section.Name,
-								 @internal: section.Internal,
-								 changeProfile: user.ProfileName);
+								 isIternal: section.Internal,
+								 userHasChanged: user.ProfileName);
 
 				await _repositoryManager.SectionRepository.UpdateAsync(entity: dbSection);
 			}
@@ -302,12 +302,12 @@ namespace WE.Services
 			{
 				// The section may be null when the argument check fails, hence the
 				// null-conditional Id in the message.
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Update,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Update,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: $"Обновление раздела электронной библиотеки {section?.Id}",
 																	  exception: ex,
-																	  userName: userName);
+																	  userHasChanged: userName);
 				throw;
 			}
 		}
@@ -326,8 +326,8 @@ namespace WE.Services
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Read,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Read,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Получение следующего номера раздела электронной библиотеки",
 																	  exception: ex);
@@ -350,7 +350,7 @@ namespace WE.Services
 				var userFilialId = await _repositoryManager.UserRepository.GetFilialIdAsync(userName: userName);
 				Expression<Func<Section, bool>> predicate = GetSectionViewRightPredicate(filialid, userFilialId);
 				var domainResult = await _repositoryManager.SectionRepository.GetSectionsAsync(predicate: predicate,
-																							   orderPredicate: q => q.OrderBy(m => m.Num).ThenBy(x => x.Name));
+																							   orderBy: q => q.OrderBy(m => m.Num).ThenBy(x => x.Name));
 
 				byte[] report = _reportGenerator.BuildSectionReport(ServiceMapper.Mapper.Map<IReadOnlyList<SectionTableDto>>(domainResult), format, template);
 
@@ -358,8 +358,8 @@ namespace WE.Services
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Read,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Read,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Экспорт справочника разделов электронной библиотеки",
 																	  exception: ex);
@@ -389,8 +389,8 @@ namespace WE.Services
 			}
 			catch (Exception ex)
 			{
-				await _repositoryManager.SystemLogRepository.AddAsync(systemType: SubSystemType.Designer,
-																	  operationType: OperationType.Read,
+				await _repositoryManager.SystemLogRepository.AddAsync(subSystem: SubSystemType.Designer,
+																	  operation: OperationType.Read,
 																	  debugLevel: DebugLevel.ERROR,
 																	  message: "Отчёт по структуре и составу электронной библиотеки",
 																	  exception: ex);
@@ -492,18 +492,16 @@ namespace WE.Services
 						// Both column keys sort by the number of questions.
 						case "questCount":
 						case "totalItemCount": orderPredicate = m => m.OrderByDescending(m => m.Questions.Count); break;
-						case "moduleCount": orderPredicate = m => m.OrderByDescending(m => m.TestModules.Sum(m => m.TestModuleQuestions.Count)); break;
-						// Only questions marked active in test modules are counted, summed across
-						// all modules of the document.
-						case "questionsPlan": orderPredicate = m => m.OrderByDescending(m => m.TestModules.Sum(m => m.TestModuleQuestions.Where(x => x.QuestionIsActive).Count())); break;
+						case "moduleCount": orderPredicate = m => m.OrderByDescending(m => m.Modules.Count); break;
+						case "questionsPlan": orderPredicate = m => m.OrderByDescending(m => m.QuestionsPlan); break;
 						case "btnViewFile":
 						case "btnMarkFile":
 						case "isHaveFile":
 						// All four file-button columns share one key: the largest file name among
 						// the document's files.
-						case "btnDeleteFile": orderPredicate = m => m.OrderByDescending(m => m.Files!.Max(x => x.FileName)); break;
-						case "validByDate": orderPredicate = m => m.OrderByDescending(m => m.ValidDateFrom); break;
-						case "userHasChanged": orderPredicate = m => m.OrderByDescending(m => m.Files!.Max(x => x.ChangeProfile)); break;
+						case "btnDeleteFile": orderPredicate = m => m.OrderByDescending(m => m.Files!.Max(x => x.Name)); break;
+						case "validByDate": orderPredicate = m => m.OrderByDescending(m => m.ValidByDate); break;
+						case "userHasChanged": orderPredicate = m => m.OrderByDescending(m => m.Files!.Max(x => x.UserHasChanged)); break;
 						case "fileDateOfChange": orderPredicate = m => m.OrderByDescending(m => m.Files!.Max(x => x.DateOfChange)); break;
 						// An unknown or missing column falls back to Num, so the method always
 						// returns an ordering.
@@ -521,14 +519,14 @@ namespace WE.Services
 						case "internal": orderPredicate = m => m.OrderBy(m => m.Internal); break;
 						case "questCount":
 						case "totalItemCount": orderPredicate = m => m.OrderBy(m => m.Questions.Count); break;
-						case "moduleCount": orderPredicate = m => m.OrderBy(m => m.TestModules.Sum(m => m.TestModuleQuestions.Count)); break;
-						case "questionsPlan": orderPredicate = m => m.OrderBy(m => m.TestModules.Sum(m => m.TestModuleQuestions.Where(x => x.QuestionIsActive).Count())); break;
+						case "moduleCount": orderPredicate = m => m.OrderBy(m => m.Modules.Count); break;
+						case "questionsPlan": orderPredicate = m => m.OrderBy(m => m.QuestionsPlan); break;
 						case "btnViewFile":
 						case "btnMarkFile":
 						case "isHaveFile":
-						case "btnDeleteFile": orderPredicate = m => m.OrderBy(m => m.Files!.Max(x => x.FileName)); break;
-						case "validByDate": orderPredicate = m => m.OrderBy(m => m.ValidDateFrom); break;
-						case "userHasChanged": orderPredicate = m => m.OrderBy(m => m.Files!.Max(x => x.ChangeProfile)); break;
+						case "btnDeleteFile": orderPredicate = m => m.OrderBy(m => m.Files!.Max(x => x.Name)); break;
+						case "validByDate": orderPredicate = m => m.OrderBy(m => m.ValidByDate); break;
+						case "userHasChanged": orderPredicate = m => m.OrderBy(m => m.Files!.Max(x => x.UserHasChanged)); break;
 						case "fileDateOfChange": orderPredicate = m => m.OrderBy(m => m.Files!.Max(x => x.DateOfChange)); break;
 						default: orderPredicate = m => m.OrderBy(m => m.Num); break;
 					}

@@ -1,5 +1,4 @@
 using AutoMapper;
-using WE.Domain.Core.Filters;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Interfaces.Business;
 using WE.Services.Interfaces.Reports;

@@ -8,7 +8,6 @@ using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;
 using WE.Domain.Core.QueryModels;
-using WE.Domain.Core.QueryModels.Parameters;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Contracts;
 using WE.Services.Interfaces.Business;
@@ -420,7 +419,7 @@ internal sealed partial class DesignerService : IDesignerService
             {
                 switch (dbModule.ComponentType)
                 {
-                    case ComponentType.BASQuestion:
+                    case ComponentType.Theory:
                         await _repositoryManager.ModuleQuestionRepository.DeleteByModuleIdAsync(module.Id);
                         await _repositoryManager.ModuleDocumentRepository.DeleteByModuleIdAsync(module.Id);
                         break;
@@ -430,7 +429,7 @@ internal sealed partial class DesignerService : IDesignerService
                     case ComponentType.SequenceTask:
                         await _repositoryManager.ModuleSequenceTaskRepository.DeleteByModuleIdAsync(module.Id);
                         break;
-                    case ComponentType.ProgrammableTask:
+                    case ComponentType.CalculationTask:
                         await _repositoryManager.ModuleProgrammableTaskRepository.DeleteByModuleIdAsync(module.Id);
                         break;
                 }

@@ -61,7 +61,7 @@ namespace WE.Services
 				// raw ids straight to their repositories.
 				switch (module.ComponentType)
 				{
-					case ComponentType.Document:
+					case ComponentType.Theory:
 						{
 							IReadOnlyList<ModuleDocument> moduleDocuments = await _repositoryManager.ModuleDocumentRepository.GetAsync(ids);
 							// Questions tied to the removed documents in this module are deleted
@@ -81,7 +81,7 @@ namespace WE.Services
 					case ComponentType.SequenceTask:
 						await _repositoryManager.ModuleSequenceTaskRepository.DeleteAsync(ids);
 						break;
-					case ComponentType.ProgrammableTask:
+					case ComponentType.CalculationTask:
 						await _repositoryManager.ModuleProgrammableTaskRepository.DeleteAsync(ids);
 						break;
 					default:
@@ -120,7 +120,7 @@ namespace WE.Services
 				string reportTitle = $"{module.Num}. {module.Name}";
 				switch (module.ComponentType)
 				{
-					case ComponentType.Document:
+					case ComponentType.Theory:
 						{
 							// The Document branch alone also passes moduleId to the order builder
 							// and to the repository query; the other three branches carry the
@@ -149,7 +149,7 @@ namespace WE.Services
 							array = _reportGenerator.BuildModuleUnitReport(ServiceMapper.Mapper.Map<IReadOnlyList<ModuleComponentDto>>(moduleSequenceTasksAsync), reportTitle, format, template);
 							break;
 						}
-					case ComponentType.ProgrammableTask:
+					case ComponentType.CalculationTask:
 						{
 							Expression<Func<ModuleProgrammableTask, bool>> predicate = GetModuleProgrammableTaskUnitsSearchPredicate(search, moduleId);
 							Func<IQueryable<ModuleProgrammableTask>, IOrderedQueryable<ModuleProgrammableTask>> orderBy2 = GetModuleProgrammableTaskUnitsOrderPredicate(search);
@@ -182,7 +182,7 @@ namespace WE.Services
 				// Dispatches on the module's component type; any value outside the four known
 				// types falls through to the exception below.
 				ComponentType componentTypeAsync = await _repositoryManager.ModuleRepository.GetComponentTypeAsync(moduleId);
-				if (componentTypeAsync == ComponentType.Document)
+				if (componentTypeAsync == ComponentType.Theory)
 				{
 					return await GetNotIncludedInModuleDocumentUnitsAsync(search, sectionId, moduleId, userName);
 				}
@@ -194,7 +194,7 @@ namespace WE.Services
 				{
 					return await GetNotIncludedInModuleSequenceTaskUnitsAsync(search, moduleId, userName);
 				}
-				if (componentTypeAsync == ComponentType.ProgrammableTask)
+				if (componentTypeAsync == ComponentType.CalculationTask)
 				{
 					return await GetNotIncludedInModuleProgrammableTaskUnitsAsync(search, moduleId, userName);
 				}
@@ -297,7 +297,7 @@ namespace WE.Services
 			try
 			{
 				ComponentType componentTypeAsync = await _repositoryManager.ModuleRepository.GetComponentTypeAsync(moduleId);
-				if (componentTypeAsync == ComponentType.Document)
+				if (componentTypeAsync == ComponentType.Theory)
 				{
 					return await GetNotIncludedInModuleDocumentUnitAutocompleteRecordsAsync(search, sectionId, moduleId, userName);
 				}
@@ -309,7 +309,7 @@ namespace WE.Services
 				{
 					return await GetNotIncludedInModuleSequenceTaskUnitAutocompleteRecordsAsync(search, moduleId, userName);
 				}
-				if (componentTypeAsync == ComponentType.ProgrammableTask)
+				if (componentTypeAsync == ComponentType.CalculationTask)
 				{
 					return await GetNotIncludedInModuleProgrammableTaskUnitAutocompleteRecordsAsync(search, moduleId, userName);
 				}

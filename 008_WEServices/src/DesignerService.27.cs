@@ -1,12 +1,9 @@
 using AutoMapper;
-using WE.Common.Helpers.Excel.Export;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories.Manager;
-using WE.Domain.Interfaces.Settings;
 using WE.Services.Contracts;
 using WE.Services.Contracts.Base;
-using WE.Services.Contracts.Business;
 using WE.Services.Interfaces.Business;
 using WE.Services.Mapper;
 
@@ -26,7 +23,7 @@ namespace WE.Services
                 var tempLst = new List<ModuleComponentDto>();
                 switch (type)
                 {
-                    case ComponentType.Document:
+                    case ComponentType.Theory:
                         {
                             var moduleDocuments = await _repositoryManager.ModuleDocumentRepository
                                 .GetModuleDocumentsAsync(moduleId);
@@ -47,7 +44,7 @@ namespace WE.Services
                             tempLst = ServiceMapper.Mapper.Map<List<ModuleComponentDto>>(moduleSequenceTasks);
                             break;
                         }
-                    case ComponentType.ProgrammableTask:
+                    case ComponentType.CalculationTask:
                         {
                             var moduleProgrammableTasks = await _repositoryManager.ModuleProgrammableTaskRepository
                                 .GetModuleProgrammableTasksAsync(moduleId);

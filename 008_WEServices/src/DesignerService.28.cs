@@ -2,13 +2,11 @@ using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;
-using WE.Domain.Core.Exceptions;
 using WE.Domain.Core.Keys;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Contracts;
 using WE.Services.Interfaces.Business;
-using WE.Services.LogService;
 using WE.Services.Mapper;
 
 namespace WE.Services;
@@ -37,7 +35,7 @@ internal sealed partial class DesignerService : IDesignerService
             {
                 // Every branch maps into the same ModuleComponentDto, so the filters and sorting
                 // below work for any component type.
-                case ComponentType.Document:
+                case ComponentType.Theory:
                     var documentsList = await _repositoryManager.ModuleDocumentRepository.GetModuleDocumentsInGroupAsync(moduleId, grpName);
                     models = ServiceMapper.Mapper.Map<List<ModuleComponentDto>>(documentsList);
                     break;
@@ -52,7 +50,7 @@ internal sealed partial class DesignerService : IDesignerService
                     models = ServiceMapper.Mapper.Map<List<ModuleComponentDto>>(sequenceTaskList);
                     break;
 
-                case ComponentType.ProgrammableTask:
+                case ComponentType.CalculationTask:
                     var programmableTasksList = await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTasksInGroupAsync(moduleId, grpName);
                     models = ServiceMapper.Mapper.Map<List<ModuleComponentDto>>(programmableTasksList);
                     break;
@@ -350,7 +348,7 @@ internal sealed partial class DesignerService : IDesignerService
                 // All components that match id, module and group are updated to the same count. If
                 // none match, nothing changes for them, but the module below is still marked as
                 // changed.
-                case ComponentType.Document:
+                case ComponentType.Theory:
                     //получаем учебный документ
                     var modDocument = await _repositoryManager.ModuleDocumentRepository.GetModuleDocumentsAsync(id, moduleid, grp);
 
@@ -389,7 +387,7 @@ internal sealed partial class DesignerService : IDesignerService
                     await _repositoryManager.ModuleSequenceTaskRepository.UpdateAsync(modSequenceTask);
                     break;
 
-                case ComponentType.ProgrammableTask:
+                case ComponentType.CalculationTask:
                     //получаем учебную интерактивность
                     var modProgrammbaleTask = await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTasksAsync(id, moduleid, grp);
 

@@ -57,7 +57,7 @@ namespace WE.Services
                         }
                         await _repositoryManager.ModuleDocumentRepository.UpdateAsync(moduleDocuments);
                         break;
-                    case ComponentType.Exercise:
+                    case ComponentType.Training:
                         IReadOnlyList<ModuleTraining> moduleTrainings = await _repositoryManager.ModuleTrainingRepository.GetModuleTrainingsAsync(moduleid, ids, grps);
                         foreach (var doc in moduleTrainings)
                         {
@@ -65,7 +65,7 @@ namespace WE.Services
                         }
                         await _repositoryManager.ModuleTrainingRepository.UpdateAsync(moduleTrainings);
                         break;
-                    case ComponentType.SequenceExercise:
+                    case ComponentType.SequenceTask:
                         IReadOnlyList<ModuleSequenceTask> moduleExercises = await _repositoryManager.ModuleSequenceTaskRepository.GetModuleSequenceTasksAsync(moduleid, ids, grps);
                         foreach (var doc in moduleExercises)
                         {
@@ -73,7 +73,7 @@ namespace WE.Services
                         }
                         await _repositoryManager.ModuleSequenceTaskRepository.UpdateAsync(moduleExercises);
                         break;
-                    case ComponentType.ProgrammableExercise:
+                    case ComponentType.CalculationTask:
                         IReadOnlyList<ModuleProgrammableTask> moduleProgrammableTasks = await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTasksAsync(moduleid, ids, grps);
                         foreach (var doc in moduleProgrammableTasks)
                         {
@@ -144,7 +144,7 @@ namespace WE.Services
                         }
                         await _repositoryManager.ModuleDocumentRepository.UpdateAsync(moduleDocuments);
                         break;
-                    case ComponentType.Exercise:
+                    case ComponentType.Training:
                         IReadOnlyList<ModuleTraining> moduleTrainings = await _repositoryManager.ModuleTrainingRepository.GetModuleTrainingsAsync(moduleid, ids, grps);
                         foreach (var doc in moduleTrainings)
                         {
@@ -152,7 +152,7 @@ namespace WE.Services
                         }
                         await _repositoryManager.ModuleTrainingRepository.UpdateAsync(moduleTrainings);
                         break;
-                    case ComponentType.SequenceExercise:
+                    case ComponentType.SequenceTask:
                         IReadOnlyList<ModuleSequenceTask> moduleExercises = await _repositoryManager.ModuleSequenceTaskRepository.GetModuleSequenceTasksAsync(moduleid, ids, grps);
                         foreach (var doc in moduleExercises)
                         {
@@ -160,7 +160,7 @@ namespace WE.Services
                         }
                         await _repositoryManager.ModuleSequenceTaskRepository.UpdateAsync(moduleExercises);
                         break;
-                    case ComponentType.ProgrammableExercise:
+                    case ComponentType.CalculationTask:
                         IReadOnlyList<ModuleProgrammableTask> moduleProgrammableTasks = await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTasksAsync(moduleid, ids, grps);
                         foreach (var doc in moduleProgrammableTasks)
                         {
@@ -215,13 +215,13 @@ namespace WE.Services
                         // not a List<QmModuleComponent>; the grouping step would then throw.
                         moduleUnitDetails = ServiceMapper.Mapper.Map<List<QmModuleComponent>>(await _repositoryManager.ModuleDocumentRepository.GetModuleDocumentsAsync(moduleid));
                         break;
-                    case ComponentType.Exercise:
+                    case ComponentType.Training:
                         moduleUnitDetails = (List<QmModuleComponent>?)await _repositoryManager.ModuleTrainingRepository.GetModuleTrainingsAsync(moduleid);
                         break;
-                    case ComponentType.SequenceExercise:
+                    case ComponentType.SequenceTask:
                         moduleUnitDetails = (List<QmModuleComponent>?)await _repositoryManager.ModuleSequenceTaskRepository.GetModuleSequenceTasksAsync(moduleid);
                         break;
-                    case ComponentType.ProgrammableExercise:
+                    case ComponentType.CalculationTask:
                         moduleUnitDetails = (List<QmModuleComponent>?)await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTasksAsync(moduleid);
                         break;
                     default:
@@ -284,13 +284,13 @@ namespace WE.Services
                     case ComponentType.Theory:
                         result = await _repositoryManager.ModuleDocumentRepository.GetModuleDocumentAsync(moduleid, unitid);
                         break;
-                    case ComponentType.Exercise:
+                    case ComponentType.Training:
                         result = await _repositoryManager.ModuleTrainingRepository.GetModuleTrainingAsync(moduleid, unitid);
                         break;
-                    case ComponentType.SequenceExercise:
+                    case ComponentType.SequenceTask:
                         result = await _repositoryManager.ModuleSequenceTaskRepository.GetModuleSequenceTaskAsync(moduleid, unitid);
                         break;
-                    case ComponentType.ProgrammableExercise:
+                    case ComponentType.CalculationTask:
                         result = await _repositoryManager.ModuleProgrammableTaskRepository.GetModuleProgrammableTaskAsync(moduleid, unitid);
                         break;
                     default:
@@ -468,13 +468,13 @@ namespace WE.Services
                         await _repositoryManager.ModuleQuestionRepository.DeleteAsync(moduleid, unitid);
                         await _repositoryManager.ModuleDocumentRepository.DeleteAsync(moduleid, unitid);
                         break;
-                    case ComponentType.Exercise:
+                    case ComponentType.Training:
                         await _repositoryManager.ModuleTrainingRepository.DeleteAsync(moduleid, unitid);
                         break;
-                    case ComponentType.SequenceExercise:
+                    case ComponentType.SequenceTask:
                         await _repositoryManager.ModuleSequenceTaskRepository.DeleteAsync(moduleid, unitid);
                         break;
-                    case ComponentType.ProgrammableExercise:
+                    case ComponentType.CalculationTask:
                         await _repositoryManager.ModuleProgrammableTaskRepository.DeleteAsync(moduleid, unitid);
                         break;
                     default:

@@ -121,11 +121,11 @@ internal sealed partial class DesignerService : IDesignerService
                 {
                     "num" => x => x.OrderBy(m => m.Question.Num),
                     "name" => x => x.OrderBy(m => m.Question.Name),
-                    "questTypeName" => x => x.OrderBy(m => m.Question.QuestTypeId),
+                    "questTypeName" => x => x.OrderBy(m => m.Question.QuestType),
                     "bookMark" => x => x.OrderBy(m => m.Question.BookMark),
                     "publisherName" => x => x.OrderBy(m => m.Question.FilialId),
-                    "answerCount" => x => x.OrderBy(m => m.Question.AnswerCount),
-                    "isHaveFile" => x => x.OrderBy(m => m.Question.HaveFiles),
+                    "answerCount" => x => x.OrderBy(m => m.Question.Answers.Count),
+                    "isHaveFile" => x => x.OrderBy(m => !string.IsNullOrEmpty(m.Question.FileExtension)),
                     "userHasChanged" => x => x.OrderBy(m => m.UserHasChanged),
                     _ => x => x.OrderBy(m => m.DateOfChange)
                 };
@@ -136,11 +136,11 @@ internal sealed partial class DesignerService : IDesignerService
                 {
                     "num" => x => x.OrderByDescending(m => m.Question.Num),
                     "name" => x => x.OrderByDescending(m => m.Question.Name),
-                    "questTypeName" => x => x.OrderByDescending(m => m.Question.QuestTypeId),
+                    "questTypeName" => x => x.OrderByDescending(m => m.Question.QuestType),
                     "bookMark" => x => x.OrderByDescending(m => m.Question.BookMark),
                     "publisherName" => x => x.OrderByDescending(m => m.Question.FilialId),
-                    "answerCount" => x => x.OrderByDescending(m => m.Question.AnswerCount),
-                    "isHaveFile" => x => x.OrderByDescending(m => m.Question.HaveFiles),
+                    "answerCount" => x => x.OrderByDescending(m => m.Question.Answers.Count),
+                    "isHaveFile" => x => x.OrderByDescending(m => !string.IsNullOrEmpty(m.Question.FileExtension)),
                     "userHasChanged" => x => x.OrderByDescending(m => m.UserHasChanged),
                     _ => x => x.OrderByDescending(m => m.DateOfChange)
                 };
@@ -369,14 +369,14 @@ internal sealed partial class DesignerService : IDesignerService
     {
         try
         {
-            Expression<Func<Question, bool>> predicate = BuildPredicate(search, documentId, userName);
+            Expression<Func<Question, bool>> predicate = GetQuestionSearchPredicate(search, null, documentId, await _repositoryManager.UserRepository.GetFilialIdAsync(userName));
 
             var totalRecords = await _repositoryManager.QuestionRepository.CountAsync(predicate);
             var totalPages = totalRecords != 0 ? (int)Math.Ceiling((double)totalRecords / search.rows) : 0;
 
             var result =
                 await _repositoryManager.QuestionRepository.GetNotIncludedInModuleDocumentQuestionsAsync(
-                    moduleId, predicate, QuestionOrderBy(search),
+                    moduleId, predicate, GetQuestionOrderPredicate(search),
                     (search.page - 1) * search.rows, search.rows);
 
             return new DataTableResponseDto<QuestionTableDto>(totalPages, search.page, totalRecords,
@@ -406,7 +406,7 @@ internal sealed partial class DesignerService : IDesignerService
             // Only questions not linked to this document in any module are suggested; moduleId is
             // not used by this filter.
             var predicate =
-                PredicateBuilder.True<Question>().And(x => x.Documents.All(m => m.DocumentId != documentId));
+                PredicateBuilder.True<Question>().And(x => x.Modules.All(m => m.DocumentId != documentId));
 
             Func<IQueryable<Question>, IOrderedQueryable<Question>> by =
                 (x) => x.OrderBy(m => m.Name);
@@ -509,10 +509,9 @@ internal sealed partial class DesignerService : IDesignerService
             {
                 try
                 {
-                    // All ids go in one ModuleQuestion built with the Accepted state; any failure
-                    // rolls back so no partial set is saved.
-                    await _repositoryManager.ModuleQuestionRepository.AddAsync(new[]
-                        { new ModuleQuestion(ids, documentid, ReferenceKeys.QuestionState.Accepted) }, moduleid);
+                    // One ModuleQuestion per id; any failure rolls back so no partial set is saved.
+                    await _repositoryManager.ModuleQuestionRepository.AddAsync(
+                        ids.Select(id => new ModuleQuestion(moduleid, documentid, id, userName)));
                     await transaction.CommitAsync();
                 }
                 catch

@@ -215,7 +215,7 @@ namespace WE.Services
                 {
                     //Считываем данные последней отметки о результатах прохождения входного тестирования
                     var qmMark = await _repositoryManager.ProtocolRepository
-                        .GetLastTestMarkByProgramAsync(id, ControlType.Required, userName);
+                        .GetLastTestMarkByProgramAsync(id, ControlType.Introductory, userName);
                     //Проверяем наличие записи отметки
                     if (qmMark == null)
                     {
@@ -236,7 +236,7 @@ namespace WE.Services
                 {
                     //Считываем данные последней отметки о результатах прохождения промежуточной аттестации
                     var qmMark = await _repositoryManager.ProtocolRepository
-                        .GetLastTestMarkByProgramAsync(id, ControlType.Periodic, userName);
+                        .GetLastTestMarkByProgramAsync(id, ControlType.Examination, userName);
                     //Проверяем наличие записи отметки
                     if (qmMark != null && qmMark.Mark != null)
                     {
@@ -377,15 +377,15 @@ namespace WE.Services
         /// <param name="search">Набор условий поиска и сортировки</param>
         private Func<IQueryable<Program>, IOrderedQueryable<Program>> GetProgramOrderPredicate(SearchTableDto search)
         {
-            // Only the exact value "asc" selects the first switch. Any other sord value, null
-            // included, goes to the second one. In both switches an unknown or empty sidx falls to
-            // the default key DateOfChange.
+            // Any sord value other than the exact "asc", null included, selects the first
+            // (descending) switch; "asc" goes to the second one. In both switches an unknown or
+            // empty sidx falls to the default key DateOfChange.
             try
             {
                 //Инициируем Expression - лямбда
                 Func<IQueryable<Program>, IOrderedQueryable<Program>>? orderBy = null;
                 //Проверяем наличие параметров сортировки
-                if (search.sord == "asc")
+                if (search.sord != "asc")
                 {
                     //Определяем, по какому полю отсортировать
                     switch (search.sidx)
@@ -421,12 +421,10 @@ namespace WE.Services
                             orderBy = m => m.OrderByDescending(x => x.AvailableForLearning);
                             break;
                         case "moduleCount":
-                            // Only links whose ProgramModuleState is false are counted, so this
-                            // key can differ from the total number of linked modules.
-                            orderBy = m => m.OrderByDescending(x => x.ProgramModules.Count(y => !y.ProgramModuleState));
+                            orderBy = m => m.OrderByDescending(x => x.Modules.Count);
                             break;
                         case "ticketCount":
-                            orderBy = m => m.OrderByDescending(x => x.ProgramTickets.Count);
+                            orderBy = m => m.OrderByDescending(x => x.Tickets.Count);
                             break;
                         case "userHasChanged":
                             orderBy = m => m.OrderByDescending(x => x.UserHasChanged);
@@ -469,10 +467,10 @@ namespace WE.Services
                             orderBy = m => m.OrderBy(x => x.AvailableForLearning);
                             break;
                         case "moduleCount":
-                            orderBy = m => m.OrderBy(x => x.ProgramModules.Count(y => !y.ProgramModuleState));
+                            orderBy = m => m.OrderBy(x => x.Modules.Count);
                             break;
                         case "ticketCount":
-                            orderBy = m => m.OrderBy(x => x.ProgramTickets.Count);
+                            orderBy = m => m.OrderBy(x => x.Tickets.Count);
                             break;
                         case "userHasChanged":
                             orderBy = m => m.OrderBy(x => x.UserHasChanged);

@@ -344,15 +344,15 @@ namespace WE.Services
                 {
                     switch (dbModule.ComponentType)
                     {
-                        case ComponentType.Examination:
+                        case ComponentType.Theory:
                             {
                                 await _repositoryManager.ModuleQuestionRepository.DeleteByModuleIdAsync(dbModule.Id);
                                 await _repositoryManager.ModuleDocumentRepository.DeleteByModuleIdAsync(dbModule.Id);
                             }
                             break;
                         case ComponentType.Training: await _repositoryManager.ModuleTrainingRepository.DeleteByModuleIdAsync(dbModule.Id); break;
-                        case ComponentType.SequenceTasks: await _repositoryManager.ModuleSequenceTaskRepository.DeleteByModuleIdAsync(dbModule.Id); break;
-                        case ComponentType.ProgrammableTasks: await _repositoryManager.ModuleProgrammableTaskRepository.DeleteByModuleIdAsync(dbModule.Id); break;
+                        case ComponentType.SequenceTask: await _repositoryManager.ModuleSequenceTaskRepository.DeleteByModuleIdAsync(dbModule.Id); break;
+                        case ComponentType.CalculationTask: await _repositoryManager.ModuleProgrammableTaskRepository.DeleteByModuleIdAsync(dbModule.Id); break;
                     }
                 }
 

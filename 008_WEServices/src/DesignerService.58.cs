@@ -8,7 +8,6 @@ using WE.Domain.Core.Keys;
 using WE.Services.Contracts;
 using WE.Services.Interfaces.Business;
 using WE.Services.Mapper;
-using WE.Services.Utilities;
 
 namespace WE.Services;
 

@@ -7,7 +7,6 @@ using WE.Common;
 using WE.Common.Asop;
 using WE.Common.Asop.Enums;
 using WE.Common.Extensions;
-using WE.Common.Utilities;
 using WE.Domain.Core;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;

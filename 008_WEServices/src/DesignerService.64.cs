@@ -40,7 +40,7 @@ namespace WE.Services
                 // single call never mixes component kinds.
                 switch (module.ComponentType)
                 {
-                    case ComponentType.Question:
+                    case ComponentType.Theory:
 
                         var moduleDocuments = new List<ModuleDocument>();
                         var moduleQuestions = new List<ModuleQuestion>();
@@ -93,7 +93,7 @@ namespace WE.Services
 
                         break;
 
-                    case ComponentType.ProgrammableTask:
+                    case ComponentType.CalculationTask:
 
                         var moduleProgrammableTask = new List<ModuleProgrammableTask>();
                         foreach (var id in ids)

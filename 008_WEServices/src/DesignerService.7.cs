@@ -51,16 +51,16 @@ internal sealed partial class DesignerService : IDesignerService
                         orderBy = h => h.OrderBy(x => x.Document.Section.Filial.Name);
                         break;
                     case "moduleCount":
-                        orderBy = h => h.OrderBy(x => x.Document.Module.Count);
+                        orderBy = h => h.OrderBy(x => x.Modules.Count);
                         break;
                     case "ticketCount":
-                        orderBy = h => h.OrderBy(x => x.Document.Ticket.Count);
+                        orderBy = h => h.OrderBy(x => x.Tickets.Count);
                         break;
                     case "answerCount":
-                        orderBy = h => h.OrderBy(x => x.Answer.Count);
+                        orderBy = h => h.OrderBy(x => x.Answers.Count);
                         break;
                     case "isHaveFile":
-                        orderBy = h => h.OrderBy(x => x.IsHaveFile);
+                        orderBy = h => h.OrderBy(x => !string.IsNullOrEmpty(x.FileExtension));
                         break;
                     case "userHasChanged":
                         orderBy = h => h.OrderBy(x => x.UserHasChanged);
@@ -98,16 +98,16 @@ internal sealed partial class DesignerService : IDesignerService
                         orderBy = h => h.OrderByDescending(x => x.Document.Section.Filial.Name);
                         break;
                     case "moduleCount":
-                        orderBy = h => h.OrderByDescending(x => x.Document.Module.Count);
+                        orderBy = h => h.OrderByDescending(x => x.Modules.Count);
                         break;
                     case "ticketCount":
-                        orderBy = h => h.OrderByDescending(x => x.Document.Ticket.Count);
+                        orderBy = h => h.OrderByDescending(x => x.Tickets.Count);
                         break;
                     case "answerCount":
-                        orderBy = h => h.OrderByDescending(x => x.Answer.Count);
+                        orderBy = h => h.OrderByDescending(x => x.Answers.Count);
                         break;
                     case "isHaveFile":
-                        orderBy = h => h.OrderByDescending(x => x.IsHaveFile);
+                        orderBy = h => h.OrderByDescending(x => !string.IsNullOrEmpty(x.FileExtension));
                         break;
                     case "userHasChanged":
                         orderBy = h => h.OrderByDescending(x => x.UserHasChanged);
@@ -377,16 +377,15 @@ internal sealed partial class DesignerService : IDesignerService
             {
                 var num = await _repositoryManager.QuestionRepository.GetMaxNumberAsync(question.DocumentId) +
                           1;
-                dbQuestion = new Question(question.Name, question.QuestType, question.Weight,
-                    question.BookMark, question.ShowHint, question.DocumentId, userProfileName, legalDataId,
-                    question.FileData, question.Extension, num);
+                dbQuestion = new Question(num, question.Name, question.QuestType,
+                    question.BookMark, question.ShowHint, question.Weight, question.DocumentId, legalDataId,
+                    question.FileData, question.Extension, userProfileName);
             }
             else
             {
-                // For a non-zero number, the constructor overload that takes no number is used.
-                dbQuestion = new Question(question.Name, question.QuestType, question.Weight,
-                    question.BookMark, question.ShowHint, question.DocumentId, userProfileName, legalDataId,
-                    question.FileData, question.Extension);
+                dbQuestion = new Question(question.Num, question.Name, question.QuestType,
+                    question.BookMark, question.ShowHint, question.Weight, question.DocumentId, legalDataId,
+                    question.FileData, question.Extension, userProfileName);
             }
 
             await _repositoryManager.QuestionRepository.AddAsync(dbQuestion);

@@ -322,6 +322,27 @@ sealed partial class DesignerService : IDesignerService
             throw;
         }
     }
+    public async Task<EntityResponseDto<FileDto>> CacheDocumentBeforeOpenAsync(Guid? documentFileId, Guid documentId, string path, string userName)
+    {
+        try
+        {
+            var fileId = documentFileId ?? (await _repositoryManager.DocumentFileRepository.GetPrimaryDocumentFileAsync(documentId))?.Id;
+            var fileDocument = fileId.HasValue ? _repositoryManager.DocumentFileRepository.GetDocumentFileData(fileId.Value) : null;
+            if (fileDocument == null)
+                throw new Exception("Запись не найдена");
+            if (fileDocument.Data == null || fileDocument.Data.Length == 0)
+                throw new Exception("Файл поврежден или имеет неизвестный формат");
+
+            var fileName = $"{fileDocument.Id}{fileDocument.Extension}";
+            await File.WriteAllBytesAsync(Path.Combine(path, fileName), fileDocument.Data);
+            return new EntityResponseDto<FileDto>(new FileDto(fileDocument.Id, fileName, fileDocument.Extension));
+        }
+        catch (Exception e)
+        {
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.WorkPlace, OperationType.Read, DebugLevel.ERROR, "Кэширование файла документа", e, userName);
+            throw;
+        }
+    }
 
     public async Task<EntityResponseDto<IReadOnlyList<string>>> GetDocumentBookmarksHaveQuestionsAsync(Guid documentId, string userName)
     {

@@ -9,7 +9,6 @@ using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Contracts;
-using WE.Services.Contracts.Reference;
 using WE.Services.Interfaces.Business;
 using WE.Services.Mapper;
 

@@ -1,8 +1,6 @@
 using AutoMapper;
 using WE.Domain.Core.Enums;
 using WE.Services.Contracts;
-using WE.Services.Exceptions;
-using WE.Services.Extensions;
 using WE.Services.Mapper;
 using System;
 using System.Threading.Tasks;

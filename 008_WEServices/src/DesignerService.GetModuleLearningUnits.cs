@@ -25,7 +25,7 @@ internal sealed partial class DesignerService
             var componentType = _repositoryManager.ModuleRepository.GetComponentTypeAsync(moduleId);
             switch (await componentType)
             {
-                case ComponentType.Document:
+                case ComponentType.Theory:
                     return await GetModuleDocumentUnitsAsync(search, moduleId);
 
                 case ComponentType.Training:
@@ -34,7 +34,7 @@ internal sealed partial class DesignerService
                 case ComponentType.SequenceTask:
                     return await GetModuleSequenceTaskUnitsAsync(search, moduleId);
 
-                case ComponentType.ProgrammableTask:
+                case ComponentType.CalculationTask:
                     return await GetModuleProgrammableTaskUnitsAsync(search, moduleId);
 
                 // An unrecognised component type is treated as an error and is logged below like

@@ -422,6 +422,50 @@ internal sealed partial class DesignerService : IDesignerService
         }
     }
 
+    /// <summary>
+    /// Метод возвращает сортировку разделов по колонке таблицы.
+    /// </summary>
+    /// <param name="search">Параметры поиска</param>
+    /// <returns>Сортировка</returns>
+    private Func<IQueryable<Section>, IOrderedQueryable<Section>> GetSectionOrderPredicate(SearchTableDto search)
+    {
+        Expression<Func<Section, object>> key = search.sidx switch
+        {
+            "name" => m => m.Name,
+            "internal" => m => m.Internal,
+            "filialName" => m => m.Filial.Name,
+            "docCount" => m => m.Documents.Count,
+            "userHasChanged" => m => m.UserHasChanged,
+            "dateOfChange" => m => m.DateOfChange,
+            _ => m => m.Num
+        };
+        return search.sord == "asc" ? x => x.OrderBy(key) : x => x.OrderByDescending(key);
+    }
+
+    /// <summary>
+    /// Метод рекурсивно добавляет разделы в дерево: разделы приходят в обратном порядке номеров,
+    /// каждый вставляется сразу за родителем (в позицию elementOrder), так что дерево идёт по
+    /// возрастанию номеров.
+    /// </summary>
+    private void ListSectionToTree(IReadOnlyList<QmSectionTable> sections, Guid? parentId, string parentNum, int level,
+        ref List<SectionTreeDto> records, ref bool isRecOpen, ref int i, ref int elementOrder)
+    {
+        var position = elementOrder;
+        foreach (var section in sections.Where(m => m.ParentId == parentId))
+        {
+            var fullNum = parentId == null ? $"{section.Num}" : $"{parentNum}.{section.Num}";
+            records.Insert(position, new SectionTreeDto(section.Id, fullNum, section.Name, section.ParentId,
+                section.Internal, section.DocCount, section.QuestCount, level)
+            {
+                IsLeaf = !sections.Any(m => m.ParentId == section.Id),
+                Expanded = isRecOpen
+            });
+            i++;
+            elementOrder = position + 1;
+            ListSectionToTree(sections, section.Id, fullNum, level + 1, ref records, ref isRecOpen, ref i, ref elementOrder);
+        }
+    }
+
     #endregion
 
     #endregion

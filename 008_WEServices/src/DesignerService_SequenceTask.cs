@@ -4,7 +4,6 @@ using WE.Domain.Core.Enums;
 using System.Linq.Expressions;
 using WE.Services.Mapper;
 using SearchMsgTool = WE.Domain.Core.Entities.Base.SearchMsgTool;
-using TestItemType = WE.Domain.Core.Enums.TestItemType;
 using DataArea = WE.Domain.Core.Keys.ReferenceKeys.DataArea;
 using WE.Services.Interfaces.Reports;
 using WE.Services.Interfaces.Business;

@@ -7,9 +7,9 @@ namespace WE.Services.Contracts;
 /// </summary>
 public sealed class CourseTreeDto : JqgTreeModel
 {
-    public int ComponentType { get; }
-    public bool Owner { get; }
-    public bool Internal { get; }
+    public int ComponentType { get; set; }
+    public bool Owner { get; set; }
+    public bool Internal { get; set; }
 
     public CourseTreeDto() { }
 

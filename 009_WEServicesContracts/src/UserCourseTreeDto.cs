@@ -9,7 +9,7 @@ public sealed class UserCourseTreeDto : JqgTreeModel
 {
     public double? Rating { get; set; }
     public double? IntermediateAttestationBall { get; set; }
-    public int ComponentType { get; }
+    public int ComponentType { get; set; }
 
     public UserCourseTreeDto() { }
 

@@ -46,5 +46,8 @@ namespace WE.Domain.Core.QueryModels
             string login,
             Guid? filialId,
             bool accessSystemData) : this(id, fio, login, filialId) => Allowed = accessSystemData;
+
+        public void Deconstruct(out bool allowed, out string profileName, out Guid? filialId) =>
+            (allowed, profileName, filialId) = (Allowed, ProfileName, FilialId);
     }
 }

@@ -63,6 +63,9 @@ internal sealed class AnswerRepository : BaseRepository<Answer>, IAnswerReposito
         }
     }
 
+    public async Task<IReadOnlyList<Answer>> GetQuestionAnswersAsync(Guid questionId) =>
+        await BuildQuery(m => m.QuestionId == questionId, asNoTracking: true).ToListAsync();
+
     public async Task<int> GetNextNumberAsync(Guid questionId)
     {
         try

@@ -45,6 +45,26 @@ internal sealed partial class CourseRepository : ReferenceFilialRepository<Progr
 
     }
     /// <summary>
+    /// Дерево курса: его модули по порядку номеров и учебные единицы каждого модуля (документы,
+    /// тренировки, задания последовательности и расчётные задания).
+    /// </summary>
+    public async Task<IReadOnlyList<QmCourseTree>> GetCourseTreeAsync(Guid programId)
+    {
+        var tree = await _dbContext.ProgramModules.Where(m => m.ProgramId == programId).OrderBy(m => m.Num)
+            .Select(m => new QmCourseTree(m.ModuleId, null, m.Module.Name, m.Module.Internal, -1, m.Owner)).ToListAsync();
+        var ids = tree.Select(m => m.Id).ToList();
+        tree.AddRange(await _dbContext.ModuleDocuments.Where(m => ids.Contains(m.ModuleId)).OrderBy(m => m.Document.Num)
+            .Select(m => new QmCourseTree(m.DocumentId, m.ModuleId, m.Document.Name, m.Document.Internal, (int)ComponentType.Theory, false)).ToListAsync());
+        tree.AddRange(await _dbContext.ModuleTrainings.Where(m => ids.Contains(m.ModuleId)).OrderBy(m => m.Training.Num)
+            .Select(m => new QmCourseTree(m.TrainingId, m.ModuleId, m.Training.Name, m.Training.Internal, (int)ComponentType.Training, false)).ToListAsync());
+        tree.AddRange(await _dbContext.ModuleSequenceTasks.Where(m => ids.Contains(m.ModuleId)).OrderBy(m => m.SequenceTask.Num)
+            .Select(m => new QmCourseTree(m.SequenceTaskId, m.ModuleId, m.SequenceTask.Name, m.SequenceTask.Internal, (int)ComponentType.SequenceTask, false)).ToListAsync());
+        tree.AddRange(await _dbContext.ModuleProgrammableTasks.Where(m => ids.Contains(m.ModuleId)).OrderBy(m => m.ProgrammableTask.Num)
+            .Select(m => new QmCourseTree(m.ProgrammableTaskId, m.ModuleId, m.ProgrammableTask.Name, m.ProgrammableTask.Internal, (int)ComponentType.CalculationTask, false)).ToListAsync());
+        return tree;
+    }
+
+    /// <summary>
     /// There is one entry per matching course, not per requested id. Courses without a branch give
     /// null, and several courses on the same branch give repeated values.
     /// </summary>

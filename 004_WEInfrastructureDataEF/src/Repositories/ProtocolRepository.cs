@@ -19,6 +19,19 @@ namespace WE.Infrastructure.Data.EF.Repositories
         }
 
         /// <summary>
+        /// Отметка для просмотра курса: последняя оценка сотрудника по курсу из протоколов, которые
+        /// ему показываются (без оценки, если таких нет); null - курс не найден.
+        /// </summary>
+        public async Task<QmProtocolMark?> GetProgramShowMarkAsync(Guid programId, string login)
+        {
+            if (!await _dbContext.Programs.AnyAsync(m => m.Id == programId)) return null;
+            login = login?.Trim().ToLower();
+            return await BuildQuery(m => m.ProgramId == programId && m.ShowProtocol && m.Login.ToLower() == login, x => x.OrderByDescending(d => d.DateTesting))
+                .Select(m => new QmProtocolMark(m.Id, m.EvaluationType, m.AssessmentType, m.Mark, m.Excellent, m.Good, m.Satisfactorily)).FirstOrDefaultAsync()
+                ?? new QmProtocolMark(programId, default, default, null, null, null, null);
+        }
+
+        /// <summary>
         /// Протокол по программе.
         /// </summary>
         /// <param name="programId">ИД программы.</param>

@@ -104,6 +104,26 @@ namespace WE.Infrastructure.Data.EF.Repositories
 
         }
 
+        /// <summary>Наибольший номер тестового задания документа (0, если заданий нет).</summary>
+        public async Task<int> GetMaxNumberAsync(Guid? documentId) =>
+            await BuildQuery(m => m.DocumentId == documentId).MaxAsync(m => m.Num) ?? 0;
+
+        /// <summary>Копия тестового задания (документ и файл - исходного) с новыми полями.</summary>
+        public async Task<Question> CopyQuestionAsync(Guid id, int? num, string name, WE.Domain.Core.Enums.QuestionType questType,
+            double weight, string bookMark, bool showHint, string userHasChanged, Guid? filialId)
+        {
+            var source = await GetAsync(id) ?? throw new Exception("Запись не найдена");
+            var copy = new Question(num, name, questType, bookMark, showHint, weight, source.DocumentId, filialId,
+                source.FileData, source.FileExtension, userHasChanged);
+            await AddAsync(copy);
+            return copy;
+        }
+
+        /// <summary>Тестовые задания по условию, не включенные в модуль.</summary>
+        public async Task<IReadOnlyList<QmQuestionTable>> GetNotIncludedInModuleDocumentQuestionsAsync(Guid moduleId,
+            Expression<Func<Question, bool>> predicate, Func<IQueryable<Question>, IOrderedQueryable<Question>> orderBy, int skip, int take) =>
+            await GetQuestionsAsync(predicate.And(m => !m.Modules.Any(x => x.ModuleId == moduleId)), orderBy, skip, take);
+
         /// <summary>
         /// Получить список Id вопросов
         /// </summary>

@@ -85,6 +85,9 @@ internal sealed class UserRepository : ReferenceFilialRepository<User>, IUserRep
         }
     }
 
+    /// <summary>Область данных для записи: выбранная, а без выбора - область пользователя.</summary>
+    public async Task<Guid?> GetFilialIdForWriteAsync(string userName, Guid? filialId) => filialId ?? await GetFilialIdAsync(userName);
+
     public async Task<bool> UserExist(string userName)
     {
         try

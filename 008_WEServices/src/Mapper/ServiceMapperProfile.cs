@@ -183,6 +183,7 @@ namespace WE.Services.Mapper
             CreateMap<ProtocolHeaderDto, QmProtocolHeader>().ReverseMap();
             CreateMap<ProtocolTableDto, QmProtocolTable>().ReverseMap();
             CreateMap<ProtocolMarkDto, QmProtocolMark>().ReverseMap();
+            CreateMap<QmProtocolMark, UserProgramTreeDto>().ForMember(m => m.Mark, o => o.Ignore());
             CreateMap<ProtocolThemeTableDto, QmProtocolThemeTable>().ReverseMap();
             CreateMap<ProtocolQuestionTableDto, QmProtocolQuestionTable>().ReverseMap();
         }

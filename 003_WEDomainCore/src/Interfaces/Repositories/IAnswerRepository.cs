@@ -11,6 +11,7 @@ public interface IAnswerRepository : IBaseRepository<Answer>
 {
     Question GetQuestionByAnswerId(Guid id);
     Task<int> GetNextNumberAsync(Guid questionId);
+    Task<IReadOnlyList<Answer>> GetQuestionAnswersAsync(Guid questionId);
     Task<int> CountAsync(Guid questionId);
     Task<IReadOnlyList<Answer>> GetAnswersByDocumentIdAsync(Guid documentId);
     Task<IReadOnlyList<Answer>> GetAnswersAsync(System.Linq.Expressions.Expression<Func<Answer, bool>> predicate, Func<IQueryable<Answer>, IOrderedQueryable<Answer>> orderBy, int skip, int take);

@@ -15,6 +15,7 @@ public interface ICourseRepository : IReferenceFilialRepository<Program>
     Task<IReadOnlyList<QmCourseTable>> GetCoursesAsync(Expression<Func<Program, bool>>? predicate, Func<IQueryable<Program>, IOrderedQueryable<Program>>? orderBy, int? skip = default, int? take = default);
     Task<IReadOnlyList<Guid?>> GetCoursesFilialIdAsync(IEnumerable<Guid> ids);
     Task<QmCourseTable> GetCourseAsync(Guid id);
+    Task<IReadOnlyList<QmCourseTree>> GetCourseTreeAsync(Guid programId);
     Task<QmCourseTestingData?> GetCourseTestingDataAsync(Guid id);
     Task<QmCourseTrainingData> GetCourseTrainingDataAsync(Guid id);
     Task<IReadOnlyList<QmCourseTheoryReport>> GetCoursesDocumentsAsync(IEnumerable<Guid> courseIds);

@@ -11,6 +11,7 @@ public interface IDocumentFileRepository : IBaseRepository<DocumentFile>
 {
     Task DeletePrimaryDocumentFileAsync(Guid documentId);
     Task<QmDocumentFile?> GetDocumentFileAsync(Guid Id);
+    Task<QmDocumentFile?> GetPrimaryDocumentFileAsync(Guid documentid);
     Task<int> CountAsync(Guid documentId);
     Task<IReadOnlyList<QmDocumentFile>> GetDocumentFilesAsync(Guid documentId, Func<IQueryable<DocumentFile>, IOrderedQueryable<DocumentFile>>? orderBy = null, int skip = 0, int take = 500);
     QmDocumentFile? GetDocumentFileData(Guid Id);

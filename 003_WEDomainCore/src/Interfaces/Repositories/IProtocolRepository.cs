@@ -12,6 +12,7 @@ namespace WE.Domain.Interfaces.Repositories;
 public interface IProtocolRepository : IReferenceFilialRepository<Protocol>
 {
     Task<QmProtocolMark?> GetLastTestMarkByProgramAsync(Guid programId, ControlType controlType, string login);
+    Task<QmProtocolMark?> GetProgramShowMarkAsync(Guid programId, string login);
     Task<QmProtocolTestingRegulation> GetProtocolTestingRegulationAsync(Guid protocolId);
     Task<QmProtocolThemeTestingData> GetProtocolThemeTestingDataAsync(Guid protocolId, Guid themeId);
     Task<QmProtocolHeader?> GetProtocolHeaderAsync(Guid protocolId);

@@ -12,9 +12,12 @@ public interface IQuestionRepository : IReferenceFilialRepository<Question>
 {
     Task<Guid?> GetSectionFilialIdAsync(Guid questId);
     Task<int> GetNextNumberAsync(Guid? filialId, Guid? sectionId, Guid? documentId, Guid? curUserFilialId);
+    Task<int> GetMaxNumberAsync(Guid? documentId);
+    Task<Question> CopyQuestionAsync(Guid id, int? num, string name, WE.Domain.Core.Enums.QuestionType questType, double weight, string bookMark, bool showHint, string userHasChanged, Guid? filialId);
     Task<IReadOnlyList<Guid>> GetQuestionIdsAsync(Guid documentId);
     Task<IReadOnlyList<string>> GetDocumentBookmarksHaveQuestionsAsync(Guid documentId);
     Task<IReadOnlyList<QmQuestionTable>> GetQuestionsAsync(Expression<Func<Question, bool>> predicate , Func<IQueryable<Question>, IOrderedQueryable<Question>> orderBy, int skip, int take);
+    Task<IReadOnlyList<QmQuestionTable>> GetNotIncludedInModuleDocumentQuestionsAsync(Guid moduleId, Expression<Func<Question, bool>> predicate, Func<IQueryable<Question>, IOrderedQueryable<Question>> orderBy, int skip, int take);
     Task<IReadOnlyList<QmQuestion>> GetQuestionsAsync(IEnumerable<Guid> ids);
     Task<QmQuestion> GetQuestionAsync(Guid id);
     IReadOnlyList<QmQuestionExtended> GetQuestionsExtended(IEnumerable<Guid> Ids);

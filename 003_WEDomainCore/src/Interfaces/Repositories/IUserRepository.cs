@@ -14,6 +14,7 @@ public interface IUserRepository : IReferenceFilialRepository<User>
     Task<User?> GetAsync(string userName);
     Task<Guid> GetIdByLoginAsync(string userName);
     Task<Guid?> GetFilialIdAsync(string userName);
+    Task<Guid?> GetFilialIdForWriteAsync(string userName, Guid? filialId);
     Task<bool> UserExist(string userName);
     Task<QmUserRoles?> GetRolesAsync(string userName);
     Task<QmUserRights?> GetRightsToEditSystemDataAsync(string userName);
