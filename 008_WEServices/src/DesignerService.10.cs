@@ -35,7 +35,7 @@ internal sealed partial class DesignerService : IDesignerService
                         break;
 
                     case "filialName":
-                        orderPredicate = x => x.OrderBy(m => m.FilialName);
+                        orderPredicate = x => x.OrderBy(m => m.Filial.Name);
                         break;
 
                     case "internal":
@@ -43,17 +43,17 @@ internal sealed partial class DesignerService : IDesignerService
                         break;
 
                     case "moduleCount":
-                        orderPredicate = x => x.OrderBy(m => m.ModuleCount);
+                        orderPredicate = x => x.OrderBy(m => m.Modules.Count);
                         break;
                     
-                    // Both column keys sort by the same TotalItemCount value.
+                    // Both column keys sort by the same option count.
                     case "optionCount":
                     case "totalItemCount":
-                        orderPredicate = x => x.OrderBy(m => m.TotalItemCount);
+                        orderPredicate = x => x.OrderBy(m => m.Options.Count);
                         break;
 
                     case "questCount":
-                        orderPredicate = x => x.OrderBy(m => m.QuestCount);
+                        orderPredicate = x => x.OrderBy(m => m.TestItems.Count);
                         break;
 
                     case "userHasChanged":
@@ -75,7 +75,7 @@ internal sealed partial class DesignerService : IDesignerService
                         break;
 
                     case "filialName":
-                        orderPredicate = x => x.OrderByDescending(m => m.FilialName);
+                        orderPredicate = x => x.OrderByDescending(m => m.Filial.Name);
                         break;
 
                     case "internal":
@@ -83,16 +83,16 @@ internal sealed partial class DesignerService : IDesignerService
                         break;
 
                     case "moduleCount":
-                        orderPredicate = x => x.OrderByDescending(m => m.ModuleCount);
+                        orderPredicate = x => x.OrderByDescending(m => m.Modules.Count);
                         break;
                     
                     case "optionCount":
                     case "totalItemCount":
-                        orderPredicate = x => x.OrderByDescending(m => m.TotalItemCount);
+                        orderPredicate = x => x.OrderByDescending(m => m.Options.Count);
                         break;
 
                     case "questCount":
-                        orderPredicate = x => x.OrderByDescending(m => m.QuestCount);
+                        orderPredicate = x => x.OrderByDescending(m => m.TestItems.Count);
                         break;
 
                     case "userHasChanged":

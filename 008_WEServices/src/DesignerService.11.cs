@@ -87,10 +87,10 @@ namespace WE.Services
                         case "maximumScore":
                             orderBy = x => x.OrderBy(m => m.MaximumScore);
                             break;
-                        // The "isHaveFile" column is sorted by Extension, which stands in for
+                        // The "isHaveFile" column is sorted by FileExtension, which stands in for
                         // whether a file is attached.
                         case "isHaveFile":
-                            orderBy = x => x.OrderBy(m => m.Extension);
+                            orderBy = x => x.OrderBy(m => m.FileExtension);
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderBy(m => m.UserHasChanged);
@@ -114,7 +114,7 @@ namespace WE.Services
                             orderBy = x => x.OrderByDescending(m => m.MaximumScore);
                             break;
                         case "isHaveFile":
-                            orderBy = x => x.OrderByDescending(m => m.Extension);
+                            orderBy = x => x.OrderByDescending(m => m.FileExtension);
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderByDescending(m => m.UserHasChanged);

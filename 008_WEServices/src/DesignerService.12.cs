@@ -15,6 +15,7 @@ using WE.Services.Interfaces.Business;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Entities.Base;
 using WE.Domain.Core.Keys;
+using DataArea = WE.Domain.Core.Keys.ReferenceKeys.DataArea;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Domain.Interfaces.Repositories.Manager;
@@ -262,10 +263,10 @@ namespace WE.Services
                             orderBy = x => x.OrderBy(c => c.Name);
                             break;
                         case "testItemTypeName":
-                            orderBy = x => x.OrderBy(c => c.TestItemTypeName);
+                            orderBy = x => x.OrderBy(c => c.TestItemType);
                             break;
                         case "answerCount":
-                            orderBy = x => x.OrderBy(c => c.AnswerCount);
+                            orderBy = x => x.OrderBy(c => c.Answers.Count);
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderBy(c => c.UserHasChanged);
@@ -286,10 +287,10 @@ namespace WE.Services
                             orderBy = x => x.OrderByDescending(c => c.Name);
                             break;
                         case "testItemTypeName":
-                            orderBy = x => x.OrderByDescending(c => c.TestItemTypeName);
+                            orderBy = x => x.OrderByDescending(c => c.TestItemType);
                             break;
                         case "answerCount":
-                            orderBy = x => x.OrderByDescending(c => c.AnswerCount);
+                            orderBy = x => x.OrderByDescending(c => c.Answers.Count);
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderByDescending(c => c.UserHasChanged);

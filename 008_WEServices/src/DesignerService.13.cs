@@ -91,11 +91,11 @@ namespace WE.Services
                     throw new Exception("Запись не найдена");
                 }
 
-                // Required fields depend on the item type: an Element answer needs a name, while a
-                // Numeric answer needs at least one of Numeric and Prec. Other item types add no
+                // Required fields depend on the item type: a SingleChoice answer needs a name, while a
+                // NumericalAnswer answer needs at least one of Numeric and Prec. Other item types add no
                 // check here.
-                if ((dbTestItem.TestItemType == SequenceTestItemType.Element && string.IsNullOrEmpty(sequenceAnswer.Name))
-                    || (dbTestItem.TestItemType == SequenceTestItemType.Numeric && 
+                if ((dbTestItem.TestItemType == SequenceTestItemType.SingleChoice && string.IsNullOrEmpty(sequenceAnswer.Name))
+                    || (dbTestItem.TestItemType == SequenceTestItemType.NumericalAnswer && 
                         (!sequenceAnswer.Prec.HasValue && !sequenceAnswer.Numeric.HasValue)))
                 {
                     throw new Exception("Полученная модель пуста или некорректно заданы обязательные поля");
@@ -173,8 +173,8 @@ namespace WE.Services
                     throw new Exception("Запись не найдена");
                 }
 
-                if ((dbTestItem.TestItemType == SequenceTestItemType.Element && string.IsNullOrEmpty(sequenceAnswer.Name))
-                    || (dbTestItem.TestItemType == SequenceTestItemType.Numeric
+                if ((dbTestItem.TestItemType == SequenceTestItemType.SingleChoice && string.IsNullOrEmpty(sequenceAnswer.Name))
+                    || (dbTestItem.TestItemType == SequenceTestItemType.NumericalAnswer
                         && (!sequenceAnswer.Prec.HasValue && !sequenceAnswer.Numeric.HasValue)))
                 {
                     throw new Exception("Полученная модель пуста или некорректно заданы обязательные поля");
@@ -426,13 +426,14 @@ namespace WE.Services
                     if (await _repositoryManager.SequenceGraphRepository
                         .IsExistsAnswerInGraphAsync(sequenceOptionId.Value, id) == false)
                     {
-                        // New graph records start with an undefined operand, the default error
-                        // message pattern and a score of 0.
-                        addSequenceGraphs.Add(new SequenceGraph(id
-                            , sequenceOptionId.Value
-                            , SequenceOperandType.Undefined
-                            , new MessageWithTags(TaskMessagePattern.SequenceAnswerError)
+                        // New graph records start with the default operand, no next item, no
+                        // message and a score of 0.
+                        addSequenceGraphs.Add(new SequenceGraph(sequenceOptionId.Value
+                            , id
+                            , null
+                            , default
                             , 0
+                            , null
                             , user.ProfileName));
                     }
                 }

@@ -59,7 +59,7 @@ namespace WE.Services
                     throw new System.Exception("У вас недостаточно прав для выполнения данной операции");
                 }
 
-                if (dbTestItem.TestItemType.Equals(SequenceTestItemType.Start))
+                if (dbTestItem.TestItemType.Equals(SequenceTestItemType.None))
                 {
                     ids = await _repositoryManager.SequenceGraphRepository.GetSequenceGraphIdsAsync(sequenceOptionId, sequenceTestItemId);
                 }
@@ -195,8 +195,8 @@ namespace WE.Services
                         "name" => x => x.OrderBy(m => m.Name),                        
                         "filialName" => x => x.OrderBy(m => m.Filial.Name),
                         "internal" => x => x.OrderBy(m => m.Internal),
-                        "moduleCount" => x => x.OrderBy(m => m.Module.Num),
-                        "optionCount" or "totalItemCount" => x => x.OrderBy(m => m.Option.Count).ThenBy(m => m.Average!.TestItem.Count),
+                        "moduleCount" => x => x.OrderBy(m => m.Modules.Count),
+                        "optionCount" or "totalItemCount" => x => x.OrderBy(m => m.Options.Count),
                         "userHasChanged" => x => x.OrderBy(m => m.UserHasChanged),
                         _ => x => x.OrderByDescending(m => m.DateOfChange),
                     };
@@ -209,9 +209,8 @@ namespace WE.Services
                         "name" => x => x.OrderByDescending(m => m.Name),
                         "filialName" => x => x.OrderByDescending(m => m.Filial.Name),
                         "internal" => x => x.OrderByDescending(m => m.Internal),
-                        "moduleCount" => x => x.OrderByDescending(m => m.Module.Num),
-                        "optionCount" or "totalItemCount" => x => x.OrderByDescending(m => m.Option.Count)
-                                                                    .ThenByDescending(m => m.Average!.TestItem.Count),
+                        "moduleCount" => x => x.OrderByDescending(m => m.Modules.Count),
+                        "optionCount" or "totalItemCount" => x => x.OrderByDescending(m => m.Options.Count),
                         "userHasChanged" => x => x.OrderByDescending(m => m.UserHasChanged),
                         _ => x => x.OrderByDescending(m => m.DateOfChange),
                     };

@@ -567,10 +567,10 @@ internal sealed partial class DesignerService : IDesignerService
                             orderBy = m => m.OrderBy(x => x.AllowablePenalty);
                             break;
                         case "isHaveFile":
-                            orderBy = m => m.OrderBy(x => x.IsHaveFile);
+                            orderBy = m => m.OrderBy(x => !string.IsNullOrEmpty(x.FileExtension));
                             break;
                         case "variableCount":
-                            orderBy = m => m.OrderBy(x => x.VariableCount);
+                            orderBy = m => m.OrderBy(x => x.Variables.Count);
                             break;
                         case "userHasChanged":
                             orderBy = m => m.OrderBy(x => x.UserHasChanged);
@@ -594,10 +594,10 @@ internal sealed partial class DesignerService : IDesignerService
                             orderBy = m => m.OrderByDescending(x => x.AllowablePenalty);
                             break;
                         case "isHaveFile":
-                            orderBy = m => m.OrderByDescending(x => x.IsHaveFile);
+                            orderBy = m => m.OrderByDescending(x => !string.IsNullOrEmpty(x.FileExtension));
                             break;
                         case "variableCount":
-                            orderBy = m => m.OrderByDescending(x => x.VariableCount);
+                            orderBy = m => m.OrderByDescending(x => x.Variables.Count);
                             break;
                         case "userHasChanged":
                             orderBy = m => m.OrderByDescending(x => x.UserHasChanged);

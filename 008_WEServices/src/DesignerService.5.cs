@@ -94,7 +94,7 @@ internal sealed partial class DesignerService : IDesignerService
                             true,
                             false,
                             true,
-                            ComponentType.Module,
+                            ComponentType.Theory,
                             filialId,
                             user.ProfileName));
 
@@ -267,9 +267,9 @@ internal sealed partial class DesignerService : IDesignerService
                 {
                     "num" => x => x.OrderBy(m => m.Num),
                     "name" => x => x.OrderBy(m => m.Name),
-                    "extension" => x => x.OrderBy(m => m.Extension),
+                    "extension" => x => x.OrderBy(m => m.FileExtension),
                     "userHasChanged" => x => x.OrderBy(m => m.UserHasChanged),
-                    _ => x => x.OrderBy(m => m.StDate)
+                    _ => x => x.OrderBy(m => m.DateOfChange)
                 };
             }
             else
@@ -278,9 +278,9 @@ internal sealed partial class DesignerService : IDesignerService
                 {
                     "num" => x => x.OrderByDescending(m => m.Num),
                     "name" => x => x.OrderByDescending(m => m.Name),
-                    "extension" => x => x.OrderByDescending(m => m.Extension),
+                    "extension" => x => x.OrderByDescending(m => m.FileExtension),
                     "userHasChanged" => x => x.OrderByDescending(m => m.UserHasChanged),
-                    _ => x => x.OrderByDescending(m => m.StDate)
+                    _ => x => x.OrderByDescending(m => m.DateOfChange)
                 };
             }
 

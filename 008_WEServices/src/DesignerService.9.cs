@@ -98,8 +98,8 @@ namespace WE.Services
                         "numeric" => q => q.OrderBy(m => m.Numeric),
                         "prec" => q => q.OrderBy(m => m.Prec),
                         "questionName" => q => q.OrderBy(m => m.Question!.Name),
-                        "userHasChanged" => q => q.OrderBy(m => m.ChangedBy),
-                        _ => q => q.OrderByDescending(m => m.ChangedDate),
+                        "userHasChanged" => q => q.OrderBy(m => m.UserHasChanged),
+                        _ => q => q.OrderByDescending(m => m.DateOfChange),
                     };
                 }
                 else
@@ -114,8 +114,8 @@ namespace WE.Services
                         "numeric" => q => q.OrderByDescending(m => m.Numeric),
                         "prec" => q => q.OrderByDescending(m => m.Prec),
                         "questionName" => q => q.OrderByDescending(m => m.Question!.Name),
-                        "userHasChanged" => q => q.OrderByDescending(m => m.ChangedBy),
-                        _ => q => q.OrderBy(m => m.ChangedDate),
+                        "userHasChanged" => q => q.OrderByDescending(m => m.UserHasChanged),
+                        _ => q => q.OrderBy(m => m.DateOfChange),
                     };
                 }
                 return orderBy;
@@ -223,21 +223,21 @@ namespace WE.Services
                 {
                     throw new Exception("Создание нового ответа к тестовому заданию корневой области данных запрещено");
                 }
-                // Required fields depend on the question type. RadioOrCheckButton needs Name.
-                // ExchangeFields needs Name or Num. Ratio needs Name or Conformity. Entry needs
-                // Prec or Numeric. Other types have no required fields here.
-                if (((dbQuestion.QuestType == QuestionType.RadioOrCheckButton) && string.IsNullOrEmpty(answer.Name))
-                    || ((dbQuestion.QuestType == QuestionType.ExchangeFields) && string.IsNullOrEmpty(answer.Name) && answer.Num == null)
-                    || ((dbQuestion.QuestType == QuestionType.Ratio) && string.IsNullOrEmpty(answer.Name) && string.IsNullOrEmpty(answer.Conformity))
-                    || ((dbQuestion.QuestType == QuestionType.Entry) && (answer.Prec == null) && (answer.Numeric == null)))
+                // Required fields depend on the question type. MultipleChoice needs Name.
+                // SequenceDefinition needs Name or Num. EstablishmentConformity needs Name or
+                // Conformity. NumericalAnswer needs Prec or Numeric.
+                if (((dbQuestion.QuestType == QuestionType.MultipleChoice) && string.IsNullOrEmpty(answer.Name))
+                    || ((dbQuestion.QuestType == QuestionType.SequenceDefinition) && string.IsNullOrEmpty(answer.Name) && answer.Num == null)
+                    || ((dbQuestion.QuestType == QuestionType.EstablishmentConformity) && string.IsNullOrEmpty(answer.Name) && string.IsNullOrEmpty(answer.Conformity))
+                    || ((dbQuestion.QuestType == QuestionType.NumericalAnswer) && (answer.Prec == null) && (answer.Numeric == null)))
                 {
                     throw new Exception("Полученная модель пуста или некорректно заданы обязательные поля");
                 }
-                // An Entry question may hold at most one answer, so adding a second one is
+                // A NumericalAnswer question may hold at most one answer, so adding a second one is
                 // refused.
-                if ((dbQuestion.QuestType == QuestionType.Entry) && (await _repositoryManager.AnswerRepository.CountAsync(answer.QuestionId) >= 1))
+                if ((dbQuestion.QuestType == QuestionType.NumericalAnswer) && (await _repositoryManager.AnswerRepository.CountAsync(answer.QuestionId) >= 1))
                 {
-                    throw new Exception($"Невозможно добавить множество ответов к тестовому заданию типа «{QuestionType.Entry.Description()}»");
+                    throw new Exception($"Невозможно добавить множество ответов к тестовому заданию типа «{QuestionType.NumericalAnswer.Description()}»");
                 }
 
                 //Проверка прав
@@ -296,18 +296,18 @@ namespace WE.Services
                 {
                     throw new Exception("Создание нового ответа к тестовому заданию корневой области данных запрещено");
                 }
-                if (((dbQuestion.QuestType == QuestionType.RadioOrCheckButton) && string.IsNullOrEmpty(answer.Name))
-                    || ((dbQuestion.QuestType == QuestionType.ExchangeFields) && string.IsNullOrEmpty(answer.Name) && (answer.Num == null))
-                    || ((dbQuestion.QuestType == QuestionType.Ratio) && string.IsNullOrEmpty(answer.Name) && string.IsNullOrEmpty(answer.Conformity))
-                    || ((dbQuestion.QuestType == QuestionType.Entry) && (answer.Prec == null) && (answer.Numeric == null)))
+                if (((dbQuestion.QuestType == QuestionType.MultipleChoice) && string.IsNullOrEmpty(answer.Name))
+                    || ((dbQuestion.QuestType == QuestionType.SequenceDefinition) && string.IsNullOrEmpty(answer.Name) && (answer.Num == null))
+                    || ((dbQuestion.QuestType == QuestionType.EstablishmentConformity) && string.IsNullOrEmpty(answer.Name) && string.IsNullOrEmpty(answer.Conformity))
+                    || ((dbQuestion.QuestType == QuestionType.NumericalAnswer) && (answer.Prec == null) && (answer.Numeric == null)))
                 {
                     throw new Exception("Полученная модель пуста или некорректно заданы обязательные поля");
                 }
-                // Copying is never allowed for Entry questions, whatever the answer's contents,
+                // Copying is never allowed for NumericalAnswer questions, whatever the answer's contents,
                 // because such a question may hold only one answer.
-                if (dbQuestion.QuestType == QuestionType.Entry)
+                if (dbQuestion.QuestType == QuestionType.NumericalAnswer)
                 {
-                    throw new Exception($"Операция копирования ответа недоступна для тестовых заданий типа «{QuestionType.Entry.Description()}»");
+                    throw new Exception($"Операция копирования ответа недоступна для тестовых заданий типа «{QuestionType.NumericalAnswer.Description()}»");
                 }
 
                 //Проверка прав
@@ -365,10 +365,10 @@ namespace WE.Services
                 {
                     throw new Exception("Редактирование ответа тестового задания корневой области данных запрещено");
                 }
-                if (((dbQuestion.QuestType == QuestionType.RadioOrCheckButton) && string.IsNullOrEmpty(answer.Name))
-                    || ((dbQuestion.QuestType == QuestionType.ExchangeFields) && string.IsNullOrEmpty(answer.Name) && answer.Num == null)
-                    || ((dbQuestion.QuestType == QuestionType.Ratio) && string.IsNullOrEmpty(answer.Name) && string.IsNullOrEmpty(answer.Conformity))
-                    || ((dbQuestion.QuestType == QuestionType.Entry) && (answer.Prec == null) && (answer.Numeric == null)))
+                if (((dbQuestion.QuestType == QuestionType.MultipleChoice) && string.IsNullOrEmpty(answer.Name))
+                    || ((dbQuestion.QuestType == QuestionType.SequenceDefinition) && string.IsNullOrEmpty(answer.Name) && answer.Num == null)
+                    || ((dbQuestion.QuestType == QuestionType.EstablishmentConformity) && string.IsNullOrEmpty(answer.Name) && string.IsNullOrEmpty(answer.Conformity))
+                    || ((dbQuestion.QuestType == QuestionType.NumericalAnswer) && (answer.Prec == null) && (answer.Numeric == null)))
                 {
                     throw new Exception("Полученная модель пуста или некорректно заданы обязательные поля");
                 }

@@ -19,6 +19,20 @@ namespace WE.Infrastructure.Data.EF.Repositories
 
         }
 
+        /// <summary>Есть ли ответ в графе варианта.</summary>
+        public async Task<bool> IsExistsAnswerInGraphAsync(Guid sequenceOptionId, Guid sequenceAnswerId) =>
+            await BuildQuery(m => m.SequenceOptionId == sequenceOptionId && m.SequenceAnswerId == sequenceAnswerId).AnyAsync();
+
+        /// <summary>Добавляет записи графа; варианты, в граф которых они добавлены, отмечаются изменёнными пользователем.</summary>
+        public async Task AddSequenceGraphsAsync(IEnumerable<SequenceGraph> graphs, string userHasChanged)
+        {
+            var optionIds = graphs.Select(m => m.SequenceOptionId).Distinct().ToList();
+            await _dbContext.SequenceGraphs.AddRangeAsync(graphs);
+            foreach (var option in _dbContext.SequenceOptions.Where(m => optionIds.Contains(m.Id)))
+                option.Update(userHasChanged);
+            await _dbContext.SaveChangesAsync();
+        }
+
         public async Task DeleteByOptionIdsAsync(IEnumerable<Guid> ids)
         {
             try
