@@ -176,16 +176,16 @@ namespace WE.Services
                             orderBy = query => query.OrderBy(m => m.Internal);
                             break;
                         case "moduleCount":
-                            orderBy = query => query.OrderBy(m => m.Items.Count);
+                            orderBy = query => query.OrderBy(m => m.Modules.Count);
                             break;
                         case "optionCount":
                         case "totalItemCount":
-                            // optionCount and totalItemCount both sort by the total number of
-                            // options across all modules.
-                            orderBy = query => query.OrderBy(m => m.Items.Sum(i => i.Options.Count));
+                            // optionCount and totalItemCount both sort by the number of the
+                            // training's options.
+                            orderBy = query => query.OrderBy(m => m.Options.Count);
                             break;
                         case "itemMenuCount":
-                            orderBy = query => query.OrderBy(m => m.ItemMenus.Count);
+                            orderBy = query => query.OrderBy(m => m.Schemas.Count(x => x.ElementType == SchemaElementType.Scheme));
                             break;
                         case "userHasChanged":
                             orderBy = query => query.OrderBy(m => m.UserHasChanged);
@@ -212,14 +212,14 @@ namespace WE.Services
                             orderBy = query => query.OrderByDescending(m => m.Internal);
                             break;
                         case "moduleCount":
-                            orderBy = query => query.OrderByDescending(m => m.Items.Count);
+                            orderBy = query => query.OrderByDescending(m => m.Modules.Count);
                             break;
                         case "optionCount":
                         case "totalItemCount":
-                            orderBy = query => query.OrderByDescending(m => m.Items.Sum(i => i.Options.Count));
+                            orderBy = query => query.OrderByDescending(m => m.Options.Count);
                             break;
                         case "itemMenuCount":
-                            orderBy = query => query.OrderByDescending(m => m.ItemMenus.Count);
+                            orderBy = query => query.OrderByDescending(m => m.Schemas.Count(x => x.ElementType == SchemaElementType.Scheme));
                             break;
                         case "userHasChanged":
                             orderBy = query => query.OrderByDescending(m => m.UserHasChanged);

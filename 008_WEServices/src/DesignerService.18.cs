@@ -97,7 +97,7 @@ internal sealed partial class DesignerService : IDesignerService
             // The export takes a single page, the same as the one on screen; page is 1-based, so
             // page 3 with 20 rows skips 40 records.
             var trainings = await _repositoryManager.TrainingRepository.GetTrainingsAsync(filter, orderBy,
-                offset: (search.page - 1) * search.rows, count: search.rows);
+                skip: (search.page - 1) * search.rows, take: search.rows);
 
             var content = _reportGenerator.BuildTrainingReport(ServiceMapper.Mapper.Map<IReadOnlyList<TrainingTableDto>>(trainings), format, template);
 
@@ -204,7 +204,7 @@ internal sealed partial class DesignerService : IDesignerService
                     }
                     case "actionCount":
                     {
-                        orderBy = x => x.OrderBy(m => m.ActionCount);
+                        orderBy = x => x.OrderBy(m => m.Graphs.Count);
                         break;
                     }
                     case "userHasChanged":
@@ -246,7 +246,7 @@ internal sealed partial class DesignerService : IDesignerService
                     }
                     case "actionCount":
                     {
-                        orderBy = x => x.OrderByDescending(m => m.ActionCount);
+                        orderBy = x => x.OrderByDescending(m => m.Graphs.Count);
                         break;
                     }
                     case "userHasChanged":
@@ -289,7 +289,7 @@ internal sealed partial class DesignerService : IDesignerService
 
             // Offset is computed from the 1-based page: page 2 with 10 rows starts at record 10.
             var trainingOptions = await _repositoryManager.TrainingOptionRepository.GetTrainingOptionsAsync(predicate, orderBy,
-                offset: (search.page - 1) * search.rows, count: search.rows);
+                skip: (search.page - 1) * search.rows, take: search.rows);
 
             return new DataTableResponseDto<TrainingOptionTableDto>(totalPages, search.page, totalRecords,
                 ServiceMapper.Mapper.Map<IReadOnlyList<TrainingOptionTableDto>>(trainingOptions));

@@ -272,7 +272,7 @@ namespace WE.Services
             try
             {
                 var predicate = PredicateBuilder.True<TrainingSchema>();
-                predicate = predicate.And(m => m.TrainingId == trainingId && m.ElementType == SchemaElementType.AdditionalMenuElement);
+                predicate = predicate.And(m => m.TrainingId == trainingId && m.ElementType == SchemaElementType.AdditionalMenu);
                 if (!string.IsNullOrEmpty(search.search_data))
                 {
                     // The search text is lower-cased and trimmed in the request object itself, so
@@ -383,7 +383,7 @@ namespace WE.Services
                     term = search.search_data.ToLower().Trim();
                 System.Linq.Expressions.Expression<Func<TrainingSchema, string>> selector = x => x.Name;
                 var predicate = PredicateBuilder.True<TrainingSchema>();
-                predicate = predicate.And(m => m.TrainingId == trainingId && m.ElementType == SchemaElementType.AdditionalMenuElement);
+                predicate = predicate.And(m => m.TrainingId == trainingId && m.ElementType == SchemaElementType.AdditionalMenu);
                 Func<IQueryable<TrainingSchema>, IOrderedQueryable<TrainingSchema>> order = x => x.OrderBy(m => m.Name);
                 // Case 1 switches both the returned field and the sort to UserHasChanged, so the
                 // suggestions are author names instead of operation names; other values leave the

@@ -43,9 +43,9 @@ namespace WE.Services
                         case "elementName":
                             TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.TrainingSchema.Name); break;
                         case "actionName":
-                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.TrainingSchema.TrainingAction.Name); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.Name); break;
                         case "userHasChanged":
-                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.UpdateUser); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.UserHasChanged); break;
                         // Unknown or null sidx falls back to sorting by Name, so the result is
                         // never null.
                         default:
@@ -67,9 +67,9 @@ namespace WE.Services
                         case "elementName":
                             TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.TrainingSchema.Name); break;
                         case "actionName":
-                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.TrainingSchema.TrainingAction.Name); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.Name); break;
                         case "userHasChanged":
-                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.UpdateUser); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.UserHasChanged); break;
                         default:
                             TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.Name); break;
                     }

@@ -106,6 +106,16 @@ namespace WE.Domain.Core.Enums
         [Description("Схема")]
         Scheme,
         [Description("Не определён")]
-        Undefined
+        Undefined,
+        [Description("Шкаф")]
+        Cabinet,
+        [Description("Группа")]
+        Group,
+        [Description("Инструменты")]
+        Tools,
+        [Description("Группа 4")]
+        Group4,
+        [Description("Группа 5")]
+        Group5
     }
 }
