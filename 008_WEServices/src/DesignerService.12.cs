@@ -6,7 +6,6 @@ using System.Net.Mail;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
 using WE.Common.Extensions;
-using WE.Services.Extensions;
 using WE.Services.Contracts;
 using WE.Domain.Core.Enums;
 using WE.Services.Mapper;
@@ -16,11 +15,10 @@ using WE.Services.Interfaces.Business;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Entities.Base;
 using WE.Domain.Core.Keys;
+using DataArea = WE.Domain.Core.Keys.ReferenceKeys.DataArea;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Domain.Interfaces.Repositories.Manager;
-using WE.Domain.Interfaces.Repositories.Payments;
-using WE.Domain.Interfaces.Repositories.Queries;
 
 namespace WE.Services
 {
@@ -265,10 +263,10 @@ namespace WE.Services
                             orderBy = x => x.OrderBy(c => c.Name);
                             break;
                         case "testItemTypeName":
-                            orderBy = x => x.OrderBy(c => c.TestItemTypeName);
+                            orderBy = x => x.OrderBy(c => c.TestItemType);
                             break;
                         case "answerCount":
-                            orderBy = x => x.OrderBy(c => c.AnswerCount);
+                            orderBy = x => x.OrderBy(c => c.Answers.Count);
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderBy(c => c.UserHasChanged);
@@ -289,10 +287,10 @@ namespace WE.Services
                             orderBy = x => x.OrderByDescending(c => c.Name);
                             break;
                         case "testItemTypeName":
-                            orderBy = x => x.OrderByDescending(c => c.TestItemTypeName);
+                            orderBy = x => x.OrderByDescending(c => c.TestItemType);
                             break;
                         case "answerCount":
-                            orderBy = x => x.OrderByDescending(c => c.AnswerCount);
+                            orderBy = x => x.OrderByDescending(c => c.Answers.Count);
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderByDescending(c => c.UserHasChanged);

@@ -5,7 +5,6 @@ using AutoMapper;
 using WE.Common.Extensions;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Entities.Base;
-using WE.Domain.Core.Entities.Enumeration;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;
 using WE.Domain.Core.QueryModels;
@@ -568,10 +567,10 @@ internal sealed partial class DesignerService : IDesignerService
                             orderBy = m => m.OrderBy(x => x.AllowablePenalty);
                             break;
                         case "isHaveFile":
-                            orderBy = m => m.OrderBy(x => x.IsHaveFile);
+                            orderBy = m => m.OrderBy(x => !string.IsNullOrEmpty(x.FileExtension));
                             break;
                         case "variableCount":
-                            orderBy = m => m.OrderBy(x => x.VariableCount);
+                            orderBy = m => m.OrderBy(x => x.Variables.Count);
                             break;
                         case "userHasChanged":
                             orderBy = m => m.OrderBy(x => x.UserHasChanged);
@@ -595,10 +594,10 @@ internal sealed partial class DesignerService : IDesignerService
                             orderBy = m => m.OrderByDescending(x => x.AllowablePenalty);
                             break;
                         case "isHaveFile":
-                            orderBy = m => m.OrderByDescending(x => x.IsHaveFile);
+                            orderBy = m => m.OrderByDescending(x => !string.IsNullOrEmpty(x.FileExtension));
                             break;
                         case "variableCount":
-                            orderBy = m => m.OrderByDescending(x => x.VariableCount);
+                            orderBy = m => m.OrderByDescending(x => x.Variables.Count);
                             break;
                         case "userHasChanged":
                             orderBy = m => m.OrderByDescending(x => x.UserHasChanged);

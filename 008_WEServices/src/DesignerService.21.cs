@@ -1,5 +1,4 @@
 using AutoMapper;
-using WE.Domain.Core.Filters;
 using WE.Domain.Interfaces.Repositories.Manager;
 using WE.Services.Interfaces.Business;
 using WE.Services.Interfaces.Reports;
@@ -44,9 +43,9 @@ namespace WE.Services
                         case "elementName":
                             TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.TrainingSchema.Name); break;
                         case "actionName":
-                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.TrainingSchema.TrainingAction.Name); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.Name); break;
                         case "userHasChanged":
-                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.UpdateUser); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderBy(m => m.UserHasChanged); break;
                         // Unknown or null sidx falls back to sorting by Name, so the result is
                         // never null.
                         default:
@@ -68,9 +67,9 @@ namespace WE.Services
                         case "elementName":
                             TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.TrainingSchema.Name); break;
                         case "actionName":
-                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.TrainingSchema.TrainingAction.Name); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.Name); break;
                         case "userHasChanged":
-                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.UpdateUser); break;
+                            TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.UserHasChanged); break;
                         default:
                             TrainingGraphOrderByPredicate = model => model.OrderByDescending(m => m.Name); break;
                     }

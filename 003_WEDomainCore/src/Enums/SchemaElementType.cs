@@ -112,6 +112,10 @@ namespace WE.Domain.Core.Enums
         [Description("Группа")]
         Group,
         [Description("Инструменты")]
-        Tools
+        Tools,
+        [Description("Группа 4")]
+        Group4,
+        [Description("Группа 5")]
+        Group5
     }
 }
