@@ -22,6 +22,10 @@ AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 builder.Services.AddDbContext<WeContext>(o => o.UseNpgsql(builder.Configuration.GetConnectionString("WeContext")));
 builder.Services.AddScoped<IRepositoryManager, RepositoryManager>();
 builder.Services.AddScoped<WE.Services.Interfaces.Api.IApiService, WE.Services.ApiService>();
+builder.Services.AddScoped<WE.Services.Interfaces.Business.Manager.IServiceManager, WE.Services.Manager.ServiceManager>();
+builder.Services.AddHostedService<WE.Site.Backgrounds.ClearBackgroundService>();
+builder.Services.AddHostedService<WE.Site.Backgrounds.PingBackgroundService>();
+builder.Services.AddHostedService<WE.Site.Backgrounds.AlertBackgroundService>();
 
 var app = builder.Build();
 
