@@ -10,18 +10,37 @@ namespace WE.Tests;
 /// it: its WeContext.EnsureCreated, configured by Program.cs, makes the database, schema and seed.
 /// The database is dropped when disposed.
 /// </summary>
-public sealed class WeDatabase : IDisposable
+public class WeDatabase : IDisposable
 {
     public string ConnectionString { get; } =
         $"Host=127.0.0.1;Port=5432;Username=we;Password=we;Database=we_test_{Guid.NewGuid():N}";
 
     public WebApplicationFactory<Program> Factory { get; }
 
-    public WeDatabase()
+    public WeDatabase() : this(null)
+    {
+    }
+
+    /// <param name="edition">The edition the program runs as (AssemblyConfigDto:Edition), or its own.</param>
+    protected WeDatabase(string? edition)
     {
         Factory = new WebApplicationFactory<Program>()
-            .WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:WeContext", ConnectionString));
+            .WithWebHostBuilder(b =>
+            {
+                b.UseSetting("ConnectionStrings:WeContext", ConnectionString);
+                if (edition != null) b.UseSetting("AssemblyConfigDto:Edition", edition);
+            });
         _ = Factory.Services;
+    }
+
+    /// <summary>
+    /// A client of the site signed in, through the sign-in stand-in, as the given Windows login.
+    /// </summary>
+    public HttpClient Client(string login)
+    {
+        var client = Factory.CreateClient();
+        client.DefaultRequestHeaders.Add(WindowsAuthentication.WindowsLoginHandler.Header, login);
+        return client;
     }
 
     public AsyncServiceScope Scope() => Factory.Services.CreateAsyncScope();
@@ -31,5 +50,18 @@ public sealed class WeDatabase : IDisposable
         using (var scope = Factory.Services.CreateScope())
             scope.ServiceProvider.GetRequiredService<WeContext>().Database.EnsureDeleted();
         Factory.Dispose();
+    }
+}
+
+public static class HttpJson
+{
+    /// <summary>
+    /// The JSON body of a successful response.
+    /// </summary>
+    public static async Task<System.Text.Json.JsonElement> Json(this Task<HttpResponseMessage> request)
+    {
+        var response = await request;
+        response.EnsureSuccessStatusCode();
+        return System.Text.Json.JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
     }
 }
