@@ -335,7 +335,7 @@ sealed partial class DesignerService : IDesignerService
 
             var fileName = $"{fileDocument.Id}{fileDocument.Extension}";
             await File.WriteAllBytesAsync(Path.Combine(path, fileName), fileDocument.Data);
-            return new EntityResponseDto<FileDto>(new FileDto(fileDocument.Id, fileName, fileDocument.Extension));
+            return new EntityResponseDto<FileDto>(new FileDto(fileDocument.Id, fileName, fileDocument.Extension, fileDocument.Data));
         }
         catch (Exception e)
         {

@@ -451,7 +451,7 @@ namespace WE.Services
                             break;
 
                         default:
-                            orderBy = x => x.OrderByDescending(s => x.Max(p => p.Id));
+                            orderBy = x => x.OrderByDescending(s => s.Id);
                             break;
                     }
                 }
@@ -508,7 +508,7 @@ namespace WE.Services
                             break;
 
                         default:
-                            orderBy = x => x.OrderByDescending(s => x.Max(p => p.Id));
+                            orderBy = x => x.OrderByDescending(s => s.Id);
                             break;
                     }
                 }
