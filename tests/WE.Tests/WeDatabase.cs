@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -29,6 +30,7 @@ public class WeDatabase : IDisposable
             {
                 b.UseSetting("ConnectionStrings:WeContext", ConnectionString);
                 if (edition != null) b.UseSetting("AssemblyConfigDto:Edition", edition);
+                b.ConfigureServices(s => s.AddSingleton<IStartupFilter, LoopbackClient>());
             });
         _ = Factory.Services;
     }
@@ -51,6 +53,22 @@ public class WeDatabase : IDisposable
             scope.ServiceProvider.GetRequiredService<WeContext>().Database.EnsureDeleted();
         Factory.Dispose();
     }
+}
+
+/// <summary>
+/// The test server gives no remote address; requests come from this machine, as a browser on it.
+/// </summary>
+internal sealed class LoopbackClient : IStartupFilter
+{
+    public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+    {
+        app.Use((context, nextMiddleware) =>
+        {
+            context.Connection.RemoteIpAddress ??= System.Net.IPAddress.Loopback;
+            return nextMiddleware();
+        });
+        next(app);
+    };
 }
 
 public static class HttpJson
