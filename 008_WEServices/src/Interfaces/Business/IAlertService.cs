@@ -1,9 +1,6 @@
 using System.Net.Mail;
-using WE.Data.Models;
 using WE.Domain.Core.Enums;
 using WE.Services.Contracts;
-using WE.Services.Contracts.Logging;
-using WE.Services.Contracts.Settings;
 
 namespace WE.Services.Interfaces.Business
 {
