@@ -139,7 +139,7 @@ internal sealed partial class DesignerService : IDesignerService
                         break;
 
                     case "testItemCount":
-                        order = q => q.OrderBy(x => x.TestItems.Count);
+                        order = q => q.OrderBy(x => x.Documents.Count + x.Trainings.Count + x.SequenceTasks.Count + x.ProgrammableTasks.Count);
                         break;
 
                     case "publisherName":
@@ -197,7 +197,7 @@ internal sealed partial class DesignerService : IDesignerService
                         break;
 
                     case "testItemCount":
-                        order = q => q.OrderByDescending(x => x.TestItems.Count);
+                        order = q => q.OrderByDescending(x => x.Documents.Count + x.Trainings.Count + x.SequenceTasks.Count + x.ProgrammableTasks.Count);
                         break;
 
                     case "publisherName":

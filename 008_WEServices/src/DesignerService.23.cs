@@ -90,9 +90,9 @@ namespace WE.Services
                         case "num": orderBy = x => x.OrderBy(u => u.ProgrammableTask.Num); break;
                         case "name": orderBy = x => x.OrderBy(u => u.ProgrammableTask.Name); break;
                         case "filialName": orderBy = x => x.OrderBy(u => u.ProgrammableTask.Filial.Name); break;
-                        case "internal": orderBy = x => x.OrderBy(u => u.ProgrammableTask.ProgrammaId); break;
-                        // Items are counted by the length of Questions on the module link itself.
-                        case "totalItemCount": orderBy = x => x.OrderBy(u => u.Questions.Length); break;
+                        case "internal": orderBy = x => x.OrderBy(u => u.ProgrammableTask.Internal); break;
+                        // Items are counted by the options of the task.
+                        case "totalItemCount": orderBy = x => x.OrderBy(u => u.ProgrammableTask.Options.Count); break;
                         case "userHasChanged": orderBy = x => x.OrderBy(u => u.UserHasChanged); break;
                         // An unknown or empty sidx falls back to sorting by change date, so a
                         // delegate is always returned and never null.
@@ -106,8 +106,8 @@ namespace WE.Services
                         case "num": orderBy = x => x.OrderByDescending(u => u.ProgrammableTask.Num); break;
                         case "name": orderBy = x => x.OrderByDescending(u => u.ProgrammableTask.Name); break;
                         case "filialName": orderBy = x => x.OrderByDescending(u => u.ProgrammableTask.Filial.Name); break;
-                        case "internal": orderBy = x => x.OrderByDescending(u => u.ProgrammableTask.ProgrammaId); break;
-                        case "totalItemCount": orderBy = x => x.OrderByDescending(u => u.Questions.Length); break;
+                        case "internal": orderBy = x => x.OrderByDescending(u => u.ProgrammableTask.Internal); break;
+                        case "totalItemCount": orderBy = x => x.OrderByDescending(u => u.ProgrammableTask.Options.Count); break;
                         case "userHasChanged": orderBy = x => x.OrderByDescending(u => u.UserHasChanged); break;
                         default: orderBy = x => x.OrderByDescending(u => u.DateOfChange); break;
                     }
@@ -208,11 +208,11 @@ namespace WE.Services
                         case "name": orderBy = x => x.OrderBy(u => u.Document.Name); break;
                         case "filialName": orderBy = x => x.OrderBy(u => u.Document.Section.Filial.Name); break;
                         case "sectionName": orderBy = x => x.OrderBy(u => u.Document.Section.Name); break;
-                        case "internal": orderBy = x => x.OrderBy(u => u.Document.DocumentId); break;
-                        case "totalQuestionCount": orderBy = x => x.OrderBy(u => u.Questions.Length); break;
-                        // The item count is the total of valid answers over all questions, while
-                        // totalQuestionCount counts only the questions.
-                        case "totalItemCount": orderBy = x => x.OrderBy(u => u.Questions.Sum(x => x.ValidAnswers.Length)); break;
+                        case "internal": orderBy = x => x.OrderBy(u => u.Document.Internal); break;
+                        case "totalQuestionCount": orderBy = x => x.OrderBy(u => u.Document.ModuleQuestions.Count(q => q.ModuleId == u.ModuleId)); break;
+                        // The item count is the number of the document's questions in the module,
+                        // the same as totalQuestionCount.
+                        case "totalItemCount": orderBy = x => x.OrderBy(u => u.Document.ModuleQuestions.Count(q => q.ModuleId == u.ModuleId)); break;
                         case "userHasChanged": orderBy = x => x.OrderBy(u => u.UserHasChanged); break;
                         default: orderBy = x => x.OrderBy(u => u.DateOfChange); break;
                     }
@@ -225,9 +225,9 @@ namespace WE.Services
                         case "name": orderBy = x => x.OrderByDescending(u => u.Document.Name); break;
                         case "filialName": orderBy = x => x.OrderByDescending(u => u.Document.Section.Filial.Name); break;
                         case "sectionName": orderBy = x => x.OrderByDescending(u => u.Document.Section.Name); break;
-                        case "internal": orderBy = x => x.OrderByDescending(u => u.Document.DocumentId); break;
-                        case "totalQuestionCount": orderBy = x => x.OrderByDescending(u => u.Questions.Length); break;
-                        case "totalItemCount": orderBy = x => x.OrderByDescending(u => u.Questions.Sum(x => x.ValidAnswers.Length)); break;
+                        case "internal": orderBy = x => x.OrderByDescending(u => u.Document.Internal); break;
+                        case "totalQuestionCount": orderBy = x => x.OrderByDescending(u => u.Document.ModuleQuestions.Count(q => q.ModuleId == u.ModuleId)); break;
+                        case "totalItemCount": orderBy = x => x.OrderByDescending(u => u.Document.ModuleQuestions.Count(q => q.ModuleId == u.ModuleId)); break;
                         case "userHasChanged": orderBy = x => x.OrderByDescending(u => u.UserHasChanged); break;
                         default: orderBy = x => x.OrderByDescending(u => u.DateOfChange); break;
                     }
@@ -279,10 +279,10 @@ namespace WE.Services
                 // not listed here raises an error that is logged and passed on.
                 switch(await _repositoryManager.ModuleRepository.GetComponentTypeAsync(moduleId))
                 {
-                    case ComponentType.Нормативный_документ: return await GetModuleDocumentUnitAutocompleteRecordsAsync(search, moduleId);
-                    case ComponentType.Диагностический_тест: return await GetModuleTrainingUnitAutocompleteRecordsAsync(search, moduleId);
-                    case ComponentType.Задачник: return await GetModuleSequenceTaskUnitAutocompleteRecordsAsync(search, moduleId);
-                    case ComponentType.Вопросник: return await GetModuleProgrammableTaskUnitAutocompleteRecordsAsync(search, moduleId);
+                    case ComponentType.Theory: return await GetModuleDocumentUnitAutocompleteRecordsAsync(search, moduleId);
+                    case ComponentType.Training: return await GetModuleTrainingUnitAutocompleteRecordsAsync(search, moduleId);
+                    case ComponentType.SequenceTask: return await GetModuleSequenceTaskUnitAutocompleteRecordsAsync(search, moduleId);
+                    case ComponentType.CalculationTask: return await GetModuleProgrammableTaskUnitAutocompleteRecordsAsync(search, moduleId);
                     default: throw new Exception("Не удалось определить тип компонентов модуля");
                 }
             }
