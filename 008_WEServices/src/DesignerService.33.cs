@@ -94,7 +94,7 @@ namespace WE.Services
                     // An unknown or empty sidx falls back to sorting by DateOfChange.
                     orderBy = search.sidx switch
                     {
-                        "numInCourse" => x => x.OrderBy(m => m.NumInCourse),
+                        "numInCourse" => x => x.OrderBy(m => m.Num),
                         "num" => x => x.OrderBy(m => m.Module.Num),
                         "name" => x => x.OrderBy(m => m.Module.Name),
                         "filialName" => x => x.OrderBy(m => m.Module.Filial.Name),
@@ -103,7 +103,7 @@ namespace WE.Services
                         "includeInControlAll" => x => x.OrderBy(m => m.Module.IncludeInControlAll),
                         "saveMaximumRating" => x => x.OrderBy(m => m.Module.SaveMaximumRating),
                         "componentName" => x => x.OrderBy(m => m.Module.ComponentType),
-                        "owner" => x => x.OrderBy(m => m.Module.Owner),
+                        "owner" => x => x.OrderBy(m => m.Owner),
                         "userHasChanged" => x => x.OrderBy(m => m.UserHasChanged),
                         _ => x => x.OrderBy(m => m.DateOfChange)
                     };
@@ -112,7 +112,7 @@ namespace WE.Services
                 {
                     orderBy = search.sidx switch
                     {
-                        "numInCourse" => x => x.OrderByDescending(m => m.NumInCourse),
+                        "numInCourse" => x => x.OrderByDescending(m => m.Num),
                         "num" => x => x.OrderByDescending(m => m.Module.Num),
                         "name" => x => x.OrderByDescending(m => m.Module.Name),
                         "filialName" => x => x.OrderByDescending(m => m.Module.Filial.Name),
@@ -121,7 +121,7 @@ namespace WE.Services
                         "includeInControlAll" => x => x.OrderByDescending(m => m.Module.IncludeInControlAll),
                         "saveMaximumRating" => x => x.OrderByDescending(m => m.Module.SaveMaximumRating),
                         "componentName" => x => x.OrderByDescending(m => m.Module.ComponentType),
-                        "owner" => x => x.OrderByDescending(m => m.Module.Owner),
+                        "owner" => x => x.OrderByDescending(m => m.Owner),
                         "userHasChanged" => x => x.OrderByDescending(m => m.UserHasChanged),
                         _ => x => x.OrderByDescending(m => m.DateOfChange)
                     };

@@ -109,7 +109,7 @@ internal sealed partial class DesignerService: IDesignerService
                         orderBy = x => x.OrderBy(m => m.Num);
                         break;
                     case "questCount":
-                        orderBy = x => x.OrderBy(m => m.QuestCount);
+                        orderBy = x => x.OrderBy(m => m.Questions.Count);
                         break;
                     case "programName":
                         orderBy = x => x.OrderBy(m => m.Program!.Name);
@@ -131,7 +131,7 @@ internal sealed partial class DesignerService: IDesignerService
                         orderBy = x => x.OrderByDescending(m => m.Num);
                         break;
                     case "questCount":
-                        orderBy = x => x.OrderByDescending(m => m.QuestCount);
+                        orderBy = x => x.OrderByDescending(m => m.Questions.Count);
                         break;
                     case "programName":
                         orderBy = x => x.OrderByDescending(m => m.Program!.Name);

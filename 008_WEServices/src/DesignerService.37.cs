@@ -179,7 +179,7 @@ namespace WE.Services
                             orderBy = x => x.OrderBy(m => m.Question.Name);
                             break;
                         case "questTypeName":
-                            orderBy = x => x.OrderBy(m => m.Question.QuestionType.Name);
+                            orderBy = x => x.OrderBy(m => m.Question.QuestType);
                             break;
                         case "bookMark":
                             orderBy = x => x.OrderBy(m => m.Question.BookMark);
@@ -188,16 +188,16 @@ namespace WE.Services
                             orderBy = x => x.OrderBy(m => m.Question.Document.Name);
                             break;
                         case "sectionName":
-                            orderBy = x => x.OrderBy(m => m.Question.Section.Name);
+                            orderBy = x => x.OrderBy(m => m.Question.Document.Section.Name);
                             break;
                         case "publisherName":
-                            orderBy = x => x.OrderBy(m => m.Question.NormativePublisher.Name);
+                            orderBy = x => x.OrderBy(m => m.Question.Filial.Name);
                             break;
                         case "answerCount":
-                            orderBy = x => x.OrderBy(m => m.Question.AnswerCount);
+                            orderBy = x => x.OrderBy(m => m.Question.Answers.Count);
                             break;
                         case "isHaveFile":
-                            orderBy = x => x.OrderBy(m => m.Question.IsHaveFile);
+                            orderBy = x => x.OrderBy(m => !string.IsNullOrEmpty(m.Question.FileExtension));
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderBy(m => m.UserHasChanged);
@@ -221,7 +221,7 @@ namespace WE.Services
                             orderBy = x => x.OrderByDescending(m => m.Question.Name);
                             break;
                         case "questTypeName":
-                            orderBy = x => x.OrderByDescending(m => m.Question.QuestionType.Name);
+                            orderBy = x => x.OrderByDescending(m => m.Question.QuestType);
                             break;
                         case "bookMark":
                             orderBy = x => x.OrderByDescending(m => m.Question.BookMark);
@@ -230,16 +230,16 @@ namespace WE.Services
                             orderBy = x => x.OrderByDescending(m => m.Question.Document.Name);
                             break;
                         case "sectionName":
-                            orderBy = x => x.OrderByDescending(m => m.Question.Section.Name);
+                            orderBy = x => x.OrderByDescending(m => m.Question.Document.Section.Name);
                             break;
                         case "publisherName":
-                            orderBy = x => x.OrderByDescending(m => m.Question.NormativePublisher.Name);
+                            orderBy = x => x.OrderByDescending(m => m.Question.Filial.Name);
                             break;
                         case "answerCount":
-                            orderBy = x => x.OrderByDescending(m => m.Question.AnswerCount);
+                            orderBy = x => x.OrderByDescending(m => m.Question.Answers.Count);
                             break;
                         case "isHaveFile":
-                            orderBy = x => x.OrderByDescending(m => m.Question.IsHaveFile);
+                            orderBy = x => x.OrderByDescending(m => !string.IsNullOrEmpty(m.Question.FileExtension));
                             break;
                         case "userHasChanged":
                             orderBy = x => x.OrderByDescending(m => m.UserHasChanged);
@@ -371,13 +371,13 @@ namespace WE.Services
         {
             try
             {
-                var predicate = GetQuestionsSearchPredicate(search, programid);
+                var predicate = GetQuestionSearchPredicate(search, null, null, null).And(x => x.Modules.Any(m => m.Module.Programs.Any(p => p.ProgramId == programid)));
 
                 // Exclusion is by link to this ticket only; a question linked to another ticket of
                 // the course is still offered.
-                predicate = predicate.And(x => !x.TicketQuestions.Any(tq => tq.TicketId == ticketId));
+                predicate = predicate.And(x => !x.Tickets.Any(tq => tq.TicketId == ticketId));
 
-                var orderBy = GetQuestionsOrderPredicate(search);
+                var orderBy = GetQuestionOrderPredicate(search);
 
                 var totalRecords = await _repositoryManager.QuestionRepository.CountAsync(predicate);
 
@@ -418,9 +418,9 @@ namespace WE.Services
 
                 var predicate = PredicateBuilder.True<Question>();
 
-                predicate = predicate.And(x => x.ProgramId == programid);
+                predicate = predicate.And(x => x.Modules.Any(m => m.Module.Programs.Any(p => p.ProgramId == programid)));
 
-                predicate = predicate.And(x => !x.TicketQuestions.Any(tq => tq.TicketId == ticketId));
+                predicate = predicate.And(x => !x.Tickets.Any(tq => tq.TicketId == ticketId));
 
                 Func<IQueryable<Question>, IOrderedQueryable<Question>> orderBy =
                     x => x.OrderBy(m => m.Name);
@@ -448,25 +448,26 @@ namespace WE.Services
                         orderBy = x => x.OrderBy(m => m.Document.Name);
                         // Document search matches either the document name or its number, while
                         // suggestions show the name.
-                        predicate = predicate.And(m => m.Document.Name.ToLower().Contains(term) || m.Document.Num.ToLower().Contains(term));
+                        predicate = predicate.And(m => m.Document.Name.ToLower().Contains(term) || m.Document.Num.ToString().Contains(term));
                         break;
                     case 5:
-                        field = x => x.Section.Name;
-                        orderBy = x => x.OrderBy(m => m.Section.Name);
-                        predicate = predicate.And(m => m.Section.Name.ToLower().Contains(term) || m.Section.Num.ToString().Contains(term));
+                        field = x => x.Document.Section.Name;
+                        orderBy = x => x.OrderBy(m => m.Document.Section.Name);
+                        predicate = predicate.And(m => m.Document.Section.Name.ToLower().Contains(term) || m.Document.Section.Num.ToString().Contains(term));
                         break;
                     case 6:
-                        field = x => x.NormativePublisher.Name;
-                        orderBy = x => x.OrderBy(m => m.NormativePublisher.Name);
-                        predicate = predicate.And(m => m.NormativePublisher.Name.ToLower().Contains(term));
+                        field = x => x.Filial.Name;
+                        orderBy = x => x.OrderBy(m => m.Filial.Name);
+                        predicate = predicate.And(m => m.Filial.Name.ToLower().Contains(term));
                         break;
                     case 7:
+                        var questTypes = Enum.GetValues<QuestionType>().Where(t => t.Description().ToLower().Contains(term)).ToList();
                         predicate =
                             predicate.And(
-                                m => m.QuestionType.Name.ToLower().Contains(term));
+                                m => questTypes.Contains(m.QuestType));
                         break;
                     case 8:
-                        predicate = predicate.And(m => m.ChangedBy != null && m.ChangedBy.ToLower().Contains(term));
+                        predicate = predicate.And(m => m.UserHasChanged != null && m.UserHasChanged.ToLower().Contains(term));
                         break;
                 }
 

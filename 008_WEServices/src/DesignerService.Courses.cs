@@ -41,7 +41,7 @@ internal sealed partial class DesignerService
                         case "includeInControlAll":
                             return x => x.OrderBy(m => m.Program.IncludeInControlAll);
                         case "availableForLearning":
-                            return x => x.OrderBy(m => m.AvailableForLearning);
+                            return x => x.OrderBy(m => m.Program.AvailableForLearning);
                         case "moduleCount":
                             return x => x.OrderBy(m => m.Program.Modules.Count);
                         case "ticketCount":
@@ -72,7 +72,7 @@ internal sealed partial class DesignerService
                         case "includeInControlAll":
                             return x => x.OrderByDescending(m => m.Program.IncludeInControlAll);
                         case "availableForLearning":
-                            return x => x.OrderByDescending(m => m.AvailableForLearning);
+                            return x => x.OrderByDescending(m => m.Program.AvailableForLearning);
                         case "moduleCount":
                             return x => x.OrderByDescending(m => m.Program.Modules.Count);
                         case "ticketCount":

@@ -13,6 +13,10 @@ internal sealed class ModuleRepository : ReferenceFilialRepository<Module>, IMod
 {
     public ModuleRepository(WeContext dbContext) : base(dbContext) { }
 
+    /// <summary>Названия модулей по условию для автодополнения (не более 15, по алфавиту).</summary>
+    public async Task<IReadOnlyList<string>> GetAutocompleteValuesAsync(Expression<Func<Module, bool>> predicate) =>
+        await GetUniqueElementsAsync(predicate, x => x.OrderBy(m => m.Name), m => m.Name, 15);
+
     /// <summary>
     /// Returns the default enum value when no module has this id, which cannot be told apart from a
     /// real first value.

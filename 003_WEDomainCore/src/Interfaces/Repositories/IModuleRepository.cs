@@ -12,6 +12,7 @@ namespace WE.Domain.Interfaces.Repositories;
 public interface IModuleRepository : IReferenceFilialRepository<Module>
 {
     Task<ComponentType> GetComponentTypeAsync(Guid id);
+    Task<IReadOnlyList<string>> GetAutocompleteValuesAsync(Expression<Func<Module, bool>> predicate);
     Task<QmModule> GetModuleAsync(Guid id);
     Task<IReadOnlyList<QmModuleTable>> GetModulesAsync(Expression<Func<Module, bool>> predicate, Func<IQueryable<Module>, IOrderedQueryable<Module>> orderBy, int skip, int take);
     Task<IReadOnlyList<QmModule>> GetModulesAsync(IEnumerable<Guid> ids);
