@@ -389,28 +389,6 @@ namespace WE.Services
         }
 
         /// <summary>
-        /// Получение записей для автозаполнения наименования учебного модуля
-        /// </summary>
-        public async Task<EntityResponseDto<IReadOnlyList<string>>> GetModuleAutocompleteRecordsAsync(SearchTableDto search, string userName)
-        {
-            try
-            {
-                var userFilialId = await _repositoryManager.UserRepository.GetFilialIdAsync(userName);
-                var predicate = GetModuleViewRightPredicate(null, userFilialId);
-                var result = await _repositoryManager.ModuleRepository.GetKeyNamesAsync(predicate, search.term);
-                // Names are de-duplicated because modules in different areas may share a name and
-                // autocomplete offers text only.
-                return new EntityResponseDto<IReadOnlyList<string>>(result.Select(m => m.Name).Distinct().ToList());
-            }
-            catch (Exception ex)
-            {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Read,
-                    DebugLevel.ERROR, $"Получение записей для автозаполнения наименования учебного модуля", ex, userName);
-                throw;
-            }
-        }
-
-        /// <summary>
         /// Предикат для проверки прав доступа на чтение/выбор объекта обучения 
         /// </summary>
         private Expression<Func<Module, bool>> GetModuleViewRightPredicate(Guid? filialId, Guid? userFilialId)

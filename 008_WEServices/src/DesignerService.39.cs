@@ -1,12 +1,7 @@
 using System.Linq;
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
-using WE.Common.Constants;
-using WE.Common.Exceptions;
-using WE.Common.Ordering;
-using WE.Common.SortModels;
 using WE.Domain.Core.Entities;
-using WE.Services.Contracts.Dto.Dto.DesignerNeeds;
 using WE.Services.Interfaces.Business;
 
 namespace WE.Services;

@@ -4,9 +4,7 @@ using WE.Common;
 using WE.Domain.Core.Entities;
 using WE.Domain.Interfaces.Repositories;
 using WE.Services.Interfaces.Business;
-using WE.Services.Contracts.Response;
 using System.Linq;
-using WE.Services.Contracts.Response.Interactives;
 using WE.Services.IProtocolStorageInteraction;
 using WE.Services.ICorporateReferenceInteraction;
 

@@ -4,7 +4,6 @@ using WE.Common.Extensions;
 using WE.Domain.Core.Entities;
 using WE.Domain.Interfaces.Repositories;
 using WE.Services.Interfaces.Business;
-using WE.Services.ProtocolStorages;
 
 namespace WE.Services;
 

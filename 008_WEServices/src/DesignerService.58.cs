@@ -47,7 +47,7 @@ internal sealed partial class DesignerService : IDesignerService
                 .DocumentsUsedInModulesReportData(predicate, order);
 
            var reportFile = _reportGenerator.BuildModulesUseDocumentsReportReport(ServiceMapper.Mapper.Map<IReadOnlyList<DocumentUsedInModulesDto>>(allDocumentsWithoutPaging),
-               printTiCount, printProgs, format, template);
+               printProgs, printTiCount, format, template);
 
             return new FileDto("Документы учебных модулей", format, reportFile);
         }

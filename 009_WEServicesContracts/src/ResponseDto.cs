@@ -56,6 +56,8 @@ public class DataTableResponseDto<T> : IResponse
 
     public object UserData { get; set; }
 
+    public string Message { get; set; }
+
     public DataTableResponseDto()
     {
     }
