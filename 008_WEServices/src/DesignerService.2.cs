@@ -478,9 +478,9 @@ namespace WE.Services
 			try
 			{
 				Func<IQueryable<Document>, IOrderedQueryable<Document>>? orderPredicate = null;
-				// Only the exact lowercase "asc" selects the first switch. Any other value,
-				// including null, falls to the second.
-				if (search.sord == "asc")
+				// Any value other than the exact lowercase "asc", including null, selects the first
+				// (descending) switch; "asc" falls to the second.
+				if (search.sord != "asc")
 				{
 					switch (search.sidx)
 					{
