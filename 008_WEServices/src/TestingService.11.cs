@@ -3,10 +3,440 @@ using WE.Domain.Core.QueryModels;
 namespace WE.Services;
 
 // Left out of the build: selection helpers written for a course model with question weights and
-// descendants (QmCourseTestInfo, QmQuestion.Descendants) that exists nowhere in this system. This
-// system selects test items through GenerateTest in TestingService.2.cs.
+// descendants (QmCourseTestInfo, QmQuestion.Descendants), course-level counts and percentages
+// (IncludeInControlType, CourseDocumentRepository, AttestationTestRepository) that exist nowhere in
+// this system. This system selects test items through GenerateTest in TestingService.2.cs; the
+// Generate*Test members built in TestingService.cs do so on this system's module components.
 internal sealed partial class TestingService
 {
+    private void GenerateDocumentTest(Protocol protocol, QmCourseTestingData course)
+    {
+        IReadOnlyList<QmCourseDocumentTest> docs = _repositoryManager.CourseDocumentRepository.GetCourseDocumentTestData(course.Id);
+        int dlimit;
+        switch (course.IncludeInControlType)
+        {
+            case IncludeInControlType.Count:
+                // In Count mode the limit is the configured value itself, truncated to int.
+                dlimit = (int)course.IncludeInControlValue;
+                break;
+            case IncludeInControlType.Percent:
+                // In Percent mode the limit is a share of all question counts across documents.
+                // For example, 40 questions at 25 give 40 × 0.25 = 10; 39 would give 9.75,
+                // truncated to 9.
+                double dcount = docs.Select(x => x.Questions.Count).Sum();
+                dlimit = (int)(dcount * (course.IncludeInControlValue / 100));
+                break;
+            default:
+                dlimit = 0;
+                break;
+        }
+
+        List<QmQuestion> dquestions = new();
+        int groupId = 1;
+        foreach (QmCourseDocumentTest comp in docs)
+        {
+            int count = 0;
+            switch (course.IncludeInControlType)
+            {
+                case IncludeInControlType.Count:
+                    // Each document gets the full configured count only while the questions
+                    // gathered so far do not exceed the limit. Otherwise it gets 0.
+                    if (dquestions.Count <= dlimit)
+                        count = (int)course.IncludeInControlValue;
+
+                    break;
+                case IncludeInControlType.Percent:
+                    count = ResCounter(course.IncludeInControlValue, comp.Questions.Count);
+                    break;
+                default:
+                    count = comp.Questions.Count;
+                    break;
+            }
+
+            // groupId is shared by ref across documents, so groups stay distinct within one
+            // protocol.
+            dquestions.AddRange(GetRandomQuestions(comp.Questions, count, ref groupId));
+        }
+
+        if (dquestions.Count > 0)
+        {
+            int num = 1;
+            // All documents feed a single theme numbered 1, and questions are numbered from 1
+            // across all of them.
+            protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, 1, "Информация по учебному курсу", ComponentType.Document));
+            foreach (QmQuestion question in dquestions)
+            {
+                ProtocolQuestion prewQuestion = new(protocol.ProtocolThemes[0].Id, num++, question.Name, question.QuestType, question.DocumentId, question.DocumentName, question.BookMark, question.FileData, question.Extension, question.ShowHint, question.Weight);
+                foreach (QmAnswer answer in question.Answers)
+                {
+                    prewQuestion.Answers.Add(new ProtocolAnswer(prewQuestion.Id, answer.Num, answer.Name, answer.Conformity, answer.Correct, answer.Numeric, answer.Prec));
+                }
+
+                protocol.ProtocolThemes[0].Questions.Add(prewQuestion);
+            }
+        }
+    }
+
+    private void GenerateTrainingTest(Protocol protocol, QmCourseTestingData course)
+    {
+        IReadOnlyList<QmCourseTrainingTest> trainings = _repositoryManager.CourseTrainingRepository.GetCourseTrainingTestData(course.Id);
+        List<Tuple<string, int, int, double, Guid, bool?, int, double>> testsInfo = new List<Tuple<string, int, int, double, Guid, bool?, int, double>>();
+
+        var count = 0;
+        int groupId = 1;
+        switch (course.IncludeInControlType)
+        {
+            case IncludeInControlType.Count:
+                foreach (var training in trainings)
+                {
+                    // Each training's options are fetched with their own group id, which advances
+                    // once per training.
+                    LinkedList<QmTraining> links = _repositoryManager.TrainingRepository.GetTrainingOptions(new Guid[] { training.Id }, groupId++);
+                    for (int i = 0; i < course.IncludeInControlValue; i++)
+                    {
+                        QmTraining? rand = GetRandomElement(links);
+                        if (rand != null)
+                        {
+                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
+
+                            if (theme != null)
+                            {
+                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                                // A picked option is removed from the candidate list so the same
+                                // variant is not drawn twice for one training.
+                                links.Remove(theme);
+                                // count holds the number of picks for the current training only
+                                // and is overwritten by the next one.
+                                count = i + 1;
+                            }
+                        }
+                    }
+                }
+                while (count < course.IncludeInControlValue)
+                {
+                    QmTraining? link = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
+                    if (link != null)
+                    {
+                        testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(link.TrainingName, link.Num, link.MinScore, link.AllowablePenalty, link.Id, link.IncludeInControlAll, link.AttemptCount, link.CompletionRating));
+                        count++;
+                    }
+                }
+                break;
+            case IncludeInControlType.Percent:
+                var tcount = trainings.Sum(x => x.Options.Select(y => y.Weight).Sum());
+                var tlimit = (int)(tcount * (course.IncludeInControlValue / 100));
+                foreach (QmCourseTrainingTest training in trainings)
+                {
+                    LinkedList<QmTraining> links = _repositoryManager.TrainingRepository.GetTrainingOptions(new Guid[] { training.Id }, groupId++);
+                    var trainingCount = links.Sum(x => x.Weight);
+                    var trainingLimit = (int)(trainingCount * (course.IncludeInControlValue / 100));
+                    while (testsInfo.Sum(x => x.Item1.Length) < trainingLimit)
+                    {
+                        QmTraining? rand = GetRandomElement(links);
+                        if (rand != null)
+                        {
+                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
+
+                            if (theme != null)
+                            {
+                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(training.Name, rand.Num, theme.MinScore, theme.AllowablePenalty, rand.Id, training.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                                links.Remove(theme);
+                                count = count + 1;
+                            }
+                        }
+                    }
+                }
+                while (testsInfo.Sum(x => x.Item1.Length) < tlimit)
+                {
+                    QmTraining? theme = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
+                    if (theme != null)
+                    {
+                        testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                    }
+                }
+                break;
+            default:
+                break;
+        }
+        if (testsInfo.Count > 0)
+        {
+            int num = 1;
+            foreach (var info in testsInfo)
+            {
+                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.Item1}. Вариант №{info.Item2}", ComponentType.Training, info.Item4, info.Rest, info.Item5));
+            }
+        }
+    }
+
+    private void GenerateProgrammableTaskTest(Protocol protocol, QmCourseTestingData course)
+    {
+        IReadOnlyList<QmCourseProgrammableTaskTest> tasks = _repositoryManager.CourseProgrammableTaskRepository.GetCourseProgrammableTaskTestData(course.Id);
+        List<QmProgrammableTask> optionsInfo = new();
+
+        var count = 0;
+        int groupId = 1;
+        switch (course.IncludeInControlType)
+        {
+            case IncludeInControlType.Count:
+                foreach (var task in tasks)
+                {
+                    LinkedList<QmProgrammableTask> links = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOptions(new Guid[] { task.Id }, groupId++);
+                    for (int i = 0; i < course.IncludeInControlValue; i++)
+                    {
+                        QmProgrammableTask? rand = GetRandomElement(links);
+                        if (rand != null)
+                        {
+                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
+
+                            if (theme != null)
+                            {
+                                optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
+                                // Removing the picked option prevents a repeated variant within
+                                // one task.
+                                links.Remove(theme);
+                                count = i + 1;
+                            }
+                        }
+                    }
+                }
+                while (count < course.IncludeInControlValue)
+                {
+                    QmProgrammableTask? link = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault();
+                    if (link != null)
+                    {
+                        optionsInfo.Add(new QmProgrammableTask(link.ProgrammableTaskName, link.Num, link.AllowablePenalty, link.Id, link.IncludeInControlAll));
+                        count++;
+                    }
+                }
+                break;
+            case IncludeInControlType.Percent:
+                var ocount = tasks.Sum(x => x.Options.Select(y => y.Weight).Sum());
+                var olimit = (int)(ocount * (course.IncludeInControlValue / 100));
+                foreach (QmCourseProgrammableTaskTest task in tasks)
+                {
+                    LinkedList<QmProgrammableTask> links = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOptions(new Guid[] { task.Id }, groupId++);
+                    var taskCount = links.Sum(x => x.Weight);
+                    var taskLimit = (int)(taskCount * (course.IncludeInControlValue / 100));
+                    while (optionsInfo.Sum(x => x.ProgrammableTaskName.Length) < taskLimit)
+                    {
+                        QmProgrammableTask? rand = GetRandomElement(links);
+                        if (rand != null)
+                        {
+                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
+
+                            if (theme != null)
+                            {
+                                optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
+                                optionsInfo.Add(new QmProgrammableTask(task.Name, rand.Num, theme.AllowablePenalty, rand.Id, task.IncludeInControlAll));
+                                links.Remove(theme);
+                                count = count + 1;
+                            }
+                        }
+                    }
+                }
+                while (optionsInfo.Sum(x => x.ProgrammableTaskName.Length) < olimit)
+                {
+                    QmProgrammableTask? theme = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault();
+                    if (theme != null)
+                    {
+                        optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
+                    }
+                }
+                break;
+            default:
+                break;
+        }
+        if (optionsInfo.Count > 0)
+        {
+            // Themes are ordered by variant number before numbering. OrderBy is stable, so
+            // variants with equal numbers keep their selection order.
+            optionsInfo = optionsInfo.OrderBy(o => o.Num).ToList();
+            int num = 1;
+            foreach (var info in optionsInfo)
+            {
+                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.ProgrammableTaskName}. Вариант №{info.Num}", ComponentType.ProgrammableTask, info.AllowablePenalty, null, info.Id));
+            }
+        }
+    }
+    private void GenerateSequenceTaskTest(Protocol protocol, QmCourseTestingData course)
+    {
+        IReadOnlyList<QmCourseSequenceTaskTest> tasks = _repositoryManager.CourseSequenceTaskRepository.GetCourseSequenceTaskTestData(course.Id);
+        List<QmSequenceTask> optionsInfo = new();
+
+
+        var count = 0;
+        int groupId = 1;
+        switch (course.IncludeInControlType)
+        {
+            case IncludeInControlType.Count:
+                foreach (var task in tasks)
+                {
+                    // Each sequence task's options are loaded under a group id that advances once
+                    // per task.
+                    LinkedList<QmSequenceTask> links = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOptions(new Guid[] { task.Id }, groupId++);
+                    for (int i = 0; i < course.IncludeInControlValue; i++)
+                    {
+                        QmSequenceTask? rand = GetRandomElement(links);
+                        if (rand != null)
+                        {
+                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
+
+                            if (theme != null)
+                            {
+                                optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
+                                links.Remove(theme);
+                                count = i + 1;
+                            }
+                        }
+                    }
+                }
+                while (count < course.IncludeInControlValue)
+                {
+                    QmSequenceTask? link = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault();
+                    if (link != null)
+                    {
+                        optionsInfo.Add(new QmSequenceTask(link.SequenceTaskName, link.Num, link.AllowablePenalty, link.MaximumScore, link.Id, link.IncludeInControlAll));
+                        count++;
+                    }
+                }
+                break;
+            case IncludeInControlType.Percent:
+                var tcount = tasks.Sum(x => x.Options.Select(y => y.Weight).Sum());
+                var tlimit = (int)(tcount * (course.IncludeInControlValue / 100));
+                foreach (QmCourseSequenceTaskTest task in tasks)
+                {
+                    LinkedList<QmSequenceTask> links = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOptions(new Guid[] { task.Id }, groupId++);
+                    var taskCount = links.Sum(x => x.Weight);
+                    var taskLimit = (int)(taskCount * (course.IncludeInControlValue / 100));
+                    while (optionsInfo.Sum(x => x.SequenceTaskName.Length) < taskLimit)
+                    {
+                        QmSequenceTask? rand = GetRandomElement(links);
+                        if (rand != null)
+                        {
+                            var theme = links.Where(x => x.Id == rand.Id).FirstOrDefault();
+
+                            if (theme != null)
+                            {
+                                optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
+                                optionsInfo.Add(new QmSequenceTask(task.Name, rand.Num, theme.AllowablePenalty, rand.MaximumScore, rand.Id, task.IncludeInControlAll));
+                                links.Remove(theme);
+                                count = count + 1;
+                            }
+                        }
+                    }
+                }
+                while (optionsInfo.Sum(x => x.SequenceTaskName.Length) < tlimit)
+                {
+                    QmSequenceTask? theme = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault();
+                    if (theme != null)
+                    {
+                        optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
+                    }
+                }
+                break;
+            default:
+                break;
+        }
+        if (optionsInfo.Count > 0)
+        {
+            // Sorting by variant number groups equal variants from different tasks together; the
+            // sort is stable for ties.
+            optionsInfo = optionsInfo.OrderBy(o => o.Num).ToList();
+            int num = 1;
+            foreach (var info in optionsInfo)
+            {
+                // Sequence themes also carry the maximum score, which programmable task themes
+                // pass as null.
+                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.SequenceTaskName}. Вариант №{info.Num}", ComponentType.SequenceTask, info.AllowablePenalty, info.MaximumScore, info.Id));
+            }
+        }
+    }
+
+    private void GenerateAttestationProtocol(Protocol protocol, QmCourseTestingData course)
+    {
+        // The cast requires the repository to return a concrete List; any other IReadOnlyList
+        // implementation throws InvalidCastException here.
+        List<QmCourseAttestationTest> themesInfo = (List<QmCourseAttestationTest>)_repositoryManager.AttestationTestRepository.GetAttestationTestData(course.Id);
+        int count = 1;
+        // count is passed by ref, so theme numbering continues after the themes loaded from the
+        // repository.
+        protocol.ProtocolThemes.AddRange(_repositoryManager.AttestationTestRepository.GetAttestationThemes(new Guid[] { course.Id }, ref count));
+        Random rand = new();
+
+        for (int i = 0; i < course.TicketCount; i++)
+        {
+            // The theme order is reshuffled for every ticket, so each ticket presents the themes
+            // in its own random order.
+            themesInfo = themesInfo.OrderBy(x => rand.Next()).ToList();
+            foreach (QmCourseAttestationTest themeInfo in themesInfo)
+            {
+                // A header theme is added only once per theme id, the first time that id is met in
+                // any ticket.
+                if (protocol.ProtocolThemes.Where(x => x.Id == themeInfo.Id).Count() == 0)
+                {
+                    protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, count++, themeInfo.Name));
+                }
+
+                switch (themeInfo.ComponentType)
+                {
+                    case ComponentType.Document:
+                        QmQuestion? question = GetRandomElement(_repositoryManager.QuestionRepository.GetQuestions(new Guid[] { themeInfo.Id }, 0));
+                        if (question != null)
+                        {
+                            // The question is attached to the theme id and numbered by ticket, so
+                            // ticket 1 questions have Num 1, ticket 2 questions have Num 2, and so
+                            // on.
+                            ProtocolQuestion prewQuestion = new ProtocolQuestion(themeInfo.Id, i + 1, question.Name, question.QuestType, question.DocumentId, question.DocumentName, question.BookMark, question.FileData, question.Extension, question.ShowHint, question.Weight);
+                            foreach (QmAnswer answer in question.Answers)
+                            {
+                                prewQuestion.Answers.Add(new ProtocolAnswer(question.Id, answer.Num, answer.Name, answer.Conformity, answer.Correct, answer.Numeric, answer.Prec));
+                            }
+
+                            themeInfo.Component = prewQuestion;
+                        }
+                        break;
+                    case ComponentType.Training:
+                        QmTraining? theme = _repositoryManager.TrainingRepository.GetTrainingOption(new Guid[] { themeInfo.Id }).FirstOrDefault();
+                        if (theme != null)
+                        {
+                            themeInfo.Component = new QmTraining(theme.TrainingName, theme.Num, theme.AllowablePenalty, theme.Id);
+                        }
+                        break;
+                    case ComponentType.ProgrammableTask:
+                        QmProgrammableTask? programmableTask = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption(new Guid[] { themeInfo.Id }).FirstOrDefault();
+                        if (programmableTask != null)
+                        {
+                            themeInfo.Component = new QmProgrammableTask(programmableTask.ProgrammableTaskName, programmableTask.Num, programmableTask.AllowablePenalty, programmableTask.Id);
+                        }
+                        break;
+                    case ComponentType.SequenceTask:
+                        QmSequenceTask? sequenceTask = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption(new Guid[] { themeInfo.Id }).FirstOrDefault();
+                        if (sequenceTask != null)
+                        {
+                            themeInfo.Component = new QmSequenceTask(sequenceTask.SequenceTaskName, sequenceTask.Num, sequenceTask.AllowablePenalty, sequenceTask.MaximumScore, sequenceTask.Id);
+                        }
+                        break;
+                }
+                // Num is set to the ticket number before the theme is copied into the protocol.
+                // Each pass therefore yields themes numbered by ticket, and themeInfo objects are
+                // reused across passes.
+                themeInfo.Num = i + 1;
+                protocol.ProtocolThemes.Add(ProtocolTheme.Create(protocol.Id, themeInfo));
+            }
+        }
+        // Each document theme's weight becomes the mean weight of its questions in ticket 1 only.
+        // For example, weights 2 and 4 give 3. A theme with no ticket 1 question keeps its weight.
+        foreach (var theme in protocol.ProtocolThemes.Where(x => x.ComponentType == ComponentType.Document))
+        {
+            int qcount = theme.Questions.Where(x => x.Num == 1).Count();
+            if (qcount > 0)
+            {
+                theme.Weight = theme.Questions.Where(x => x.Num == 1).Sum(x => x.Weight) / qcount;
+            }
+        }
+    }
+
     #region Auxilary methods
     private List<Guid> GenerateTest<T>(bool? includeInControlAll, IEnumerable<T> components) where T : QmModuleComponent
     {
