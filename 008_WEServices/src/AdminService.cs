@@ -47,7 +47,22 @@ internal sealed partial class AdminService : IAdminService
     /// <inheritdoc />
     public async Task<DataTableResponseDto<FilialTreeDto>> GetFilialTreeAsync()
     {
-        return new DataTableResponseDto<FilialTreeDto>();
+        // Units in depth-first order with dotted numbering; the top units are those whose parent is
+        // not in the list (the root data area is left out of it).
+        var rows = await _repositoryManager.FilialRepository.GetFilialsAsync(o => o.OrderBy(m => m.Num).ThenBy(x => x.Name));
+        var records = new List<FilialTreeDto>();
+        void AddChildren(Guid? parentId, string path, int level)
+        {
+            foreach (var m in rows.Where(m => parentId is null ? rows.All(p => p.Id != m.FilialId) : m.FilialId == parentId))
+            {
+                var fullNum = string.IsNullOrEmpty(path) ? $"{m.Num}" : $"{path}.{m.Num}";
+                records.Add(new FilialTreeDto(m.Id, fullNum, m.Name, parentId, m.IsCurrent, m.UserCount, m.DepartmentCount, m.PostCount, level, m.GlobalId)
+                    { IsLeaf = rows.All(c => c.FilialId != m.Id) });
+                AddChildren(m.Id, fullNum, level + 1);
+            }
+        }
+        AddChildren(null, "", 0);
+        return new DataTableResponseDto<FilialTreeDto>(records);
     }
 
     /// <inheritdoc />
