@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using WE.Domain.Core.Entities;
@@ -22,9 +21,9 @@ namespace WE.Tests;
 /// The site (edition NORVELOR, for J22) with what the learner and tutoring jobs work on, made as
 /// the administrator through the program's services and actions: the SMTP setting, a learner
 /// (Methodist, Attestable) and a tutor, a document with its file and two questions with images and
-/// answers, taken into a programme under a regulation (a theory module of two questions a test)
-/// beside a training (two options a test), a sequence and a calculation module; a group with the
-/// programme and the learner, made through the Tutoring actions.
+/// answers, a regulation, and a programme of four modules: the document (two questions a test), a
+/// training (two options a test), a sequence and a calculation task; a group with the programme
+/// and the learner, made through the Tutoring actions.
 /// </summary>
 public sealed class JobsSite() : WeDatabase("NORVELOR"), IAsyncLifetime
 {
@@ -118,16 +117,23 @@ public sealed class JobsSite() : WeDatabase("NORVELOR"), IAsyncLifetime
             QuestionIds = [.. QuestionIds, questionId];
         }
 
-        var regulation = new TestingRegulation(1, "Регламент", false, EvaluationSystem.FourPointSystem, AssessmentType.CreditFail, 30, 1, null, false,
-            90, 75, 60, false, false, false, false, false, RspControlType.AttestStudy, ControlRecordingType.None, ReferenceKeys.DataArea.Ia, admin);
-        await repos.TestingRegulationRepository.AddAsync(regulation);
-        var program = new Domain.Core.Entities.Program(1, "Курс", regulation.Id, false, false, true, true, 0, 0, 0, ReferenceKeys.DataArea.Ia, null, admin);
-        await repos.CourseRepository.AddAsync(program);
+        await designer.AddTestingRegulationAsync(new TestingRegulationDto { Num = 1, Name = "Регламент", EvaluationType = EvaluationSystem.FourPointSystem, TestTime = 30,
+            NextTesting = 1, Excellent = 90, Good = 75, Satisfactorily = 60, RspType = RspControlType.AttestStudy, FilialId = ReferenceKeys.DataArea.Ia }, admin);
+        var program = new Domain.Core.Entities.Program(1, "Курс", Id<TestingRegulation>(r => r.Name == "Регламент"), false, false, true, true, 0, 0, 0, ReferenceKeys.DataArea.Ia, null, admin);
+        await repos.CourseRepository.AddAsync(program); // no service of this system makes a programme
         ProgramId = program.Id;
-        await designer.IncludeDocsInProgramsAsync([DocumentId], [ProgramId], admin);
-        TheoryModuleId = ctx.Set<ProgramModule>().Single(m => m.ProgramId == ProgramId).ModuleId;
-        ctx.Set<ModuleDocument>().Single(m => m.ModuleId == TheoryModuleId).ItemInTest = 2;
-        await SeedPracticalModulesAsync(ctx, ProgramId);
+        var components = await SeedPracticalTasksAsync(ctx);
+        var num = 1;
+        foreach (var (type, component) in new[] { (ComponentType.Theory, DocumentId) }.Concat(components))
+        {
+            await designer.CreateModuleAndIncludeToProgrammAsync(new CourseModuleDto { Num = num, NumInCourse = num++, Name = type.ToString(), ComponentType = type, ShowProtocol = true }, ProgramId, admin);
+            await designer.AddComponentsToModuleAsync(admin, Id<Module>(m => m.Name == type.ToString()), [component]);
+        }
+        TheoryModuleId = Id<Module>(m => m.Name == "Theory");
+        // What a test takes of each component (the theory module takes the document's two questions).
+        ctx.Set<ModuleTraining>().Single().ItemInTest = 2;
+        (ctx.Set<ModuleSequenceTask>().Single().ItemInTest, ctx.Set<ModuleProgrammableTask>().Single().ItemInTest) = (1, 1);
+        await ctx.SaveChangesAsync();
 
         var tutoring = Client(admin);
         await tutoring.PostAsync("/Tutoring/CreateGroup", Form(("Num", 1), ("Name", "Аттестация"), ("FilialId", ReferenceKeys.DataArea.Ia), ("AlertAboutEnd", 5))).Json();
@@ -138,10 +144,10 @@ public sealed class JobsSite() : WeDatabase("NORVELOR"), IAsyncLifetime
     }
 
     /// <summary>
-    /// A training (two options a test), a sequence (one step: "да" ends it with 10 points) and a
-    /// calculation module, each in the programme.
+    /// A training of two options, a sequence of one step ("да" ends it with 10 points) and a
+    /// calculation task; their ids by module type.
     /// </summary>
-    private static async Task SeedPracticalModulesAsync(WeContext ctx, Guid programId)
+    private static async Task<(ComponentType, Guid)[]> SeedPracticalTasksAsync(WeContext ctx)
     {
         const string admin = "admin";
         var training = new Training(1, "Тренировка", false, ReferenceKeys.DataArea.Ia, admin);
@@ -153,16 +159,8 @@ public sealed class JobsSite() : WeDatabase("NORVELOR"), IAsyncLifetime
         ctx.AddRange(training, new TrainingOption(1, 10, 1, training.Id, null, null, admin), new TrainingOption(2, 10, 1, training.Id, null, null, admin),
             sequence, step, yes, no, sequenceOption, new SequenceGraph(sequenceOption.Id, yes.Id, null, OperandType.EQ, 10, "верно", admin),
             new SequenceGraph(sequenceOption.Id, no.Id, null, OperandType.EQ, 0, "неверно", admin), task, new ProgrammableOption(1, 10, task.Id, null, null, admin));
-        var n = 2;
-        foreach (var (type, link) in new (ComponentType, Func<Guid, BaseEntity>)[] {
-                     (ComponentType.Training, m => new ModuleTraining(m, training.Id, null, 2, admin)),
-                     (ComponentType.SequenceTask, m => new ModuleSequenceTask(m, sequence.Id, null, 1, admin)),
-                     (ComponentType.CalculationTask, m => new ModuleProgrammableTask(m, task.Id, null, 1, admin)) })
-        {
-            var module = new Module(n, type.ToString(), false, false, true, false, false, type, ReferenceKeys.DataArea.Ia, admin);
-            ctx.AddRange(module, new ProgramModule(programId, module.Id, true, n++, admin), link(module.Id));
-        }
         await ctx.SaveChangesAsync();
+        return [(ComponentType.Training, training.Id), (ComponentType.SequenceTask, sequence.Id), (ComponentType.CalculationTask, task.Id)];
     }
 
     public Task DisposeAsync() => Task.CompletedTask;
@@ -193,7 +191,7 @@ public class LearnerJobsTests(JobsSite site) : IClassFixture<JobsSite>
     public async Task J7_CourseTreeAndDocumentCachedForStudy()
     {
         var tree = Names((await _learner.GetAsync($"/Training/GetStudyProgramTree?programId={site.ProgramId}").Json()).GetProperty("rows"));
-        Assert.Equal(["Охрана труда", "Инструкция", "Training", "Тренировка", "SequenceTask", "Последовательность", "CalculationTask", "Расчёт"], tree);
+        Assert.Equal(["Theory", "Инструкция", "Training", "Тренировка", "SequenceTask", "Последовательность", "CalculationTask", "Расчёт"], tree);
         Assert.True((await _learner.GetAsync($"/Training/GetProgramTraining?programId={site.ProgramId}").Json()).GetProperty("data").GetProperty("availableForLearning").GetBoolean());
 
         var document = (await _learner.GetAsync($"/Training/GetDocumentTrainingData?moduleId={site.TheoryModuleId}&documentId={site.DocumentId}").Json()).GetProperty("data");
@@ -254,14 +252,7 @@ public class LearnerJobsTests(JobsSite site) : IClassFixture<JobsSite>
 
         foreach (var (hoursAgo, outOfDate) in new[] { (2, true), (0, false) })
         {
-            var page = await site.Factory.Server.SendAsync(c =>
-            {
-                c.Request.Path = "/Testing/Index";
-                c.Request.QueryString = new QueryString($"?tstamp={DateTimeOffset.UtcNow.AddHours(-hoursAgo).ToUnixTimeMilliseconds()}");
-                c.Request.Headers[WindowsAuthentication.WindowsLoginHandler.Header] = "learner";
-                c.Connection.RemoteIpAddress = IPAddress.Loopback; // the test server has no peer address
-            });
-            var body = WebUtility.HtmlDecode(new StreamReader(page.Response.Body).ReadToEnd());
+            var body = WebUtility.HtmlDecode(await _learner.GetStringAsync($"/Testing/Index?tstamp={DateTimeOffset.UtcNow.AddHours(-hoursAgo).ToUnixTimeMilliseconds()}"));
             Assert.Equal((outOfDate, outOfDate), (body.Contains("<title>WE: ошибка"), body.Contains("Запрашиваемая страница устарела")));
         }
     }
