@@ -170,10 +170,15 @@ public class SiteJobsTests : IClassFixture<WeDatabase>
                 90, 75, 60, false, false, true, false, false, RspControlType.NotSet, ControlRecordingType.None, ReferenceKeys.DataArea.Ia, "tester");
             var program = new Domain.Core.Entities.Program(1, "program", regulation.Id, false, false, true, true, 0, 0, 0, ReferenceKeys.DataArea.Ia, null, "tester");
             var user = new User(70, "Слушатель", "we\\learner", null, null, Roles.Listener, ReferenceKeys.DataArea.Ia, null, false, null, "tester");
+            var empty = new Group(2, "Без участников", 3, ReferenceKeys.DataArea.Ia, "tester");
             var group = new Group(1, "Аттестация", 3, ReferenceKeys.DataArea.Ia, "tester");
-            group.Programs.Add(new GroupProgram(program.Id, group.Id, DateTime.UtcNow.AddDays(-10), DateTime.UtcNow.Date.AddDays(3), CourseAssignment.Remote, "tester"));
+            foreach (var due in new[] { empty, group })
+                due.Programs.Add(new GroupProgram(program.Id, due.Id, DateTime.UtcNow.AddDays(-10), DateTime.UtcNow.Date.AddDays(3), CourseAssignment.Remote, "tester"));
             group.Members.Add(new GroupMember(user.Id, group.Id, "tester"));
-            ctx.AddRange(regulation, program, user, group);
+            // the due group with no members is stored, and so read, first
+            ctx.AddRange(regulation, program, empty);
+            ctx.SaveChanges();
+            ctx.AddRange(user, group);
             return user.Id;
         });
 

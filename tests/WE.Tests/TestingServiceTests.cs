@@ -127,22 +127,23 @@ public class TestingServiceTests : IClassFixture<WeDatabase>
     }
 
     [Fact]
-    public async Task ProtocolsAreClearedByAgeAndUnfinishedOnesAfterFiveHours()
+    public async Task ProtocolsAreClearedByAgeUnfinishedOnesAfterFiveHoursAndSelfChecksAlways()
     {
         await using var scope = _db.Scope();
         var ctx = scope.ServiceProvider.GetRequiredService<WeContext>();
-        Protocol Make(int nextTestingDaysAgo, double? mark, int changedHoursAgo) =>
-            new(DateTime.UtcNow, DateTime.UtcNow.AddDays(-nextTestingDaysAgo), ControlType.Examination, ControlComponents.TestTask, 0, "learner", "learner",
+        Protocol Make(int nextTestingDaysAgo, double? mark, int changedHoursAgo, ControlType kind = ControlType.Examination) =>
+            new(DateTime.UtcNow, DateTime.UtcNow.AddDays(-nextTestingDaysAgo), kind, ControlComponents.TestTask, 0, "learner", "learner",
                 null, null, null, Guid.NewGuid(), "program", null, EvaluationSystem.FourPointSystem, AssessmentType.CreditFail, 30, null, 90, 75, 60,
                 false, false, false, false, false, false, RspControlType.NotSet, ReferenceKeys.DataArea.Ia, "tester")
             { Mark = mark, DateOfChange = DateTime.UtcNow.AddHours(-changedHoursAgo) };
         var (expired, kept, unfinished, running) = (Make(31, 80, 0), Make(29, 80, 10), Make(0, null, 6), Make(0, null, 4));
-        ctx.AddRange(expired, kept, unfinished, running);
+        var (selfTest, moduleSelfTest) = (Make(0, 80, 0, ControlType.SelfTesting), Make(0, 80, 0, ControlType.SpecialTraining));
+        ctx.AddRange(expired, kept, unfinished, running, selfTest, moduleSelfTest);
         await ctx.SaveChangesAsync();
 
         await Testing(scope.ServiceProvider).ClearProtocolsAsync(30);
 
-        var ids = new[] { expired.Id, kept.Id, unfinished.Id, running.Id };
+        var ids = new[] { expired.Id, kept.Id, unfinished.Id, running.Id, selfTest.Id, moduleSelfTest.Id };
         Assert.Equal(new[] { kept.Id, running.Id }.OrderBy(x => x), ctx.Set<Protocol>().Where(p => ids.Contains(p.Id)).Select(p => p.Id).AsEnumerable().OrderBy(x => x));
     }
 

@@ -276,7 +276,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
 
         /// <summary>
         /// Deletes protocols in one set-based statement run by the database, without loading
-        /// entities. Every self-check result (MarkTesting, TrainingMarkTesting) is removed no
+        /// entities. Every self-check result (SelfTesting, SpecialTraining) is removed no
         /// matter its age, along with the two time-based groups below.
         /// </summary>
         public async Task ClearAsync(int days)
@@ -297,7 +297,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
                 // The && binds tighter than ||, so the hung-test condition is grouped as (no mark
                 // AND old change) and ORed with the other three tests. The cutoffs are compared
                 // against DateNextTesting and DateOfChange as UTC values.
-                await _dbContext.Protocols.Where(x => x.ControlType == ControlType.DebugTesting || x.ControlType == ControlType.DebugTesting 
+                await _dbContext.Protocols.Where(x => x.ControlType == ControlType.SelfTesting || x.ControlType == ControlType.SpecialTraining 
                     || x.DateNextTesting < cutoffDate || !x.Mark.HasValue && x.DateOfChange < cutoffHungDate).DeleteAsync().ConfigureAwait(false);
             }
             catch
