@@ -195,6 +195,7 @@ public class AdminJobsTests(SoUpsSite db) : IClassFixture<SoUpsSite>
         Ok(await Form("CreatePost", ("Name", "инженер"), ("Num", "1"), ("FilialId", filial)));
         Ok(await Form("CreateDepartment", ("Name", "Отдел релейной защиты"), ("FilialId", filial)));
         var (_, login) = await NewUser(filial, "Петрова Иванова Анна Сергеевна");
+        var (_, newcomer) = await NewUser(filial, "Кузнецов Илья Андреевич");
 
         foreach (var page in new[] { "filial", "post", "department", "user" })
             Ok(await Form("CorporateDataSync", ("pageId", page), ("filialId", filial)));
@@ -202,9 +203,11 @@ public class AdminJobsTests(SoUpsSite db) : IClassFixture<SoUpsSite>
         var record = Ok(await Get($"GetRecord?pageid=filial&id={filial}")).GetProperty("data");
         Assert.Equal(("Северный филиал", "fil-0002"), (record.GetProperty("name").GetString(), record.GetProperty("globalId").GetString()));
         var posts = Ok(await Body("GetRecords", new { pageid = "post", page = 1, rows = 5, sidx = "num", sord = "asc", filialid = filial })).GetProperty("rows");
-        Assert.Equal([("Инженер", "post-0001"), ("Диспетчер", "post-0002")], posts.EnumerateArray().Select(p => (p.GetProperty("name").GetString(), p.GetProperty("globalId").GetString())));
+        Assert.Equal([("Инженер", "post-0001"), ("Диспетчер", "post-0002"), ("Электромонтёр", "post-0003")], posts.EnumerateArray().Select(p => (p.GetProperty("name").GetString(), p.GetProperty("globalId").GetString())).OrderBy(p => p.Item2));
         var user = Ok(await UserRow(login)).GetProperty("rows")[0];
         Assert.Equal(("usr-0001", "Диспетчер", "Отдел релейной защиты"), (user.GetProperty("globalId").GetString(), user.GetProperty("postName").GetString(), user.GetProperty("departmentName").GetString()));
+        user = Ok(await UserRow(newcomer)).GetProperty("rows")[0];
+        Assert.Equal(("usr-0003", "Электромонтёр", "Служба подстанций"), (user.GetProperty("globalId").GetString(), user.GetProperty("postName").GetString(), user.GetProperty("departmentName").GetString()));
     }
 
     [Fact]

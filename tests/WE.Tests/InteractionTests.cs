@@ -30,7 +30,7 @@ public class InteractionTests(WebApplicationFactory<Program> factory) : IClassFi
         Assert.Equal(("Петрова Иванова", "Анна", "Сергеевна", "000123", false),
             (users[0].FName, users[0].IName, users[0].OName, users[0].TableNumber, users[0].Deleted));
         Assert.True(users[1].Deleted);
-        Assert.Equal(4, loaded.Entity.Body.DivisionsList!.Count);
+        Assert.Equal(5, loaded.Entity.Body.DivisionsList!.Count);
     }
 
     [Fact]
@@ -42,10 +42,11 @@ public class InteractionTests(WebApplicationFactory<Program> factory) : IClassFi
         Assert.Equal(new[] { ("org-0001", "АО Энергосеть", ""), ("fil-0002", "Северный филиал", "org-0001") },
             all.Filials.Select(x => (x.Id, x.Name, x.ParentId)));
         // The closed department is left out; the dismissed user is kept.
-        var department = Assert.Single(all.Departments);
-        Assert.Equal(("dep-0003", "Отдел релейной защиты", "fil-0002"), (department.Id, department.Name, department.FilialId));
-        Assert.Equal(new[] { "Инженер", "Диспетчер" }, all.Posts.Select(x => x.Name));
-        Assert.Equal(new[] { ("Петрова Иванова", "Анна", "Сергеевна", "post-0002", "dep-0003", "fil-0002"), ("Сидоров", "Олег", "Петрович", "post-0001", "dep-0004", "fil-0002") },
+        Assert.Equal(new[] { ("dep-0003", "Отдел релейной защиты", "fil-0002"), ("dep-0005", "Служба подстанций", "fil-0002") },
+            all.Departments.Select(x => (x.Id, x.Name, x.FilialId)));
+        Assert.Equal(new[] { "Инженер", "Диспетчер", "Электромонтёр" }, all.Posts.Select(x => x.Name));
+        Assert.Equal(new[] { ("Петрова Иванова", "Анна", "Сергеевна", "post-0002", "dep-0003", "fil-0002"), ("Сидоров", "Олег", "Петрович", "post-0001", "dep-0004", "fil-0002"),
+                ("Кузнецов", "Илья", "Андреевич", "post-0003", "dep-0005", "fil-0002") },
             all.Users.Select(x => (x.Surname, x.Firstname, x.Middlename, x.PostId, x.DepartmentId, x.FilialId)));
 
         await service.TestConnectionAsync(new CsZupConfigDto { Endpoint = Export });

@@ -40,7 +40,17 @@ internal abstract class BaseRepository<TEntity> : IBaseRepository<TEntity> where
     public async Task<int> AddAsync(IEnumerable<TEntity> entities)
     {
         await _dbContext.Set<TEntity>().AddRangeAsync(entities);
-        return await _dbContext.SaveChangesAsync();
+        // Writes what is added (and what was marked for writing); a change made to a tracked row
+        // waits for that row's own write, which may refer to rows added after this one.
+        _dbContext.ChangeTracker.AutoDetectChangesEnabled = false;
+        try
+        {
+            return await _dbContext.SaveChangesAsync();
+        }
+        finally
+        {
+            _dbContext.ChangeTracker.AutoDetectChangesEnabled = true;
+        }
     }
 
     public async Task<int> UpdateAsync(TEntity entity) => await UpdateAsync(new[] { entity });
