@@ -67,7 +67,7 @@ namespace WE.Services
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Administration,
                     OperationType.Update,
-                    DebugLevel.INFO,
+                    DebugLevel.Release,
                     $"Обновление учётной записи пользователя {data.Id}",
                     ex,
                     userName);

@@ -49,7 +49,7 @@ namespace WE.Services
             }
             catch (Exception exeption)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Server, OperationType.Create, DebugLevel.ERROR, "Создание новой учётной записи пользователя", exeption, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Server, OperationType.Add, DebugLevel.Error, "Создание новой учётной записи пользователя", exeption, userName);
                 throw;
             }
         }

@@ -90,7 +90,7 @@ namespace WE.Services
             {
                 // The failure is logged and then rethrown so the caller still sees the original
                 // exception.
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Update, DebugLevel.ERROR,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.SaveChanges, DebugLevel.Error,
                     "Получение записей автозавершения при поиске учебных модулей не включенных в учебный курс", ex);
                 throw;
             }
@@ -170,7 +170,7 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Update, DebugLevel.ERROR,
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.SaveChanges, DebugLevel.Error,
                     "Получение записей автозавершения при поиске учебных модулей не включенных в учебный курс", ex);
                 throw;
             }

@@ -114,7 +114,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.Editors,
                 OperationType.Read,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 $"Получение записей автозавершения при поиске тестовых заданий, не включенных в модуль",
                 ex);
             throw;

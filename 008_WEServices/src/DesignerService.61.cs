@@ -73,8 +73,8 @@ namespace WE.Services
             {
                 await this._repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.ApixIs,
-                    OperationType.Read,
-                    DebugLevel.ERROR,
+                    OperationType.Select,
+                    DebugLevel.Exception,
                     "Получение списка тестовых заданий модуля",
                     ex);
                 // The failure is written to the system log first, then rethrown unchanged so the
@@ -112,8 +112,8 @@ namespace WE.Services
             {
                 await this._repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.ApixIs,
-                    OperationType.Read,
-                    DebugLevel.ERROR,
+                    OperationType.Select,
+                    DebugLevel.Exception,
                     "Получение списка тестовых заданий модуля",
                     ex);
                 throw;

@@ -100,7 +100,7 @@ namespace WE.Services
 			{
 				// The failure is logged first and then rethrown unchanged, so callers still
 				// receive the original exception.
-				await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.InfobaseCerts, OperationType.Other, DebugLevel.ERROR,
+				await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.InfobaseCerts, OperationType.Error, DebugLevel.Error,
 					"Получение записей автозавершения при поиске тестовых заданий, не включенных в билет", ex);
 				throw;
 			}

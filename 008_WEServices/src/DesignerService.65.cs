@@ -51,7 +51,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Create,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 "Создание учебного курса",
                 ex,
                 userName);
@@ -124,7 +124,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Update,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 "Редактирование учебного курса",
                 ex,
                 userName);
@@ -226,7 +226,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Update,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 "Копирование учебного курса",
                 ex,
                 userName);
@@ -346,7 +346,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.ComponentDesigner,
                 OperationType.Update,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 "Слияние учебных курсов",
                 ex,
                 userName);

@@ -143,7 +143,7 @@ namespace WE.Services
       }
       catch (Exception ex)
       {
-        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Create, Domain.Core.Enums.DebugLevel.ERROR, "Включение тестового задания в тестовый комплект программы обучения", ex);
+        await _repositoryManager.SystemLogRepository.AddAsync(Domain.Core.Enums.SubSystemType.Ui, Domain.Core.Enums.OperationType.Create, Domain.Core.Enums.DebugLevel.Error, "Включение тестового задания в тестовый комплект программы обучения", ex);
         throw;
       }
     }

@@ -55,8 +55,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Create,
-                    DebugLevel.ERROR,
+                    OperationType.Addition,
+                    DebugLevel.Error,
                     "Создание вопроса программируемого контроля",
                     exc,
                     userName);
@@ -113,8 +113,8 @@ namespace WE.Services
                 // itself was null.
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Create,
-                    DebugLevel.ERROR,
+                    OperationType.Addition,
+                    DebugLevel.Error,
                     $"Добавление час дисциплины для раздела программы (Идентификатор:{module?.ProgramId})",
                     exc,
                     userName);
@@ -151,8 +151,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Create,
-                    DebugLevel.ERROR,
+                    OperationType.Addition,
+                    DebugLevel.Error,
                     "Создание задачи программируемого контроля",
                     exc, 
                     currentUserLogin);
@@ -188,8 +188,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Create,
-                    DebugLevel.ERROR,
+                    OperationType.Addition,
+                    DebugLevel.Error,
                     "Создание варианта задания проверяемой последовательности",
                     exc,
                     currentUserLogin);
@@ -234,8 +234,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Create,
-                    DebugLevel.ERROR,
+                    OperationType.Addition,
+                    DebugLevel.Error,
                     "Создание учебного спецкурса",
                     exc, 
                     userName);
@@ -348,8 +348,8 @@ namespace WE.Services
             {
                 await _repositoryManager.SystemLogRepository.AddAsync(
                     SubSystemType.Edtr,
-                    OperationType.Create,
-                    DebugLevel.ERROR,
+                    OperationType.Addition,
+                    DebugLevel.Error,
                     "Создание ответа тестового задания последовательности",
                     exc, 
                     userName);

@@ -35,8 +35,8 @@ namespace WE.Services
             }
             catch (Exception ex)
             {
-                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Read,
-                    DebugLevel.ERROR, $"Получение записей для автозаполнения наименования учебного модуля", ex, userName);
+                await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.Сonfiguring, OperationType.Reading,
+                    DebugLevel.Error, $"Получение записей для автозаполнения наименования учебного модуля", ex, userName);
                 throw;
             }
         }

@@ -96,8 +96,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.Read,
-                DebugLevel.ERROR,
+                OperationType.GetData,
+                DebugLevel.Error,
                 "Получение данных о профессиональных образовательных программах (конструктор тестов)",
                 exception);
             // The plain throw keeps the original stack trace after logging.
@@ -179,8 +179,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.Read,
-                DebugLevel.ERROR,
+                OperationType.GetData,
+                DebugLevel.Error,
                 "Получение данных о профессиональных образовательных программах (конструктор тестов)",
                 exception);
             throw;
@@ -231,8 +231,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.UserControl,
-                OperationType.Read,
-                DebugLevel.ERROR,
+                OperationType.GetData,
+                DebugLevel.Error,
                 "Получение данных о тестовых заданиях, включённых в состав учебного модуля",
                 exception);
             throw;
@@ -301,8 +301,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.Read,
-                DebugLevel.ERROR,
+                OperationType.GetData,
+                DebugLevel.Error,
                 "Получение данных о профессиональных образовательных курсах",
                 exception);
             throw;
@@ -357,8 +357,8 @@ internal sealed partial class DesignerService : IDesignerService
         {
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
-                OperationType.Read,
-                DebugLevel.ERROR,
+                OperationType.GetData,
+                DebugLevel.Error,
                 "Получение данных о профессиональных образовательных курсах",
                 exception);
             throw;
@@ -390,8 +390,8 @@ internal sealed partial class DesignerService : IDesignerService
             // caused it.
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.UserControl,
-                OperationType.Read,
-                DebugLevel.ERROR,
+                OperationType.GetData,
+                DebugLevel.Error,
                 $"Получение данных о заданиях (тесте) идентификатор: {sequenceTaskId}",
                 exception);
             throw;
@@ -459,7 +459,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
                 OperationType.Update,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 "Добавление тестовых заданий в учебный модуль",
                 exception);
             throw;
@@ -509,7 +509,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
                 OperationType.Update,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 "Удаление тестовых заданий из состава учебного модуля",
                 exception);
             throw;
@@ -556,7 +556,7 @@ internal sealed partial class DesignerService : IDesignerService
             await _repositoryManager.SystemLogRepository.AddAsync(
                 SubSystemType.AreaEdit,
                 OperationType.Update,
-                DebugLevel.ERROR,
+                DebugLevel.Error,
                 "Удаление тестовых заданий из состава учебного модуля",
                 exception);
             throw;

@@ -76,8 +76,8 @@ internal sealed partial class DesignerService
         {
             // Failures are logged and then rethrown unchanged, so the caller still sees the
             // original exception.
-            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Other,
-                DebugLevel.ERROR, $"Получение отчета о документах, используемых в модулях", ex);
+            await _repositoryManager.SystemLogRepository.AddAsync(SubSystemType.System, OperationType.Unknown,
+                DebugLevel.Error, $"Получение отчета о документах, используемых в модулях", ex);
             throw;
         }
     }

@@ -2,12 +2,14 @@ using WE.Domain.Core.QueryModels;
 
 namespace WE.Services;
 
-// Left out of the build: selection helpers written for a course model with question weights and
-// descendants (QmCourseTestInfo, QmQuestion.Descendants), course-level counts and percentages
-// (IncludeInControlType, CourseDocumentRepository, AttestationTestRepository) that exist nowhere in
-// this system. This system selects test items through GenerateTest in TestingService.2.cs; the
-// Generate*Test members built in TestingService.cs do so on this system's module components.
-internal sealed partial class TestingService
+// Left out of the build (moved unchanged from TestingService.cs): the first commit's bodies of
+// GenerateDocumentTest, GenerateTrainingTest, GenerateProgrammableTaskTest, GenerateSequenceTaskTest
+// and GenerateAttestationProtocol, with their helpers GenerateTest<T> and GetRandomQuestions. They
+// are written for a course model that exists nowhere in this system (CourseDocumentRepository,
+// AttestationTestRepository, QmCourseTestInfo, IncludeInControlType, QmQuestion.Descendants).
+// TestingService.cs builds these members on this system's module components and tickets, selecting
+// through GenerateTest in TestingService.2.cs.
+internal sealed partial class TestingService : ITestingService
 {
     private void GenerateDocumentTest(Protocol protocol, QmCourseTestingData course)
     {

@@ -68,9 +68,9 @@ internal sealed partial class TestingService : ITestingService
                 }
 
                 ControlComponents controlComponent = 0;
-                // Test and ticketing read the required testing settings, while attestation and
-                // examination read the intermediate attestation settings. Every other type derives
-                // its flags from the course content.
+                // Introductory control and control before full-time training read the required
+                // testing settings, while the examination reads the intermediate attestation
+                // settings. Every other type derives its flags from the course content.
                 if (testInfo.ControlType == ControlType.Introductory || testInfo.ControlType == ControlType.BeforeFullTimeTraining)
                 {
                     controlComponent = course.RequiredTesting;
@@ -378,8 +378,8 @@ internal sealed partial class TestingService : ITestingService
 
         ProtocolThemeDto themeTestingResponse = new(protocol.Id);
 
-        // The first theme is looked up only after both writes. If none is found, the response
-        // carries only the protocol id.
+        // The first theme is looked up only after the protocol is written. If none is found, the
+        // response carries only the protocol id.
         var theme = await _repositoryManager.ProtocolThemeRepository.GetNextThemeContentTypeAsync(protocol.Id);
         if (theme != null)
         {

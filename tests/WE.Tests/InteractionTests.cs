@@ -39,8 +39,8 @@ public class InteractionTests(WebApplicationFactory<Program> factory) : IClassFi
         var service = Get<ICorporateReferenceInteractionService>();
         var all = await service.GetAllAsync(new CsZupConfigDto { Endpoint = Export });
 
-        Assert.Equal(new[] { ("org-0001", "АО Энергосеть", ""), ("fil-0002", "Северный филиал", "org-0001") },
-            all.Filials.Select(x => (x.Id, x.Name, x.ParentId)));
+        Assert.Equal(new[] { ("org-0001", "АО Энергосеть"), ("fil-0002", "Северный филиал") },
+            (await service.GetFilialsAsync(new CsZupConfigDto { Endpoint = Export })).Select(x => (x.Id, x.Name)));
         // The closed department is left out; the dismissed user is kept.
         Assert.Equal(new[] { ("dep-0003", "Отдел релейной защиты", "fil-0002"), ("dep-0005", "Служба подстанций", "fil-0002") },
             all.Departments.Select(x => (x.Id, x.Name, x.FilialId)));

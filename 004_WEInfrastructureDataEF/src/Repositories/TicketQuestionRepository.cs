@@ -4,7 +4,6 @@ using WE.Domain.Core.Entities;
 using WE.Domain.Core.QueryModels;
 using WE.Domain.Interfaces.Repositories;
 using WE.Infrastructure.Data.EF.Contexts;
-using Z.EntityFramework.Plus;
 
 namespace WE.Infrastructure.Data.EF.Repositories;
 
@@ -20,9 +19,6 @@ internal sealed class TicketQuestionRepository : BaseRepository<TicketQuestion>,
 
     public async Task<int> GetNextNumberAsync(Guid ticketId)
         => (await BuildQuery(m => m.TicketId == ticketId).MaxAsync(m => m.Num) ?? 0) + 1;
-
-    public async Task RemoveFromTicketAsync(Guid ticketId, IEnumerable<Guid> questionIds)
-        => await BuildQuery(m => m.TicketId == ticketId && questionIds.Contains(m.QuestionId)).DeleteAsync();
 
     /// <summary>
     /// One page of ticket questions, each as the row of its question with its number in the ticket.

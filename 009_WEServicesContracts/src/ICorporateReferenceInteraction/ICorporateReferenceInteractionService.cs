@@ -17,5 +17,4 @@ public interface ICorporateReferenceInteractionService
 
     Task<IEnumerable<IPost>> GetPostsAsync(IConnection configuration);
 
-    Task<IEnumerable<IUser>> GetUsersAsync(IConnection configuration);
 }

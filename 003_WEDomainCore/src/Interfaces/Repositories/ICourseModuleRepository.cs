@@ -17,7 +17,6 @@ public interface ICourseModuleRepository : IBaseRepository<ProgramModule>
     Task<IReadOnlyList<QmCourseModuleTable>> GetCourseModulesAsync(Expression<Func<ProgramModule, bool>> predicate, Func<IQueryable<ProgramModule>, IOrderedQueryable<ProgramModule>> orderBy, int skip, int take);
     Task<IReadOnlyList<QmCourseTable>> GetModuleCoursesAsync(Expression<Func<ProgramModule, bool>> predicate, Func<IQueryable<ProgramModule>, IOrderedQueryable<ProgramModule>> orderBy, int skip, int take);
     Task<QmCourseModuleTable?> GetCourseModuleAsync(Guid courseId, Guid moduleId);
-    Task<Guid[]> GetModuleIdsIncludeInCourseAsync(Guid courseId);
     Task DeleteAsync(Guid courseId, Guid moduleId);
     Task<IReadOnlyList<QmModuleUseInCourse>> GetModuleUsesInCourseAsync(IEnumerable<Guid> ids);
     Task<IReadOnlyList<QmCourseGradeStatisticReport>> GetUsersGradeStatisticByCoursesReportData(IEnumerable<Guid> courseIds, IEnumerable<Guid> userIds);

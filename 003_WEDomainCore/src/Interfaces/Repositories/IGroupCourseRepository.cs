@@ -15,6 +15,5 @@ public interface IGroupCourseRepository : IBaseRepository<GroupProgram>
     Task<IReadOnlyList<QmGroupCourseTable>> GetGroupCoursesAsync(Expression<Func<GroupProgram, bool>> predicate, Func<IQueryable<GroupProgram>, IOrderedQueryable<GroupProgram>>? orderBy, int skip, int take);
     Task<QmGroupCourse?> GetGroupCourseAsync(Guid id);
     Task<QmPeriod> GetGroupStudyPeriodAsync(Guid groupId);
-    Task<IReadOnlyList<QmName>> GetGroupCoursesAsync(Expression<Func<GroupProgram, bool>> predicate);
     Task<Guid[]> GetGroupRemoteCourseIdsAsync(Guid groupId);
 }

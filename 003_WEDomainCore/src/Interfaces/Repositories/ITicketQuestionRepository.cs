@@ -12,6 +12,5 @@ public interface ITicketQuestionRepository : IBaseRepository<TicketQuestion>
 {
     Task<Guid?> GetFilialIdAsync(Guid id);
     Task<int> GetNextNumberAsync(Guid ticketId);
-    Task RemoveFromTicketAsync(Guid ticketId, IEnumerable<Guid> questionIds);
     Task<IReadOnlyList<QmTicketQuestionTable>> GetTicketQuestionsAsync(Expression<Func<TicketQuestion, bool>> predicate, Func<IQueryable<TicketQuestion>, IOrderedQueryable<TicketQuestion>> orderBy, int skip, int take);
 }

@@ -10,7 +10,6 @@ namespace WE.Domain.Interfaces.Repositories;
 /// </summary>
 public interface IUserAlertRepository : ILogRepository<UserAlert>
 {
-    Task<int> CountAsync(Guid userId);
     Task<int> GetUnreadCountAsync(string userName);
     Task ReadAsync(IEnumerable<Guid> ids, Boolean viewed);
     Task<IReadOnlyList<QmUserAlert>> GetUnreadAsync(string userName, Int32 сount = 25);

@@ -11,7 +11,6 @@ namespace WE.Domain.Interfaces.Repositories;
 /// </summary>
 public interface IUserRepository : IReferenceFilialRepository<User>
 {
-    Task<User?> GetAsync(string userName);
     Task<Guid> GetIdByLoginAsync(string userName);
     Task<Guid?> GetFilialIdAsync(string userName);
     Task<Guid?> GetFilialIdForWriteAsync(string userName, Guid? filialId);
@@ -30,7 +29,6 @@ public interface IUserRepository : IReferenceFilialRepository<User>
     Task<IReadOnlyList<QmUserProfile>> GetUsersAsync(Expression<Func<User, bool>>? predicate = null, Func<IQueryable<User>, IOrderedQueryable<User>>? orderBy = null, int? skip = null, int? take = null);
     Task<IReadOnlyList<QmUserEmail>> GetCuratorSubscribeOnEventsAsync(IEnumerable<Guid> departmentIds);
     Task<IReadOnlyList<QmUserEmail>> GetUsersSubscribeOnEventAsync(NotificationEvent alertEvent, Guid? filialId, Roles roles);
-    Task<IReadOnlyList<QmUserEmail>> GetUsersSubscribeOnEventAsync(NotificationEvent alertEvent, IEnumerable<Guid> userIds);
     Task<User?> GetUserByTicketKeyAsync(string key);
     Task UpdateTicketByKeyAsync(string key, byte[] ticket);
     Task UpdateTicketByLoginAsync(string login, string key, byte[] ticket);

@@ -31,7 +31,6 @@ namespace WE.Services.Interfaces.Business
         Task<SimpleResponseDto<int>> GetNextPostNumberAsync(Guid? filialId);
         Task<SimpleResponseDto<int>> GetNextDepartmentNumberAsync(Guid? filialId);
         Task<EntityResponseDto<UserProfileSecurityDto>> GetUserAsync(Guid id);
-        Task<EntityResponseDto<UserProfileSecurityDto>> GetUserAsync(string userName);
         Task<EntityResponseDto<FilialDto?>> GetFilialAsync(Guid id);
         Task<EntityResponseDto<PostDto>> GetPostAsync(Guid id);
         Task<EntityResponseDto<DepartmentDto>> GetDepartmentAsync(Guid id);

@@ -8,7 +8,6 @@ namespace WE.Services.Interfaces.Business
         Task<EntityResponseDto<DocumentTrainingDto>> GetModuleDocumentTrainingDataAsync(Guid moduleId, Guid documentId);
         Task<EntityResponseDto<IReadOnlyList<string>>> GetProgramAutocompleteRecordsAsync(SearchTableDto search, string userName);
         Task<EntityResponseDto<CourseTrainingDataDto>> GetProgramTrainingAsync(Guid id, Guid? groupId, double? rating, string userName);
-        Task<EntityResponseDto<IReadOnlyList<TextDto>>> GetProgramsAsync(Guid? filialId, bool? availableForLearning, string userName, string term = "");
         Task<DataTableResponseDto<CourseTableDto>> GetProgramsAsync(SearchTableDto search, string userName);
         Task<DataTableResponseDto<SectionTreeDto>> GetPublicSectionTreeAsync(Guid? filialId);
         Task<EntityResponseDto<QuestionTestDataDto?>> GetRandomQuestionAsync(Guid moduleId, Guid documentId, string bookMark);

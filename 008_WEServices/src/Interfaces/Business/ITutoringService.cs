@@ -9,7 +9,6 @@ namespace WE.Services.Interfaces.Business
         Task<FileDto> GetProgramUserTrainingStatisticsReportAsync(Guid programid, string userName, string format, string template);
         Task<FileDto> GetGroupUserTrainingStatisticsReportAsync(Guid groupid, string userName, string format, string template);
         Task CopyGroupAsync(GroupDto group, string userName);
-        Task<EntityResponseDto<IReadOnlyList<TextDto>>> GetGroupsAsync(Guid? filialId, string term = "");
         Task<DataTableResponseDto<GroupTableDto>> GetGroupsAsync(SearchTableDto search);
         Task<DataTableResponseDto<GroupCourseTableDto>> GetGroupProgramsAsync(SearchTableDto search, Guid groupid);
         Task<DataTableResponseDto<GroupMemberTableDto>> GetGroupMembersAsync(SearchTableDto search, Guid groupid);

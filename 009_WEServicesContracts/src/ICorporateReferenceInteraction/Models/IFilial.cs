@@ -7,5 +7,4 @@ public interface IFilial
 {
     string Id { get; }
     string Name { get; }
-    string ParentId { get; }
 }

@@ -7,5 +7,4 @@ public interface IPost
 {
     string Id { get; }
     string Name { get; }
-    string FilialId { get; }
 }

@@ -8,5 +8,4 @@ public interface IReference
     IEnumerable<IUser> Users { get; }
     IEnumerable<IDepartment> Departments { get; }
     IEnumerable<IPost> Posts { get; }
-    IEnumerable<IFilial> Filials { get; }
 }

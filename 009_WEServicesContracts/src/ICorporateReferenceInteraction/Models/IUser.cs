@@ -6,11 +6,9 @@ namespace WE.Services.ICorporateReferenceInteraction.Models;
 public interface IUser
 {
     string Id { get; }
-    string Login { get; }
     string Surname { get; }
     string Firstname { get; }
     string Middlename { get; }
-    string TableNumber { get; }
     string PostId { get; }
     string DepartmentId { get; }
     string FilialId { get; }

@@ -10,8 +10,6 @@ namespace WE.Common.Extensions
     {
         public static Expression<Func<T, bool>> True<T>() => m => true;
 
-        public static Expression<Func<T, bool>> False<T>() => m => false;
-
         public static Expression<Func<T, bool>> And<T>(this Expression<Func<T, bool>> left, Expression<Func<T, bool>> right)
             => Join(left, right, Expression.AndAlso);
 

@@ -10,7 +10,6 @@ public interface INameRepository<TEntity> : IBaseRepository<TEntity>
 {
     Task<string> GetNameAsync(Guid id);
     Task<Guid> GetIdAsync(string name);
-    Task<IReadOnlyList<string>> GetNamesAsync();
     Task<IReadOnlyList<QmName>> GetKeyNamesAsync(Expression<Func<TEntity, bool>> predicate = default, string term = "");
     Task<bool> NameExistsAsync(string name, Guid? id);
 }

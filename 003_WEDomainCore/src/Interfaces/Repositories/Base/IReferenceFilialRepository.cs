@@ -8,7 +8,6 @@ namespace WE.Domain.Interfaces.Repositories.Base;
 /// </summary>
 public interface IReferenceFilialRepository<TEntity> : IReferenceRepository<TEntity>
 {
-    Task<IReadOnlyList<KeyValuePair<Guid, Guid?>>> GetPrimaryFilialPairAsync(IEnumerable<Guid> keys);
     Task<IEnumerable<Guid?>> GetFilialIdsByEntityIdsAsync(IEnumerable<Guid> ids);
     Task<IEnumerable<TEntity>> GetByFilialIdAsync(Guid filialId, List<Expression<Func<TEntity, object>>> includes = null);
     Task<int> GetNextNumberAsync(Guid? filialId);
