@@ -52,7 +52,7 @@ namespace WE.Common.Helpers
                 _httpClient = new HttpClient(handler);
 
                 // adding headers
-                _httpClient.Timeout = TimeSpan.FromSeconds(30);
+                _httpClient.Timeout = cancelTimeout.Value;
                 _httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
                 var jsonSerializer = JsonSerializer.CreateDefault();
@@ -78,7 +78,7 @@ namespace WE.Common.Helpers
                     }
                 }
 
-                var response = await MakeRequest(async () =>
+                using var response = await MakeRequest(async () =>
                 {
                     using (var cts = new CancellationTokenSource((TimeSpan)cancelTimeout))
                     {
@@ -115,6 +115,11 @@ namespace WE.Common.Helpers
             catch
             {
                 throw;
+            }
+            finally
+            {
+                request?.Dispose();
+                _httpClient?.Dispose();
             }
         }
 
