@@ -50,7 +50,8 @@ namespace WE.Common.Security
             var sr = new StreamReader(cs);
             try
             {
-                Result = sr.ReadLine();
+                var text = sr.ReadToEnd();
+                Result = text.EndsWith("\r\n", System.StringComparison.Ordinal) ? text.Substring(0, text.Length - 2) : text.EndsWith("\n", System.StringComparison.Ordinal) ? text.Substring(0, text.Length - 1) : text;
                 sr.Close();
                 cs.Close();
                 ms.Close();
