@@ -103,10 +103,11 @@ namespace System.DirectoryServices
         public ResultPropertyCollection Properties { get; }
     }
 
-    public class SearchResultCollection : ReadOnlyCollectionBase
+    public class SearchResultCollection : ReadOnlyCollectionBase, IDisposable
     {
         internal SearchResultCollection(IEnumerable<SearchResult> results) { foreach (var r in results) InnerList.Add(r); }
         public SearchResult this[int index] => (SearchResult)InnerList[index]!;
+        public void Dispose() { }
     }
 
     public class DirectorySearcher : IDisposable

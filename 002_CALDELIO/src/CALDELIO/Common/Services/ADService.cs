@@ -157,7 +157,7 @@ namespace WE.Common.Services
                 tmpValue += "(" + FormatGroupNameToADFormat(GetGroupNameWithoutDC(itm)) + ")";
             }
 
-            return tmpValue;
+            return Groups.Count == 1 ? tmpValue.Substring(1, tmpValue.Length - 2) : tmpValue;
         }
 
         private string FormatGroupNameToADFormat(string GroupName) => "cn=" + EscapeLdapFilterValue(GroupName);
@@ -240,12 +240,12 @@ namespace WE.Common.Services
                     }
                 }
                 entry = GetDirectoryEntry();
-                var searcher = BuildUserSearcher(entry);
+                using var searcher = BuildUserSearcher(entry);
                 searcher.PageSize = PageSize;
                 searcher.SearchScope = SearchScope;
                 searcher.Filter = String.Format("(&(objectClass=user)(objectCategory=person)({0}=*{1}*))", SeachType.ToString().ToLower(), EscapeLdapFilterValue(SeachValue));
                 var tmpListUsers = new List<ADUser>();
-                GetFindUser(searcher.FindAll(), ref tmpListUsers);
+                using (var tmpResults = searcher.FindAll()) GetFindUser(tmpResults, ref tmpListUsers);
                 return tmpListUsers;
             }
             catch
@@ -302,21 +302,21 @@ namespace WE.Common.Services
             try
             {
                 entry = GetDirectoryEntry();
-                var searcher = BuildGroupSearcher(entry);
+                using var searcher = BuildGroupSearcher(entry);
                 searcher.Filter = String.Format(@"(&(objectCategory=group)({0}))", FormatGroupQueryFromList(Groups));
                 searcher.PageSize = PageSize;
                 searcher.SearchScope = SearchScope;
 
-                var results = searcher.FindAll();
+                using var results = searcher.FindAll();
 
                 List<ADUser> lstUser = new List<ADUser>();
                 foreach (SearchResult result in results)
                 {
-                    var searcherUsers = BuildUserSearcher(entry);
+                    using var searcherUsers = BuildUserSearcher(entry);
                     searcherUsers.PageSize = PageSize;
                     searcherUsers.SearchScope = SearchScope;
                     searcherUsers.Filter = String.Format(@"(&(objectClass=user)(objectCategory=person)(memberOf={0}))", EscapeLdapFilterValue(GetResultPropertyValue(result, "distinguishedName")));
-                    GetFindUser(searcherUsers.FindAll(), ref lstUser);
+                    using (var tmpUserResults = searcherUsers.FindAll()) GetFindUser(tmpUserResults, ref lstUser);
                 }
 
                 return lstUser;
