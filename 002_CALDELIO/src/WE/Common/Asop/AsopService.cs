@@ -23,6 +23,8 @@ namespace WE.Common.Asop
         /// <param name="pathToFolder">абсолютный путь к директории</param>
         public static void UnZipDocument(string fileName, byte[] fileData, string pathToFolder)
         {
+            string base_directory = null;
+            string backup_directory = null;
             try
             {
                 if (String.IsNullOrEmpty(fileName))
@@ -32,9 +34,9 @@ namespace WE.Common.Asop
                 if (fileData == null || fileData.Length == 0)
                     throw new Exception("Файл поврежден или имеет неизвестный формат");
 
-                // The target folder is pathToFolder/fileName; whatever it held before is deleted
-                // first, so unpacking replaces it rather than merging.
-                string base_directory = Path.Combine(pathToFolder, fileName);
+                // The target folder is pathToFolder/fileName; whatever it held before is moved
+                // aside first, so unpacking replaces it rather than merging.
+                base_directory = Path.Combine(pathToFolder, fileName);
                 string baseFullPath = Path.GetFullPath(base_directory);
                 // The trailing separator keeps a sibling such as "doc12" from passing the prefix
                 // check for "doc1".
@@ -44,7 +46,10 @@ namespace WE.Common.Asop
 
                 //удаляем директорию и распаковываем в нее 
                 if (Directory.Exists(base_directory))
-                    Directory.Delete(base_directory, true);
+                {
+                    backup_directory = base_directory + "_" + Guid.NewGuid().ToString("N");
+                    Directory.Move(base_directory, backup_directory);
+                }
 
                 //распаковка документа
                 using (MemoryStream stream = new MemoryStream(fileData))
@@ -67,10 +72,9 @@ namespace WE.Common.Asop
                                 if (!string.IsNullOrEmpty(topDirName) && topDirName != name)
                                     throw new Exception("Архив повреждён или имеет неизвестный формат");
                                 topDirName = name;
-                                // Renames the archive's top folder to fileName, but Replace swaps
-                                // every occurrence of that text in the path, not only the first
-                                // segment.
-                                string fileName2 = entry.Name.Replace(topDirName, fileName);
+                                // Renames the archive's top folder to fileName, changing only the
+                                // first segment of the path.
+                                string fileName2 = fileName + entry.Name.Substring(topDirName.Length);
                                 string path = Path.GetFullPath(Path.Combine(pathToFolder, fileName2));
                                 // The resolved path must stay under pathToFolder/fileName, which
                                 // stops entries containing ".." from writing outside it.
@@ -93,8 +97,16 @@ namespace WE.Common.Asop
             }
             catch
             {
+                if (backup_directory != null)
+                {
+                    if (Directory.Exists(base_directory))
+                        Directory.Delete(base_directory, true);
+                    Directory.Move(backup_directory, base_directory);
+                }
                 throw;
             }
+            if (backup_directory != null)
+                Directory.Delete(backup_directory, true);
         }
 
         /// <summary>
@@ -469,6 +481,7 @@ namespace WE.Common.Asop
             try
             {
                 IEnumerable<HtmlNode> nodes = GetAllP(ref CurrentDocument);
+                HashSet<string> usedNames = new HashSet<string>(GetAllAnchorByName(ref CurrentDocument).Select(m => m.Attributes["name"].Value));
                 int x = 0;
                 foreach (HtmlNode node in nodes)
                 {
@@ -476,8 +489,9 @@ namespace WE.Common.Asop
                     // anchor are skipped; the counter only advances on insertion.
                     if (node.InnerText != "&nbsp;" && !node.InnerHtml.Contains("<a name="))
                     {
-                        // Names run au_0, au_1, ... per file, so a keep-bookmarks run restarts at
-                        // 0 and can repeat names already in the file.
+                        // Names run au_0, au_1, ... per file, skipping names already in the file.
+                        while (usedNames.Contains($"au_{x}"))
+                            x++;
                         node.InnerHtml = node.InnerHtml.Insert(0, $"<a name = 'au_{x}'></a>");
                         x++;
                     }
