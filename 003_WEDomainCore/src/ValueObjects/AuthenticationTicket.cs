@@ -25,7 +25,7 @@ public sealed class AuthenticationTicket : ValueObject
 	public override IEnumerable<object> GetEqualityComponents()
 	{
 		yield return Expires!;
-		yield return Ticket;
+		yield return Ticket is null ? null! : Convert.ToBase64String(Ticket);
 	}
 
 	/// <summary>
