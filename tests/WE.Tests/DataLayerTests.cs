@@ -89,5 +89,6 @@ public class DataLayerTests : IClassFixture<WeDatabase>
         Assert.True(await settings.NameExistsAsync(" CLIENT-A ", null));
         Assert.False(await settings.NameExistsAsync("client-a", client.Id));
         Assert.False(await settings.NameExistsAsync("server", null));
+        Assert.False(await settings.NameExistsAsync("client", null));
     }
 }

@@ -66,7 +66,7 @@ namespace WE.Infrastructure.Data.EF.Repositories
             if (string.IsNullOrWhiteSpace(name)) return true;
             name = name.Trim().ToUpper();
             Expression<Func<TEntity, bool>> predicate = PredicateBuilder.True<TEntity>();
-            predicate = predicate.And(m => (!string.IsNullOrEmpty(m.Name) && m.Name.ToUpper().Contains(name)));
+            predicate = predicate.And(m => (!string.IsNullOrEmpty(m.Name) && m.Name.ToUpper() == name));
             // This leaves out the record being edited, so saving it under its own name is not
             // reported as a clash.
             if (id.HasValue) predicate = predicate.And(m => m.Id != id);
