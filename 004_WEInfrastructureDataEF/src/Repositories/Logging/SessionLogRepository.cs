@@ -163,11 +163,14 @@ namespace WE.Infrastructure.Data.EF.Repositories.Logging
         {
             try
             {
-               // This is a bulk UPDATE run in the database: it touches every session of the login,
-               // not just the latest, and bypasses tracked entities, so an entity already loaded
-               // in this context keeps its old DateOfChange.
-               int result = await BuildQuery(m => m.Login.ToLower() == login.Trim().ToLower())
-                    .UpdateAsync(x => new SessionLog { DateOfChange = DateTime.UtcNow });
+               // Only the latest session of the login gets its last activity set to now;
+               // earlier sessions keep their recorded DateOfChange.
+               SessionLog? sessionLog = await BuildQuery(m => m.Login.ToLower() == login.Trim().ToLower(), orderBy: m => m.OrderByDescending(x => x.LoginDate)).FirstOrDefaultAsync();
+               if (sessionLog != null)
+               {
+                   sessionLog.DateOfChange = DateTime.UtcNow;
+                   await UpdateAsync(sessionLog);
+               }
             }
             catch
             {
