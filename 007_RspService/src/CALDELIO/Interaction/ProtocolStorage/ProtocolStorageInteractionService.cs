@@ -113,7 +113,29 @@ namespace CALDELIO.Interaction.ProtocolStorage
 
         private void Close(rspSoapClient rspClient)
         {
-            rspClient?.Close();
+            if (rspClient == null)
+            {
+                return;
+            }
+
+            if (rspClient.State == CommunicationState.Faulted)
+            {
+                rspClient.Abort();
+                return;
+            }
+
+            try
+            {
+                rspClient.Close();
+            }
+            catch (CommunicationException)
+            {
+                rspClient.Abort();
+            }
+            catch (TimeoutException)
+            {
+                rspClient.Abort();
+            }
         }
 
         #endregion
