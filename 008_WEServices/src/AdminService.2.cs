@@ -474,7 +474,8 @@ internal sealed partial class AdminService : IAdminService
                 }
 
                 // проверяем, что значения из файла нет в БД
-                if (dbDepartmentsName.Where(m => m == line.Trim().ToLower()).FirstOrDefault() is null)
+                if (dbDepartmentsName.Where(m => m == line.Trim().ToLower()).FirstOrDefault() is null
+                    && addDepartments.All(d => d.Name.Trim().ToLower() != line.Trim().ToLower()))
                 {
                     // Numbers run on from the repository's next number for this branch, one per
                     // added row, so a file of three new names after next number 12 gets 12, 13 and

@@ -87,9 +87,10 @@ namespace WE.Services
                 foreach (var str in importData)
                 {
                     // A line is added only when it is not blank and equal to no existing name in
-                    // the branch. The file line is compared after being trimmed and lowercased,
-                    // but the post is created from the untrimmed line.
-                    if (!string.IsNullOrWhiteSpace(str) && dbPostsName.Where(m => m == str.Trim().ToLower()).FirstOrDefault() == null)
+                    // the branch or earlier line of the file. The file line is compared after being
+                    // trimmed and lowercased, but the post is created from the untrimmed line.
+                    if (!string.IsNullOrWhiteSpace(str) && dbPostsName.Where(m => m == str.Trim().ToLower()).FirstOrDefault() == null
+                        && addPosts.All(p => p.Name.Trim().ToLower() != str.Trim().ToLower()))
                     {
                         addPosts.Add(new Post(num++, str, filialId, user.ProfileName));
                     }

@@ -175,12 +175,15 @@ public class AdminJobsTests(SoUpsSite db) : IClassFixture<SoUpsSite>
     {
         var filial = await NewFilial(Unique("Импорт"));
         var login = Unique("imp").ToLower();
-        foreach (var (page, row) in new[] { ("post", "Оператор"), ("department", "Служба связи"), ("user", $"Импортов Иван;{login};{login}@example.org;оператор;Служба связи;ДА") })
+        foreach (var (page, row) in new[] { ("post", "Оператор\r\nОператор"), ("department", "Служба связи\r\nслужба связи"), ("user", $"Импортов Иван;{login};{login}@example.org;оператор;Служба связи;ДА") })
         {
             var header = TempFile(await Get($"DownloadImportTemplate?pageid={page}")).Split("\r\n")[0];
             var file = new ByteArrayContent(Encoding.UTF8.GetBytes($"{header}\r\n{row}\r\n"));
             Ok(await _client.PostAsync("/Admin/ImportData", new MultipartFormDataContent { { new StringContent(page), "pageid" }, { new StringContent(filial), "filialid" }, { file, "file", page + ".csv" } }).Json());
         }
+        // A name repeated in the file makes one record.
+        foreach (var page in new[] { "post", "department" })
+            Assert.Equal(1, Ok(await Body("GetRecords", new { pageid = page, page = 1, rows = 5, sidx = "num", sord = "asc", filialid = filial })).GetProperty("rows").GetArrayLength());
 
         var user = Ok(await UserRow(login)).GetProperty("rows")[0];
         Assert.Equal(("Импортов Иван", filial, "Оператор", "Служба связи", true), (user.GetProperty("name").GetString(), user.GetProperty("filialId").GetString(),
