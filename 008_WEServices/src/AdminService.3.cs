@@ -451,9 +451,12 @@ internal sealed partial class AdminService : IAdminService
                 throw new Exception("У вас недостаточно прав для выполнения данной операции");
 
             // The default filial is applied only after the rights check, which was made against
-            // the null filial. The user's own filial is not itself checked against the root area.
+            // the null filial. The resulting filial is then checked against the root area.
             if (!data.FilialId.HasValue)
                 data.FilialId = user.FilialId;
+
+            if (data.FilialId.HasValue && data.FilialId == ReferenceKeys.DataArea.Root)
+                throw new Exception("Создание новой должности в корневой области данных запрещено");
 
             await _repositoryManager.PostRepository.AddAsync(new Post(data.Num, data.Name, data.FilialId, user.ProfileName));
         }
@@ -484,6 +487,9 @@ internal sealed partial class AdminService : IAdminService
 
             if (dbPost is null)
                 throw new Exception("Запись не найдена");
+
+            if (dbPost.FilialId.HasValue && dbPost.FilialId == ReferenceKeys.DataArea.Root)
+                throw new Exception("Редактирование параметров должности корневой области данных запрещено");
 
             QmUserRights? user = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, dbPost.FilialId);
 
