@@ -97,12 +97,13 @@ namespace WE.Services
                             // or the full name "Surname Firstname Middlename", compared
                             // case-insensitively.
                             var fio = corporate.Users.Where(x => x.FilialId == filial.GlobalId && (x.Id == localUser.GlobalId || $"{x.Surname} {x.Firstname} {x.Middlename}".ToUpper() == localUser.Name.ToUpper()));
-                            // Local users sharing a name are told apart by also requiring the same
-                            // department and post global ids, so namesakes do not all bind to the
-                            // first corporate match.
+                            // Local users sharing a name are told apart by their stored global id,
+                            // or else by also requiring the same department and post global ids,
+                            // so namesakes do not all bind to the first corporate match.
                             if (localUserGroup.Count() > 1)
                             {
-                                fio = fio.Where(x => x.DepartmentId == localUserDepartmentGlobalId && x.PostId == localUserPostGlobalId);
+                                fio = fio.Where(x => x.Id == localUser.GlobalId || (x.DepartmentId == localUserDepartmentGlobalId && x.PostId == localUserPostGlobalId))
+                                    .OrderByDescending(x => x.Id == localUser.GlobalId);
                             }
                             var corporateUser = fio.FirstOrDefault();
 
