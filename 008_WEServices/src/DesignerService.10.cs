@@ -371,8 +371,8 @@ internal sealed partial class DesignerService : IDesignerService
                 throw new ArgumentException("Полученная модель пуста или некорректно заданы обязательные поля");
             }
             
-            // The root-area check runs before FilialId may be filled in, so it only catches an
-            // explicit root value, not one later taken from the rights.
+            // The root-area check runs before FilialId may be filled in and again after it is
+            // taken from the rights, so both an explicit and an inherited root value are caught.
             if (sequence.FilialId == ReferenceKeys.DataArea.Root) {
                 throw new Exception("Создание нового задания типа «Последовательность» в " +
                                     "корневой области данных запрещено");
@@ -389,6 +389,10 @@ internal sealed partial class DesignerService : IDesignerService
             // without an area is checked against the user's own area and then created there.
             if (!sequence.FilialId.HasValue) {
                 sequence.FilialId = rights.FilialId;
+                if (sequence.FilialId == ReferenceKeys.DataArea.Root) {
+                    throw new Exception("Создание нового задания типа «Последовательность» в " +
+                                        "корневой области данных запрещено");
+                }
             }
 
             // Only a user whose own area matches the record's area may set the internal flag;
