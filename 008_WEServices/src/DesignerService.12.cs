@@ -59,6 +59,11 @@ namespace WE.Services
                 if (sequenceOptions.Count == 0)
                     throw new Exception("Запись не найдена");
 
+                // The source option must belong to the task receiving the copy, so the rights
+                // checked above cover it and the copied graphs link only this task's items.
+                if (sequenceOptions[0].SequenceTaskId != dbSequenceTask.Id)
+                    throw new Exception("Полученная модель имеет некорректный формат");
+
                 // A null or zero-length upload counts as no upload, and the source's file is used
                 // instead.
                 if (option.FileData != null && option.FileData.Length != 0)
@@ -119,8 +124,8 @@ namespace WE.Services
                 if (ids.Length == 0)
                     throw new ArgumentException("Полученный список ключей пуст");
 
-                // The data area and edit rights come from the task of the first key only, and
-                // every key in the array is then processed under that check.
+                // The data area and edit rights come from the task of the first key; the tasks
+                // of the other keys are checked below.
                 var dbSequenceTask = await _repositoryManager.SequenceOptionRepository.GetSequenceTaskByOptionIdAsync(ids[0]);
                 if (dbSequenceTask?.FilialId == null || dbSequenceTask.FilialId == Guid.Empty)
                     throw new Exception("Не удалось определить принадлежность варианта последовательности к области данных");
@@ -131,6 +136,18 @@ namespace WE.Services
                 var user = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(currentUserLogin, dbSequenceTask.FilialId);
                 if (user == null || !user.Allowed)
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
+
+                foreach (var id in ids.Skip(1))
+                {
+                    var optionTask = await _repositoryManager.SequenceOptionRepository.GetSequenceTaskByOptionIdAsync(id);
+                    if (optionTask?.FilialId == null || optionTask.FilialId == dbSequenceTask.FilialId)
+                        continue;
+                    if (optionTask.FilialId == DataArea.Root)
+                        throw new Exception("Редактирование варианта задания типа «Последовательность» корневой области данных запрещено");
+                    var optionRights = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(currentUserLogin, optionTask.FilialId);
+                    if (optionRights == null || !optionRights.Allowed)
+                        throw new Exception("У вас недостаточно прав для выполнения данной операции");
+                }
 
                 var dbSequenceOptions = _repositoryManager.SequenceOptionRepository.Get(ids);
                 // When none of the keys match a stored option, no file is removed, but the task is
