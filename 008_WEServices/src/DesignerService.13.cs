@@ -417,12 +417,23 @@ namespace WE.Services
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
                 }
 
+                var dbSequenceOption = await _repositoryManager.SequenceOptionRepository.GetAsync(sequenceOptionId.Value);
+                if (dbSequenceOption is null || dbSequenceOption.SequenceTaskId != dbTestItem.SequenceTaskId)
+                {
+                    throw new Exception("Полученная модель имеет некорректный формат");
+                }
+
                 var addSequenceGraphs = new List<SequenceGraph>();
                 // Answers that already have a record in this option's graph are skipped, so
-                // calling this again with the same keys adds nothing twice. The keys are not
-                // checked to belong to the test item.
+                // calling this again with the same keys adds nothing twice. Every key must be an
+                // answer of the test item.
                 foreach (var id in ids)
                 {
+                    var dbSequenceAnswer = await _repositoryManager.SequenceAnswerRepository.GetAsync(id);
+                    if (dbSequenceAnswer is null || dbSequenceAnswer.SequenceTestItemId != dbTestItem.Id)
+                    {
+                        throw new Exception("Запись не найдена");
+                    }
                     if (await _repositoryManager.SequenceGraphRepository
                         .IsExistsAnswerInGraphAsync(sequenceOptionId.Value, id) == false)
                     {
