@@ -63,6 +63,11 @@ namespace WE.Services
                 {
                     ids = await _repositoryManager.SequenceGraphRepository.GetSequenceGraphIdsAsync(sequenceOptionId, sequenceTestItemId);
                 }
+                else
+                {
+                    var itemGraphIds = await _repositoryManager.SequenceGraphRepository.GetSequenceGraphIdsAsync(sequenceOptionId, sequenceTestItemId);
+                    ids = ids.Intersect(itemGraphIds).ToArray();
+                }
 
                 await _repositoryManager.SequenceGraphRepository.DeleteAsync(ids);
 
@@ -112,6 +117,12 @@ namespace WE.Services
                 if (dbSequenceAnswerGraph == null)
                 {
                     throw new System.Exception("Запись не найдена");
+                }
+
+                var graphTask = await _repositoryManager.SequenceOptionRepository.GetSequenceTaskByOptionIdAsync(dbSequenceAnswerGraph.SequenceOptionId);
+                if (graphTask is null || graphTask.Id != dbSequenceTask.Id)
+                {
+                    throw new System.Exception("Полученная модель имеет некорректный формат");
                 }
 
                 Guid? newTestItemId = await _repositoryManager.SequenceTestItemRepository.GetIdByNumberAsync(sequenceid, nextTestItemNum);
