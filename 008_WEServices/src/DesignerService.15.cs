@@ -147,6 +147,11 @@ internal sealed partial class DesignerService : IDesignerService
             if (data.FilialId == null)
             {
                 data.FilialId = rights.FilialId;
+
+                if (data.FilialId == ReferenceKeys.DataArea.Root)
+                {
+                    throw new Exception("Создание нового задания типа «Расчёт» корневой области данных запрещено");
+                }
             }
 
             #endregion
