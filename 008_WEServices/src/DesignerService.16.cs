@@ -39,9 +39,8 @@ namespace WE.Services
         {
             try
             {
-                // Only the first key is used to find the owning task; every key in the array is
-                // assumed to belong to that same task and data area, and rights are checked
-                // against that one area alone.
+                // Only the first key is used to find the owning task; every other key must belong
+                // to the same data area, so the rights checked on that area cover them all.
                 if (ids.Length == 0)
                     throw new ArgumentException("Полученный список ключей пуст");
 
@@ -62,6 +61,13 @@ namespace WE.Services
                 QmUserRights? user = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName, dbProgrammableTask.FilialId);
                 if (user is null || !user.Allowed)
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
+
+                foreach (var id in ids.Skip(1))
+                {
+                    ProgrammableTask? otherTask = await _repositoryManager.ProgrammableOptionRepository.GetProgrammableTaskByOptionIdAsync(id);
+                    if (otherTask is not null && otherTask.FilialId != dbProgrammableTask.FilialId)
+                        throw new Exception("У вас недостаточно прав для выполнения данной операции");
+                }
 
                 await _repositoryManager.ProgrammableOptionRepository.DeleteAsync(ids);
 
@@ -321,7 +327,7 @@ namespace WE.Services
                     throw new ArgumentException("Полученный список ключей пуст");
 
                 // Only the first key decides the owning task and the rights check; the other keys
-                // are assumed to be variants of the same task.
+                // must belong to the same data area.
                 ProgrammableTask? dbProgrammableTask = await _repositoryManager.ProgrammableOptionRepository.GetProgrammableTaskByOptionIdAsync(ids[0]);
 
                 if (dbProgrammableTask?.FilialId is null || dbProgrammableTask.FilialId == Guid.Empty)
@@ -333,6 +339,13 @@ namespace WE.Services
                 QmUserRights? user = await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(currentUserLogin, dbProgrammableTask.FilialId);
                 if (user is null || !user.Allowed)
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
+
+                foreach (var id in ids.Skip(1))
+                {
+                    ProgrammableTask? otherTask = await _repositoryManager.ProgrammableOptionRepository.GetProgrammableTaskByOptionIdAsync(id);
+                    if (otherTask is not null && otherTask.FilialId != dbProgrammableTask.FilialId)
+                        throw new Exception("У вас недостаточно прав для выполнения данной операции");
+                }
 
                 var options = _repositoryManager.ProgrammableOptionRepository.Get(ids);
                 // Keys with no stored variant are skipped without error; with none found, the task
