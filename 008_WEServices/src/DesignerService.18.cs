@@ -32,9 +32,9 @@ internal sealed partial class DesignerService : IDesignerService
             if (dbTraining == null)
                 throw new Exception("Запись не найдена");
 
-            // The root-area check uses the incoming FilialId, while the rights check and the saved
-            // value use the stored one; the area of a training is never changed by this method.
-            if (training.FilialId == ReferenceKeys.DataArea.Root)
+            // The root-area check, the rights check and the saved value all use the stored
+            // FilialId; the area of a training is never changed by this method.
+            if (dbTraining.FilialId == ReferenceKeys.DataArea.Root)
                 throw new Exception(
                     "Редактирование задания типа «Тренировка» корневой области данных запрещено");
 
