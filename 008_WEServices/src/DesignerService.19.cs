@@ -129,6 +129,8 @@ namespace WE.Services
                 var dbTrainingOptions = _repositoryManager.TrainingOptionRepository.GetTrainingOptionsFullDataSet(new[] { option.Id });
                 if (dbTrainingOptions.Count == 0)
                     throw new Exception("Запись не найдена");
+                if (dbTrainingOptions[0].TrainingId != dbTraining.Id)
+                    throw new Exception("Полученная модель имеет некорректный формат");
 
                 if (option.FileData != null && option.FileData.Length > 0)
                 {
