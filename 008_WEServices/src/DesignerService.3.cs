@@ -317,9 +317,12 @@ namespace WE.Services
                     term = search.search_data.ToLower().Trim();
                 }
                 Expression<Func<Document, string>> selector = x => x.Name;
-                // The public predicate already adds a text filter from search_data, and the switch
-                // below adds a second one with the same term.
+                // The public predicate is built without search_data, so the only text filter is
+                // the one the switch below adds with the term.
+                string searchData = search.search_data;
+                search.search_data = null;
                 var predicate = GetPublicDocumentSearchPredicate(search, sectionId);
+                search.search_data = searchData;
                 Func<IQueryable<Document>, IOrderedQueryable<Document>> orderPredicate = x => x.OrderBy(m => m.Name);
 
                 switch (search.search_param)
