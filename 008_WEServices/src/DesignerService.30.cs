@@ -479,12 +479,15 @@ internal sealed partial class DesignerService : IDesignerService
                 throw new Exception("Запись не найдена");
             }
 
-            // The data-area checks run only when the module has a data area; a module with no
-            // FilialId skips them and questions are added without a rights check.
+            // A module with no FilialId is refused, since its data area cannot be resolved.
+            if (!module.FilialId.HasValue)
+            {
+                throw new Exception("Не удалось определить принадлежность учебной единицы модуля к области данных");
+            }
+
             if (module.FilialId.HasValue)
             {
-                // An empty Guid is treated as an unresolved data area, unlike a null one, which
-                // skips the checks entirely.
+                // An empty Guid is treated as an unresolved data area, like a null one.
                 if (module.FilialId == Guid.Empty)
                 {
                     throw new Exception("Не удалось определить принадлежность учебной единицы модуля к области данных");
