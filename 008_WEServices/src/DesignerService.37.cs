@@ -57,7 +57,7 @@ namespace WE.Services
                 var tickets = await _repositoryManager.TicketRepository.GetTicketsFullDataSetAsync(
                     new[] { ticket.Id });
 
-                if (tickets.Count == 0)
+                if (tickets.Count == 0 || tickets[0].ProgramId != ticket.ProgramId)
                 {
                     throw new Exception("Запись не найдена");
                 }
