@@ -549,7 +549,7 @@ internal sealed partial class DesignerService : IDesignerService
                                             question.ShowHint,
                                             question.Weight,
                                             doc.Id,
-                                            filialId,
+                                            targetFilialId,
                                             question.FileData,
                                             question.FileExtension,
                                             user.ProfileName);
@@ -572,7 +572,7 @@ internal sealed partial class DesignerService : IDesignerService
 
             if (File.Exists(loadTiPath))
             {
-                await ImportQuestionsAsync(loadTiPath, doc.Id, filialId, user.ProfileName);
+                await ImportQuestionsAsync(loadTiPath, doc.Id, targetFilialId, user.ProfileName);
             }
         }
         catch (Exception exception)
