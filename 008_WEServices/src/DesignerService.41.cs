@@ -972,7 +972,8 @@ internal sealed partial class DesignerService : IDesignerService
     var model = (await _unitOfWork.StudentRepository.GetAllAsync())
       .Where(student => student.Uid == userId)
       .SelectMany(
-        student => _unitOfWork.StatisticSequenceRepository.GetAll(),
+        student => _unitOfWork.StatisticSequenceRepository.GetAll()
+          .Where(statisticSequence => statisticSequence.StudentLogin == student.Login),
         (student, statisticSequence) => new
         {
           student.Uid,
