@@ -51,6 +51,7 @@ namespace WE.Services
                     SortField.parentNumParentChilds => query.OrderBy(x => x.ParentNum),
                     SortField.penalty => query.OrderBy(x => x.Penalty),
                     SortField.comment => query.OrderBy(x => x.Comment),
+                    SortField.loadTime => query.OrderBy(x => x.TimeForTeacherLoad),
                     SortField.trainingSchema => query.OrderBy(x => x.TrainingSchema.Name),
                     SortField.name => query.OrderBy(x => x.Name),
                     SortField.whoChanged => query.OrderBy(x => x.UserHasChanged),
