@@ -259,10 +259,16 @@ namespace WE.Services
         /// the filter and the displayed column agree.
         /// </summary>
         private static Expression<Func<Module, bool>> FilterByQuestionCount(
-            int number, Func<int, int, bool> comparison) =>
-            m => comparison(
+            int number, Func<int, int, bool> comparison)
+        {
+            if (comparison == (Func<int, int, bool>)GreaterOrEqually)
+                return m => m.Questions.Count(x => x.Question.State == (int)QuestionStateEnum.Active) >= number;
+            if (comparison == (Func<int, int, bool>)LessOrEqually)
+                return m => m.Questions.Count(x => x.Question.State == (int)QuestionStateEnum.Active) <= number;
+            return m => comparison(
                 m.Questions.Count(x => x.Question.State == (int)QuestionStateEnum.Active),
                 number);
+        }
 
         private static bool GreaterOrEqually(int value, int number) => value >= number;
         private static bool LessOrEqually(int value, int number) => value <= number;
