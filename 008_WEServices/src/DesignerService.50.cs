@@ -27,7 +27,7 @@ namespace WE.Services
                 (filter.Date == default || m.DateOfChange == filter.Date) &&
                 (filter.User == default || m.UserHasChanged == filter.User) &&
                 (string.IsNullOrEmpty(filter.DocType) || m.Document.Name == filter.DocType) &&
-                (string.IsNullOrEmpty(filter.Theme) || m.Document.Section.Name == filter.Theme) &&
+                (string.IsNullOrEmpty(filter.Theme) || m.Document.Section.Filial.Name == filter.Theme) &&
                 (string.IsNullOrEmpty(filter.DocForm) || m.Document.Internal == (filter.DocForm == "Внутренний")) &&
                 (filter.QuestionsQty == default || m.Document.Questions.Count() == filter.QuestionsQty)
                 && (UserAccountGetter.IsAdmin() ? true : checkEqualUserRolesAndOrganization(m.CreatedByRef))
