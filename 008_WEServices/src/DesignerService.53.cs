@@ -124,6 +124,8 @@ internal sealed class DesignerService : IDesignerService
             .Where(n => n.UserHasChanged.Contains(author) || author == null)
             // Фильтрация по периоду создания или изменения
             .Where(n => n.DateOfChange >= fromDateOfChange && n.DateOfChange <= toDateOfChange)
+            .Skip(skip)
+            .Take(take)
             .ToListAsync();
 
         // A num of 0 and a null name or author switch those filters off. The change-date bounds
@@ -144,9 +146,9 @@ internal sealed class DesignerService : IDesignerService
         var modules = await _databaseContext.ModuleRepository
                 .Get()
                 .OrderByDescending(m => m.DateOfChange)
+                .Where(m => programsIds.Contains(m.ProgramId))
                 .Skip(skip)
                 .Take(take)
-                .Where(m => programsIds.Contains(m.ProgramId))
                 .ToListAsync();
 
         return modules;
@@ -235,6 +237,8 @@ internal sealed class DesignerService : IDesignerService
             .Where(n => n.DateOfChange >= (DateTime.Parse(fromDateOfChange) == DateTime.MinValue ? n.DateOfChange :
                 DateTime.Parse(fromDateOfChange)) && n.DateOfChange <= (DateTime.Parse(toDateOfChange) == DateTime.MinValue
                 ? n.DateOfChange : DateTime.Parse(toDateOfChange)))
+            .Skip(skip)
+            .Take(take)
             .ToListAsync();
         // A num of 0 and a null name, numRef or author switch those filters off. The type filter
         // passes a question when qType parses to 0 or when the question's own type is 0, so
@@ -310,6 +314,8 @@ internal sealed class DesignerService : IDesignerService
                 ? n.DateOfChange : DateTime.Parse(fromDateOfChange)) 
                 && n.DateOfChange <= (DateTime.Parse(toDateOfChange) == DateTime.MinValue ? n.DateOfChange
                 : DateTime.Parse(toDateOfChange)))
+            .Skip(skip)
+            .Take(take)
             .ToListAsync();
         // The filters follow the same rules as the question list. A num of 0 disables the number
         // filter, and qType "0" or a ticket type of 0 passes the type filter. A null program name
@@ -509,6 +515,8 @@ internal sealed class DesignerService : IDesignerService
             // Фильтрация по типу программы
             .Where(n => (int)n.TypeOfModule == 0 || int.Parse(typeOfModule) == 0 || (int)n.TypeOfModule
                 == int.Parse(typeOfModule))
+            .Skip(skip)
+            .Take(take)
             .ToListAsync();
 
         // A num of 0 and a null name disable those filters. The type filter passes a row when
