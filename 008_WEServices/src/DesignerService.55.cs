@@ -187,7 +187,8 @@ namespace WE.Services
 
             // The list holds every item of the task plus the anchor item; newly created items are
             // added to the end, so the index order below is load order, then insertion order.
-            List<SequenceTestItem>? sequenceTestItems = await _vUnitOfWork.SequenceTestItemRepository.GetAsQueryable().Where(m => m.SequenceTaskId == sequenceTask.SequenceTaskId || m.TestItemId == testItemWithLastSequenceOrder.TestItemId).ToListAsync();
+            Guid? anchorTestItemId = testItemWithLastSequenceOrder?.TestItemId;
+            List<SequenceTestItem>? sequenceTestItems = await _vUnitOfWork.SequenceTestItemRepository.GetAsQueryable().Where(m => m.SequenceTaskId == sequenceTask.SequenceTaskId || m.TestItemId == anchorTestItemId).ToListAsync();
             List<SequenceOption> sequenceOptions = await _vUnitOfWork.SequenceOptionRepository.GetAsQueryable().Where(m => m.SequenceTaskId == sequenceTask.SequenceTaskId).ToListAsync();
             List<SequenceGraph> sequenceGraphs = await _vUnitOfWork.SequenceGraphRepository.GetAsQueryable().Where(m => m.SequenceTaskId == sequenceTask.SequenceTaskId).ToListAsync();
 
@@ -281,19 +282,17 @@ namespace WE.Services
                     option.NextTestItemId = sequenceTestItems.Single(m => m.TestItemId == option.FirstTestItemId).NextTestItemId;
                 }
 
-                // Every item is linked to every later item in the list, so n items produce
-                // n(n-1)/2 links; for example 3 items give 3 options or graphs. Each item must
-                // already own an option, or Single throws.
+                // Every item is linked to the item right after it in the list, so n items produce
+                // n-1 links. Each item must already own an option, or Single throws.
                 for (int i = 0; i < tot; i++)
                 {
                     SequenceTestItem firstTestItem = sequenceTestItems[i];
                     SequenceOption cond = sequenceOptions.Single(m => m.FirstTestItemId == firstTestItem.TestItemId);
 
-                    for (int j = i + 1; j < tot; j++)
+                    for (int j = i + 1; j < tot && j <= i + 1; j++)
                     {
                         SequenceTestItem textItemLink = sequenceTestItems[j];
-                        // Each inner step overwrites cond.NextTestItemId, so after the loop the
-                        // option points at the last item in the list, not the next one.
+                        // The option points at the next item in the list.
                         cond.NextTestItemId = textItemLink.TestItemId;
 
                         firstTestItem.NextTestItemId = null;
@@ -302,8 +301,7 @@ namespace WE.Services
                         if (module.ModuleTypeId == (int)ModuleType.ModuleTypeId.SequenceFormula)
                         {
                             // In a formula module each link gets a new option starting at the
-                            // later item; cond is reassigned, so later passes of the inner loop
-                            // update this new option.
+                            // later item; cond is reassigned to this new option.
                             cond = new SequenceOption
                             {
                                 SequenceOptionId = Guid.NewGuid(),
@@ -426,11 +424,10 @@ namespace WE.Services
                 case (int)ModuleType.ModuleTypeId.Equivalence:
                     await _vProtocolStorageInteractionService.AddProtocolIfNotExist(module.ModuleId, module.ModuleProtocolCode, moduleDto.ModuleType);
 
-                    // Searches all module questions, not just this module's, for the
-                    // bioequivalence protocol question; the first match is synced with the
-                    // protocol code.
+                    // Searches this module's questions for the bioequivalence protocol question;
+                    // the first match is synced with the protocol code.
                     var question = await _vUnitOfWork.ModuleQuestionRepository.GetAsQueryable()
-                       .FirstOrDefaultAsync(m => m.Code.ToLower().Contains("protocollo bioequivalenza") || m.Question.ToLower().Contains("protocollo bioequivalenza") || m.Code == "PROTODOCC");
+                       .FirstOrDefaultAsync(m => m.ModuleId == module.ModuleId && (m.Code.ToLower().Contains("protocollo bioequivalenza") || m.Question.ToLower().Contains("protocollo bioequivalenza") || m.Code == "PROTODOCC"));
 
                     if (question is null)
                         break;
@@ -507,12 +504,11 @@ namespace WE.Services
                 {
                     testItem.TestItemType = (int)SequenceTestItem.SequenceTestItemType.ReadDocument;
 
-                    // Switching a question to a reading removes its answer; the lookup is by
-                    // QuestionId only, so SingleOrDefault throws if the same question has answers
-                    // in several items.
-                    var sequenceAnswer = await _vUnitOfWork.SequenceAnswerRepository.GetAsQueryable().SingleOrDefaultAsync(m => m.QuestionId == testItem.QuestionId);
+                    // Switching a question to a reading removes this item's answer.
+                    var sequenceAnswer = await _vUnitOfWork.SequenceAnswerRepository.GetAsQueryable().SingleOrDefaultAsync(m => m.TestItemId == testItem.TestItemId);
                     if (sequenceAnswer is not null)
                     {
+                        testItem.SequenceAnswerId = null;
                         _vUnitOfWork.SequenceAnswerRepository.Delete(sequenceAnswer);
                     }
 
@@ -657,9 +653,9 @@ namespace WE.Services
                     {
                         var items = await _vUnitOfWork.SequenceTestItemRepository.GetAsQueryable().Where(m => m.SequenceTaskId == itemSequenceTask.SequenceTaskId).ToListAsync();
                         var item = items.Single(m => m.NextTestItemId == testItem.TestItemId);
-                        // The predecessor now takes its own PrevTestItemId as its next link; this
-                        // drops its forward link to the removed tail item.
-                        item.NextTestItemId = item.PrevTestItemId;
+                        // The predecessor becomes the new tail; this drops its forward link to
+                        // the removed tail item.
+                        item.NextTestItemId = null;
                     }
 
                     var graph = await _vUnitOfWork.SequenceGraphRepository.GetAsQueryable().SingleOrDefaultAsync(m => m.NextTestItemId == testItem.TestItemId);
