@@ -152,13 +152,15 @@ namespace WE.Services
                             break;
                         }
                     
-                    // Unknown search types list tickets of the document and module without
-                    // checking branch rights or the search term.
+                    // Unknown search types list tickets of the document and module that the
+                    // user may view or edit, without checking the search term.
                     default:
                         {
                             where = where.And(m => m.Documents.Any(m => m.ControlId == documentId));
                             where = where.And(m => m.ParentId == null);
-                            where = where.And(m => m.ModuleId == moduleId);
+                            var exp1 = GetQuestionViewRightPredicate(search.filialid, filialid);
+                            var exp2 = GetQuestionEditRightPredicate(search.filialid, filialid);
+                            where = where.And(m => m.ModuleId == moduleId && (exp1.Compile().Invoke(m) || exp2.Compile().Invoke(m)));
                             where = where.WhereDateBetween(x => x.DateOfChange, search.dt_start, search.dt_end);
                             break;
                         }
