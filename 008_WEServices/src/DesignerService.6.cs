@@ -286,6 +286,15 @@ namespace WE.Services
         // content is kept.
         if (documentfile is not null && string.IsNullOrEmpty(documentfile.Name) == false && documentfile.Num is not null && documentfile.DocumentId != Guid.Empty)
         {
+          var currentDocumentFile = await _repositoryManager.DocumentFileRepository.GetDocumentFileAsync(documentfile.Id);
+          if (currentDocumentFile is null)
+          {
+            throw new Exception("Запись не найдена");
+          }
+          if (currentDocumentFile.DocumentId != documentfile.DocumentId)
+          {
+            throw new Exception("Файл не относится к указанному документу");
+          }
           Guid? documentFilialId = await _repositoryManager.DocumentRepository.GetFilialIdAsync(documentfile.DocumentId);
 
           if (documentFilialId == ReferenceKeys.DataArea.Root)
