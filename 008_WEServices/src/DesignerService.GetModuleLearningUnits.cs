@@ -133,9 +133,9 @@ internal sealed partial class DesignerService
                     // "totalItemCount" has no column of its own, so it sorts by the module's
                     // change date, the same as the default.
                     case "totalItemCount": orderBy = q => q.OrderBy(m => m.Module.DateOfChange); break;
-                    // This sorts by the module's user, while the user search filters on the unit's
-                    // own UserHasChanged.
-                    case "userHasChanged": orderBy = q => q.OrderBy(m => m.Module.UserHasChanged); break;
+                    // This sorts by the unit's own UserHasChanged, the same field the user search
+                    // filters on.
+                    case "userHasChanged": orderBy = q => q.OrderBy(m => m.UserHasChanged); break;
                     default: orderBy = q => q.OrderBy(m => m.Module.DateOfChange); break;
                 }
             }
@@ -148,7 +148,7 @@ internal sealed partial class DesignerService
                     case "filialName": orderBy = q => q.OrderByDescending(m => m.Training.Filial!.Name); break;
                     case "internal": orderBy = q => q.OrderByDescending(m => m.Training.Internal); break;
                     case "totalItemCount": orderBy = q => q.OrderByDescending(m => m.Module.DateOfChange); break;
-                    case "userHasChanged": orderBy = q => q.OrderByDescending(m => m.Module.UserHasChanged); break;
+                    case "userHasChanged": orderBy = q => q.OrderByDescending(m => m.UserHasChanged); break;
                     default: orderBy = q => q.OrderByDescending(m => m.Module.DateOfChange); break;
                 }
             }
@@ -257,7 +257,7 @@ internal sealed partial class DesignerService
                     case "filialName": orderBy = q => q.OrderBy(m => m.SequenceTask.Filial!.Name); break;
                     case "internal": orderBy = q => q.OrderBy(m => m.SequenceTask.Internal); break;
                     case "totalItemCount": orderBy = q => q.OrderBy(m => m.Module.DateOfChange); break;
-                    case "userHasChanged": orderBy = q => q.OrderBy(m => m.Module.UserHasChanged); break;
+                    case "userHasChanged": orderBy = q => q.OrderBy(m => m.UserHasChanged); break;
                     default: orderBy = q => q.OrderBy(m => m.Module.DateOfChange); break;
                 }
             }
@@ -270,7 +270,7 @@ internal sealed partial class DesignerService
                     case "filialName": orderBy = q => q.OrderByDescending(m => m.SequenceTask.Filial!.Name); break;
                     case "internal": orderBy = q => q.OrderByDescending(m => m.SequenceTask.Internal); break;
                     case "totalItemCount": orderBy = q => q.OrderByDescending(m => m.Module.DateOfChange); break;
-                    case "userHasChanged": orderBy = q => q.OrderByDescending(m => m.Module.UserHasChanged); break;
+                    case "userHasChanged": orderBy = q => q.OrderByDescending(m => m.UserHasChanged); break;
                     default: orderBy = q => q.OrderByDescending(m => m.Module.DateOfChange); break;
                 }
             }
