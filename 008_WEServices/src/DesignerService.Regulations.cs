@@ -25,7 +25,7 @@ internal sealed partial class DesignerService
             }
 
             // Root is compared before the rights lookup, so a null FilialId passes here and is
-            // only filled in later from the user's area; a later Root value is not re-checked.
+            // only filled in later from the user's area; a Root value filled in there is checked again.
             if (regulation.FilialId == ReferenceKeys.DataArea.Root)
             {
                 throw new Exception("Создание нового регламента контроля в корневой области данных запрещено");
@@ -43,6 +43,10 @@ internal sealed partial class DesignerService
             if (regulation.FilialId == null)
             {
                 regulation.FilialId = userRights.FilialId;
+                if (regulation.FilialId == ReferenceKeys.DataArea.Root)
+                {
+                    throw new Exception("Создание нового регламента контроля в корневой области данных запрещено");
+                }
             }
 
             // Only a user whose own area is the target may mark a regulation Internal; editing
@@ -104,9 +108,9 @@ internal sealed partial class DesignerService
                 throw new Exception("У вас недостаточно прав для выполнения данной операции");
             }
 
-            // Unlike the area used for rights, this check reads the DTO's FilialId, so a null in
-            // the DTO with Internal set is rejected.
-            if (userRights.FilialId != regulation.FilialId && regulation.Internal)
+            // Like the rights check, this reads the stored area, so only a user of that area may
+            // set Internal.
+            if (userRights.FilialId != dbRegulation.FilialId && regulation.Internal)
             {
                 throw new Exception("У вас недостаточно прав для редактирования признака «Доступен только внутри области данных»");
             }
