@@ -54,10 +54,10 @@ namespace WE.Services
                         isTaskCalc = true;
                 }
                 
-                // A block scores only when it was finished, the penalty is below the allowable
+                // A block scores only when it was finished, the penalty does not exceed the allowable
                 // limit and is smaller than the points earned. So any nonzero result here is
                 // always positive.
-                if (!isTaskCalc || totalFine >= allowablePenalty || totalFine >= totalBall)
+                if (!isTaskCalc || totalFine > allowablePenalty || totalFine >= totalBall)
                     return 0;
 
                 var result = totalBall - totalFine;
@@ -124,8 +124,9 @@ namespace WE.Services
                             // The report is built as PDF with the given template and sent together
                             // with the protocol data.
                             var file = await GetProtocolExtendedReportAsync(protocolId, false, 0, false, ".pdf", template);
+                            var markedProtocol = await _repositoryManager.ProtocolRepository.GetAsync(protocolId);
                             await _protocolStorageInteractionService.SendProtocolAsync(new ProtocolInteractionDto(protocol.Id, protocol.Name, protocol.Login, protocol.ProgramName, protocol.DateTesting, 
-                                protocol.SpecStudyDate, protocolHeader.TestTime, (int)protocol.RspControlType, protocol.Mark, (int)protocol.EvaluationType, protocol.FilialName, file.Data, file.Extension), connection);
+                                protocol.SpecStudyDate, protocolHeader.TestTime, (int)protocol.RspControlType, markedProtocol?.Mark, (int)protocol.EvaluationType, protocol.FilialName, file.Data, file.Extension), connection);
 
                             await _repositoryManager.InteractionLogRepository.UpdateStateAsync(taskId, InteractionResultType.Completed);
                         }
