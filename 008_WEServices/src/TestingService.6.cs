@@ -21,8 +21,13 @@ internal sealed partial class TestingService : ITestingService
             if (protocol is null)
                 throw new Exception("Запись не найдена");
 
-            // Sessions with a stored legacy file return that file as is. This skips the
-            // ShowProtocol check below, so a legacy export is never refused.
+            // The permission flag is only enforced when the caller asks for it. A null
+            // ShowProtocol does not block export.
+            if (checkShowProtocolProrerty && protocol.ShowProtocol is false)
+                throw new Exception("Экспорт протокола контроля запрещен.");
+
+            // Sessions with a stored legacy file return that file as is, once the
+            // ShowProtocol check above has passed.
             if (!string.IsNullOrEmpty(protocol.LegacyFileExtension))
             {
                 var legacyFileData = _repositoryManager.ProtocolRepository.GetLegacyProtocolData(id);
@@ -30,11 +35,6 @@ internal sealed partial class TestingService : ITestingService
                     throw new Exception("Запись не найдена");
                 return new FileDto("Протокол контроля", legacyFileData.Extension, legacyFileData.Data);
             }
-
-            // The permission flag is only enforced when the caller asks for it. A null
-            // ShowProtocol does not block export.
-            if (checkShowProtocolProrerty && protocol.ShowProtocol is false)
-                throw new Exception("Экспорт протокола контроля запрещен.");
 
             var protocolNum = 1;
             var protocolDetailedDto = new ProtocolDetailedDto(protocol.Id, protocol.Name, protocol.DateTesting,
