@@ -112,9 +112,10 @@ internal sealed partial class TestingService : ITestingService
         {
             var predicate = PredicateBuilder.True<ProtocolAnswer>();
             // An answer counts as chosen only when it holds a value above zero, so null, zero and
-            // negative answers are left out.
+            // negative answers are left out; a numeric question keeps any entered value.
             predicate = predicate.And(x => x.ProtocolQuestionId.Equals(questionId) &&
-                                           x.Answer.HasValue && x.Answer.Value > 0);
+                                           x.Answer.HasValue &&
+                                           (questType == QuestionType.NumericalAnswer || x.Answer.Value > 0));
 
             var totalRecords = await _repositoryManager.ProtocolAnswerRepository.CountAsync(predicate);
             var totalPages = totalRecords == 0
