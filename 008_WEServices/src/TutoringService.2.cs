@@ -56,6 +56,11 @@ namespace WE.Services
                 // branch of the caller's profile.
                 if (group.FilialId == null) group.FilialId = profile.FilialId;
 
+                if (group.FilialId == ReferenceKeys.DataArea.Root)
+                {
+                    throw new Exception("Создание новой программы аттестации в корневой области данных запрещено");
+                }
+
                 var dbGroup = new Domain.Core.Entities.Group(
                     group.Num,
                     group.Name,
