@@ -145,11 +145,11 @@ namespace WE.Services
 
                 // если при изменении указан еще не существующий в БД учебный курс
                 if (progGroup.ProgramId != dbProgGroup.ProgramId)
-                    if (await _repositoryManager.GroupCourseRepository.ExistsAsync(progGroup.GroupId, progGroup.ProgramId))
+                    if (await _repositoryManager.GroupCourseRepository.ExistsAsync(dbProgGroup.GroupId, progGroup.ProgramId))
                         throw new Exception("Выбранный учебный курс уже добавлен в программу аттестации");
 
                 // получаем родительскую запись объекта
-                Group? dbGroup = await _repositoryManager.GroupRepository.GetAsync(progGroup.GroupId);
+                Group? dbGroup = await _repositoryManager.GroupRepository.GetAsync(dbProgGroup.GroupId);
                 if (dbGroup == null)
                     throw new Exception("Запись не найдена");
 
