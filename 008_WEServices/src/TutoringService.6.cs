@@ -100,9 +100,9 @@ namespace WE.Services
                 isCurrentUserPerson = true;
 
             // This adds to the caller's filter list before GetFilteredQueryable and the Any check
-            // below, so the Person filter reaches both. It assumes the current user has a Person;
-            // otherwise this line throws.
-            if (isCurrentUserPerson)
+            // below, so the Person filter reaches both. It is added only when the current user has
+            // a Person.
+            if (isCurrentUserPerson && authorizedUser.Person != null)
                 query.ValidateFilters.Add(new QueryFilter
                 {
                     Name = "Person",
@@ -262,8 +262,11 @@ namespace WE.Services
         /// <returns> Список кодов недоступных для редактирования полей формы заявки </returns>
         public List<TicketFormEnum> GetDisabledTicketFormFields(Guid programId)
         {
-            // Only codes of fields whose program is read-only are returned, in DateOfChange order.
+            // Only codes of fields of the given group's program, when that program is read-only,
+            // are returned, in DateOfChange order.
+            var ownerProgramId = UnitOfWork.GroupProgramRepository.GetById(programId)?.Program?.Id;
             var disabledFields = UnitOfWork.TicketFormRepository.GetQuery()
+                .Where(item => item.Program.Id == ownerProgramId)
                 .OrderBy(item => item.DateOfChange)
                 .Select(item => new TicketFormData
                 {
