@@ -66,7 +66,7 @@ public class AdjacencyList
                     var h = arc.End;
                     var w = arc.Weight;
 
-                    if (distance[i] + w > distance[h])
+                    if (Math.Round(distance[i] + w, 1) > distance[h])
                     {
                         j = h;
                         // Rounded to one decimal, so 0.1 + 0.2 is stored as 0.3 and repeated sums
@@ -88,9 +88,9 @@ public class AdjacencyList
         {
             var p = j;
 
-            // Walking Count - 3 parents back from j lands on a vertex inside the cycle before the
+            // Walking Count parents back from j lands on a vertex inside the cycle before the
             // loop below collects it.
-            for (int i = 1; i <= Adjs.Count - 3; ++i)
+            for (int i = 1; i <= Adjs.Count; ++i)
             {
                 p = parentIndex[p];
             }
@@ -104,7 +104,7 @@ public class AdjacencyList
 
                 // Stops when the walk returns to its start, or when the fifth entry repeats; the
                 // loop also caps the path at 101 entries.
-                if (p == way[0] || (way.Count == 5 && p == way[4]))
+                if (p == way[0] || (way.Count == 5 && p == way[3]))
                 {
                     break;
                 }
