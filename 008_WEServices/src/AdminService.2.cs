@@ -293,6 +293,10 @@ internal sealed partial class AdminService : IAdminService
             if (data.FilialId is null)
             {
                 data.FilialId = userRights.FilialId;
+                if (data.FilialId == ReferenceKeys.DataArea.Root)
+                {
+                    throw new Exception("Создание нового подразделения в корневой области данных запрещено");
+                }
             }
 
             // добавляем запись
@@ -330,6 +334,11 @@ internal sealed partial class AdminService : IAdminService
             if (dbDepartment is null)
             {
                 throw new Exception("Запись не найдена");
+            }
+
+            if (dbDepartment.FilialId == ReferenceKeys.DataArea.Root)
+            {
+                throw new Exception("Редактирование параметров подразделения корневой области данных запрещено");
             }
 
             // Rights come from the branch held in the database, not from the incoming model, so

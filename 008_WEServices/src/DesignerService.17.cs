@@ -494,6 +494,10 @@ namespace WE.Services
                 {
                     // Задаём область из прав пользователя
                     training.FilialId = user.FilialId;
+                    if (training.FilialId == ReferenceKeys.DataArea.Root)
+                    {
+                        throw new Exception("Создание нового задания типа «Тренировка» корневой области данных запрещено");
+                    }
                 }
                 else if (user.FilialId != training.FilialId && training.Internal) // Иначе проверяем указание области, если не совпадает с указанной в правах пользователя, то доступно только, если нет признака «Доступен только внутри области данных»
                 {

@@ -344,6 +344,10 @@ internal sealed partial class DesignerService : IDesignerService
             if (!module.FilialId.HasValue)
             {                
                 module.FilialId = user.FilialId;
+                if (module.FilialId == ReferenceKeys.DataArea.Root)
+                {
+                    throw new Exception("Создание нового учебного модуля в корневой области данных запрещено");
+                }
             }
 
             // Only a user whose own area matches the module's area may set Internal. Editors

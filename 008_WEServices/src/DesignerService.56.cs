@@ -57,6 +57,10 @@ namespace WE.Services
                 if (program.FilialId == null)
                 {
                     program.FilialId = editor.FilialId;
+                    if (program.FilialId == ReferenceKeys.DataArea.Root)
+                    {
+                        throw new Exception("Создание нового учебного курса в корневой области данных запрещено");
+                    }
                 }
 
                 // The internal-only flag may be set only when the course lies in the editor's own

@@ -184,7 +184,13 @@ namespace WE.Services
                     throw new Exception("У вас недостаточно прав для выполнения данной операции");
                 }
 
-                var dbGroup = new Domain.Core.Entities.Group(group.Num, group.Name, group.AlertAboutEnd, group.FilialId ?? profile.FilialId, profile.ProfileName);
+                var filialId = group.FilialId ?? profile.FilialId;
+                if (filialId == ReferenceKeys.DataArea.Root)
+                {
+                    throw new Exception("Создание новой программы аттестации в корневой области данных запрещено");
+                }
+
+                var dbGroup = new Domain.Core.Entities.Group(group.Num, group.Name, group.AlertAboutEnd, filialId, profile.ProfileName);
                 foreach (var program in source.Programs)
                 {
                     dbGroup.Programs.Add(new GroupProgram(program.ProgramId, dbGroup.Id, program.StartDate, program.EndDate, program.TrainingForm, profile.ProfileName));
