@@ -1,6 +1,6 @@
-// Left out of the build (moved unchanged from CourseRepository.cs, .5 and .6). Repeats of members
-// built in .2-.8 (GetCoursesAsync, GetCoursesHaveDepartmentAsync, GetCoursesModuleIdsAsync,
-// GetCourseTrainingDataAsync, GetCourseTestingDataAsync, GetCoursesDocumentsAsync, GetListAsync,
+// Left out of the build (moved unchanged from CourseRepository.cs, CourseRepository.TrainingData.cs
+// and CourseRepository.CoursesByIds.cs). Repeats of members built in the other pieces
+// (GetCoursesAsync, GetCoursesHaveDepartmentAsync, GetCoursesModuleIdsAsync, GetCourseTrainingDataAsync, GetCourseTestingDataAsync, GetCoursesDocumentsAsync, GetListAsync,
 // GetCourseExtendedDataAsync, GetCourseTheoryReportDataAsync) written against query-model
 // constructors and entity members nothing declares, and another system's course model
 // (Program.DateOfStart, ReportConfiguration, module questions/attached documents).

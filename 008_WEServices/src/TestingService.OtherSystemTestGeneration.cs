@@ -8,7 +8,7 @@ namespace WE.Services;
 // are written for a course model that exists nowhere in this system (CourseDocumentRepository,
 // AttestationTestRepository, QmCourseTestInfo, IncludeInControlType, QmQuestion.Descendants).
 // TestingService.cs builds these members on this system's module components and tickets, selecting
-// through GenerateTest in TestingService.2.cs.
+// through GenerateTest in TestingService.TheoryAndProgrammableTesting.cs.
 internal sealed partial class TestingService : ITestingService
 {
     private void GenerateDocumentTest(Protocol protocol, QmCourseTestingData course)
