@@ -265,9 +265,8 @@ namespace WE.Services
                 .Select(m => new { First = m.FirstOrDefault(), TotalItemCount = m.Sum(i => i.TotalItemCount) })
                 .Select(m => new QmModuleComponent(Guid.NewGuid(), m.First.Grp, m.First.ItemsInTest, m.TotalItemCount)));
 
-            // The appended summaries are built with Guid.NewGuid(), so the ComponentId check alone
-            // does not single them out: all non-empty ids are removed. Only an item that has a Grp
-            // and an empty ComponentId survives this pass.
+            // The appended summaries take Guid.NewGuid() as their Id and keep an empty ComponentId,
+            // so this pass removes the grouped items and keeps the summaries that stand for them.
             moduleUnitDetails.RemoveAll(m => !string.IsNullOrEmpty(m.Grp) && m.ComponentId != Guid.Empty);
         }
 
