@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Installs (if missing) and starts what the program and its tests need on this machine:
-# PostgreSQL with the role and database of 010_WE/appsettings.json; OpenLDAP slapd on
+# PostgreSQL with the role and database of WE.Site/appsettings.json; OpenLDAP slapd on
 # 127.0.0.1:389 loaded with scripts/ldap/we.ldif (the directory that stands in for Active
 # Directory); the SMTP sink (aiosmtpd) on 127.0.0.1:2525 keeping every mail in the Maildir
 # /var/tmp/we-mail.

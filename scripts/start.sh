@@ -3,4 +3,4 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 scripts/hosts.sh
-exec dotnet run --project 010_WE -- --urls http://127.0.0.1:5080
+exec dotnet run --project WE.Site -- --urls http://127.0.0.1:5080

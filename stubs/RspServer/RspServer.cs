@@ -1,4 +1,4 @@
-// Stand-in for the RSP protocol store, the SOAP service that 007_RspService's client (rspSoapClient)
+// Stand-in for the RSP protocol store, the SOAP service that RspService's client (rspSoapClient)
 // calls. It answers the two calls the client makes, the access test and the adding of a protocol
 // with its file, reading and writing the SOAP 1.1 envelopes with the client's own contract types
 // (System.ServiceModel's TypedMessageConverter). Each received protocol (its fields, the sender's
