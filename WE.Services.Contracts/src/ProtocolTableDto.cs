@@ -80,12 +80,12 @@ namespace WE.Services.Contracts
 
         /// <summary>
         /// Blocked when the mark is "0", a failed mark, or the register type says not to send.
-        /// Otherwise only primary, recheck and course controls qualify. A null mark throws at
-        /// ToUpper.
+        /// Otherwise only primary, recheck and course controls qualify. A null mark (a legacy row
+        /// still under way) is judged by the control type alone.
         /// </summary>
         public bool IsAllowExportToRsp(string mark, ControlType controlType, RspControlType rspType)
         {
-            if (mark == "0" || mark.ToUpper() == "НЕ СДАНО" || rspType == RspControlType.NotSet)
+            if (mark == "0" || mark?.ToUpper() == "НЕ СДАНО" || rspType == RspControlType.NotSet)
                 return false;
 
             return controlType == ControlType.Introductory

@@ -530,7 +530,7 @@ namespace WE.Services
                         addUsers.Add(new User(num++,
                                               row.Name,
                                               row.Login,
-                                              DES.Encrypt(row.Login),
+                                              DES.Encrypt(System.Security.Cryptography.RandomNumberGenerator.GetHexString(16)),
                                               row.Email,
                                               Roles.User,
                                               filialId,

@@ -1565,7 +1565,7 @@ namespace WE.Services
                     var users = await _repositoryManager.GroupMemberRepository.GetGroupMembersAsync(group.Id);
                     
                     if (users.Count == 0)
-                        return;
+                        continue;
 
                     //формируем список оповещений
                     var alerts = new List<UserAlert>();

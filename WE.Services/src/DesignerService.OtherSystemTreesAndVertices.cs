@@ -88,8 +88,10 @@ internal sealed partial class DesignerService : IDesignerService
                 item.SortOrder = $"0-{item.CourseCode} {item.CourseName} ({item.SettingsName})";
                 await GetCourseModulesAsync(item);
             }
-            // The root entry is put first, so the caller receives it ahead of the other courses.
-            tail.Insert(0, root);
+            // The root entry, when there is one, is put first, so the caller receives it ahead of
+            // the other courses.
+            if (root is not null)
+                tail.Insert(0, root);
             return new DataTableResponseDto<CourseTreeDto>(tail);
         }
         catch (Exception exception)
@@ -172,7 +174,8 @@ internal sealed partial class DesignerService : IDesignerService
                 // Students on each child module.
                 await GetCourseModulesAsync(user, item);
             }
-            tail.Insert(0, root);
+            if (root is not null)
+                tail.Insert(0, root);
             return new DataTableResponseDto<UserCourseTreeDto>(tail);
         }
         catch (Exception exception)
@@ -1222,7 +1225,7 @@ internal sealed partial class DesignerService : IDesignerService
         var items = qm
             .Select(x => new Vrtx((Convert.ToInt32(x.ModuleIndex),
                     x.ModuleId != default && x.DocumentId != default),
-                (x.QuestionInfo, $"{x.Value:20:P2}", $"{x.Level:25:P2}"),
+                (x.QuestionInfo, $"{x.Value,20:P2}", $"{x.Level,25:P2}"),
                 x.Customer,
                 (x.DocumentShortName, x.QuestionCategoryName, ((DataItemReading)x.Document.DataItem).Name)))
             .ToList();

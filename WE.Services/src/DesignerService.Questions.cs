@@ -297,7 +297,10 @@ internal sealed partial class DesignerService : IDesignerService
                 throw new Exception(
                     "Операция множественного удаления доступна для записей, относящихся к одному документу");
 
-            // Rights are checked first against the data area of the first loaded question. Only if
+            // Root-area questions are refused outright, as in the single-question edit.
+            if (questions.Any(m => m.PublisherId == ReferenceKeys.DataArea.Root))
+                throw new Exception("Удаление тестовых заданий корневой области данных запрещено");
+            // Rights are checked first against the data area of the document's section. Only if
             // that check is denied does the per-publisher loop run.
             var rights =
                 await _repositoryManager.UserRepository.GetRightsToEditFilialDataAsync(userName,

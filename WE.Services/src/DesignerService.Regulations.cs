@@ -116,14 +116,13 @@ internal sealed partial class DesignerService
             }
 
             // The area is taken from the stored record, not the DTO, so an update can never move a
-            // regulation to another area. ExamRecording is not passed, so it keeps its stored
-            // value.
+            // regulation to another area.
             dbRegulation.Update(
                 regulation.Num, regulation.Name, regulation.Internal, regulation.EvaluationType,
                 regulation.AssessmentType, regulation.TestTime, regulation.NextTesting, regulation.Commission,
                 regulation.ShowHint, regulation.Excellent, regulation.Good, regulation.Satisfactorily,
                 regulation.BoostFactor, regulation.NotFullAnswer, regulation.FinishIfUnsatisfactory,
-                regulation.SetMaxPoint, regulation.HideRemainingTime, regulation.RspType,
+                regulation.SetMaxPoint, regulation.HideRemainingTime, regulation.RspType, regulation.ExamRecording,
                 dbRegulation.FilialId, userRights.ProfileName);
 
             await _repositoryManager.TestingRegulationRepository.UpdateAsync(dbRegulation);

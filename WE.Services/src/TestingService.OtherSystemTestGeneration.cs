@@ -82,7 +82,7 @@ internal sealed partial class TestingService : ITestingService
     private void GenerateTrainingTest(Protocol protocol, QmCourseTestingData course)
     {
         IReadOnlyList<QmCourseTrainingTest> trainings = _repositoryManager.CourseTrainingRepository.GetCourseTrainingTestData(course.Id);
-        List<Tuple<string, int, int, double, Guid, bool?, int, double>> testsInfo = new List<Tuple<string, int, int, double, Guid, bool?, int, double>>();
+        List<(string, int, int, double, Guid, bool?, int, double)> testsInfo = new();
 
         var count = 0;
         int groupId = 1;
@@ -103,7 +103,7 @@ internal sealed partial class TestingService : ITestingService
 
                             if (theme != null)
                             {
-                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                                testsInfo.Add((theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
                                 // A picked option is removed from the candidate list so the same
                                 // variant is not drawn twice for one training.
                                 links.Remove(theme);
@@ -119,7 +119,7 @@ internal sealed partial class TestingService : ITestingService
                     QmTraining? link = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
                     if (link != null)
                     {
-                        testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(link.TrainingName, link.Num, link.MinScore, link.AllowablePenalty, link.Id, link.IncludeInControlAll, link.AttemptCount, link.CompletionRating));
+                        testsInfo.Add((link.TrainingName, link.Num, link.MinScore, link.AllowablePenalty, link.Id, link.IncludeInControlAll, link.AttemptCount, link.CompletionRating));
                         count++;
                     }
                 }
@@ -141,8 +141,8 @@ internal sealed partial class TestingService : ITestingService
 
                             if (theme != null)
                             {
-                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
-                                testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(training.Name, rand.Num, theme.MinScore, theme.AllowablePenalty, rand.Id, training.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                                testsInfo.Add((theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                                testsInfo.Add((training.Name, rand.Num, theme.MinScore, theme.AllowablePenalty, rand.Id, training.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
                                 links.Remove(theme);
                                 count = count + 1;
                             }
@@ -154,7 +154,7 @@ internal sealed partial class TestingService : ITestingService
                     QmTraining? theme = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
                     if (theme != null)
                     {
-                        testsInfo.Add(new Tuple<string, int, int, double, Guid, bool?, int, double>(theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                        testsInfo.Add((theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
                     }
                 }
                 break;
@@ -166,7 +166,7 @@ internal sealed partial class TestingService : ITestingService
             int num = 1;
             foreach (var info in testsInfo)
             {
-                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.Item1}. Вариант №{info.Item2}", ComponentType.Training, info.Item4, info.Rest, info.Item5));
+                protocol.ProtocolThemes.Add(new ProtocolTheme(protocol.Id, num++, $"{info.Item1}. Вариант №{info.Item2}", ComponentType.Training, info.Item4, info.Item8, info.Item5));
             }
         }
     }
@@ -469,10 +469,11 @@ internal sealed partial class TestingService : ITestingService
                             continue;
                         }
 
-                        // Components flagged IncludeInControlAll are always taken, whatever the
+                        // The first component, components flagged IncludeInControlAll, and every
+                        // component when the module demands all, are always taken, whatever the
                         // accumulated weight. Others are taken only while the running weight is
                         // still below the limit.
-                        if (count < qlimit || comp.IncludeInControlAll == true)
+                        if (result.Count == 0 || count < qlimit || comp.IncludeInControlAll == true || includeInControlAll == true)
                         {
                             result.Add(comp.Id);
                             // The running weight is recomputed from every id picked so far, so it
@@ -501,7 +502,7 @@ internal sealed partial class TestingService : ITestingService
                         {
                             continue;
                         }
-                        if (count < limit || comp.IncludeInControlAll == true)
+                        if (result.Count == 0 || count < limit || comp.IncludeInControlAll == true || includeInControlAll == true)
                         {
                             result.Add(comp.Id);
                             count = result.Select(x => ccomps.Where(y => y.Id == x).Select(y => y.Weight).FirstOrDefault()).Sum();
@@ -532,7 +533,9 @@ internal sealed partial class TestingService : ITestingService
         {
             List<QmQuestion> randomThemes = new();
             int currCount = 0;
-            while (randomThemes.Count == 0)
+            // One pass: it has no random step, so a pass that takes nothing (a limit of 0 and no
+            // flagged question) would take nothing again.
+            if (randomThemes.Count == 0)
             {
                 foreach (QmQuestion theme in themes)
                 {

@@ -136,10 +136,10 @@ namespace WE.Services
                             orderBy = protocols => protocols.OrderByDescending(m => m.PostName);
                             break;
                         case "program":
-                            orderBy = protocols => protocols.OrderByDescending(m => m.DepartmentName);
+                            orderBy = protocols => protocols.OrderByDescending(m => m.ProgramName);
                             break;
                         case "department":
-                            orderBy = protocols => protocols.OrderByDescending(m => m.ProgramName);
+                            orderBy = protocols => protocols.OrderByDescending(m => m.DepartmentName);
                             break;
                         case "control_type":
                             orderBy = protocols => protocols.OrderByDescending(m => m.ControlType);
@@ -218,10 +218,10 @@ namespace WE.Services
                             orderBy = list => list.OrderByDescending(m => m.PostName);
                             break;
                         case "program":
-                            orderBy = list => list.OrderByDescending(m => m.DepartmentName);
+                            orderBy = list => list.OrderByDescending(m => m.ProgramName);
                             break;
                         case "department":
-                            orderBy = list => list.OrderByDescending(m => m.ProgramName);
+                            orderBy = list => list.OrderByDescending(m => m.DepartmentName);
                             break;
                         case "control_type":
                             orderBy = list => list.OrderByDescending(m => m.ControlType);

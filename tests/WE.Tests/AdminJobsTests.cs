@@ -188,6 +188,8 @@ public class AdminJobsTests(SoUpsSite db) : IClassFixture<SoUpsSite>
         var user = Ok(await UserRow(login)).GetProperty("rows")[0];
         Assert.Equal(("Импортов Иван", filial, "Оператор", "Служба связи", true), (user.GetProperty("name").GetString(), user.GetProperty("filialId").GetString(),
             user.GetProperty("postName").GetString(), user.GetProperty("departmentName").GetString(), user.GetProperty("departmentCurator").GetBoolean()));
+        // The imported account's password is not its login.
+        Assert.NotEqual(login, Ok(await Get($"GetRecord?pageid=user&id={user.GetProperty("id").GetString()}")).GetProperty("data").GetProperty("password").GetString());
     }
 
     [Fact]
@@ -248,9 +250,15 @@ public class AdminJobsTests(SoUpsSite db) : IClassFixture<SoUpsSite>
 
         var (_, login) = await NewUser(Ia, "Шаблонов Олег");
         Assert.Contains($"Привет, Шаблонов Олег ({login})! Ваш филиал: Исполнительный аппарат.", await MailsTo(login + "@example.org", 1));
+        // With SSL asked for, a sink that offers none gets no mail in plain text.
+        var secure = Unique("ssl").ToLower() + "@example.org";
+        Ok(await Form("UpdateSmtpConfig", ("Host", "127.0.0.1"), ("Port", "2525"), ("From", "we@localhost"), ("EnableSsl", "true")));
+        Ok(await Get($"MailTesting?EmailTo={secure}"));
+        Ok(await ToSink());
         var address = Unique("test").ToLower() + "@example.org";
         Ok(await Get($"MailTesting?EmailTo={address}"));
         Assert.Equal(["Hello, world!!!"], await MailsTo(address, 1));
+        Assert.Empty(await MailsTo(secure, 0));
     }
 
     [Fact]

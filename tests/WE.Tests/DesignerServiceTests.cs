@@ -115,6 +115,36 @@ public class DesignerServiceTests : IClassFixture<WeDatabase>
     }
 
     [Fact]
+    public async Task BulkDeleteRefusesRootAreaQuestionsEvenToTheDocumentsArea()
+    {
+        await using var scope = _db.Scope();
+        var (repos, designer) = Build(scope);
+        var document = await DocumentAsync(repos, "d document", false, await SectionAsync(repos, "d section", false, Ia));
+        Question Ask(string name, Guid area) => new(1, name, QuestionType.MultipleChoice, "", false, 1, document.Id, area, "tester");
+        var (own, root) = (Ask("d own", Ia), Ask("d root", ReferenceKeys.DataArea.Root));
+        await repos.QuestionRepository.AddAsync(new[] { own, root });
+
+        await Assert.ThrowsAnyAsync<Exception>(() => designer.DeleteQuestionsAsync([own.Id, root.Id], "admin"));
+        Assert.Equal(2, (await repos.QuestionRepository.GetQuestionsAsync([own.Id, root.Id])).Count);
+    }
+
+    [Fact]
+    public async Task RegulationUpdateStoresTheExamRecordingType()
+    {
+        await using var scope = _db.Scope();
+        var (repos, designer) = Build(scope);
+        var regulation = new TestingRegulationDto { Num = 1, Name = "r regulation", TestTime = 30, FilialId = Ia };
+        await designer.AddTestingRegulationAsync(regulation, "admin");
+        regulation.Id = await repos.TestingRegulationRepository.GetIdAsync("r regulation");
+        regulation.ExamRecording = ControlRecordingType.Screen;
+
+        await designer.UpdateTestingRegulationAsync(regulation, "admin");
+
+        await using var read = _db.Scope();
+        Assert.Equal(ControlRecordingType.Screen, (await read.ServiceProvider.GetRequiredService<IRepositoryManager>().TestingRegulationRepository.GetAsync(regulation.Id)).ExamRecording);
+    }
+
+    [Fact]
     public async Task DocumentIsCachedToTheTempFolderBeforeOpening()
     {
         await using var scope = _db.Scope();

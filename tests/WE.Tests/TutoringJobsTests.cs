@@ -5,6 +5,7 @@ using RspServer;
 using WE.Domain.Core.Entities;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;
+using WE.Infrastructure.Data.EF.Contexts;
 using WE.Services.Contracts;
 using WE.Services.Interfaces.Business.Manager;
 using Xunit;
@@ -106,6 +107,15 @@ public class TutoringJobsTests(JobsSite site) : IClassFixture<JobsSite>
         await _tutor.PostAsync($"/Tutoring/SendAlertUserInGroup?groupId={site.GroupId}", null).Json();
         Assert.Contains(NotificationEvent.ClassStartNotifications, site.Rows<UserAlert>(a => a.UserId == site.LearnerId).Select(a => a.Event));
         Assert.Equal(mails + 1, JobsSite.Mails(site.Email("learner"), mails));
+
+        // In a list of groups, one with no members is passed over and the next is still told.
+        var empty = await CreateGroupAsync("Без участников");
+        await using (var scope = site.Scope())
+        {
+            var sm = scope.ServiceProvider.GetRequiredService<IServiceManager>();
+            await sm.AlertService.AddNotifyUserInGroupAboutTrainingStart([(await sm.TutoringService.GetGroupAsync(empty)).Data, (await sm.TutoringService.GetGroupAsync(site.GroupId)).Data], "tutor");
+        }
+        Assert.Equal(mails + 2, JobsSite.Mails(site.Email("learner"), mails + 1));
     }
 
     [Fact]
@@ -127,6 +137,13 @@ public class TutoringJobsTests(JobsSite site) : IClassFixture<JobsSite>
     {
         var (protocol, theme) = await site.StartAsync(ControlComponents.TestTask);
         await site.AnswerFirstRightlyAsync(protocol, theme);
+        // A legacy protocol still under way (no score) is listed with the others.
+        await using (var scope = site.Scope())
+        {
+            var ctx = scope.ServiceProvider.GetRequiredService<WeContext>();
+            ctx.Set<Protocol>().Single(p => p.Id == protocol).LegacyFileExtension = ".pdf";
+            await ctx.SaveChangesAsync();
+        }
         var row = (await Records("GetRecords", new { pageid = "protocol", page = 1, rows = 50 })).GetProperty("rows").EnumerateArray().Single(r => r.GetProperty("id").GetGuid() == protocol);
         Assert.Equal("learner name", row.GetProperty("name").GetString());
         Assert.Contains("learner name", (await Records("GetAutocompleteRecords", new { pageid = "protocol", search_data = "learn" })).GetProperty("data").EnumerateArray().Select(x => x.GetString()));

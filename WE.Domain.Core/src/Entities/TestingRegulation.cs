@@ -141,7 +141,8 @@ namespace WE.Domain.Core.Entities
         /// </summary>
         public void Update(int? num, string name, bool @internal, EvaluationSystem evaluationType, AssessmentType assessmentType, int testTime,
             int nextTesting, string commission, bool showHint, double? excellent, double? good, double? satisfactorily,
-            bool boostFactor, bool notFullAnswer, bool finishIfUnsatisfactory, bool setMaxPoint, bool hideRemainingTime, RspControlType rspType, Guid? filialId, string userHasChanged)
+            bool boostFactor, bool notFullAnswer, bool finishIfUnsatisfactory, bool setMaxPoint, bool hideRemainingTime, RspControlType rspType,
+            ControlRecordingType examRecording, Guid? filialId, string userHasChanged)
         {
             Internal = @internal;
             EvaluationType = evaluationType;
@@ -159,6 +160,7 @@ namespace WE.Domain.Core.Entities
             SetMaxPoint = setMaxPoint;
             HideRemainingTime = hideRemainingTime;
             RspType = rspType;
+            ExamRecording = examRecording;
 
             Update(num, name, filialId, userHasChanged);
         }

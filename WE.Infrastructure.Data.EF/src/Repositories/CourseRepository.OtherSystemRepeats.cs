@@ -203,16 +203,16 @@ internal sealed partial class CourseRepository : ReferenceFilialRepository<Progr
 
     /// <summary>
     /// FirstOrDefaultAsync yields null when no course matches the id, even though the return type
-    /// is not marked nullable. The null-forgiving operators only quiet the compiler; inside the
-    /// projection, a missing ReportConfiguration is handled by the query translation.
+    /// is not marked nullable. A course with no ReportConfiguration gets false for each flag.
     /// </summary>
     public async Task<QmCourseTheoryReport> GetTheoryReportAsync(Guid id)
     {
         return await BuildQuery(m => m.Id == id).Select(m =>
-                new QmCourseTheoryReport(m.Id, m.ReportConfiguration!.IsFontOfYears,
-                    m.ReportConfiguration!.ShowCommissionMembers,
-                    m.ReportConfiguration!.ShowStudentInSeparatedGroup, m.ReportConfiguration!.ShowTestingCertificate,
-                    m.ReportConfiguration!.ShowTicketInReport))
+                new QmCourseTheoryReport(m.Id, m.ReportConfiguration != null && m.ReportConfiguration.IsFontOfYears,
+                    m.ReportConfiguration != null && m.ReportConfiguration.ShowCommissionMembers,
+                    m.ReportConfiguration != null && m.ReportConfiguration.ShowStudentInSeparatedGroup,
+                    m.ReportConfiguration != null && m.ReportConfiguration.ShowTestingCertificate,
+                    m.ReportConfiguration != null && m.ReportConfiguration.ShowTicketInReport))
             .FirstOrDefaultAsync();
     }
 

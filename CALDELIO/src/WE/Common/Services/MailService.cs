@@ -36,13 +36,13 @@ namespace WE.Common.Services
                 {
                     SmtpClient smtp = new SmtpClient(Smtp);
                     smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
+                    smtp.EnableSsl = EnableSsl;
                     if (Port > 0)
                     {
                         smtp.Port = Port;
                         if (!String.IsNullOrEmpty(UserName) && !String.IsNullOrEmpty(Password))
                         {
                             smtp.Credentials = new NetworkCredential(UserName, Password);
-                            smtp.EnableSsl = EnableSsl;
                         }
                     }
                     MailMessage mail = new MailMessage();
