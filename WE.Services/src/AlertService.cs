@@ -559,7 +559,7 @@ namespace WE.Services
                         // содержимое
                         case 1:
                             {
-                                pr = pr.And(m => !string.IsNullOrEmpty(m.Message) && m.Message.ToLower().Contains(search.search_data));
+                                pr = pr.And(m => !string.IsNullOrEmpty(m.Message) && m.Message.ToLower().Contains(term));
 
                                 break;
                             }
@@ -569,7 +569,7 @@ namespace WE.Services
                                 expr = x => x.Filial.Name;
                                 ob = m => m.OrderBy(x => x.Filial.Name);
 
-                                pr = pr.And(m => m.FilialId.HasValue && m.Filial.Name.ToLower().Contains(search.search_data));
+                                pr = pr.And(m => m.FilialId.HasValue && m.Filial.Name.ToLower().Contains(term));
 
                                 break;
                             }
@@ -579,7 +579,7 @@ namespace WE.Services
                                 expr = x => x.UserHasChanged;
                                 ob = m => m.OrderBy(x => x.UserHasChanged);
 
-                                pr = pr.And(m => !string.IsNullOrEmpty(m.UserHasChanged) && m.UserHasChanged.ToLower().Contains(search.search_data));
+                                pr = pr.And(m => !string.IsNullOrEmpty(m.UserHasChanged) && m.UserHasChanged.ToLower().Contains(term));
 
                                 break;
                             }

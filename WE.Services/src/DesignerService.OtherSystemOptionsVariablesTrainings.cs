@@ -12,7 +12,7 @@ using WE.Services.Interfaces.Business;
 
 namespace WE.Services
 {
-    internal sealed class DesignerService : IDesignerService
+    internal sealed partial class DesignerService : IDesignerService
     {
         /// <summary>
         /// Keys must match the column names the client sends in SortColumnDto.Name, case included;

@@ -116,23 +116,27 @@ internal sealed partial class TestingService : ITestingService
                 }
                 while (count < course.IncludeInControlValue)
                 {
-                    QmTraining? link = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
+                    QmTraining? link = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault(x => !testsInfo.Any(t => t.Item5 == x.Id));
                     if (link != null)
                     {
                         testsInfo.Add((link.TrainingName, link.Num, link.MinScore, link.AllowablePenalty, link.Id, link.IncludeInControlAll, link.AttemptCount, link.CompletionRating));
                         count++;
                     }
+                    else
+                        break;
                 }
                 break;
             case IncludeInControlType.Percent:
                 var tcount = trainings.Sum(x => x.Options.Select(y => y.Weight).Sum());
                 var tlimit = (int)(tcount * (course.IncludeInControlValue / 100));
+                double weight = 0;
                 foreach (QmCourseTrainingTest training in trainings)
                 {
                     LinkedList<QmTraining> links = _repositoryManager.TrainingRepository.GetTrainingOptions(new Guid[] { training.Id }, groupId++);
                     var trainingCount = links.Sum(x => x.Weight);
                     var trainingLimit = (int)(trainingCount * (course.IncludeInControlValue / 100));
-                    while (testsInfo.Sum(x => x.Item1.Length) < trainingLimit)
+                    double trainingWeight = 0;
+                    while (trainingWeight < trainingLimit && links.Count > 0)
                     {
                         QmTraining? rand = GetRandomElement(links);
                         if (rand != null)
@@ -142,20 +146,24 @@ internal sealed partial class TestingService : ITestingService
                             if (theme != null)
                             {
                                 testsInfo.Add((theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
-                                testsInfo.Add((training.Name, rand.Num, theme.MinScore, theme.AllowablePenalty, rand.Id, training.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                                trainingWeight += theme.Weight;
                                 links.Remove(theme);
                                 count = count + 1;
                             }
                         }
                     }
+                    weight += trainingWeight;
                 }
-                while (testsInfo.Sum(x => x.Item1.Length) < tlimit)
+                while (weight < tlimit)
                 {
-                    QmTraining? theme = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault();
+                    QmTraining? theme = _repositoryManager.TrainingRepository.GetTrainingOption().FirstOrDefault(x => !testsInfo.Any(t => t.Item5 == x.Id));
                     if (theme != null)
                     {
                         testsInfo.Add((theme.TrainingName, theme.Num, theme.MinScore, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll, theme.AttemptCount, theme.CompletionRating));
+                        weight += theme.Weight;
                     }
+                    else
+                        break;
                 }
                 break;
             default:
@@ -204,23 +212,27 @@ internal sealed partial class TestingService : ITestingService
                 }
                 while (count < course.IncludeInControlValue)
                 {
-                    QmProgrammableTask? link = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault();
+                    QmProgrammableTask? link = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault(x => !optionsInfo.Any(t => t.Id == x.Id));
                     if (link != null)
                     {
                         optionsInfo.Add(new QmProgrammableTask(link.ProgrammableTaskName, link.Num, link.AllowablePenalty, link.Id, link.IncludeInControlAll));
                         count++;
                     }
+                    else
+                        break;
                 }
                 break;
             case IncludeInControlType.Percent:
                 var ocount = tasks.Sum(x => x.Options.Select(y => y.Weight).Sum());
                 var olimit = (int)(ocount * (course.IncludeInControlValue / 100));
+                double weight = 0;
                 foreach (QmCourseProgrammableTaskTest task in tasks)
                 {
                     LinkedList<QmProgrammableTask> links = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOptions(new Guid[] { task.Id }, groupId++);
                     var taskCount = links.Sum(x => x.Weight);
                     var taskLimit = (int)(taskCount * (course.IncludeInControlValue / 100));
-                    while (optionsInfo.Sum(x => x.ProgrammableTaskName.Length) < taskLimit)
+                    double taskWeight = 0;
+                    while (taskWeight < taskLimit && links.Count > 0)
                     {
                         QmProgrammableTask? rand = GetRandomElement(links);
                         if (rand != null)
@@ -230,20 +242,24 @@ internal sealed partial class TestingService : ITestingService
                             if (theme != null)
                             {
                                 optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
-                                optionsInfo.Add(new QmProgrammableTask(task.Name, rand.Num, theme.AllowablePenalty, rand.Id, task.IncludeInControlAll));
+                                taskWeight += theme.Weight;
                                 links.Remove(theme);
                                 count = count + 1;
                             }
                         }
                     }
+                    weight += taskWeight;
                 }
-                while (optionsInfo.Sum(x => x.ProgrammableTaskName.Length) < olimit)
+                while (weight < olimit)
                 {
-                    QmProgrammableTask? theme = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault();
+                    QmProgrammableTask? theme = _repositoryManager.ProgrammableTaskRepository.GetProgrammableTaskOption().FirstOrDefault(x => !optionsInfo.Any(t => t.Id == x.Id));
                     if (theme != null)
                     {
                         optionsInfo.Add(new QmProgrammableTask(theme.ProgrammableTaskName, theme.Num, theme.AllowablePenalty, theme.Id, theme.IncludeInControlAll));
+                        weight += theme.Weight;
                     }
+                    else
+                        break;
                 }
                 break;
             default:
@@ -295,23 +311,27 @@ internal sealed partial class TestingService : ITestingService
                 }
                 while (count < course.IncludeInControlValue)
                 {
-                    QmSequenceTask? link = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault();
+                    QmSequenceTask? link = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault(x => !optionsInfo.Any(t => t.Id == x.Id));
                     if (link != null)
                     {
                         optionsInfo.Add(new QmSequenceTask(link.SequenceTaskName, link.Num, link.AllowablePenalty, link.MaximumScore, link.Id, link.IncludeInControlAll));
                         count++;
                     }
+                    else
+                        break;
                 }
                 break;
             case IncludeInControlType.Percent:
                 var tcount = tasks.Sum(x => x.Options.Select(y => y.Weight).Sum());
                 var tlimit = (int)(tcount * (course.IncludeInControlValue / 100));
+                double weight = 0;
                 foreach (QmCourseSequenceTaskTest task in tasks)
                 {
                     LinkedList<QmSequenceTask> links = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOptions(new Guid[] { task.Id }, groupId++);
                     var taskCount = links.Sum(x => x.Weight);
                     var taskLimit = (int)(taskCount * (course.IncludeInControlValue / 100));
-                    while (optionsInfo.Sum(x => x.SequenceTaskName.Length) < taskLimit)
+                    double taskWeight = 0;
+                    while (taskWeight < taskLimit && links.Count > 0)
                     {
                         QmSequenceTask? rand = GetRandomElement(links);
                         if (rand != null)
@@ -321,20 +341,24 @@ internal sealed partial class TestingService : ITestingService
                             if (theme != null)
                             {
                                 optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
-                                optionsInfo.Add(new QmSequenceTask(task.Name, rand.Num, theme.AllowablePenalty, rand.MaximumScore, rand.Id, task.IncludeInControlAll));
+                                taskWeight += theme.Weight;
                                 links.Remove(theme);
                                 count = count + 1;
                             }
                         }
                     }
+                    weight += taskWeight;
                 }
-                while (optionsInfo.Sum(x => x.SequenceTaskName.Length) < tlimit)
+                while (weight < tlimit)
                 {
-                    QmSequenceTask? theme = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault();
+                    QmSequenceTask? theme = _repositoryManager.SequenceTaskRepository.GetSequenceTaskOption().FirstOrDefault(x => !optionsInfo.Any(t => t.Id == x.Id));
                     if (theme != null)
                     {
                         optionsInfo.Add(new QmSequenceTask(theme.SequenceTaskName, theme.Num, theme.AllowablePenalty, theme.MaximumScore, theme.Id, theme.IncludeInControlAll));
+                        weight += theme.Weight;
                     }
+                    else
+                        break;
                 }
                 break;
             default:
@@ -392,7 +416,7 @@ internal sealed partial class TestingService : ITestingService
                             ProtocolQuestion prewQuestion = new ProtocolQuestion(themeInfo.Id, i + 1, question.Name, question.QuestType, question.DocumentId, question.DocumentName, question.BookMark, question.FileData, question.Extension, question.ShowHint, question.Weight);
                             foreach (QmAnswer answer in question.Answers)
                             {
-                                prewQuestion.Answers.Add(new ProtocolAnswer(question.Id, answer.Num, answer.Name, answer.Conformity, answer.Correct, answer.Numeric, answer.Prec));
+                                prewQuestion.Answers.Add(new ProtocolAnswer(prewQuestion.Id, answer.Num, answer.Name, answer.Conformity, answer.Correct, answer.Numeric, answer.Prec));
                             }
 
                             themeInfo.Component = prewQuestion;
@@ -556,7 +580,7 @@ internal sealed partial class TestingService : ITestingService
                             if (currCount < limit)
                             {
                                 randomThemes.Add(new QmQuestion(tt.Name, tt.QuestType, tt.SingularText, tt.DocumentId, tt.DocumentName, tt.BookMark, groupId, tt.Weight, tt.FileData, tt.Extension, tt.IncludeInControlAll, tt.ShowHint, tt.Answers, tt.Id));
-                                currCount += (int)theme.Weight;
+                                currCount += (int)tt.Weight;
                             }
 
                         }

@@ -65,6 +65,8 @@ namespace WE.Services
             #endregion
 
             #region Load Modules Data
+            var (courseConfig, modules, moduleComponentRelations) = await modulesDataTask;
+
             {
                 var practicalTestCountDetermined = await determinedPracticalTestCountTask;
 
@@ -77,8 +79,6 @@ namespace WE.Services
                     componentTypes.Add(KeyValuePair.Create(nameof(QmModule.CaseCountForStudent), ComponentType.CaseCount));
                     componentTypes.Add(KeyValuePair.Create(nameof(QmModule.MinimalCountOfCase), ComponentType.CaseCount));
                 }
-
-                var (courseConfig, modules, moduleComponentRelations) = await modulesDataTask;
 
                 // ModuleConfigRequired is true only for the EveryTime requirement type; every
                 // other type leaves it false.

@@ -1,9 +1,11 @@
 using Microsoft.Extensions.DependencyInjection;
+using WE.Domain.Core.Entities;
 using WE.Domain.Core.Entities.Logging;
 using WE.Domain.Core.Enums;
 using WE.Domain.Core.Keys;
 using WE.Domain.Core.ValueObjects;
 using WE.Domain.Interfaces.Repositories.Manager;
+using WE.Infrastructure.Data.EF.Contexts;
 using WE.Services;
 using WE.Services.Contracts;
 using WE.Services.Contracts.Settings;
@@ -179,5 +181,19 @@ public class AdminServiceTests : IClassFixture<WeDatabase>
         while (!Directory.EnumerateFiles("/var/tmp/we-mail/new").Any(f => File.ReadAllText(f).Contains(user.Email)) && DateTime.UtcNow < deadline)
             await Task.Delay(200);
         Assert.Contains(Directory.EnumerateFiles("/var/tmp/we-mail/new"), f => File.ReadAllText(f).Contains(user.Email));
+    }
+
+    [Fact]
+    public async Task AlertAutocompleteMatchesTheTypedTermTrimmedAndInLowerCase()
+    {
+        await using var scope = _db.Scope();
+        var ctx = scope.ServiceProvider.GetRequiredService<WeContext>();
+        var admin = ctx.Set<User>().Single(u => u.Login == "admin");
+        ctx.Add(new UserAlert(NotificationCategory.SectionUpdate, NotificationEvent.SectionAdd, "Section Permits added", admin.Id, ReferenceKeys.DataArea.Ia, "tester"));
+        await ctx.SaveChangesAsync();
+
+        var found = await new AlertService(scope.ServiceProvider.GetRequiredService<IRepositoryManager>())
+            .GetUserAlertAutocompleteRecordsAsync(new SearchTableDto { search_param = 1, search_data = " PERMITS " }, "admin");
+        Assert.Equal(new[] { "Section Permits added" }, found.Data);
     }
 }

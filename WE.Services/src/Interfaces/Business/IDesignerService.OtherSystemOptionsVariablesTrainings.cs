@@ -9,7 +9,7 @@ namespace WE.Services.Interfaces.Business
     /// Each Get method returns every matching row with no paging, sorted by one column or a fixed
     /// default; each Save method persists the batch and commits it in one step.
     /// </summary>
-    public interface IDesignerService
+    public partial interface IDesignerService
     {
         // Options
         DataResult<ProgrammableOption> GetOptions(QueryParametersDto parameters, ServiceContext context);

@@ -9,7 +9,7 @@ namespace WE.Services.Interfaces.Business
     /// <summary>
     /// Callers dispose the service once finished, since the interface extends IDisposable.
     /// </summary>
-    public interface IDesignerService : IDisposable
+    public partial interface IDesignerService : IDisposable
     {
         /// <summary>
         /// Метод переопределения контекста хранилища
